@@ -1,0 +1,13 @@
+namespace Graphics
+{
+    public enum ImageRectType
+    {
+        Image = 0,
+        /// <summary>
+        /// Glyph kinds are distinct bits, 1, 2 and 4, so they can be tested as flags.
+        /// </summary>
+        GlyphChannel1 = 1,
+        GlyphChannel2 = 2,
+        GlyphWithBorder = 4
+    }
+}

@@ -1,0 +1,13 @@
+namespace Gui
+{
+    /// <summary>
+    /// Thin variant of the animated progress bar, with its own type name for layout lookup.
+    /// </summary>
+    public class AnimatedProgressThinnedWidget : AnimatedProgressWidget
+    {
+        public new const string TypeName = "animatedProgressThinned";
+
+        public AnimatedProgressThinnedWidget()
+        { }
+    }
+}

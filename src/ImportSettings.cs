@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component; it holds no data or behaviour.
+/// </summary>
+public class ImportSettings : MonoBehaviour
+{
+}

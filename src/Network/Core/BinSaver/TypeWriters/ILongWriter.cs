@@ -1,0 +1,10 @@
+namespace Network.Core.BinSaver.TypeWriters
+{
+    /// <summary>
+    /// Writes at startPos and moves it past the value, using unions to split the bytes.
+    /// </summary>
+    internal interface ILongWriter
+    {
+        void write(long value, byte[] buffer, ref int startPos, ref ManagedUnions unions);
+    }
+}

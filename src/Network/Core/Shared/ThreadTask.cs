@@ -1,0 +1,7 @@
+namespace Network.Core.Shared
+{
+    /// <summary>
+    /// Parameterless work item to run on a thread.
+    /// </summary>
+    public delegate void ThreadTask();
+}

@@ -1,0 +1,11 @@
+namespace Newtonsoft.Json.Converters
+{
+    internal interface IXmlElement : IXmlNode
+    {
+        void SetAttributeNode(IXmlNode attribute);
+        /// <summary>
+        /// Returns the prefix bound to namespaceURI within this element's scope.
+        /// </summary>
+        string GetPrefixOfNamespace(string namespaceURI);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Path renderer.
+/// </summary>
+[ExecuteInEditMode]
+public class PathRenderer : MonoBehaviour
+{
+}

@@ -1,0 +1,61 @@
+using Common.Logger;
+using Copy;
+using Storage;
+
+namespace RPG
+{
+    /// <summary>
+    /// A passive permanent ability. It stores no settings of its own.
+    /// </summary>
+    public class PassivePermanentAbility : AbilityBase
+    {
+        private static readonly Logger _log = Logger.get(typeof(PassivePermanentAbility));
+        
+
+        public PassivePermanentAbility()
+            : base()
+        {
+        }
+
+#region AbilityBase
+
+        public override bool getContextParam(string fieldName, ref object result)
+        {
+            if (base.getContextParam(fieldName, ref result))
+            {
+                return true;
+            }
+            if (string.IsNullOrEmpty(fieldName))
+            {
+                return false;
+            }
+            switch (fieldName)
+            {
+                default: return false;
+            }
+        }
+#endregion
+
+#region PassivePermanentAbility
+        public override bool loadAbilityData(CStorageFolder entry)
+        {
+            CStorageItem baseItemPP = entry.GetItem(STR_PASSIVE_PERMANENT);
+            if (baseItemPP == null)
+            {
+                _log.Error("Can't get item '{1}' from ability id={0}", id, STR_PASSIVE_PERMANENT);
+                return false;
+            }
+
+
+            // Returns false even when the folder exists, so this ability never loads successfully.
+            return false;
+        }
+#endregion
+
+#region AbilityBase
+        protected override void _fillParamsForCopy(AbilityBase ab)
+        {
+        }
+#endregion
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component: attaching it adds no behaviour.
+/// </summary>
+public class Steamworks : MonoBehaviour
+{
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives the raw JSON reply text unparsed.
+/// </summary>
+public delegate void checkInvitesDelegate(string json_result);

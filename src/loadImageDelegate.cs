@@ -1,0 +1,7 @@
+using Graphics;
+using Common;
+
+/// <summary>
+/// param is passed back untouched so the caller can match the image to its request.
+/// </summary>
+public delegate void loadImageDelegate(object param, Image texture);

@@ -1,0 +1,4 @@
+/// <summary>
+/// Takes no arguments, so only a refresh is signalled.
+/// </summary>
+public delegate void updateTextureDelegate();
