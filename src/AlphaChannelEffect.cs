@@ -6,7 +6,7 @@ internal class AlphaChannelEffect : ImageEffectBase
 {
 	void OnRenderImage( RenderTexture theSrc, RenderTexture theDst )
 	{
-		Graphics.Blit( theSrc, theDst, material );
+		UnityEngine.Graphics.Blit( theSrc, theDst, material );
 	}
 
 	void Awake()

@@ -13,9 +13,7 @@ using RPG;
 using Gui;
 using Runes;
 using ItemsCollections;
-using Initializers;
 
-using Controller = Gui.Controller;
 
 public class Arena : MonoBehaviour
 {

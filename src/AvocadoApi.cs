@@ -9,7 +9,6 @@ using Loot;
 using RPG;
 using Runes;
 using Common;
-using Core;
 using Storage;
 using SharedTypes;
 

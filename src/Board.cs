@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using Geom2d;
-using Gml;
-using Gml.Model;
 
 /// <summary>
 /// Runs in the editor too, although both handlers are empty.

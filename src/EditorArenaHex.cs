@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SharedTypes;
-using Cryptography;
 using Common.Logger;
 using Battle;
 using Battle1;

@@ -7,7 +7,6 @@ using Common;
 using Common.Logger;
 using Common.Statistics;
 using Common.Statistics.Standalone;
-using Common.Utilities;
 using Network;
 using Runes;
 using RPG;

@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Common;
 using Common.Statistics;
-using log4net;
 using Logger = Common.Logger.Logger;
 
 /// <summary>

@@ -11,6 +11,6 @@ public class GammaEffect : ImageEffectBase
 	{
 		// The shader gets the reciprocal, so gamma 2 sends 0.5; gamma 0 sends infinity.
 		material.SetFloat("_Gamma", 1/gamma);
-		Graphics.Blit (source, destination, material);
+		UnityEngine.Graphics.Blit (source, destination, material);
 	}
 }

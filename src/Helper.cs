@@ -12,8 +12,6 @@ using RPG;
 using Battle;
 using SharedTypes;
 using ZalsaRio;
-using KBA.Services.Wrappers.Data;
-using Common.AppsFlyer;
 using BattleStartErrorCodes = ZalsaRio.UnityClient.BattleStartErrorCodes;
 
 public static class Helper

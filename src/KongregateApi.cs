@@ -1,12 +1,10 @@
 using System;
-using ExitGames.Client.Photon;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Common;
 using RPG;
 using Runes;
-using GUIPackages;
 
 using LitJson;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using LitJson;
 using System.Collections;
 using System.Collections.Generic;
-using RPG.Model;
 
 /// <summary>
 /// Adapter between the game and the social network's JavaScript side. Network calls go through the

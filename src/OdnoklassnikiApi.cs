@@ -1,9 +1,6 @@
 using Common;
-using Lod.MessageResult;
 using LitJson;
 using Loot;
-using Loot.Controllers;
-using Photon;
 using RPG;
 using Runes;
 using SharedTypes;

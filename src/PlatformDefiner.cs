@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AnimationOrTween;
 
 using Storage;
 	

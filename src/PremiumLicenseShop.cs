@@ -1,5 +1,4 @@
 using Gui;
-using GameData;
 using SharedTypes;
 using Loot;
 using Shared.GlobalImpacts.GlobalBuffs;

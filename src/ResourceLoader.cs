@@ -5,9 +5,7 @@ using System.Xml;
 using UnityEngine;
 
 using Storage;
-using Ability;
 
-using Loaders.ScriptableObjects;
 
 using Common.Logger;
 

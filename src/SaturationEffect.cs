@@ -16,6 +16,6 @@ public class SaturationEffect : ImageEffectBase
 		material.SetTexture ("_RampTex", textureRamp);
 		material.SetFloat ("_RampOffset", rampOffset);
 		material.SetFloat ("_Sat", saturation);
-		Graphics.Blit (source, destination, material);
+		UnityEngine.Graphics.Blit (source, destination, material);
 	}
 }

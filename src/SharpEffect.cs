@@ -10,7 +10,7 @@ public class SharpEffect : ImageEffectBase
 	void OnRenderImage (RenderTexture source, RenderTexture destination)
 	{
 		material.SetFloat("_SharpCoef", sharpCoef);
-		Graphics.Blit (source, destination, material);
+		UnityEngine.Graphics.Blit (source, destination, material);
 	}
 	/// <summary>
 	/// Shader.Find returns null unless a shader with this exact name is present.

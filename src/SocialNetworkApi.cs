@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections;
-using Engine.Helpers;
-using Graphics = Engine.Instances.Graphics;
 
 public class SocialNetworkApi : MonoBehaviour {
 	public GameObject SocialNetworkAPI;

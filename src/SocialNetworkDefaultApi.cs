@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Network.Soc;
 using LitJson;
 using Loot;
 using Common;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
-using SharedTypes.GameConstants;
 using SharedTypes;
 
 /// <summary>

@@ -668,7 +668,7 @@ public class StoredEventProcessor
                     SharedTypes.Int32DataStruct ds = (SharedTypes.Int32DataStruct)evt.messageData;
                     // Any nonzero value means the patrol was aborted. Zero means it finished
                     // normally.
-                    bool isCanceled = Convert.ToBoolean(ds.data);
+                    bool isCanceled = System.Convert.ToBoolean(ds.data);
                     string msgText = TextManager.Singleton.ParseAndFormat(isCanceled ? "MESSAGE_TYPE_PATROL_ABORTED" : "MESSAGE_TYPE_PATROL_FINISHED");
                     AddChatItem(0, msgText);
                     // A value of 0 clears the pending patrol push.

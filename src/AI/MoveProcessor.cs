@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Common.Logger;
-using Vertex = WorldGraph.Vertex;
-using MultiLink = WorldGraph.MultiLink;
+using Vertex = AI.WorldGraph.Vertex;
+using MultiLink = AI.WorldGraph.MultiLink;
 
 namespace AI
 {

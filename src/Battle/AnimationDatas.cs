@@ -5,7 +5,6 @@ using Battle1;
 using BattleLogic1;
 using Battle;
 using BattleClientProtocol;
-using ChangedParamsParser;
 using RPG;
 using Units;
 using Loot;
@@ -297,10 +296,10 @@ public static class AbilityUsingHelper
                     if (sp != null) {
                         switch (sp.paramName) {
                             case ChangedPrms.CurrHealth:
-                                us.currHealth = Convert.ToUInt32(sp.value);
+                                us.currHealth = System.Convert.ToUInt32(sp.value);
                                 break;
                             case ChangedPrms.CurrUnitCount:
-                                us.count = Convert.ToUInt32(sp.value);
+                                us.count = System.Convert.ToUInt32(sp.value);
                                 if (us.count == 0 && td != null) {
                                     td.needPlayDmgAnim = false;
                                     td.needPlayDeathAnim = true;

@@ -6,8 +6,6 @@ using Battle1;
 
 using RPG;
 using Battle;
-using UserProfile.CityResources;
-using Core;
 using Logic;
 using Units;
 using UnityEngine;

@@ -3,7 +3,6 @@ namespace Battle
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using ItemAffect;
     using Common.Logger;
     using RPG;
     using Units;

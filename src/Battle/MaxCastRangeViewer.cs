@@ -1,4 +1,3 @@
-using BattleCommands;
 using BattleClientProtocol;
 using Battle;
 using Battle1;

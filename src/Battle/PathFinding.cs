@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Common.Logger;
-using Battle.Handlers;
 using Battle1;
-using Common.Geom;
-using Common.Misc;
 
 namespace Battle
 {

@@ -1,7 +1,4 @@
 using Battle1;
-using Battle1.Army;
-using Battle1.Units;
-using Battle1.Utils;
 using UnityEngine;
 
 namespace Battle

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RPG;
-using BattleLogic;
 using Units;
 using BattleLogic1;
 

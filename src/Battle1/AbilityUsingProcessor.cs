@@ -5,7 +5,6 @@ using System.Diagnostics;
 using Common;
 using Common.Logger;
 using Battle;
-using Battle.GUI;
 using BattleClientProtocol;
 using BattleLogic1;
 using RPG;
@@ -736,14 +735,14 @@ namespace Battle1
 
 					// For move-timed DoTs with a positive max single value, the first tick lands
 					// immediately on cast; the lasting effect is added in every case.
-					if (dotAbil.timerType == TimerType.MoveEffect &&  Convert.ToInt32(dotAbil.singleValMax) > 0)
+					if (dotAbil.timerType == TimerType.MoveEffect &&  System.Convert.ToInt32(dotAbil.singleValMax) > 0)
 					{
 						InteractionCalc.calcDot(td.stack, dotAbil, singleVal, _result);
 						int sourceHp = td.stack.currCount;
 						int difference;
 						td.stack.changeHeal(_result.value, stack, dotAbil, out difference);
 						ChangedParamsData cpd = _bl.arena.changedParamsParser.prepareData(dotAbil, isFriendSpell, stack, 
-							td.stack, difference, sourceHp, Convert.ToInt32(permanentVal), (int)dotAbil.duration, _result.type, true);
+							td.stack, difference, sourceHp, System.Convert.ToInt32(permanentVal), (int)dotAbil.duration, _result.type, true);
 
 						float timeout;
 						AbilityUsingHelper.playInteractionAnimation(stack, td.stack, dotAbil, out timeout, cpd);
@@ -887,7 +886,7 @@ namespace Battle1
 						int difference;
 						td.stack.changeHeal(_result.value, stack, hotAbil, out difference);
 						ChangedParamsData cpd = _bl.arena.changedParamsParser.prepareData(hotAbil, isFriendSpell,
-							stack, td.stack, difference, sourceHp, Convert.ToInt32(permanentVal), (int)hotAbil.duration, _result.type, true);
+							stack, td.stack, difference, sourceHp, System.Convert.ToInt32(permanentVal), (int)hotAbil.duration, _result.type, true);
 
 						float timeout;
 						AbilityUsingHelper.playInteractionAnimation(stack, td.stack, hotAbil, out timeout, cpd);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Storage;
 using BattleClientProtocol;
 using Common.Logger;
-using BattleServerProtocol.Command;
 
 namespace Battle1
 {

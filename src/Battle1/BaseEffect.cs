@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Common.Logger;
 using Battle;
-using Battle.Cells;
 using Battle1;
 using RPG;
 using Units;

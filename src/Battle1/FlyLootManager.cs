@@ -6,7 +6,6 @@ using SharedTypes;
 using Common.Logger;
 using Loot;
 using Units;
-using io;
 using System;
 
 namespace Battle1 {

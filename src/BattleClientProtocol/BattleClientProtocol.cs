@@ -3,14 +3,10 @@ using System.Collections.Generic;
 
 using Battle1;
 using BattleLogic1;
-using Combat;
-using CommonTypes;
 using Network.Core.BinSaver;
 using Protocol;
 using RPG;
 using RPC = Network.Core.BinSaver.IDataStruct;
-using Types;
-using HintsLogic;
 using Copy;
 
 using IOS_READER = Network.Core.BinSaver.Reader;

@@ -1,6 +1,5 @@
 using System;
 using Common.Logger;
-using ExitGames.Client.Photon;
 
 namespace BattleLogic1
 {

@@ -5,7 +5,6 @@ using ZENRAVIA.Server.Location.CastleManager;
 using Loot;
 using UnityEngine;
 using AI;
-using KBA;
 using ZENRAVIA.Server.Times;
 using SharedTypes;
 

@@ -1,4 +1,3 @@
-using MonoNGenerics;
 using Storage;
 using System.Collections.Generic;
 using Common.Logger;

@@ -1,4 +1,3 @@
-using MonoNGenerics;
 using System.Collections.Generic;
 using Storage;
 using Common.Logger;

@@ -1,6 +1,5 @@
 using System;
 using DataStructs;
-using Game.Utils;
 
 namespace Common
 {

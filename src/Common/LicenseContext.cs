@@ -1,7 +1,5 @@
 using System;
 using DataStructs;
-using DataStructs.GlobalImpacts;
-using Game.Utils;
 using ZENRAVIA.Server.Times;
 using Logic;
 using Shared.GlobalImpacts.GlobalBuffs;

@@ -1,6 +1,5 @@
 using System;
 using Castle;
-using ZENRAVIA.Server.Times;
 using Logic;
 using SharedTypes;
 

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using System.Collections.Generic;
 using Common.Logger;
-using J = LitJson;
 using System.Xml;
 
 namespace Common

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Storage;
-using Units = Battle1.Units;
 using Common.Logger;
 using DataStructs.UpgradeUnit;
 using Copy;

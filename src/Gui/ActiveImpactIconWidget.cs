@@ -3,10 +3,7 @@ using System;
 using UnityEngine;
 
 using Common;
-using Common.Gui.Console;
-using Gui.Graphics;
 using SharedTypes;
-using SharedTypes.GlobalImpacts;
 using Logic;
 using Loot;
 using Shared;

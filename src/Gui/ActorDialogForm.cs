@@ -239,7 +239,7 @@ namespace Gui
 				string[] answerIds = data.close.Split('/');
 				foreach (string aId in answerIds)
 				{
-					_close_answers.Add(Convert.ToInt32(aId));
+					_close_answers.Add(System.Convert.ToInt32(aId));
 				}
 			}
 			_bHasCloseAnswers = (_close_answers.Count == 0 ? false : true);
@@ -347,7 +347,7 @@ namespace Gui
 				{
 					// Answer buttons are named "answer_" plus the answer id, for example
 					// "answer_3" gives id 3.
-					int aId = Convert.ToInt32(theButton.Name.Substring(_answerNameTmpl.Length));
+					int aId = System.Convert.ToInt32(theButton.Name.Substring(_answerNameTmpl.Length));
 					AnswerDescription desc = _getAnswer(aId);
 					_onAnswer(desc);
 				}
@@ -396,7 +396,7 @@ namespace Gui
 		{
 			if (theEvent == CheckboxEvent.Changed && reward.Name.StartsWith("reward_"))
 			{
-				int rewardIdx = Convert.ToInt32(reward.Name.Substring("reward_".Length));
+				int rewardIdx = System.Convert.ToInt32(reward.Name.Substring("reward_".Length));
 				if (reward.Checked)
 				{
 					foreach(CheckBoxComplexWidget cbxw in _selectableRewards)

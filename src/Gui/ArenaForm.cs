@@ -5,7 +5,6 @@ using Audio;
 using UnityEngine;
 using Battle;
 using Battle1;
-using Infrastructure.Helpers;
 using Network;
 
 using BattleClientProtocol;
@@ -19,7 +18,6 @@ using Shared.GlobalImpacts;
 using Gui.Customs;
 using Gui.Tablet;
 using SharedTypes;
-using Player = BattleLogic1.Player;
 
 
 namespace Gui

@@ -1012,7 +1012,7 @@ namespace Gui
 				{
 					// The tab id is parsed from the button name built in _addTabButton; both must
 					// use the same prefix.
-					int tabIndex = Convert.ToInt32(theButton.Name.Substring("store_tab_".Length));
+					int tabIndex = System.Convert.ToInt32(theButton.Name.Substring("store_tab_".Length));
 					_selStoreUid = 0u;
 					_selectStoreTab(tabIndex, updateForce: false, bForceClean: false);
 				}

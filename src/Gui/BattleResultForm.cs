@@ -2,13 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Common.Logger;
-using Assets.Scripts.DataStructs;
-using Assets.Scripts.Managers;
-using Assets.Scripts.Resources;
-using Axis.Graphics;
-using Axis.Textures;
-using Axis.Ui.Widgets;
 using Common;
 using DataStructs;
 using Geom2d;
@@ -17,7 +10,6 @@ using Logic;
 using Shared;
 using SharedTypes;
 using UnityEngine;
-using implemented;
 
 #endregion
 

@@ -4,29 +4,6 @@ using Geom2d;
 namespace Gui
 {
     /// <summary>
-    /// Состояние элемента типа Button
-    /// </summary>
-    public enum ButtonState
-    {
-        /// <summary>
-        /// стандартное состояние
-        /// </summary>
-        Normal = 0,
-        /// <summary>
-        /// состояние при наведении курсора мыши
-        /// </summary>
-        Active = 1,
-        /// <summary>
-        /// состояние нажатия
-        /// </summary>
-        Pressed = 2,
-        /// <summary>
-        /// неактивное состояние
-        /// </summary>
-        Disable = 3
-    }
-
-    /// <summary>
     /// Основной класс кнопки. Текст размещается посередине кнопки.
     /// </summary>
     public class ButtonWidget : RichTextWidget, IToolTipOwner

@@ -1,6 +1,4 @@
 using Common.Logger;
-using KBA.Client.ResourceHandlers;
-using Registry.Archive;
 using SharedTypes;
 using System;
 using UnityEngine;

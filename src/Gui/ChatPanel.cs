@@ -4,11 +4,9 @@ using UnityEngine;
 using Common;
 using AI;
 using Logic;
-using AssetPipeline;
 using Graphics;
 using Protocol;
 using SharedTypes;
-using Cluster;
 
 namespace Gui
 {

@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
 using UnityEngine;
-using Mof;
-using KBEngine.Xml;
 
 namespace Gui
 {

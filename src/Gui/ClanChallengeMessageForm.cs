@@ -8,9 +8,9 @@ namespace Gui
    public sealed class ClanChallengeMessageForm : Form
    {
        public const string TypeName = "ClanChallengeMessageForm";
-       [BindWidgetAttribute("globalCloseBtn")]
+       [BindWidget("globalCloseBtn")]
        private ButtonWidget _closeBtn = null;
-       [BindWidgetAttribute("message")]
+       [BindWidget("message")]
        private RichTextWidget _message = null;
        public ClanChallengeMessageForm()
        {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Gui.Cards;
 using Clans;
-using Gui.Orders;
-using GameMechanics.Fortifications;
 using UnityEngine;
 
 namespace Gui

@@ -1,4 +1,3 @@
-using Gui.Widgets.WarZone;
 using UnityEngine;
 using Logic;
 using Common;

@@ -2,7 +2,6 @@ using AI;
 using Common;
 using UnityEngine;
 
-using Alice.Unity;
 
 namespace Gui
 {

@@ -5,10 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AI;
 using Common;
-using Common.FormFlowControl;
-using Core;
-using Gui.Bind;
-using Gui.Forms;
 using Logic;
 using UnityEngine;
 
@@ -23,20 +19,20 @@ namespace Gui
     /// </summary>
     public class ClanProgressForm : Form, IInventoryContainer, IDragDropRuler
     {
-        [BindWidget(Id = "globalCloseBtn")] protected ButtonWidget _closeBtn;
-        [BindWidget(Id = "btnSend")] protected ButtonWidget _btnSend;
-        [BindWidget(Id = "btnExchange")] protected ButtonWidget _btnExchange;
-        [BindWidget(Id = "btnSacrifice")] protected ButtonWidget _btnSacrifice;
+        [BindWidget("globalCloseBtn")] protected ButtonWidget _closeBtn;
+        [BindWidget("btnSend")] protected ButtonWidget _btnSend;
+        [BindWidget("btnExchange")] protected ButtonWidget _btnExchange;
+        [BindWidget("btnSacrifice")] protected ButtonWidget _btnSacrifice;
 
-        [BindWidget(Id = "btnLeft")] protected ScrollButtonWidget _btnLeft;
+        [BindWidget("btnLeft")] protected ScrollButtonWidget _btnLeft;
 
-        [BindWidget(Id = "btnRight")] protected ScrollButtonWidget _btnRight;
+        [BindWidget("btnRight")] protected ScrollButtonWidget _btnRight;
 
-        [BindWidget(Id = "sacrificePanel")] protected PanelWidget _sacrificePanel;
+        [BindWidget("sacrificePanel")] protected PanelWidget _sacrificePanel;
 
-        [BindWidget(Id = "inventoryPanel")] protected PanelWidget _inventoryPanel;
+        [BindWidget("inventoryPanel")] protected PanelWidget _inventoryPanel;
 
-        [BindWidget(Id = "helpBtn")] protected ButtonWidget _helpBtn;
+        [BindWidget("helpBtn")] protected ButtonWidget _helpBtn;
         public new const string TypeName = "ClanProgressForm";
         private const int DONATE_SLOTS = 11;
         private static ClanProgressForm _clanProgressForm = null;

@@ -1,7 +1,4 @@
-using Gui.Cards;
 using Clans;
-using Gui.Orders;
-using GameMechanics.Fortifications;
 using UnityEngine;
 
 namespace Gui

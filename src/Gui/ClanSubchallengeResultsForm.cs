@@ -4,14 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using Code.Core.Config;
 using Common;
-using Common.FormFlowControl;
-using Common.ResourceLib;
-using Core;
 using Gui;
-using Gui.Bind;
-using Gui.Forms;
 using Logic;
 using UnityEngine;
 
@@ -29,13 +23,13 @@ namespace Gui
         public new const string TypeName = "ClanSubchallengeResultsForm";
         private static readonly Common.Logger.Logger _log = Common.Logger.Logger.@get(typeof(ClanSubchallengeResultsForm));
 
-        [BindWidget(Id = "panel")] private readonly PanelWidget _panel;
+        [BindWidget("panel")] private readonly PanelWidget _panel;
 
-        [BindWidget(Id = "ok")] private readonly ButtonExWidget _btnOk;
+        [BindWidget("ok")] private readonly ButtonExWidget _btnOk;
 
-        [BindWidget(Id = "globalCloseBtn")] private readonly ButtonWidget _btnClose;
+        [BindWidget("globalCloseBtn")] private readonly ButtonWidget _btnClose;
 
-        [BindWidget(Id = "BR_share")] private ButtonExWidget _shareButton;
+        [BindWidget("BR_share")] private ButtonExWidget _shareButton;
 
         /// <summary>
         /// Hero names are kept across openings of this form. Names are fetched from the server only

@@ -327,7 +327,7 @@ namespace Gui
 			mTexture = new RenderTexture(mRect.Width, mRect.Height, 24);
 			mTexture.isPowerOfTwo = false;
 
-			Image = new Graphics.Image(mTexture);
+			Image = new global::Graphics.Image(mTexture);
 
 			return true;
 		}

@@ -12,7 +12,7 @@ namespace Gui
 	{
 
     #region Members
-		protected Graphics.Cursor mCursor;
+		protected global::Graphics.Cursor mCursor;
 		protected Vector mCursorPos = new Vector();
 		protected bool mCursorVisibilty = true;
 		protected ImageRect mImageRect = ImageRect.Empty;
@@ -112,7 +112,7 @@ namespace Gui
 			{
 				return true;
 			}
-			Graphics.Cursor theCursor = ResourceManager.Singleton.GetCursor(theName);
+			global::Graphics.Cursor theCursor = ResourceManager.Singleton.GetCursor(theName);
 			// An unknown name clears the cursor. Update then shows the system cursor again.
 			if (theCursor == null)
 			{

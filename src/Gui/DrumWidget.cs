@@ -206,7 +206,7 @@ namespace Gui
 		/// <summary>
 		/// The m image.
 		/// </summary>
-		protected Graphics.Image mImage
+		protected global::Graphics.Image mImage
 		{
 			get
 			{
@@ -216,7 +216,7 @@ namespace Gui
 				{
 					if (_imageId != null)
 					{
-						_mImage = new Graphics.Image();
+						_mImage = new global::Graphics.Image();
 						_mImage.Copy(ResourceManager.Singleton.GetImage(imageId));
 
 						// Set dynamic grid
@@ -234,7 +234,7 @@ namespace Gui
 				return _mImage;
 			}
 		}
-		protected Graphics.Image _mImage;
+		protected global::Graphics.Image _mImage;
 
 		/// <summary>
 		/// The state.
@@ -309,7 +309,7 @@ namespace Gui
 					pushRect.Position = new Geom2d.Vector(pushRect.Position.X + offset, pushRect.Position.Y);
 				}
 
-				Graphics.Sequencer.PushImage(mSequence, pushRect, mImage, frameRect);
+				global::Graphics.Sequencer.PushImage(mSequence, pushRect, mImage, frameRect);
 			}
 
 			base.OnUpdateSequence();

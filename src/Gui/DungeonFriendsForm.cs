@@ -4,7 +4,6 @@ using System.Reflection;
 using UnityEngine;
 using Gui;
 using Gui.Widget;
-using Gui.Action;
 using Geom2d;
 using Graphics;
 using Common;

@@ -1,10 +1,7 @@
 using Common.Statistics;
 using Gui;
-using ZENRAVIA.Server.Protocol;
 using Loot;
 using SharedTypes;
-using Dungeon;
-using Dungeon.Paging;
 using Common;
 using UnityEngine;
 using Common.Logger;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Gui.Action;
 using Gui.Widget;
 using Common;
 using Logic;

@@ -95,7 +95,7 @@ namespace Gui
 	
 	public virtual void UpdateChildPlacement()
 	{
-		Rect r = LocalRect;
+		Geom2d.Rect r = LocalRect;
 		
 		for (LinkedListNode<Widget> iter = mChilds.First; iter != null; iter = iter.Next)
 			iter.Value.Rect = r;

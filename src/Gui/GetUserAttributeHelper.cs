@@ -54,7 +54,7 @@ namespace Gui
             int result = 0;
             try
             {
-                result = Convert.ToInt32(getAsStr(widget, attrName));
+                result = System.Convert.ToInt32(getAsStr(widget, attrName));
             }
             catch (Exception e)
             {
@@ -70,7 +70,7 @@ namespace Gui
             uint result = 0;
             try
             {
-                result = Convert.ToUInt32(getAsStr(widget, attrName));
+                result = System.Convert.ToUInt32(getAsStr(widget, attrName));
             }
             catch (Exception e)
             {

@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Engine.Helpers;
-using Engine.Logging;
-using Jayrock.Json;
 using Logic;
 using UnityEngine;
 using Loot;
 using Shared;
 using SharedTypes;
 using Shared.GlobalImpacts;
-using SharedTypes.Bonuses;
 
 namespace Gui
 {

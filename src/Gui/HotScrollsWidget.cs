@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Engine.Helpers;
 
-using Gui.WidgetCustom.Spellbook;
 
 using Logic;
 using UnityEngine;

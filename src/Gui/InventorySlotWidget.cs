@@ -1,6 +1,5 @@
 using Common.Logger;
 using Gui;
-using Gui.WidgetCustom;
 using Loot;
 using UnityEngine;
 

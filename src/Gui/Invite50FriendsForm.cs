@@ -4,7 +4,6 @@ using UnityEngine;
 using Common;
 using Common.Logger;
 using SharedTypes;
-using Game;
 
 namespace Gui
 {

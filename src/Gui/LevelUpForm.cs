@@ -2,7 +2,6 @@ using System;
 using Common;
 using Logic;
 using Loot;
-using GameMath;
 
 namespace Gui
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Geom2d;
-using CustimzeGUI.Ex;
 using StringMap = System.Collections.Generic.Dictionary<string, string>;
 
 namespace Gui

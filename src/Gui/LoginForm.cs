@@ -2,18 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using Graphics;
-using Layout;
-using Gui.SearchFriends;
 using Common.Statistics.Standalone;
-using Console;
 using Jayrock.Json;
 using Jayrock.Json.Conversion;
-using MonoNotebookViewGUI;
 using System.Text;
 
 namespace Gui {
-	using Manager = Gui.Manager;
-	using Form = Gui.Form;
 
   /// <summary>
   /// Login screen form. Only one instance is live at a time: tryShow closes any previous one, and

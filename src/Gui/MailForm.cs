@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using ClientServices.AutomatonCore.Automaton;
-using Controls;
 using Logic;
 using UnityEngine;
 using Common;

@@ -1,11 +1,7 @@
 using Common;
 using UnityEngine;
-using Log;
 using Logic;
-using Core;
 using Protocol;
-using Resources;
-using Extensions = AssemblyCSharp.Extensions;
 
 namespace Gui
 {

@@ -1,6 +1,5 @@
 namespace Gui
 {
-	using DescriptionNameSpace;
 	using Graphics;
 	using Geom2d;
 	using Gui.Interfaces;

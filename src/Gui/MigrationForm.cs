@@ -1,7 +1,4 @@
 using System;
-using Common.Localization;
-using Gui.Translations;
-using Facebook.Unity;
 using UnityEngine;
 
 namespace Gui

@@ -1,8 +1,6 @@
 using Common;
-using Common.StaticDataImpl;
 using UnityEngine;
 using Graphics;
-using ClientServices.MetricsClient.Sender.AdditionalData;
 
 namespace Gui
 {

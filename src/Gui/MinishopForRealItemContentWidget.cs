@@ -2,8 +2,6 @@ using Common;
 using Logic;
 using Loot;
 using UnityEngine;
-using Core;
-using Core.EventManagement;
 
 namespace Gui
 {

@@ -3,8 +3,6 @@ using Logic;
 using Loot;
 using Runes;
 using UnityEngine;
-using Core;
-using Core.EventManagement;
 using RPG;
 using SharedTypes;
 

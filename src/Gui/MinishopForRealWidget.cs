@@ -1,17 +1,5 @@
 using System.Collections.Generic;
 using Common.Logger;
-using Gui.DisposableComponentsStorage;
-using Gui.RichHints;
-using Gui.RichHints.RichString;
-using Gui.RichHints.RichString.Tags;
-using Gui.RichHints.Actions;
-using Utilities;
-using Data;
-using Fabrique.MobClient.Data;
-using Fabrique.MobClient.Requests;
-using Social;
-using Wm;
-using MD = MessageDialog;
 
 namespace Gui
 {

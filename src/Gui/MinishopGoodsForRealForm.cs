@@ -9,8 +9,6 @@ using Gui;
 
 using Logic;
 using Loot;
-using Environment.Value;
-using GlobalConfig;
 
 using IShopItemDesc = Gui.MinishopForRealItemWidget.IShopItemDesc;
 

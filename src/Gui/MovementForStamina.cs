@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using Common;
 using Logic;
 using Loot;
-using Core;
-using Core.FSM;
-using Core.EventManagement;
-using Core.StateMachine;
-using Gui.Renderer;
 using UnityEngine;
 
 namespace Gui

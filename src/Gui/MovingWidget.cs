@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Geom2d = Gui.Renderer.Geom2d;
 
 namespace Gui
 {

@@ -3,8 +3,6 @@ using System;
 using Logic;
 using Loot;
 using UnityEngine;
-using Core;
-using Core.EventManagement;
 using SharedTypes;
 
 namespace Gui

@@ -4,8 +4,6 @@ using Common;
 using Common.Logger;
 using Loot;
 using System;
-using Environment.Value;
-using GlobalConfig;
 
 namespace Gui
 {

@@ -1,21 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Architecture.Commands;
-using Architecture.Impl.View.Widgets.Gui.Quests;
-using Architecture.Reactive;
-using Core;
-using Core.Clan.ChallengeProcess;
 using Logic;
-using Physics;
 using Protocol;
 using SharedTypes;
-using ZENRAVIA.Server.Times;
 using AI;
 using Common;
-using Common.Localization;
-using Common.Otp;
-using Visual;
 using Action = System.Action;
 
 namespace Gui

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.Localization;
-using Core;
 using Protocol;
 using SharedTypes;
 using ZENRAVIA.Server.Times;

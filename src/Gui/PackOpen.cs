@@ -3,8 +3,6 @@ using Loot;
 using Common;
 using Logic;
 using Gui;
-using Environment.Activity;
-using GlobalConfig;
 
 namespace Gui
 {

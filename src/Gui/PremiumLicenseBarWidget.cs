@@ -1,6 +1,5 @@
 using System;
 
-using SharedTypes.GlobalImpacts;
 using Common;
 
 namespace Gui

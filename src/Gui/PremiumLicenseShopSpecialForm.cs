@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Cluster;
 using Common;
 using Logic;
 

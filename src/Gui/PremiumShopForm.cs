@@ -14,8 +14,6 @@ using UnityEngine;
 using Loot;
 using SharedTypes;
 using Logic;
-using Data;
-using Game;
 
 namespace Gui
 {
@@ -227,7 +225,7 @@ namespace Gui
                 {
                     // The tab index is parsed from the button name suffix, e.g. "shop_tab_3" gives
                     // 3.
-                    int tabId = Convert.ToInt32(theButton.Name.Substring(_shopTabPrefix.Length));
+                    int tabId = System.Convert.ToInt32(theButton.Name.Substring(_shopTabPrefix.Length));
                     _selectTab(tabId, false);
                     
                 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using core;
 using System.Collections.Generic;
 using Logic;
 using System.Linq;

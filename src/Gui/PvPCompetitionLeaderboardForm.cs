@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using core;
 using Protocol;
 using SharedTypes;
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 
 using AI;
-using Common.ExtensionMethods;
 using Debug = UnityEngine.Debug;
 
 namespace Gui

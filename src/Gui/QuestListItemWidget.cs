@@ -1,11 +1,5 @@
 using Logic;
 
-using GameMechanics.Chat;
-using GameMechanics.Effects;
-using GameMechanics.GameResources;
-using GameMechanics.GameResources.ResData;
-using GameMechanics.GUI.MissionForm;
-using GameMechanics.GUI.HintForm;
 using Gui;
 
 namespace Gui

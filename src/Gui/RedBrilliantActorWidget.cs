@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Common;
-using Gui.Forms;
 
 namespace Gui
 {

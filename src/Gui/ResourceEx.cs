@@ -5,8 +5,6 @@ namespace Gui
 	using System.IO;
 	using Common;
 	using Graphics;
-	using Scripting;
-	using Ionic.Zlib;
 	using Debug = UnityEngine.Debug;
 	using Strings = System.String;
 

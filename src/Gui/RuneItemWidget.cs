@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Gui;
-using Gui.Core;
 
 using Common;
 using Geom2d;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Core.Gui;
 
 namespace Gui
 {

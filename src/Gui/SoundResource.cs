@@ -3,17 +3,6 @@ using UnityEngine;
 
 namespace Gui
 {
-	public enum SoundResourceAttribute
-	{
-		/// <summary>
-		/// Sound attribute indices continue after the base Resource ones, so both can share one
-		/// index range; end is the total count.
-		/// </summary>
-		begin = ResourceAttribute.end,
-		auto_upload = begin + 1,
-
-		end, //<! Special value, equals count of the class attributes
-	};
 	/// <summary>
 	/// Sound resource.
 	/// </summary>

@@ -349,7 +349,7 @@ namespace Gui
 					{
 						// Images are numbered from 1 by the suffix after the last underscore, e.g.
 						// "star_3" goes to index 2; a suffix that is not a number throws.
-						int number = Convert.ToInt32(img.Name.Substring(img.Name.LastIndexOf('_') + 1)) - 1;
+						int number = System.Convert.ToInt32(img.Name.Substring(img.Name.LastIndexOf('_') + 1)) - 1;
 						// fill all previous slots with nulls (SHOULD NEVER HAPPEN)
 						while (number >= images.Count)
 							images.Add(null);

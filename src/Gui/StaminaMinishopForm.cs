@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Loot;
 using Logic;
 using ZalsaRio;
-using Forms.Common;
 using AI;
 using Common;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Forms.Common;
 using Common;
 using Logic;
 

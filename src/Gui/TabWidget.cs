@@ -1,11 +1,7 @@
 using Common;
-using Common.Xml;
-using Media;
 using Gui;
-using Gui.Binding;
 using Graphics;
 using Geom2d;
-using Common.Task;
 
 namespace Gui
 {

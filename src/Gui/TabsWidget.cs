@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Xml;
-using Media;
 using Gui;
-using Gui.Binding;
 using Graphics;
 using Geom2d;
-using Common.Task;
 
 namespace Gui
 {

@@ -1,7 +1,6 @@
 using Loot;
 using Logic;
 using ZalsaRio;
-using Forms.Common;
 using AI;
 using Common;
 

@@ -1,6 +1,3 @@
-using Common.Communication;
-using Common.StaticData;
-using Common.Mailforms;
 using Geom2d;
 using UnityEngine;
 

@@ -1,7 +1,4 @@
 using System;
-using Common.Communication;
-using Common.StaticData;
-using Common.Mailforms;
 using Geom2d;
 using UnityEngine;
 

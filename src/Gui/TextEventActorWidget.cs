@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Graphics;
-using Media;
 using Geom2d;
 using UnityEngine;
 using RPG;

@@ -1,8 +1,6 @@
 using System;
 using Common;
-using Common.Xml;
 using Gui;
-using Gui.Binding;
 using Graphics;
 using Geom2d;
 
@@ -233,7 +231,7 @@ namespace Gui
                             return;
                     }
 
-                    int iValue = Convert.ToInt32(state);
+                    int iValue = System.Convert.ToInt32(state);
                     UnityEngine.PlayerPrefs.SetInt(sKey, iValue);
                     UnityEngine.PlayerPrefs.Save();
                 }

@@ -33,7 +33,7 @@ namespace Gui
 		[BindWidget("arrow")]
 		protected ArrowWidget mArrowWidget;
 
-		protected Rect mOwnerRect = Rect.Empty;
+		protected Geom2d.Rect mOwnerRect = Geom2d.Rect.Empty;
 		protected bool mCenterAlign = true;
 		protected bool mMouseTransparent = false;
 		protected Vector3 mObjectPossitionMin = Vector3.zero;
@@ -72,7 +72,7 @@ namespace Gui
 
 		#region Properties
 
-		public Rect OwnerRect
+		public Geom2d.Rect OwnerRect
 		{
 			get
 			{
@@ -182,7 +182,7 @@ namespace Gui
 
 		public override void Reset()
 		{
-			mOwnerRect = Rect.Empty;
+			mOwnerRect = Geom2d.Rect.Empty;
 			mTextWidget = null;
 			mTitleWidget = null;
 			mBackWidget = null;
@@ -330,7 +330,7 @@ namespace Gui
 				Vector aPt00 = new Vector(Math.Min((int)aMin.x, (int)aMax.x), Manager.Singleton.ScaledSize.height - Math.Max((int)aMin.y, (int)aMax.y));
 				Vector aPt11 = new Vector(Math.Max((int)aMin.x, (int)aMax.x), Manager.Singleton.ScaledSize.height - Math.Min((int)aMin.y, (int)aMax.y));
 
-				Rect aOwnerRect = new Rect(aPt00, aPt11);
+				Geom2d.Rect aOwnerRect = new Geom2d.Rect(aPt00, aPt11);
 
 				if (OwnerRect != aOwnerRect)
 					OwnerRect = aOwnerRect;
@@ -351,7 +351,7 @@ namespace Gui
 			mRect = Manager.Singleton.ScaledRect;
 			
 			ArrowWidgetDirections aDir = ArrowWidgetDirections.top_right;
-			Rect aWindow = Manager.Singleton.ScaledRect;
+			Geom2d.Rect aWindow = Manager.Singleton.ScaledRect;
 			// These are the free margins on each side of the owner rect. The tooltip goes toward
 			// the larger horizontal margin and the larger vertical margin.
 			int aLeft = mOwnerRect.Pt00.X;
@@ -482,31 +482,31 @@ namespace Gui
 			return mOwnerRect.Contains10(thePos);
 		}
 
-		public static TutorialToolTipForm Show(string theTitle, string theText, Rect ownerRect, bool theCenterAlign)
+		public static TutorialToolTipForm Show(string theTitle, string theText, Geom2d.Rect ownerRect, bool theCenterAlign)
 		{
 			return Show(theTitle, theText, ownerRect, null, Vector3.zero, theCenterAlign);
 		}
 
 		public static TutorialToolTipForm Show(string theTitle, string theText, Camera theCamera, Vector3 thePosition, bool theCenterAlign)
 		{
-			return Show(theTitle, theText, Rect.Empty, theCamera, thePosition, theCenterAlign);
+			return Show(theTitle, theText, Geom2d.Rect.Empty, theCamera, thePosition, theCenterAlign);
 		}
 
-		public static TutorialToolTipForm Show(string theTitle, string theText, Rect ownerRect, Camera theCamera, Vector3 thePosition, bool theCenterAlign)
+		public static TutorialToolTipForm Show(string theTitle, string theText, Geom2d.Rect ownerRect, Camera theCamera, Vector3 thePosition, bool theCenterAlign)
 		{
 			return Show(theTitle, theText, ownerRect, theCamera, thePosition, thePosition, theCenterAlign);
 		}
 
 		public static TutorialToolTipForm Show(string theTitle, string theText, Camera theCamera, Vector3 thePositionMin, Vector3 thePositionMax, bool theCenterAlign)
 		{
-			return Show(theTitle, theText, Rect.Empty, theCamera, thePositionMin, thePositionMax, theCenterAlign);
+			return Show(theTitle, theText, Geom2d.Rect.Empty, theCamera, thePositionMin, thePositionMax, theCenterAlign);
 		}
 
 		/// <summary>
 		/// Every overload ends here. Position min and max are equal for a single point, and a null
 		/// camera keeps the fixed ownerRect.
 		/// </summary>
-		public static TutorialToolTipForm Show(string theTitle, string theText, Rect ownerRect, Camera theCamera, Vector3 thePositionMin, Vector3 thePositionMax, bool theCenterAlign)
+		public static TutorialToolTipForm Show(string theTitle, string theText, Geom2d.Rect ownerRect, Camera theCamera, Vector3 thePositionMin, Vector3 thePositionMax, bool theCenterAlign)
 		{
 			var aForm = Manager.Singleton.ActivateForm(TypeName) as TutorialToolTipForm;
 			if (aForm == null)
@@ -518,7 +518,7 @@ namespace Gui
 			aForm.CenterAlign = theCenterAlign;
 			// An empty rect makes the first ResizeAndPlace differ from the screen rect, which
 			// forces placement even when the owner is unchanged.
-			aForm.Rect = Rect.Empty;
+			aForm.Rect = Geom2d.Rect.Empty;
 			aForm.Camera = theCamera;
 			aForm.ObjectPossitionMin = thePositionMin;
 			aForm.ObjectPossitionMax = thePositionMax;

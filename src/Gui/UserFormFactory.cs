@@ -1,6 +1,4 @@
 using UnityEngine;
-using Helper = Logic.CommonHelper;
-using LogicCore = Logic.Core;
 
 namespace Gui
 {

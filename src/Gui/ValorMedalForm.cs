@@ -2,10 +2,8 @@ using System.Collections.Generic;
 
 using Logic;
 
-using Helper = Logic.CommonHelper;
 using Log = Common.Logger.Logger;
 using Audio;
-using IDs = Logic.UnitCard.IDs;
 
 namespace Gui
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Common;
 using Gui.Interfaces;
-using Gui.Styles;
 using Graphics;
 using Common.Logger;
 using UnityEngine;
@@ -25,7 +24,7 @@ namespace Gui
 		protected Boolean mHasFocus;
 		[BindAttribute("want_focus")]
 		protected Boolean mWantFocus;
-		protected Object mTag;
+		protected System.Object mTag;
 		protected Int32 mGrayedTimes;
 
 		private Single _onTickTimeAcc = 0;
@@ -548,7 +547,7 @@ namespace Gui
 			set { mCursorName = value; }
 		}
 
-		public Object Tag
+		public System.Object Tag
 		{
 			get { return mTag; }
 			set { mTag = value; }

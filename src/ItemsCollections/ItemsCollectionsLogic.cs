@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Data;
 using Common.Logger;
 using Storage;
 

@@ -1,4 +1,3 @@
-using KBN;
 
 namespace Logic
 {

@@ -1,7 +1,5 @@
 using System;
 using Common.Monetization;
-using Common.StaticConfigParamsHelper;
-using Registry;
 
 namespace Logic
 {

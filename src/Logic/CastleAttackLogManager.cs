@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using ZENRAVIA.Server.Location.CastleManager;
-using SX;
 
 namespace Logic
 {

@@ -1,12 +1,7 @@
 using AI;
 using Common.Logger;
 using Common.Monetization;
-using GameData;
-using Logic.Commands;
-using Logic.Models.DataNodes;
-using PlayerTasks;
 using System;
-using Tablet;
 
 namespace Logic {
     public sealed class GetVideoRewardTask : TradeTask {

@@ -3,7 +3,6 @@ using Common.Logger;
 
 using Loot;
 
-using KBN;
 
 namespace Logic
 {

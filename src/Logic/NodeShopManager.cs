@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Common;
 using Gui;
-using ExitGames.Client.Photon;
 
 using SharedTypes;
 

@@ -3,7 +3,6 @@ using Common.Logger;
 
 using SharedTypes;
 
-using KBN;
 
 namespace Logic
 {

@@ -2,7 +2,6 @@ using Common.Logger;
 
 using Gui;
 
-using KBN;
 
 namespace Logic
 {

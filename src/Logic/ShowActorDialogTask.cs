@@ -1,6 +1,5 @@
 using Common.Logger;
 
-using KBN;
 
 namespace Logic
 {

@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Gui;
-using Gui.Views;
 using Protocol;
 using UnityEngine;
-using Utils;
 
-using Control = Gui.Control;
 using Form = Gui.Form;
 using Loot;
 using Resources = UnityEngine.Object;
 using SharedTypes;
-using SharedTypes.GlobalImpacts;
 using Common;
 
 namespace Logic {

@@ -8,9 +8,7 @@ using Common.Logger;
 
 using Object = UnityEngine.Object;
 using Loot;
-using SharedTypes.GlobalImpacts;
 using SharedTypes;
-using Utils;
 using AI;
 
 namespace Logic

@@ -1,13 +1,10 @@
 using System;
 using Gui;
-using Gui.Views;
 using Protocol;
 using UnityEngine;
-using Utils;
 using SharedTypes;
 using Common;
 
-using Control = Gui.Control;
 using Loot;
 using Resources = UnityEngine.Object;
 

@@ -1,12 +1,9 @@
 using System;
 using Gui;
-using Gui.Views;
 using Protocol;
 using UnityEngine;
-using Utils;
 using Common;
 
-using Control = Gui.Control;
 using Loot;
 using Resources = UnityEngine.Object;
 using SharedTypes;

@@ -1,16 +1,12 @@
 using System;
 using Gui;
-using Gui.Views;
 using Protocol;
 using UnityEngine;
-using Utils;
 
-using Control = Gui.Control;
 using Form = Gui.Form;
 using Loot;
 using Resources = UnityEngine.Object;
 using SharedTypes;
-using SharedTypes.GlobalImpacts;
 using Common;
 using AI;
 using Common.Logger;

@@ -2,11 +2,9 @@ using System;
 using Protocol;
 using Common;
 using Gui;
-using Gui.Views;
 
 using Object = UnityEngine.Object;
 using Loot;
-using SharedTypes.GlobalImpacts;
 using SharedTypes;
 
 namespace Logic

@@ -1,9 +1,7 @@
 using System;
 using Gui;
-using Gui.Views;
 using Protocol;
 using UnityEngine;
-using Utils;
 using Common;
 using Object=UnityEngine.Object;
 

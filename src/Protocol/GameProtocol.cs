@@ -1,7 +1,5 @@
 using System;
 using SharedTypes;
-using SharedTypes.Api;
-using SharedTypes.GridDefines;
 
 namespace Protocol
 {

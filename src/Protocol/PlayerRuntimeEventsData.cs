@@ -1,6 +1,5 @@
 using Network.Core.BinSaver;
 using ZENRAVIA.Server.Times;
-using Log4Unity;
 
 namespace Protocol
 {

@@ -116,7 +116,7 @@ namespace RPG
 
             try
             {
-                index = Convert.ToInt32(valueStr.Trim());
+                index = System.Convert.ToInt32(valueStr.Trim());
             }
             catch (Exception e)
             {
@@ -145,7 +145,7 @@ namespace RPG
 
             try
             {
-                index = Convert.ToInt32(valueStr.Trim());
+                index = System.Convert.ToInt32(valueStr.Trim());
             }
             catch (Exception e)
             {
@@ -3611,13 +3611,13 @@ namespace RPG
                             // raised back to 1.
                             da.damageMin *= 0.7f;
 
-                            if (Convert.ToInt32(da.damageMin) < 1)
+                            if (System.Convert.ToInt32(da.damageMin) < 1)
                                 da.damageMin = 1;
 
                             da._baseDamageMax = da.damageMax;
                             da.damageMax *= 0.7f;
 
-                            if (Convert.ToInt32(da.damageMax) < 1)
+                            if (System.Convert.ToInt32(da.damageMax) < 1)
                                 da.damageMax = 1;
                         }
                     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Log4Unity;
 using Network.Core.BinSaver;
 using MongoDB.Bson.Serialization.Attributes;
 

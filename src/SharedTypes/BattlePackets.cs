@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Log = log4unity.Log;
 using Network.Core;
 using Network.Core.BinSaver;
 using UnityEngine;
 using MyHashTable = System.Collections.Generic.Dictionary<int, int>;
-using Response;
 using SharedTypes;
-using Response.CreatureLootStuffs;
 using GlobalImpacts;
 
 namespace SharedTypes

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MongoDB.Bson.Serialization.Attributes;
 using Battle1;
 using BattleReward.Gold;
-using Core.Fractions;
 using Network.Core.BinSaver;
 using Protocol;
 using Units;

@@ -243,7 +243,7 @@ namespace SharedTypes
             }
             int stacksCount = new System.Random().Next(MIN_CLAN_PVE_STACKS_COUNT, MAX_CLAN_PVE_STACKS_COUNT + 1);
             // Integer division; the remainder is left for the top-up step.
-            ulong ldPerStack = (leadership / Convert.ToUInt64(stacksCount));
+            ulong ldPerStack = (leadership / System.Convert.ToUInt64(stacksCount));
             sb.Append(string.Format("stacks coutn {0}, lead per stack {1} \n", stacksCount, ldPerStack));
             Dictionary<uint, DataStructs.ArmyUnit> unitInstances = new Dictionary<uint, DataStructs.ArmyUnit>();
             subchallenge.botUnits.ForEach(bu =>
@@ -302,12 +302,12 @@ namespace SharedTypes
                     continue;
 	            }
                 // A minStack of zero is treated as one unit for the affordability test.
-                UInt64 minStackEntryLeadership = Convert.ToUInt64(ud.minStack == 0 ? 1 : ud.minStack);
+                UInt64 minStackEntryLeadership = System.Convert.ToUInt64(ud.minStack == 0 ? 1 : ud.minStack);
                 // Units too costly for one stack are removed for good, since ldPerStack does not
                 // change within this army.
                 if (armyUnitDescription.leaderShipCost * minStackEntryLeadership > ldPerStack)
                 {
-                    sb.Append(string.Format("can't add unit {0} cause it's min leadership ({1}) \n {2}is greater than ld per stack \n", armyUnitDescription.name, string.Format("unit leadership: {0}, unit minStack: {1}", armyUnitDescription.leaderShipCost, ud.minStack), armyUnitDescription.leaderShipCost * Convert.ToUInt64(ud.minStack)));
+                    sb.Append(string.Format("can't add unit {0} cause it's min leadership ({1}) \n {2}is greater than ld per stack \n", armyUnitDescription.name, string.Format("unit leadership: {0}, unit minStack: {1}", armyUnitDescription.leaderShipCost, ud.minStack), armyUnitDescription.leaderShipCost * System.Convert.ToUInt64(ud.minStack)));
                     unitPool.Remove(randomUnitId);
                     continue;
                 }

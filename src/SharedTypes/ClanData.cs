@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Network.Core.BinSaver;
-using Db;
-using MongoDB.Driver;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Attributes;

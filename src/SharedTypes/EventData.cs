@@ -1,4 +1,3 @@
-using ZENRAVIA.Server.Times;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using Network.Core.BinSaver;

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using Network.Core.BinSaver;
-using SocialNetworkShared;
 using Protocol;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.MongoUtils;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using Network.Core.BinSaver;

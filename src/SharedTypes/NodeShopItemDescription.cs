@@ -1,6 +1,5 @@
 using System;
 using Network.Core.BinSaver;
-using Core.Fractions;
 
 namespace SharedTypes
 {

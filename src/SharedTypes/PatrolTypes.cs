@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ZENRAVIA.Server.Times;
 
 using Loot;
 using MongoDB.Bson.Serialization.Attributes;

@@ -1,4 +1,3 @@
-using Core.Fractions;
 using ZENRAVIA.Server.Times;
 using MongoDB.Bson.Serialization.Attributes;
 using Network.Core.BinSaver;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SharedTypes.Scripts.Serializable;
 using Network.Core.BinSaver;
 using MongoDB.Bson.Serialization.Attributes;
 

@@ -7,13 +7,11 @@ using Network.Core.BinSaver;
 using MongoDB.Bson.Serialization.Attributes;
 using DataStructs;
 using DataStructs.UpgradeUnit;
-using GameMechanics.GameDate;
 using GlobalImpacts;
 using ItemsCollections;
 using JetBrains.Annotations;
 using MongoDB.Bson;
 using Protocol;
-using SocialPlatforms;
 using Storage;
 using Units;
 

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 
 using MongoDB.Bson.Serialization.Attributes;
 
-using KBA.Network.Chat;
 using Loot;
 using MongoDB.Bson;
 using Network.Core.BinSaver;
 using Storage;
-using KBA.Common.Extension;
 using ZENRAVIA.Server.Times;
-using Network.MessagesSerialisation;
 
 namespace SharedTypes
 {

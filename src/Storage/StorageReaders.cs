@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Global;
 using System;
 using System.Reflection;
 

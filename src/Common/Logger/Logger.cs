@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using UnityEngine;
+using Log = log4net;
 
 namespace Common.Logger
 {

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System;
 
 using Common.Logger;
-using Common.Game;
-using Common.Inventory;
 using SharedTypes;
 using System.Text;
-using Common.BinaryMessages.Statistics;
-using Common.Mail;
-using Common.Game.Tutorial;
-using Common.Statistics.Events;
 using Common.Statistics.Helpers;
 
 namespace Common.Statistics

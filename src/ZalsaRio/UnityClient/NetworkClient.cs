@@ -6,16 +6,13 @@ using ExitGames.Client.Photon;
 using UnityEngine;
 
 using Common.Logger;
-using Common.Extensions;
 
 using Protocol;
 using Network.Client;
 
 using ZENRAVIA.Server.Location.ArmyManager;
 
-using KBA.Common.ClientEntities;
 
-using KBAServer;
 using ZENRAVIA.Server.Battle;
 
 namespace ZalsaRio.UnityClient

@@ -6,7 +6,6 @@ using System.Text;
 
 using UnityEngine;
 using Jayrock.Json;
-using Jayrock.Json.Conversion;
 
 namespace Common.Statistics.Standalone
 {

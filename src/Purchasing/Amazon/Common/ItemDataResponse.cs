@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jayrock.Json;
 
 namespace Purchasing.Amazon.Common
 {

@@ -1,6 +1,5 @@
 using Logic;
 using SharedTypes;
-using SharedTypesStructuresImpl;
 
 namespace Shared.GlobalImpacts.GlobalBuffs
 {

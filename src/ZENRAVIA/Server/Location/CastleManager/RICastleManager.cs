@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common.Logger;
 using Network.Core;
-using Network.Core.Tcp;
 using Network.Core.RClasses;
 using Network.Core.BinSaver;
 

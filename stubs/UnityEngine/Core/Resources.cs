@@ -1,0 +1,112 @@
+// Stand-in for the Unity engine's Resources and TextAsset: assets read from the project's Resources/ folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_bytes;
+
+        internal TextAsset(string name, byte[] bytes)
+        {
+            this.name = name;
+            m_bytes = bytes;
+        }
+
+        public byte[] bytes { get { return m_bytes; } }
+        public string text { get { return WWW.Decode(m_bytes); } }
+    }
+
+    public static class Resources
+    {
+        static readonly string[] s_imageExts = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".gif" };
+        static readonly string[] s_audioExts = { ".wav", ".ogg", ".mp3", ".aif", ".aiff" };
+        static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        // A resource name is its path under Resources/ without the last extension (a file of exactly that name also matches).
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            string full = Path.Combine(Application.ResourcesPath, path.Replace('\\', '/'));
+            string dir = Path.GetDirectoryName(full), leaf = Path.GetFileName(full);
+            if (leaf.Length == 0 || !Directory.Exists(dir))
+                return null;
+            var files = Directory.GetFiles(dir);
+            Array.Sort(files, StringComparer.Ordinal);
+            foreach (var file in files)
+                if (Path.GetFileNameWithoutExtension(file) == leaf || Path.GetFileName(file) == leaf)
+                {
+                    var asset = LoadFile(file);
+                    if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
+                        return asset;
+                }
+            return null;
+        }
+
+        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+
+        // Every asset in the folder at path and its subfolders.
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var found = new List<Object>();
+            string full = Path.Combine(Application.ResourcesPath, path.Replace('\\', '/'));
+            if (Directory.Exists(full))
+            {
+                var files = Directory.GetFiles(full, "*", SearchOption.AllDirectories);
+                Array.Sort(files, StringComparer.Ordinal);
+                foreach (var file in files)
+                {
+                    var asset = LoadFile(file);
+                    if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
+                        found.Add(asset);
+                }
+            }
+            else
+            {
+                var one = Load(path, systemTypeInstance);
+                if (one != null)
+                    found.Add(one);
+            }
+            return Scene.ToArray(found, systemTypeInstance);
+        }
+
+        // Text and data files load as TextAsset, images as a blank Texture2D of the image's size, sounds as a blank AudioClip.
+        static Object LoadFile(string file)
+        {
+            Object asset;
+            if (s_loaded.TryGetValue(file, out asset) && asset)
+                return asset;
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            string name = Path.GetFileNameWithoutExtension(file);
+            if (ext == ".meta")
+                return null;
+            if (Array.IndexOf(s_imageExts, ext) >= 0)
+                asset = WWW.BlankTexture(File.ReadAllBytes(file));
+            else if (Array.IndexOf(s_audioExts, ext) >= 0)
+                asset = new AudioClip();
+            else
+                asset = new TextAsset(name, File.ReadAllBytes(file));
+            asset.name = name;
+            s_loaded[file] = asset;
+            return asset;
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (var pair in new List<KeyValuePair<string, Object>>(s_loaded))
+                if (ReferenceEquals(pair.Value, assetToUnload))
+                    s_loaded.Remove(pair.Key);
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return new AsyncOperation { m_done = true };
+        }
+
+        public static Object[] FindObjectsOfTypeAll(Type type) { return Scene.ToArray(Object.AllAlive(type), type); }
+    }
+}
