@@ -23,6 +23,16 @@ public class AdventureCameraMove : MovableCamera
     public string groundColliderName = "camera_ground";
     public float decelerationParam = -1;
     public float decelerationTime = 1;
+    /// <summary>
+    /// Seconds an easingMoveTo glide takes.
+    /// </summary>
+    public float easingMoveTime = 1;
+
+    private Easing.Easer _moveEaser;
+    private Vector3 _moveFrom;
+    private Vector3 _moveTo;
+    private float _moveTime;
+    private System.Action _moveCallback;
 
     private static new _Log _Log = _Log.get(typeof(AdventureCameraMove));
 
@@ -73,6 +83,26 @@ public class AdventureCameraMove : MovableCamera
 
     void Update()
     {
+        if (_moveEaser != null)
+        {
+            // An easingMoveTo glide owns the camera until it ends; then its callback runs.
+            _moveTime += Time.deltaTime;
+            float t = Mathf.Clamp01(_moveTime / easingMoveTime);
+            transform.position = new Vector3(_moveEaser(_moveFrom.x, _moveTo.x, t), transform.position.y, _moveEaser(_moveFrom.z, _moveTo.z, t));
+            onCameraMove();
+            if (t >= 1)
+            {
+                _moveEaser = null;
+                System.Action callback = _moveCallback;
+                _moveCallback = null;
+                if (callback != null)
+                {
+                    callback();
+                }
+            }
+            return;
+        }
+
         if (isDragging)
         {
             isDragging = Input.touches.Length == 1
@@ -132,6 +162,20 @@ public class AdventureCameraMove : MovableCamera
         // target; at height 30 that is about 17.3 units.
         transform.position = new Vector3(position.x, transform.position.y, position.z - transform.position.y / (float)System.Math.Sqrt(3));
         onCameraMove();
+    }
+
+    /// <summary>
+    /// Glides the camera, as moveTo places it, to look at position over easingMoveTime seconds
+    /// along the easeType curve, then calls callback.
+    /// </summary>
+    public void easingMoveTo(Easing.Type easeType, Vector3 position, System.Action callback)
+    {
+        _initialImpulse = Vector3.zero;
+        _moveFrom = transform.position;
+        _moveTo = new Vector3(position.x, transform.position.y, position.z - transform.position.y / (float)System.Math.Sqrt(3));
+        _moveEaser = Easing.GetEaser(easeType);
+        _moveTime = 0;
+        _moveCallback = callback;
     }
 
     public void onCameraMove()

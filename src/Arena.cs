@@ -655,7 +655,7 @@ public class Arena : MonoBehaviour
                 //1st try: prefer from rear 
                 if (selectedUnit.cell.id == cell.neighborIds[(int) currDir])
                 {
-                    Neighbors dir = Geometry.invertDir(currDir);
+                    Neighbors dir = Battle.Geometry.invertDir(currDir);
                     cursor.setAttackCursor(dir, currStack, target, ability);
                     if (ability.areaType == DistribTargetType.Conical)
                     {
@@ -670,7 +670,7 @@ public class Arena : MonoBehaviour
                   CellBase cb = cell.cellBase.neighbors[(int)ndir];
                   if(_creteAttackPathHelper(cb, selectedUnit.cell.id, maxDist))
                   {
-                      Neighbors dir = Geometry.invertDir(ndir);
+                      Neighbors dir = Battle.Geometry.invertDir(ndir);
                       cursor.setAttackCursor(dir, currStack, target, ability);
                       if (ability.areaType == DistribTargetType.Conical)
                       {
@@ -1090,7 +1090,7 @@ public class Arena : MonoBehaviour
                     // along c1.dirToNeighbor. The angle is mirrored as 360 minus the direction
                     // angle. For example, a direction angle of 60 gives a rotation of 300 degrees
                     // about the vertical axis.
-                    float angle = 360.0f - Geometry.dir2angle(c1.dirToNeighbor);
+                    float angle = 360.0f - Battle.Geometry.dir2angle(c1.dirToNeighbor);
                     GameObject go = Instantiate(prefab, c1.clientPos, Quaternion.AngleAxis(angle, Vector3.up)) as GameObject;
                     // Queue 2011 places obstacles just after the default geometry queue of 2000,
                     // and units go through the same call with the same value.
@@ -1103,7 +1103,7 @@ public class Arena : MonoBehaviour
                 UnityEngine.Object prefab = ResourcesEx.Load<UnityEngine.Object>(ObstaclesPath + prefabName);
                 if (null != prefab)
                 {
-                    float angle = 360.0f - Geometry.dir2angle(c.dirToNeighbor);
+                    float angle = 360.0f - Battle.Geometry.dir2angle(c.dirToNeighbor);
                     var q = Quaternion.AngleAxis(angle, Vector3.up);
                     GameObject go = Instantiate(prefab, c.clientPos, q) as GameObject;
                     _postponeObjectRendering(go, 2011);

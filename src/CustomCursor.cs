@@ -50,7 +50,7 @@ public class CustomCursor
         {
             if(!abil.isSpell)
             {
-                if(abil.classAbility == RPG.ClassAbility.NearFight ||
+                if(abil.classAbility == RPG.ClassAbility.Damage ||
                     abil.classAbility == RPG.ClassAbility.Dot)
                 {
                     isBonusAttack = ArenaHelper.isBonusAttack(selectedUnit.stack.unitStackBase.unitBase.unitClass,
@@ -118,7 +118,7 @@ public class CustomCursor
             bool isBonusAttack = false;
             if (!abil.isSpell)
             {
-                if (abil.classAbility == RPG.ClassAbility.NearFight ||
+                if (abil.classAbility == RPG.ClassAbility.Damage ||
                     abil.classAbility == RPG.ClassAbility.Dot)
                 {
                     isBonusAttack = ArenaHelper.isBonusAttack(caster.unitStackBase.unitBase.unitClass,

@@ -82,7 +82,7 @@ public class FlyLootGo : MonoBehaviour {
         }
         else {
             float t = _time / lifeTimeParabolic;
-            Vector3 newPos = Geometry.getBezierPoint(ref _start, ref _middle, ref _end, t);
+            Vector3 newPos = Battle.Geometry.getBezierPoint(ref _start, ref _middle, ref _end, t);
             transform.position = newPos;
         }
     }

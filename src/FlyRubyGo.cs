@@ -121,7 +121,7 @@ public class FlyRubyGo : MonoBehaviour {
         }
         else {
             float t = _time / lifeTimeParabolic;
-            Vector3 newPos = Geometry.getBezierPoint(ref _start, ref _middle, ref _end, t);
+            Vector3 newPos = Battle.Geometry.getBezierPoint(ref _start, ref _middle, ref _end, t);
             transform.position = newPos;
             // 2) shadow pos and scale
             _updateShadowState();

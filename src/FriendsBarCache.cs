@@ -751,7 +751,7 @@ public class FriendsBarCache : MonoBehaviour
         {
             foreach (SocialNetworkUserData snud in _snFriendsData)
             {
-                _temporaryFriendItems.Add(new FriendsBarItem(snud.sn_uid, snud.client_id, snud.app_user ? FriendsBarItem.ItemStatus.InApp : FriendsBarItem.ItemStatus.OutApp, snud.last_name, snud.first_name,
+                _temporaryFriendItems.Add(new FriendsBarItem(snud.sn_uid, snud.client_id, snud.app_user ? FriendsBarItem.ItemStatus.AppUser : FriendsBarItem.ItemStatus.User, snud.last_name, snud.first_name,
                     snud.clanchevron, snud.sex, snud.online, snud.inBattle, snud.inPatrolMode, snud.level, snud.eloRating, snud.photo, snud.lastDeviceType, snud.lastDeviceSubType));
             }
         }

@@ -134,7 +134,7 @@ public class FriendsBarItem
                 if( api != null )
                 {
                     _addUpdateTextureCallback( callback );
-                    api.LoadAvatar( mPhoto, mSex, new loadAvatarDelegate( UpdateTextureCallback ), true );
+                    api.LoadAvatar( mPhoto, mSex, new loadAvatarDelegate( UpdateTextureCallback ), true, null );
                 }
             }
         }

@@ -76,7 +76,7 @@ public partial class Location : WorldGraph.IWorldGraphUser
         if (cameraMove != null)
             cameraMove.clearBillboards();
 
-        foreach (var nodeWithDesc in nodes)
+        foreach (KeyValuePair<uint, NodeDescription> nodeWithDesc in nodes)
         {
             NodeDescription nodeDesc = nodeWithDesc.Value;
             GameObject nodeObject = _createNode(nodeDesc, true);

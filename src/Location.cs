@@ -62,6 +62,10 @@ public partial class Location : MonoBehaviour, WorldGraph.IWorldGraphUser
 	public float SizeFactor=5;
 	public float ImageToIconScale = 0.02f;
 	public float IconDownFactor = 0.07f;
+	/// <summary>
+	/// Tilt of the node icons' plane in degrees: 0.8971976 rad, as the icon quads are built.
+	/// </summary>
+	public const float CameraPlanAngle = 51.40564f;
 	public GameObject adventureCamera;
 	public AdventureCameraMove adventureCameraMove;
 	private bool _bCanDragMap = true;
@@ -574,7 +578,7 @@ public partial class Location : MonoBehaviour, WorldGraph.IWorldGraphUser
 			List<SharedTypes.ActiveQuestDescription> activeQuestsInfo = _session.playerData.getActiveQuestsInfo();
 
 			var actorsData = new List<ActorWidget.Data>();
-			foreach (var nodeWithDesc in instance.nodes)
+			foreach (KeyValuePair<uint, NodeDescription> nodeWithDesc in instance.nodes)
 			{
 				var nodeDesc = nodeWithDesc.Value;
 				if (nodeDesc == null || !nodeDesc.isNamed)
@@ -695,10 +699,10 @@ public partial class Location : MonoBehaviour, WorldGraph.IWorldGraphUser
 			actorsData.Sort((first, second) => {
 				int activeFirst =  first == null
 					? 0x7F 
-					: 0x7F ^ (first.questType == ActorWidget.Data.QuestType.None ? 0x40 : 0) ^ (first.questState == ActorWidget.Data.QuestState.Completed ? 0x20 : 0) ^ (first.questState == ActorWidget.Data.QuestState.New ? 0x10 : 0);
+					: 0x7F ^ (first.questType == ActorWidget.Data.QuestType.Invalid ? 0x40 : 0) ^ (first.questState == ActorWidget.Data.QuestState.Completed ? 0x20 : 0) ^ (first.questState == ActorWidget.Data.QuestState.New ? 0x10 : 0);
 				int activeSecond = second == null
 						? 0x7F 
-						: 0x7F ^ (second.questType == ActorWidget.Data.QuestType.None ? 0x40 : 0) ^ (second.questState == ActorWidget.Data.QuestState.Completed ? 0x20 : 0) ^ (second.questState == ActorWidget.Data.QuestState.New ? 0x10 : 0);
+						: 0x7F ^ (second.questType == ActorWidget.Data.QuestType.Invalid ? 0x40 : 0) ^ (second.questState == ActorWidget.Data.QuestState.Completed ? 0x20 : 0) ^ (second.questState == ActorWidget.Data.QuestState.New ? 0x10 : 0);
 			
 				return activeFirst - activeSecond;
 			});

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using AI.WorldGraph;
+using static AI.WorldGraph;
 using System.IO;
 
 /// <summary>

@@ -338,7 +338,7 @@ public class OdnoklassnikiApi : MonoBehaviour, ISocialNetworkApi
         }
 
         Debug.Log(connection.response);
-        List<SharedTypes.SocialNetworkUserData> userFriendsData = new List<SharedTypes.SocialNetworkUserData>();
+        List<SocialNetworkUserData> userFriendsData = new List<SocialNetworkUserData>();
         JsonData data = JsonMapper.ToObject(connection.response);
         for (int i = 0; i < data.Count; i++)
         {

@@ -6,6 +6,8 @@ using Logic;
 using UnityEngine;
 using System.Collections.Generic;
 
+namespace Logic {
+
 /// <summary>
 /// Holds the subscription offers shown in the premium license shop; tryBuy on an item starts the
 /// purchase and records statistics.
@@ -120,4 +122,5 @@ public sealed class PremiumLicenseShop
 	}
 
 	public List<Item> items { get; set; }
+}
 }

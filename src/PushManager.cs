@@ -15,18 +15,18 @@ public static class PushManager
 
 		if(localNotif){
 			// Each launch source logs its own event name under type ApplicationLaunch, with the OS
-			// string as data.
+			// string as the second subtype.
 			Kontagent.Singleton.CustomEvent(
 				LOCAL_NOTIFICATION_EVENT,
 				EVENT_TYPE,
-				SystemInfo.operatingSystem);
+				SystemInfo.operatingSystem, null, null);
 		}
 		if(remoteNotif){
 			Kontagent.Singleton.CustomEvent(
 				REMOTE_NOTIFICATION_EVENT,
 
 				EVENT_TYPE,
-				SystemInfo.operatingSystem);
+				SystemInfo.operatingSystem, null, null);
 		}
 
 	}

@@ -313,7 +313,7 @@ public static class ResourceLoader
     /// name is both the Resources path under "data/" and the cached folder's name, e.g. "abilities"
     /// is read from "data/abilities".
     /// </summary>
-    public static CStorageFolder loadData(string name, CStorageFolder folder, bool addRoot, bool rootFilename)
+    public static CStorageFolder loadData(string name, CStorageFolder folder = null, bool addRoot = false, bool rootFilename = false)
     {
         string path = "data/" + name;
         return _loadDataHelper(path, name, folder, addRoot, rootFilename);

@@ -28,6 +28,12 @@ public class SocialNetworkApi : MonoBehaviour {
 
 	public bool PostToWallWithConfirmation = true;
 
+	// The player's local currency, for prices shown in it (ItemsStoreDefault.FormatLocalPriceCommon):
+	// its title, local units per US dollar, and the rounding steps per unit. Unset, prices stay in SN.
+	public string UserCurrencyTitle;
+	public float USDExchangeInverseRate;
+	public int UserCurrencyOffset;
+
 	public static string GetPlatform()
 	{
 #if UNITY_IOS
@@ -268,13 +274,13 @@ public class SocialNetworkApi : MonoBehaviour {
 			defaultSocialNetworkApi.Publish(eventKey, snId, title, text, description, image, properties, actions, stat_properties, callback);
 	}
 
-	public void PublishAchievement(string achievement, publishAchievementDelegate callback)
+	public void PublishAchievement(string achievement, publishAchievementDelegate callback = null)
 	{
 		if (activeSocialNetworkApi != null)
 			activeSocialNetworkApi.PublishAchievement(achievement, callback);
 	}
 
-	public void PublishLevel(int level, publishLevelDelegate callback)
+	public void PublishLevel(int level, publishLevelDelegate callback = null)
 	{
 		if (activeSocialNetworkApi != null)
 			activeSocialNetworkApi.PublishLevel(level, callback);
@@ -505,7 +511,7 @@ public class SocialNetworkApi : MonoBehaviour {
 
     private Graphics.Image _getFace(int sex)
     {
-        Engine.Helpers.ResourceHelpers.ResourceRef tex = Gui.ResourceManager.Singleton.GetImage("textures/faces_avatars/face_" + (sex == 1 ? "female" : "male"));
+        Graphics.Image tex = Gui.ResourceManager.Singleton.GetImage("textures/faces_avatars/face_" + (sex == 1 ? "female" : "male"));
         Graphics.Image img = _addPadding(tex.Texture as Texture2D);
         return img;
     }

@@ -65,7 +65,7 @@ public class SocialNetworkConnector : MonoBehaviour {
         }
     }
 	
-    public SocialNetworkConnection SNCall (string fname, object[] args)
+    public SocialNetworkConnection SNCall (string fname, params object[] args)
     {
         // Ids start at 1 and only grow, so each request gets its own key in _responses.
         ++_id;

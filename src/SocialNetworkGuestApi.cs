@@ -227,7 +227,7 @@ public class SocialNetworkGuestApi : MonoBehaviour, ISocialNetworkApi
                             if (frmCapcha != null)
                                 frmCapcha.updateCaptcha(robj["captcha_url"] as string);
                             var msg = Gui.InfoMessageForm.show();
-                            msg.init(Gui.InfoMessageForm.DialogMode.OkOnly, Gui.InfoMessageForm.BackType.Princess);
+                            msg.init(Gui.InfoMessageForm.DialogMode.OkOnly, Gui.InfoMessageForm.BackType.Princess, null);
                             msg.setTitle("MT_CaptchaWrongCaption");
                             msg.setText("MT_CaptchaWrongText");
                         }
@@ -569,7 +569,7 @@ public class SocialNetworkGuestApi : MonoBehaviour, ISocialNetworkApi
     static Gui.InfoMessageForm.OnButtonClicked reAuthAfterLoadError = null;
     private void showConnectSocialNetworkDialog()
     {
-        Gui.FBActivateForm.show();
+        Gui.FBActivateForm.show(null);
     }
 
     static Gui.InfoMessageForm.OnButtonClicked onLoadingErrorOnce = null;

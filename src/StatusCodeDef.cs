@@ -13,10 +13,11 @@ public enum StatusCodeDef
     NOT_JSON_DATA                   = -0x63,
 
     /// <summary>
-    /// Codes from -0x64 to -0x67 cover social network request failures.
+    /// Codes from -0x64 to -0x68 cover social network request failures.
     /// </summary>
     FBREQ_ERROR                     = -0x64,
     FBREQ_ERROR_SERVER_PARSING      = -0x65,
     FBREQ_OAUTH_EXCEPTION           = -0x66,
     FBREQ_NOTDEFINED_EXCEPTION      = -0x67,
+    FBREQ_MISSING_COOKIE            = -0x68,
 }

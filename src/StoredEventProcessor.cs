@@ -163,7 +163,7 @@ public class StoredEventProcessor
                                 }
                             }
                         }
-                        else if (purchaseInfo.moneyType == SharedTypes.MoneyType.Gold && purchaseInfo.itemId == 1179340541u)
+                        else if (purchaseInfo.moneyType == SharedTypes.MoneyType.Money && purchaseInfo.itemId == 1179340541u)
                         {
                             sna.SendCustomEventStatisticsJS("Repick", "Fight", "aPvP", null, purchaseInfo.visiblePrice.ToString(), level.ToString());
                         }
@@ -846,8 +846,9 @@ public class StoredEventProcessor
 
                         Logic.eQuestState endState = (Logic.eQuestState)questEndMsg.state;
 
-                        // INVALID ends processing with an error and no chat line.
-                        if (endState == Logic.eQuestState.INVALID)
+                        // An end message still saying RUNNING ends processing with an error and no
+                        // chat line.
+                        if (endState == Logic.eQuestState.QUEST_RUNNING)
                         {
                             _log.ErrorA("Quest '{0}' alredy running", TextManager.Singleton.GetText(quest.NameLabel));
                             return;

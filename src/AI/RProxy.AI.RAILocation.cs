@@ -632,8 +632,139 @@ namespace AI
       rCallWithRet(56, pars, this, callback);
     }
 
+    public void acceptFriendRequest(uint playerId, acceptFriendRequestCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, (int)playerId);
+      rCallWithRet(57, pars, this, callback);
+    }
+
+    public void acceptAllFriendRequest(acceptAllFriendRequestCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      rCallWithRet(58, RMethodParams.DictionaryEmpty, this, callback);
+    }
+
+    public void rejectFriendRequest(uint playerId, rejectFriendRequestCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, (int)playerId);
+      rCallWithRet(59, pars, this, callback);
+    }
+
+    public void rejectAllFriendRequest(rejectAllFriendRequestCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      rCallWithRet(60, RMethodParams.DictionaryEmpty, this, callback);
+    }
+
+    public void changeGag(int clientId, string nickName, bool gag, int gagTime)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(5);
+      pars.Add(1, clientId);
+      pars.Add(2, nickName);
+      pars.Add(3, gag);
+      pars.Add(4, gagTime);
+      rCall(61, pars);
+    }
+
+    public void donateItems(List<DonateItemData> items, donateItemsCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, ListSerializer.toArray(items));
+      rCallWithRet(62, pars, this, callback);
+    }
+
+    public void donateItemsForClanCurrency(List<DonateItemData> items, donateItemsForClanCurrencyCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, ListSerializer.toArray(items));
+      rCallWithRet(63, pars, this, callback);
+    }
+
+    public void getBuyClanPointsTradeContext(int count, getBuyClanPointsTradeContextCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, count);
+      rCallWithRet(64, pars, this, callback);
+    }
+
+    public void getBuyPowerRuneTradeContext(getBuyPowerRuneTradeContextCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      rCallWithRet(65, RMethodParams.DictionaryEmpty, this, callback);
+    }
+
+    public void getClanHeroNames(getClanHeroNamesCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      rCallWithRet(66, RMethodParams.DictionaryEmpty, this, callback);
+    }
+
+    public void getPveLadderRecordsByCharacterIds(uint armyId, List<ulong> characterIds, getPveLadderRecordsByCharacterIdsCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(3);
+      pars.Add(1, (int)armyId);
+      pars.Add(2, ListSerializer.toArray(characterIds));
+      rCallWithRet(67, pars, this, callback);
+    }
+
+    public void getPvpCompetitionRecordsByCharacterIds(uint competitionId, List<ulong> characterIds, getPvpCompetitionRecordsByCharacterIdsCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(3);
+      pars.Add(1, (int)competitionId);
+      pars.Add(2, ListSerializer.toArray(characterIds));
+      rCallWithRet(68, pars, this, callback);
+    }
+
+    public void getVideoReward(string context)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(2);
+      pars.Add(1, context);
+      rCall(69, pars);
+    }
+
+    public void givePowerRuneFirstTime(givePowerRuneFirstTimeCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      rCallWithRet(70, RMethodParams.DictionaryEmpty, this, callback);
+    }
+
+    public void patrolStartRequest(byte length, bool isVideo, patrolStartRequestCallbackFunc callback)
+    {
+      if (reportIfDestroyed())
+        return;
+      var pars = new Dictionary<byte, object>(3);
+      pars.Add(1, length);
+      pars.Add(2, isVideo);
+      rCallWithRet(71, pars, this, callback);
+    }
+
     /// <summary>
-    /// Sends raw bytes under key 0 with method id 226, outside the 0–56 range used by the named
+    /// Sends raw bytes under key 0 with method id 226, outside the 0–71 range used by the named
     /// methods.
     /// </summary>
     private void _applyChanges(byte[] data)
@@ -1385,6 +1516,213 @@ namespace AI
           cb(value, 0);
           break;
         }
+        case 57:
+        {
+          var cb = (acceptFriendRequestCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          bool value;
+          if (!tryGetBool(retValue, out value))
+          {
+            onBadResponse("acceptFriendRequest", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 58:
+        {
+          var cb = (acceptAllFriendRequestCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          bool value;
+          if (!tryGetBool(retValue, out value))
+          {
+            onBadResponse("acceptAllFriendRequest", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 59:
+        {
+          var cb = (rejectFriendRequestCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          bool value;
+          if (!tryGetBool(retValue, out value))
+          {
+            onBadResponse("rejectFriendRequest", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 60:
+        {
+          var cb = (rejectAllFriendRequestCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          bool value;
+          if (!tryGetBool(retValue, out value))
+          {
+            onBadResponse("rejectAllFriendRequest", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 62:
+        {
+          var cb = (donateItemsCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          int value;
+          if (!tryGetInt(retValue, out value))
+          {
+            onBadResponse("donateItems", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 63:
+        {
+          var cb = (donateItemsForClanCurrencyCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          int value;
+          if (!tryGetInt(retValue, out value))
+          {
+            onBadResponse("donateItemsForClanCurrency", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 64:
+        {
+          var cb = (getBuyClanPointsTradeContextCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          ClanTradeContext value = null;
+          bool ok = retValue is byte[];
+          if (ok)
+            value = StructDeserializer.fromArray<ClanTradeContext>(network, (byte[])retValue, out ok);
+          if (!ok)
+          {
+            onBadResponse("getBuyClanPointsTradeContext", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 65:
+        {
+          var cb = (getBuyPowerRuneTradeContextCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          string value;
+          if (!tryGetString(retValue, out value))
+          {
+            onBadResponse("getBuyPowerRuneTradeContext", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 66:
+        {
+          var cb = (getClanHeroNamesCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          ClanHeroNames value = null;
+          bool ok = retValue is byte[];
+          if (ok)
+            value = StructDeserializer.fromArray<ClanHeroNames>(network, (byte[])retValue, out ok);
+          if (!ok)
+          {
+            onBadResponse("getClanHeroNames", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 67:
+        {
+          var cb = (getPveLadderRecordsByCharacterIdsCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          List<PveChallengeLadderRecord> value = null;
+          bool ok = retValue is byte[];
+          if (ok)
+            value = ListDeserializer.fromArray_IDataStruct<PveChallengeLadderRecord>(network, (byte[])retValue, out ok);
+          if (!ok)
+          {
+            onBadResponse("getPveLadderRecordsByCharacterIds", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 68:
+        {
+          var cb = (getPvpCompetitionRecordsByCharacterIdsCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          List<PvpCompetitionLadderRecord> value = null;
+          bool ok = retValue is byte[];
+          if (ok)
+            value = ListDeserializer.fromArray_IDataStruct<PvpCompetitionLadderRecord>(network, (byte[])retValue, out ok);
+          if (!ok)
+          {
+            onBadResponse("getPvpCompetitionRecordsByCharacterIds", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 70:
+        {
+          var cb = (givePowerRuneFirstTimeCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          bool value;
+          if (!tryGetBool(retValue, out value))
+          {
+            onBadResponse("givePowerRuneFirstTime", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
+        case 71:
+        {
+          var cb = (patrolStartRequestCallbackFunc)callback;
+          if (isCallbackCancelled(cb, methodId, retValue))
+            break;
+          int value;
+          if (!tryGetInt(retValue, out value))
+          {
+            onBadResponse("patrolStartRequest", responsedNode);
+            return;
+          }
+          logInvoke(cb, value);
+          cb(value, 0);
+          break;
+        }
         // Unknown ids are logged as errors and also handed to the network layer, just like
         // malformed replies.
         default:
@@ -1447,5 +1785,18 @@ namespace AI
     public delegate void tryJoinPvPPoolCallbackFunc(TryJoinPvPPoolResult result, int status);
     public delegate void upgradeCreatureRequestCallbackFunc(UpgradeCreatureResult result, int status);
     public delegate void wearInventoryItemCallbackFunc(bool result, int status);
+    public delegate void acceptFriendRequestCallbackFunc(bool result, int status);
+    public delegate void acceptAllFriendRequestCallbackFunc(bool result, int status);
+    public delegate void rejectFriendRequestCallbackFunc(bool result, int status);
+    public delegate void rejectAllFriendRequestCallbackFunc(bool result, int status);
+    public delegate void donateItemsCallbackFunc(int result, int status);
+    public delegate void donateItemsForClanCurrencyCallbackFunc(int result, int status);
+    public delegate void getBuyClanPointsTradeContextCallbackFunc(ClanTradeContext result, int status);
+    public delegate void getBuyPowerRuneTradeContextCallbackFunc(string result, int status);
+    public delegate void getClanHeroNamesCallbackFunc(ClanHeroNames result, int status);
+    public delegate void getPveLadderRecordsByCharacterIdsCallbackFunc(List<PveChallengeLadderRecord> result, int status);
+    public delegate void getPvpCompetitionRecordsByCharacterIdsCallbackFunc(List<PvpCompetitionLadderRecord> result, int status);
+    public delegate void givePowerRuneFirstTimeCallbackFunc(bool result, int status);
+    public delegate void patrolStartRequestCallbackFunc(int result, int status);
   }
 }

@@ -370,14 +370,14 @@ public static class AbilityUsingHelper
     }
 
     /// <summary>
-    /// Damage animation plays for Normal and Dot abilities, and for Vampiric ones only when they
+    /// Damage animation plays for Damage and Dot abilities, and for Vampiric ones only when they
     /// drain MaxHealth.
     /// </summary>
     public static bool isNeedPlayDmgAnim_old(RPG.AbilityBase ability)
     {
         bool needPlay = false;
         if (ability != null) {
-            if (ability.classAbility == RPG.ClassAbility.Normal || ability.classAbility == RPG.ClassAbility.Dot) {
+            if (ability.classAbility == RPG.ClassAbility.Damage || ability.classAbility == RPG.ClassAbility.Dot) {
                 needPlay = true;
             }
             else if (ability.classAbility == RPG.ClassAbility.Vampiric) {
@@ -486,7 +486,7 @@ public static class AbilityUsingHelper
         bool needPlay = false;
         if (ability != null)
         {
-            if (ability.classAbility == RPG.ClassAbility.Normal || ability.classAbility == RPG.ClassAbility.Dot)
+            if (ability.classAbility == RPG.ClassAbility.Damage || ability.classAbility == RPG.ClassAbility.Dot)
             {
                 needPlay = true;
             }

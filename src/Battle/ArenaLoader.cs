@@ -55,7 +55,7 @@ namespace Battle
 
     bool _deserialize(CStorageFolder folder)
     {
-      layers = null;
+      this.layers = null;
       CStorageFolder arena = folder.GetFolder(LOC_ARENA_FLD);
       if (null == arena) {
         _log.Error("Can't get folder '{0}'.", LOC_ARENA_FLD);

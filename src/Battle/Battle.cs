@@ -88,8 +88,8 @@ public class UnitStack {
    */
   public Battle1.Neighbors visualDir {
     set {
-      // Values outside U..MAX_VAL-1 are ignored, and the stack keeps its old facing and transform.
-      if (value >= Battle1.Neighbors.U && value < Battle1.Neighbors.MAX_VAL) {
+      // Values outside RIGHT_UP..MAX_VAL-1 are ignored, and the stack keeps its old facing and transform.
+      if (value >= Battle1.Neighbors.RIGHT_UP && value < Battle1.Neighbors.MAX_VAL) {
         _visualDir = value;
         gameObj.transform.forward = Geometry.neighborDir2VectorDir(_visualDir);
       }

@@ -693,17 +693,17 @@ public class Cell : MonoBehaviour
                 }
 
             // если есть заборы - сразу вычисляем границы
-            if ((_highlightForMaxRange & HighlightForMaxRange.UP_LEFT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.LeftUp) > 0)
                 materials.Add(arena.cellSegmentsMat[4]);
-            if ((_highlightForMaxRange & HighlightForMaxRange.DOWN_LEFT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.LeftDown) > 0)
                 materials.Add(arena.cellSegmentsMat[5]);
-            if ((_highlightForMaxRange & HighlightForMaxRange.LEFT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.Left) > 0)
                 materials.Add(arena.cellSegmentsMat[3]);
-            if ((_highlightForMaxRange & HighlightForMaxRange.DOWN_RIGHT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.RightDown) > 0)
                 materials.Add(arena.cellSegmentsMat[1]);
-            if ((_highlightForMaxRange & HighlightForMaxRange.RIGHT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.Right) > 0)
                 materials.Add(arena.cellSegmentsMat[0]);
-            if ((_highlightForMaxRange & HighlightForMaxRange.UP_RIGHT_BORDER) > 0)
+            if ((_highlightForMaxRange & HighlightForMaxRange.RightUp) > 0)
                 materials.Add(arena.cellSegmentsMat[2]);
 
             renderer.materials = materials.ToArray();
@@ -884,7 +884,7 @@ public class Cell : MonoBehaviour
         }
 
         bool res = false;
-        LinkedList<TargetData> targets = new LinkedList<TargetData>();
+        LinkedList<Battle1.TargetData> targets = new LinkedList<Battle1.TargetData>();
         if (abil.canCast(attacker, target, arena.bl, targets, arena.bl.roundSystem.currMover.alreadyMoved))
         {
             res = PreCalcHelper.createPreCalcInfo(abil, attacker, targets, arena.bl,

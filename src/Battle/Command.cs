@@ -59,7 +59,7 @@ namespace Battle
 			_queueCommand.Clear();
 		}
 
-		public void add(Command cmd, CmdExecType type)
+		public void add(Command cmd, CmdExecType type = CmdExecType.InQueue)
 		{
 			if (cmd == null)
 			{

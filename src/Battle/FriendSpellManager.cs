@@ -20,7 +20,7 @@ namespace Battle
             Active
         }
         
-        public Battle.Arena arena { get; private set; }
+        public Arena arena { get; private set; }
         
         private FriendsWidget _friends;
 

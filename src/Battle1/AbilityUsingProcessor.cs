@@ -424,7 +424,7 @@ namespace Battle1
 				_processForControl[i] = _invalidProcessForControl;
 			}
 
-			_processForControl[(int)ControlType.DistanceMove] = _processControlDistanceMove;
+			_processForControl[(int)ControlType.DistanceStackMove] = _processControlDistanceMove;
 			_processForControl[(int)ControlType.Root] = _processRootStunShockControl;
 			_processForControl[(int)ControlType.Shock] = _processRootStunShockControl;
 			_processForControl[(int)ControlType.Stun] = _processRootStunShockControl;
@@ -733,9 +733,9 @@ namespace Battle1
 						continue;
 					}
 
-					// For move-timed DoTs with a positive max single value, the first tick lands
+					// For Standard-timed DoTs with a positive max single value, the first tick lands
 					// immediately on cast; the lasting effect is added in every case.
-					if (dotAbil.timerType == TimerType.MoveEffect &&  System.Convert.ToInt32(dotAbil.singleValMax) > 0)
+					if (dotAbil.timerType == TimerType.Standard &&  System.Convert.ToInt32(dotAbil.singleValMax) > 0)
 					{
 						InteractionCalc.calcDot(td.stack, dotAbil, singleVal, _result);
 						int sourceHp = td.stack.currCount;
@@ -877,9 +877,9 @@ namespace Battle1
 						continue;
 					}
 
-					// Move-timed HoTs tick once immediately; the lasting effect is added
+					// Standard-timed HoTs tick once immediately; the lasting effect is added
 					// regardless.
-					if (hotAbil.timerType == TimerType.MoveEffect)
+					if (hotAbil.timerType == TimerType.Standard)
 					{
 						InteractionCalc.calcHot(td.stack, hotAbil, singleVal, _result);
 						int sourceHp = td.stack.currCount;
@@ -1048,9 +1048,9 @@ namespace Battle1
 					continue;
 				}
 
-				// Instant drains move HP now and attach only the permanent part; other timers
+				// Standard-timed drains move HP now and attach only the permanent part; other timers
 				// attach both parts to be applied over time.
-				if (abil.timerType == TimerType.Instantly)
+				if (abil.timerType == TimerType.Standard)
 				{
 					int sourceHp = td.stack.currCount;
 					int difference;

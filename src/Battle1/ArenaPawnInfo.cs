@@ -36,6 +36,18 @@ namespace Battle1
 			MAX_VAL,
 		}
 
+		/// <summary>
+		/// Pawn side as the two pawn bits of a cell property hold it (CellBase); None means the cell
+		/// takes no pawn.
+		/// </summary>
+		public enum PawnSide
+		{
+			None,
+			NEUTRAL,
+			AGGRESSOR,
+			DEFENDER,
+		}
+
 		private Info[] _data = new Info[Defines.SIDE_DATA_COUNT];
 
 		public ArenaPawnInfo() 

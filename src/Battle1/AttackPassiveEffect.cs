@@ -20,7 +20,7 @@ namespace Battle1
         {
             // float.Epsilon is returned when the passive changes no parameter.
             float result = float.Epsilon;
-            if (ability.condActionPair.Value == PassiveAttackAbility.CondActionApply.Action) {
+            if (ability.condActionPair.Value == PassiveAttackAbility.ActionActivatePassive.ChangedRpgParam) {
                 if (prm == ability.changedRpgParam.Key) {
                     // The stored value is read as a percentage, for example 25 gives 0.25.
                     result = ability.changedRpgParam.Value / 100f;

@@ -145,11 +145,11 @@ namespace Battle1
 
 			bool isPositiveX = p2.x >= 0.0f;
 			if (isPositiveX)
-			{ if (ret < 0.0f) { ret += SharedConsts.PI * 2.0f; } }
+			{ if (ret < 0.0f) { ret += SharedConsts.PI2; } }
 			else
 			{
-				if (ret < 0.0f) { ret = (Math.Abs(ret) + SharedConsts.PI); }
-				else { ret = (SharedConsts.PI - ret); }
+				if (ret < 0.0f) { ret = (Math.Abs(ret) + (float)Math.PI); }
+				else { ret = ((float)Math.PI - ret); }
 			}
 			return ret;
 		}

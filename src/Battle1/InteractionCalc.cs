@@ -350,7 +350,7 @@ namespace Battle1
                 res.value *= battleMod * critMod * damageSizeCoeff * damageCoeff;
 
                 // if cast ability - attenuate damage
-                bool isCast = abil.areaType == DistribTargetType.Single;
+                bool isCast = abil.areaType == DistribTargetType.Point;
                 // Only single-target, non-moving attacks lose damage beyond the penalty-free
                 // range.
                 if (isCast && !abil.movedAttack && distToCaster > abil.maxWithoutPenalty)

@@ -286,8 +286,8 @@ namespace Battle1
             }
 
             _add[(uint) BaseEffect.EffectType.Buff] = _addBuff;
-            _add[(uint) BaseEffect.EffectType.DotHot] = _addDotHot;
-            _add[(uint) BaseEffect.EffectType.ControlMove] = _addControlMove;
+            _add[(uint) BaseEffect.EffectType.CurrHeal] = _addDotHot;
+            _add[(uint) BaseEffect.EffectType.DistanceMove] = _addControlMove;
             _add[(uint) BaseEffect.EffectType.ImmuneControl] = _addImmuneControl;
             _add[(uint) BaseEffect.EffectType.Vampire] = _addVampire;
             _add[(uint) BaseEffect.EffectType.Root] = _addRoot;

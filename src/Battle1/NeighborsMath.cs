@@ -8,10 +8,10 @@ public static class NeighborsMath {
 
     /// <summary>
     /// Steps the direction cyclically by delta, with negatives allowed. Any value outside
-    /// N..MAX_VAL-1 returns MAX_VAL as the invalid marker.
+    /// RIGHT_UP..MAX_VAL-1 returns MAX_VAL as the invalid marker.
     /// </summary>
     public static Neighbors inc(Neighbors val, int delta) {
-        if(val >= Neighbors.N && val < Neighbors.MAX_VAL) {
+        if(val >= Neighbors.RIGHT_UP && val < Neighbors.MAX_VAL) {
             int result = (int)val + delta;
 
             // Adds whole cycles until the value is non-negative, because C# % keeps the sign of a
@@ -52,7 +52,7 @@ public static class NeighborsMath {
         addAngle = Battle.Geometry.deg2rad(Vector3.Angle(Battle.Geometry.neighborDir2VectorDir(source), destination));
         // A destination exactly opposite the source is returned as the inverted direction with no
         // remainder.
-        if(Battle.Geometry.equals(Mathf.PI - angleHack, Battle.Geometry.angleEpsilon)) {
+        if(Battle.Geometry.equals(Mathf.PI - angleHack, SharedConsts.angleEpsilon)) {
             addAngle = float.NaN;
             return Battle.Geometry.invertDir(source);
         }
@@ -65,12 +65,12 @@ public static class NeighborsMath {
             source = inc(source, direction);
         }
 
-        if(Battle.Geometry.equals(addAngle, Battle.Geometry.angleEpsilon)) {
+        if(Battle.Geometry.equals(addAngle, SharedConsts.angleEpsilon)) {
             addAngle = float.NaN;
             return source;
         }
 
-        if(Battle.Geometry.equals(radEqual60 - addAngle, Battle.Geometry.angleEpsilon)) {
+        if(Battle.Geometry.equals(radEqual60 - addAngle, SharedConsts.angleEpsilon)) {
             addAngle = float.NaN;
             return inc(source, direction);
         }
@@ -88,7 +88,7 @@ public static class NeighborsMath {
         Vector3 destinationVec = (trgCell.transform.position - srcCell.transform.position);
         addAngle = Battle.Geometry.deg2rad(Vector3.Angle(sourceVec, destinationVec));
         // NaN means the target lies exactly on the returned direction, within angleEpsilon.
-        if(Battle.Geometry.equals(addAngle, Battle.Geometry.angleEpsilon)) {
+        if(Battle.Geometry.equals(addAngle, SharedConsts.angleEpsilon)) {
             addAngle = float.NaN;
         }
         else {

@@ -158,7 +158,7 @@ namespace Battle1
 			{
 				case RPG.ClassAbility.Damage:
 				{
-					if (ability.areaType == RPG.AreaType.Point)
+					if (ability.areaType == RPG.DistribTargetType.Point)
 					{
 						return _createDamagePoint((RPG.DamageAbility) ability, caster, listTargets.First.Value, bl, out info);
 					}
@@ -169,7 +169,7 @@ namespace Battle1
 				}
 				case RPG.ClassAbility.Dot:
 				{
-					if (ability.areaType == RPG.AreaType.Point)
+					if (ability.areaType == RPG.DistribTargetType.Point)
 					{
 						return _createDotPoint((RPG.DotAbility) ability, caster, listTargets.First.Value, bl, out info);
 					}
@@ -180,7 +180,7 @@ namespace Battle1
 				}
 				case RPG.ClassAbility.Healing:
 				{
-					if (ability.areaType == RPG.AreaType.Point)
+					if (ability.areaType == RPG.DistribTargetType.Point)
 					{
 						return _createHealingPoint((RPG.HealAbility) ability, caster,listTargets.First.Value, bl, out info);
 					}
@@ -191,7 +191,7 @@ namespace Battle1
 				}
 				case RPG.ClassAbility.Hot:
 				{
-					if (ability.areaType == RPG.AreaType.Point)
+					if (ability.areaType == RPG.DistribTargetType.Point)
 					{
 						return _createHotPoint((RPG.HotAbility) ability, caster, listTargets.First.Value, bl, out info);
 					}

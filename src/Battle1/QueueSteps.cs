@@ -315,7 +315,7 @@ namespace Battle1
 			}
 			else if( frist.Value.unitBase.initiative == us.unitBase.initiative )
 			{
-				if( frist.Value.realSide == SideType.DEFENDER && us.realSide == SideType.ATTACKER )
+				if( frist.Value.realSide == SideType.DEFENDER && us.realSide == SideType.AGGRESSOR )
 				{
 					_primary.AddFirst( us );
 				}

@@ -5,6 +5,7 @@ using Battle1;
 using BattleLogic1;
 using Network.Core.BinSaver;
 using Protocol;
+using SharedTypes;
 using RPG;
 using RPC = Network.Core.BinSaver.IDataStruct;
 using Copy;
@@ -119,7 +120,7 @@ namespace BattleClientProtocol
   {
     public ObjectId objectId = ObjectId.invalidId;
 
-    private int _side = (int)Battle1.SideType.Undefined;
+    private int _side = (int)Battle1.SideType.MAX_VAL;
     public Battle1.SideType side {
       get { return (Battle1.SideType)_side; }
       set { _side = (int)value; }
@@ -150,7 +151,7 @@ namespace BattleClientProtocol
   {
     public ObjectId objectId = ObjectId.invalidId;
 
-    private int _side = (int)Battle1.SideType.Undefined;
+    private int _side = (int)Battle1.SideType.MAX_VAL;
     public Battle1.SideType side {
       get { return (Battle1.SideType)_side; }
       set { _side = (int)value; }

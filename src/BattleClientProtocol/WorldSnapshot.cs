@@ -372,8 +372,8 @@ namespace BattleClientProtocol
         public List<int> prms = new List<int>(13);
         public List<AbilData> affected = new List<AbilData>();
         public List<AbilCooldownData>  cooldowns = new List<AbilCooldownData>();
-        private int _queueType = (int)Battle1.QueueSteps.QueueType.Center;
-        private int _direction = (int)Battle1.Neighbors.Bottom;
+        private int _queueType = (int)Battle1.QueueSteps.QueueType.None;
+        private int _direction = (int)Battle1.Neighbors.MAX_VAL;
         public AffectedFlags flags = new AffectedFlags();
         /// <summary>
         /// lootItems and abilShotCountList may be null, and both serialize and getCopy keep the

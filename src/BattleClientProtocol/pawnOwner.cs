@@ -12,7 +12,7 @@ namespace BattleClientProtocol
         /// <summary>
         /// Side is kept as an int so it can be passed by ref to the saver.
         /// </summary>
-        private int _side = (int)Battle1.SideType.None;
+        private int _side = (int)Battle1.SideType.MAX_VAL;
         public Battle1.SideType side
         {
             get { return (Battle1.SideType)_side; }

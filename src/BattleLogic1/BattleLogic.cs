@@ -238,7 +238,7 @@ namespace BattleLogic1
             (u) =>
             {
                 u.unitBase.cooldownsChecker.activateStartCooldowns();
-            });
+            }, false);
 
             // synchro
             _synchroByDeltaWorld(delta);
@@ -374,7 +374,7 @@ namespace BattleLogic1
             {
                 pl.runesInBattle.enumActiveRunes((ra) =>
                 {
-                    if (pl.startSide == SideType.ATTACKER)
+                    if (pl.startSide == SideType.AGGRESSOR)
                     {
                         // During recovery, rune bonuses go straight to the side panels without
                         // animation, where the start sequence would show them animated.
@@ -398,7 +398,7 @@ namespace BattleLogic1
         #endregion
 
         #region InternalInit
-        private bool _createPlayer(List<Player> list)
+        private bool _createPlayer(List<BattleClientProtocol.Player> list)
         {
             if (null == list) {
                 _log.Fatal("Null reference for 'init player data'");
@@ -413,7 +413,7 @@ namespace BattleLogic1
 
             for (int i = 0; i < playersCount; ++i)
             {
-                Player plInfo = list[i];
+                BattleClientProtocol.Player plInfo = list[i];
                 ArmyOwnerPlayer player = new ArmyOwnerPlayer(plInfo.objectId, plInfo.side, this);
                 player.setInitData(plInfo.battleHeroDesc, plInfo.clanDescription);
                 // add player to battle
@@ -523,7 +523,7 @@ namespace BattleLogic1
                 // whichever player came first.
                 if (data.first != null)
                 {
-                    if (data.first.parent.player.startSide == SideType.ATTACKER)
+                    if (data.first.parent.player.startSide == SideType.AGGRESSOR)
                     {
                         leftPlayer = new RuneEffectCommandData(data.first);
                     }
@@ -535,7 +535,7 @@ namespace BattleLogic1
 
                 if (data.second != null)
                 {
-                    if (data.second.parent.player.startSide == SideType.ATTACKER)
+                    if (data.second.parent.player.startSide == SideType.AGGRESSOR)
                     {
                         _log.Assert(null == leftPlayer, "BattlrLogic._createRuneEffectCommand(): 'leftPlayer' should be null");
                         leftPlayer = new RuneEffectCommandData(data.second);
@@ -789,7 +789,7 @@ namespace BattleLogic1
                 u._internalSetCell(null);
                 u._internalSetDeadCell(null);
                 u.unitModel._clearCellsInfo();
-            });
+            }, false);
         }
 
         private void _synchroSpellState(WorldSnapshot worldSnapshot)
@@ -1069,8 +1069,8 @@ namespace BattleLogic1
             {
                 stackContainer.enumStacks(
                     (us) => { return !us.isDead && SideType.DEFENDER == us.startSide; },
-                    (us) => { us.incParamVal(aPvpDesc.buffsList); }
-                    );
+                    (us) => { us.incParamVal(aPvpDesc.buffsList); },
+                    false);
             }
         }
         #endregion
@@ -1232,7 +1232,7 @@ namespace BattleLogic1
             us.unitModel.manager.interactionData.reset();
 
             LinkedList<AnimClip> animChain;
-            if (!us.unitModel.manager.createChain(path, true, out animChain)) {
+            if (!us.unitModel.manager.createChain(path, true, out animChain, null)) {
                 _log.ErrorA("_actionMoveExec(): Error create animation chain, 'ActionMove: {0}'", actionMove.ToString());
                 return false;
             }
@@ -1327,7 +1327,7 @@ namespace BattleLogic1
                 {
                     arena.setBlockInput(true);     //Restrict player input
 
-                    if (roundSystem.currMover.stack.realSide == SideType.ATTACKER)
+                    if (roundSystem.currMover.stack.realSide == SideType.AGGRESSOR)
                     {
                         _cameraEventAnim.PlaySwitchPlayerAnimation(
                             -arenaBoardBase.distance,
@@ -1622,7 +1622,7 @@ namespace BattleLogic1
             }
         }
 
-        public void addActionCounterAttack(UnitStackBase caster, UnitStackBase target, RPG.AbilityBase abil, LinkedList<TargetData> counterAttackTargets)
+        public void addActionCounterAttack(UnitStackBase caster, UnitStackBase target, RPG.AbilityBase abil, LinkedList<Battle1.TargetData> counterAttackTargets)
         {
             Battle.Command cmd = new Battle.Command();
             cmd.action = _actionCounterAttackExec;
@@ -1644,7 +1644,7 @@ namespace BattleLogic1
             public UnitStackBase caster = null;
             public UnitStackBase target = null;
             public RPG.AbilityBase abil = null;
-            public LinkedList<TargetData> counterAttackTargets = null;
+            public LinkedList<Battle1.TargetData> counterAttackTargets = null;
 
             public bool isInit()
             {
@@ -2214,7 +2214,7 @@ namespace BattleLogic1
             {
                 if (!us.isDead)
                 {
-                    if (SideType.ATTACKER == us.startSide)
+                    if (SideType.AGGRESSOR == us.startSide)
                     {
                         deadAllAggr = false;
                     }
@@ -2238,7 +2238,7 @@ namespace BattleLogic1
                         }
                     }
                 }
-            });
+            }, false);
             if (deadAllAggr) { needFinish = true; return; }
             if (deadAllDef) { needFinish = true; return; }     //mob can't defend
         }

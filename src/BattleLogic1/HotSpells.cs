@@ -194,7 +194,7 @@ namespace BattleLogic1
 								return true;
 							}
 							return false;
-						} );
+						}, null, true );
 						if ( isFound )
 							return true;
 					}

@@ -50,7 +50,7 @@ namespace BattleLogic1
         }
 
         // ---------------------------
-        public void init(UnitStackBase caster, UnitStackBase targetCast, AbilityBase ability, bool isFriendSpell)
+        public void init(UnitStackBase caster, UnitStackBase targetCast, AbilityBase ability, bool isFriendSpell = false)
         {
             this.ability = ability;
             this.caster = caster;

@@ -32,7 +32,7 @@ namespace BattleLogic1
      rune.effectsList.ForEach(eff =>
      {
        if (eff.actionType >= 0 &&
-           eff.actionType < (Runes.Rune.ActionType.Max))
+           eff.actionType < (Runes.Rune.ActionType.MAX_VAL))
        {
          if (_actions[(int)eff.actionType] != null)
            _actions[(int)eff.actionType](eff.absValue, eff.relValue, buffs);
@@ -47,7 +47,7 @@ namespace BattleLogic1
    /// Indexed by action type; only the five stat-buff slots are filled, so the other types stay
    /// null and never fire before battle.
    /// </summary>
-   private RuneAction.OnActivateRune[] _actions = new RuneAction.OnActivateRune[(int)Runes.Rune.ActionType.Max];
+   private RuneAction.OnActivateRune[] _actions = new RuneAction.OnActivateRune[(int)Runes.Rune.ActionType.MAX_VAL];
 
    /// <summary>
    /// Only a stack owned by this rune's player with a nonzero start count can be revived; kills of
@@ -76,7 +76,7 @@ namespace BattleLogic1
 
            // The revival is queued on the battle logic rather than applied here, and the rune is
            // spent at once.
-           parent.player.bl.setNeedResurrectStack(dead.id, rune.activationVisibleEffectName, (uint)val);
+           parent.player.bl.setNeedResurrectStack(dead.id, rune.activationVisibleEffectName, val);
            alreadyActivate = true;
          }
        }

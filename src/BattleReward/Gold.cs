@@ -3,14 +3,14 @@ using System.Collections.Generic;
 
 using uint64 = System.UInt64;
 
-using log4net = Common.Logger.Logger;
+using Logger = Common.Logger.Logger;
 
 namespace BattleReward {
 
     // базовое вознаграждения оценивается независимо для каждого столкнувшегося с противником
     public static class Gold {
 
-        private static readonly log4net _log = log4net.get(typeof(Gold));
+        private static readonly Logger _log = Logger.get(typeof(Gold));
 
         /// <summary>
         /// Per-side gold result. The field order in serialize is the wire layout, so reordering or

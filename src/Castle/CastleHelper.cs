@@ -69,7 +69,7 @@ namespace Castle
     			session.castleManager.onSetCastleName(newName, _RenameCastleCallback ?? (_RenameCastleCallback = 
     				delegate(SharedTypes.CastleOperationResult result, int status)
     			{
-    				if(result.operationState != OperationState.Success)
+    				if(result.operationState != CastleActionState.Ok)
                     {
                         _Log.Error("Failed to rename castle: castle operation result is {0}.", result.operationState);
                     }
@@ -119,7 +119,7 @@ namespace Castle
     				_CollectResourcesCallback ?? (_CollectResourcesCallback = 
     				delegate(SharedTypes.StructureOperationResult result, int status)
     			{
-    				if(result.operationState != OperationState.Success)
+    				if(result.operationState != CastleActionState.Ok)
                     {
                         _Log.Error("Failed to collect resources in {0}: structure operation result is {1}.", result.uid, result.operationState);
                     }
@@ -162,7 +162,7 @@ namespace Castle
     				delegate(SharedTypes.CastleOperationResult result, int status)
     				{
                         Debug.LogWarning(result.operationState);
-    					if(result.operationState != OperationState.Success)
+    					if(result.operationState != CastleActionState.Ok)
                         {
                             _Log.Error("Failed to upgrade castle: castle operation result is {0}.", result.operationState);
                         }
@@ -213,7 +213,7 @@ namespace Castle
 						delegate(SharedTypes.StructureOperationResult result, int status)
 						{
                             Debug.LogWarning(result.operationState);
-							if(result.operationState != OperationState.Success)
+							if(result.operationState != CastleActionState.Ok)
                             {
                                 _Log.Error("Failed to upgrade structure {0}: structure operation result is {1}.", result.uid, result.operationState);
                             }
@@ -225,7 +225,7 @@ namespace Castle
 						delegate(SharedTypes.StructureOperationResult result, int status)
 						{
                             Debug.LogWarning(result.operationState);
-							if(result.operationState != OperationState.Success)
+							if(result.operationState != CastleActionState.Ok)
                             {
                                 _Log.Error("Failed to upgrade structure {0}: structure operation result is {1}.", result.uid, result.operationState);
                             }
@@ -293,7 +293,7 @@ namespace Castle
                     _StartProductionCallback ?? (_StartProductionCallback = 
     				delegate(SharedTypes.StructureOperationResult result, int status)
     				{
-    					if(result.operationState != OperationState.Success)
+    					if(result.operationState != CastleActionState.Ok)
     					{
                             _Log.Error("Failed to start production in {0}: structure operation result is {1}.", result.uid, result.operationState);
     					}
@@ -333,7 +333,7 @@ namespace Castle
 				// This callback is not cached because it captures buyBooster, which can differ on
 				// each call.
 				session.castleManager.onUnlockStructure(structureId, delegate(SharedTypes.StructureOperationResult result, int status) {
-					if(result.operationState != OperationState.Success)
+					if(result.operationState != CastleActionState.Ok)
 					{
 						_Log.Error("Failed to unlock structure {0}: unlock operation result is {1}.", result.uid, result.operationState);
 					}
@@ -448,7 +448,7 @@ namespace Castle
 						if (status != 0) {
 							_Log.Error ("Failed to counterattack: callback status is {0}.", status);
 							session.setWaitingForStartBattle (Logic.LogicSession.WaitBattleState.NO_WAITING);
-						} else if (result.operationState != OperationState.Success) {
+						} else if (result.operationState != CastleActionState.Ok) {
 							_Log.Error ("Failed to counterattack: callback result is {0}.", result.operationState);
 							session.setWaitingForStartBattle (Logic.LogicSession.WaitBattleState.NO_WAITING);
 						}

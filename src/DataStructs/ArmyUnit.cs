@@ -320,7 +320,7 @@ namespace DataStructs
                 au.col = au._strToInt(unitDescFolder, ArmyUnit.NAME_COL);
                 // The race is cast straight from the stored int without range checking, so an
                 // out-of-range number becomes an undefined UnitRace value.
-                au.race = (Units.UnitRace)unitDescFolder.GetItemAsInt(NAME_RACE, (int)Units.UnitRace.Humans); // если нет строки - юнит считается "люди"
+                au.race = (Units.UnitRace)unitDescFolder.GetItemAsInt(NAME_RACE, (int)Units.UnitRace.Kingdom); // если нет строки - юнит считается "люди"
 
                 // Abilities are read before params, so a unit with no usable abilities is dropped
                 // before its stats get parsed.

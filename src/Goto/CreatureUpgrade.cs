@@ -34,8 +34,8 @@ namespace Goto
                 this._currStage = Stage.WaitShowUpgradeCreatureDialog;
             }
             // Runs after the check above, so once waiting for the upgrade dialog, picking another
-            // creature or switching to Resurrect or Feed ends the guide.
-            if ((this._currStage == Stage.WaitShowUpgradeCreatureDialog) && ((widget.creatureUid != Consts.creatureUpgradeId) || (((form.unitInfoWidget.CurrentActionType == StoreUnitWidget.ActionType.Resurrect) || (form.unitInfoWidget.CurrentActionType == StoreUnitWidget.ActionType.Feed)))))
+            // creature or switching to another action than Upgrade ends the guide.
+            if ((this._currStage == Stage.WaitShowUpgradeCreatureDialog) && ((widget.creatureUid != Consts.creatureUpgradeId) || (form.unitInfoWidget.CurrentActionType != StoreUnitWidget.ActionType.Upgrade)))
             {
                 this.stop();
             }

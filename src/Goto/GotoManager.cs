@@ -58,7 +58,7 @@ namespace Goto
 
             if (isBeginQuest == false)
             {
-                if (quest.QState != eQuestState.QS_ENABLED)
+                if (quest.QState != eQuestState.QUEST_RUNNING)
                 {
                     return;
                 }
@@ -433,7 +433,7 @@ namespace Goto
                 {
                     st.actors.ForEach((uint a) =>
                     {
-                        Logic.CActor actor = GameCore.getSession().actorsContainer.getActor(a);
+                        CActor actor = GameCore.getSession().actorsContainer.getActor(a);
                         if (actor != null)
                         {
                             string n = Common.TextManager.Singleton.GetText(actor.nameLabel);

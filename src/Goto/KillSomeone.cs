@@ -86,7 +86,7 @@ namespace Goto
             // widget.
             if (btn.Visible == true)
             {
-                _blinkingWidget.beginBlink(anw);
+                _blinkingWidget.beginBlink(btn);
 
                 // Keeps a camera move already under way from being restarted each time the
                 // sub-nodes are refreshed.
@@ -165,7 +165,7 @@ namespace Goto
 
         protected ArmyNodeWidget _findArmyNodeWidget()
         {
-            IList<SubNodeBehaviour> snbs = _session.location.getSubNodes(_predicate);
+            IEnumerable<SubNodeBehaviour> snbs = _session.location.getSubNodes(_predicate);
             foreach (SubNodeBehaviour snb in snbs)
             {
                 // The cast is guaranteed by _predicate, which only accepts ArmyNodeWidget.

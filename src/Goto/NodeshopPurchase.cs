@@ -21,7 +21,7 @@ namespace Goto
 	
 		public static NodeshopPurchase create( Logic.CQuest quest, Logic.CQuestStage questStage, bool isSpell )
 		{
-			return new NodeshopPurchase( isSpell ? ScriptType.SpellBuy : ScriptType.UnitBuy, quest, questStage );
+			return new NodeshopPurchase( isSpell ? ScriptType.SpellBuy : ScriptType.CreatureBuy, quest, questStage );
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Goto
 			}
 
 
-			NodeBehaviour nodeBehaviour = _session.location.findNodeById( nodeDescription.uid );
+			NodeBehaviour nodeBehaviour = _session.location.getNodeGameObject( nodeDescription.uid );
 			if( null == nodeBehaviour )
 			{
 				_log.Error( "NodeshopPurchase._tryStart(): NodeBehaviour not found." );

@@ -85,9 +85,9 @@ namespace Goto
         public override void onSelectArmyManagerUnit(ArmyManagerForm form, StoreUnitWidget widget)
         {
             base.onSelectArmyManagerUnit(form, widget);
-            // Only a unit in normal mode whose offered action is resurrect moves the hint on;
+            // Only a store unit whose offered action is resurrect moves the hint on;
             // other selections keep the unit blinking.
-            if (_currStage == Stage.WaitSelectUnit && widget.mode == StoreUnitWidget.Mode.Normal
+            if (_currStage == Stage.WaitSelectUnit && widget.mode == StoreUnitWidget.Mode.Store
                 && form.unitInfoWidget.CurrentActionType == StoreUnitWidget.ActionType.Resurrect)
             {
                 _blinkingWidget.reset();

@@ -73,9 +73,9 @@ namespace Gui
 
 		public bool SetState(AbilityBtnState theState)
 		{
-            // Values outside Cast up to StateCount, or a missing widget, return false and leave
+            // Values outside Active up to MAX_VAL, or a missing widget, return false and leave
             // the widget untouched.
-            if (theState < AbilityBtnState.Cast || theState >= AbilityBtnState.StateCount || mWidget == null)
+            if (theState < AbilityBtnState.Active || theState >= AbilityBtnState.MAX_VAL || mWidget == null)
             {
                 return false;
             }

@@ -2,7 +2,7 @@ using System;
 using Common;
 using Common.Logger;
 using Gui;
-using Helper;
+using static Helper;
 using Loot;
 using Logic;
 using RPG;
@@ -51,7 +51,7 @@ namespace Gui
             get
             {
                 if (!_iBattleCount.HasValue)
-                    _iBattleCount = GameCore.getSession().baseCoefficients.powerRune_freqOffer;
+                    _iBattleCount = (uint)GameCore.getSession().baseCoefficients.powerRune_freqOffer;
 
                 return _iBattleCount.Value;
             }
@@ -191,7 +191,7 @@ namespace Gui
             }
 
             var session = GameCore.getSession();
-            _itemPrice = session.playerData.itemsForCredits.getLotDataByItemId(_itemDesc.baseItemId, session.playerData.description.level, session.playerData.description.payLastUnixTime);
+            _itemPrice = session.playerData.itemsForCredits.getLotDataByItemId(_itemDesc.baseItemId);
             if (_itemPrice == null)
             {
                 _log.Error("price {0} not found!", _itemDesc.baseItemId);

@@ -753,7 +753,7 @@ namespace Gui
 				if (firstChkBox == null)
 				{
 					firstChkBox = checkItem;
-					TextWidget orTextLabel = rewardLine.AddText("DLG_RewardOrSel", "QstRwdOrTitle");
+					RichTextWidget orTextLabel = rewardLine.AddText("DLG_RewardOrSel", "QstRwdOrTitle");
 					orTextLabel.Width = orTitleWidth;
 				}
 				_rewardSelected = false;

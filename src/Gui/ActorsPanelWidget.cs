@@ -20,7 +20,7 @@ namespace Gui
 		/// Wrapper that moves one actor widget; which constructor is used picks the widget
 		/// subclass.
 		/// </summary>
-		private class ActorSlot : MovingWidget
+		public class ActorSlot : MovingWidget
 		{
 			public ActorSlot(ActorWidget.Data actorData)
 			{
@@ -132,6 +132,14 @@ namespace Gui
 		#endregion
 		public static ActorsPanelWidget currentActorsPanelWidget = null; 
 		#region Operations
+		/// <summary>
+		/// The slot of the quest actor with this id, or null; ruby and text event slots never match.
+		/// </summary>
+		public ActorSlot findSlotByActorId(uint actorId)
+		{
+			return _slots.Find(s => !((s.actorWidget is RedBrilliantActorWidget) || (s.actorWidget is TextEventActorWidget)) && s.actorWidget.data.actorUid == actorId);
+		}
+
 		public void setActors()
 		{
 			if(this.lastActors != null)

@@ -85,11 +85,15 @@ namespace Gui
         private NewItemInfoWidget _newUnitInfo;
         [BindWidget("NewItemInfo")]
         private NewItemInfoWidget _newItemInfo;
-        private Logic.Location _location;
+        private Location _location;
         public string exCursorName = "kg_nopath";
         private LogicSession _session = GameCore.getSession();
+        private HighlightBlinker _friendsBarBlinker;
+
         public AdventurePanel()
         {
+            // The friends bar toggle flashes on and off while it blinks.
+            _friendsBarBlinker = new HighlightBlinker(on => { if (_btnFriendHS != null) _btnFriendHS.Visible = !on; });
             // Reset runs only for this exact type, so a subclass can run its own setup instead of
             // having this one forced on it from the base constructor.
             if (GetType() == typeof(AdventurePanel))
@@ -99,6 +103,34 @@ namespace Gui
         public override string GetTypeName()
         {
             return TypeName;
+        }
+
+        public IBlinker armyManagerBlinker { get { return _armyManagerBtn; } }
+
+        public IBlinker spellbookBlinker { get { return _spellbookBtn; } }
+
+        public IBlinker duelBlinker { get { return _duelBtn; } }
+
+        public IBlinker patrolBlinker { get { return _patrolBtn; } }
+
+        public IBlinker friendsBarBlinker { get { return _friendsBarBlinker; } }
+
+        /// <summary>
+        /// Duels are unavailable below the minimum PvP level, as _updateDuelButtonState decides.
+        /// </summary>
+        public bool duelBtnIsDisabled()
+        {
+            SharedTypes.HeroDescription desc = _session.playerData.description;
+            return desc == null || desc.level < _session.baseCoefficients.minPvPLevel;
+        }
+
+        /// <summary>
+        /// The friend board is visible while the bottom panel is shown or showing.
+        /// </summary>
+        public bool isFriendBoardVisible()
+        {
+            TranslocateWidget widget = _bottomPanel as TranslocateWidget;
+            return widget == null || widget.State == TranslocateStates.Showed || widget.State == TranslocateStates.Showing;
         }
 
         public override void OnActivate()
@@ -236,7 +268,7 @@ namespace Gui
                     chatWidget.SetFocus();
                     break;
                 case KeyCode.Escape:
-                    Tablet.showExitGameMenu();
+                    global::Tablet.showExitGameMenu();
                     break;
                 default:
                     if (_settings != null)
@@ -480,7 +512,7 @@ namespace Gui
             if (!Location.isPlayerInNode())
                 return;
 
-            if(!_patrolModeBtnIsDisabled())
+            if(!patrolModeBtnIsDisabled())
                 PatrolModeStartForm.Show();
         }
 
@@ -527,6 +559,7 @@ namespace Gui
         public override void OnUpdate(float theDelta)
         {
             base.OnUpdate(theDelta);
+            _friendsBarBlinker.update(theDelta);
             _updateHotKeys();
             _raidButton.tryUpdateState(theDelta);
             // The camera's scissor height follows the friend panel's clipped height each frame, so
@@ -555,10 +588,10 @@ namespace Gui
 
         private void _updateNodeWidget(NodeDescription nodeDescription)
         {
-            if (Logic.Location.instance == null || nodeDescription == null)
+            if (Location.instance == null || nodeDescription == null)
                 return;
 
-            NodeBehaviour node = Logic.Location.instance.getNodeGameObject(nodeDescription.uid);
+            NodeBehaviour node = Location.instance.getNodeGameObject(nodeDescription.uid);
 
             if (node != null)
             {
@@ -571,9 +604,9 @@ namespace Gui
             _patrolPanel.Visible = true;
             // The patrol panel is always made visible here; only the button's enabled state
             // depends on movement, a pending battle and the patrol conditions.
-            _patrolBtn.Enabled = !Logic.Location.instance.isMoving
+            _patrolBtn.Enabled = !Location.instance.isMoving
                                 && !_session.waitingForStartBattle
-                                && !_patrolModeBtnIsDisabled();
+                                && !patrolModeBtnIsDisabled();
                                 
             _updatePatrolTooltip(_patrolBtn.Enabled);
         }
@@ -633,7 +666,7 @@ namespace Gui
         /// Patrol is unavailable while patrol data is present or the active army is empty; with no
         /// hero description yet it also counts as disabled.
         /// </summary>
-        private bool _patrolModeBtnIsDisabled()
+        public bool patrolModeBtnIsDisabled()
         {
             SharedTypes.HeroDescription desc = _session.playerData.description;
             if (desc != null)

@@ -119,7 +119,7 @@ namespace Gui
 			{
 				this.mTime += theDelta;
 				
-				if(this.mState == State.Normal)
+				if(this.mState == ButtonState.Normal)
 				{
 					// Frame flips every interval: with 0.7 s, time 1.5 gives (uint)2.14 = 2, 2 % 2
 					// = 0.

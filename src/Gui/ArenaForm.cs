@@ -405,10 +405,10 @@ namespace Gui
 			var nwClient = GameCore.getNetworkClient();
 			if (chatWidget != null)
 			{
-				chatWidget.AddTabByIds("chat_tab_1", "chat_tab_tool_tip1", (uint)ChatChannel.ArenaChat);
+				chatWidget.AddTabByIds("chat_tab_1", "chat_tab_tool_tip1", (uint)ChatChannel.GLOBAL_CHANNEL);
 				if (nwClient != null && nwClient.chatClient.IsBattleChatAvailable())
 				{
-					chatWidget.AddTabByIds("chat_tab_0", "chat_tab_tool_tip0", (uint)ChatChannel.BattleChat);
+					chatWidget.AddTabByIds("chat_tab_0", "chat_tab_tool_tip0", (uint)ChatChannel.BATTLE_CHANNEL);
 				}
 			}
 			if (nwClient != null)
@@ -417,7 +417,7 @@ namespace Gui
 			}
 			if (chatWidget != null)
 			{
-				chatWidget.SelectTab((uint)ChatChannel.ArenaChat);
+				chatWidget.SelectTab((uint)ChatChannel.GLOBAL_CHANNEL);
 			}
 
 			//HotSpells
@@ -558,6 +558,15 @@ namespace Gui
 									{
 										_mSettingsWidget.show();
 									}
+								}
+							}
+							else
+							{
+								// A click on a friend of the friends widget arms or cancels that friend's spell.
+								FriendItemWidget friendItem = _findFriendItem(theButton);
+								if (friendItem != null && friendItem.item != null)
+								{
+									_arena.friendSpellManager.OnMouseClick(friendItem.item.heroId);
 								}
 							}
 						}
@@ -1259,7 +1268,7 @@ namespace Gui
 			// then "Go" after one second.
 			mCountDownSeconds = theTime;
 			PushInfoText321Go("ArenaCountDown", mCountDownSeconds);
-			CommandManager.Singleton.Post(OnCountDownEvent, this, null, 1.0f);
+			Common.CommandManager.Singleton.Post(OnCountDownEvent, this, null, 1.0f);
 			mCountDownRun = true;
 		}
 
@@ -1269,7 +1278,7 @@ namespace Gui
 			if (mCountDownSeconds > 0)
 			{
 				PushInfoText321Go("ArenaCountDown", mCountDownSeconds);
-				CommandManager.Singleton.Post(OnCountDownEvent, this, null, 1.0f);
+				Common.CommandManager.Singleton.Post(OnCountDownEvent, this, null, 1.0f);
 			}
 			else
 			{
@@ -1677,6 +1686,19 @@ namespace Gui
 		public void InitFriendsWidget()
 		{
 			friendsPanel.Init(arena);
+		}
+
+		private FriendItemWidget _findFriendItem(Widget theWidget)
+		{
+			for (Widget w = theWidget; w != null && w != friendsPanel; w = w.Parent)
+			{
+				FriendItemWidget friendItem = w as FriendItemWidget;
+				if (friendItem != null)
+				{
+					return friendItem;
+				}
+			}
+			return null;
 		}
 
 		private void onOptionChange(GameSettings.Options option, object newValue)

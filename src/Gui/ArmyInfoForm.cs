@@ -83,6 +83,19 @@ namespace Gui
             private set { _form = value; }
         }
 
+        /// <summary>
+        /// Template id of the shown army; UInt32.MaxValue before one is shown.
+        /// </summary>
+        public uint getArmyId()
+        {
+            return enemyArmyDesc != null ? enemyArmyDesc.armyId : UInt32.MaxValue;
+        }
+
+        public ButtonWidget getStartBattleButton()
+        {
+            return _btnStartBattle;
+        }
+
         public override string GetTypeName()
         {
             return TypeName;
@@ -456,10 +469,10 @@ namespace Gui
             }
         }
 
-        public override void OnButtonEvent(ButtonWidget theButton, ButtonWidget.ButtonEvent theEvent, object theParam)
+        public override void OnButtonEvent(ButtonWidget theButton, ButtonEvent theEvent, object theParam)
         { 
             base.OnButtonEvent(theButton, theEvent, theParam);
-            if (theEvent == ButtonWidget.ButtonEvent.Click)
+            if (theEvent == ButtonEvent.Click)
             {
                 if (_btnClose == theButton)
                 {
@@ -568,7 +581,7 @@ namespace Gui
         }
         private void OnRessurectCallback(int result, int status)
         {
-            if ((ActionResultCode)result != ActionResultCode.OK)
+            if (result != 1)
             {
                 _unlockUI();
             }
@@ -576,7 +589,7 @@ namespace Gui
 
         private void _tryStartBattle()
         {
-            if (!Tablet.isNetworkAviable)
+            if (!global::Tablet.isNetworkAviable)
                 return;
             if (_session == null) return;
             // A dungeon army that cannot start yet opens the friends dialog instead of starting.

@@ -179,6 +179,50 @@ namespace Gui
 			}
 		}
 
+		public ArmyUnitInfoWidget unitInfoWidget
+		{
+			get
+			{
+				return _unitInfoWidget;
+			}
+		}
+
+		public ButtonExWidget graveyardBtn
+		{
+			get
+			{
+				return _graveyardBtn;
+			}
+		}
+
+		/// <summary>
+		/// The unit widgets of the store tab now shown.
+		/// </summary>
+		public IEnumerable<StoreUnitWidget> unitWidgets
+		{
+			get
+			{
+				List<StoreUnitWidget> list = new List<StoreUnitWidget>();
+				_storePanel.ForEachChild(false, delegate(Widget child)
+				{
+					StoreUnitWidget unitWidget = child as StoreUnitWidget;
+					if (unitWidget != null)
+					{
+						list.Add(unitWidget);
+					}
+				});
+				return list;
+			}
+		}
+
+		/// <summary>
+		/// The store tab the form opens on next time, unless a new unit picks its own race tab.
+		/// </summary>
+		public static void selectTabForNextShow(int tabIndex)
+		{
+			_selStoreTab = tabIndex;
+		}
+
 		public ArmyType armyType
 		{
 			get
@@ -1188,7 +1232,7 @@ namespace Gui
 
 		public void startDragging(IDragDropElement dragWidget)
 		{
-			if (canStartDrag(dragWidget as StoreUnitWidget) && !_bDragging && DragManager.Singleton.Start(dragWidget, dragWidget, (dragWidget as StoreUnitWidget)._iconWidget.ImageId, (dragWidget as StoreUnitWidget)._iconWidget.Size, bSet: true))
+			if (canStartDrag(dragWidget as StoreUnitWidget) && !_bDragging && DragManager.Singleton.Start(dragWidget, dragWidget, (dragWidget as StoreUnitWidget)._iconWidget.ImageId, (dragWidget as StoreUnitWidget)._iconWidget.Size, true))
 			{
 				_bDragging = true;
 				for (LinkedListNode<Widget> linkedListNode = _armyPanel.FirstChild; linkedListNode != null; linkedListNode = linkedListNode.Next)
@@ -1284,7 +1328,7 @@ namespace Gui
 			_unitCountForm.Listener = unitCountListener;
 			// The split dialog always gets the lower slot id first with its matching count,
 			// whichever slot was dragged.
-			_unitCountForm.setExchangeData(creatureUid2, UnitCountForm.ObjectType.Unit, num, (stackId >= stackId2) ? stackId2 : stackId, (stackId >= stackId2) ? storeCount2 : storeCount, (stackId >= stackId2) ? stackId : stackId2, (stackId >= stackId2) ? storeCount : storeCount2, bDivideByTwo: true);
+			_unitCountForm.setExchangeData(creatureUid2, UnitCountForm.ObjectType.Unit, num, (stackId >= stackId2) ? stackId2 : stackId, (stackId >= stackId2) ? storeCount2 : storeCount, (stackId >= stackId2) ? stackId : stackId2, (stackId >= stackId2) ? storeCount : storeCount2, true);
 		}
 
 		private void _setStacksUnits(uint stackId1, uint creatureUid1, uint count1, uint stackId2, uint creatureUid2, uint count2, bool bSetZero)

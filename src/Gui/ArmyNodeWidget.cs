@@ -27,7 +27,8 @@ namespace Gui
 					"army_node_quest",
 					"army_node_daily",
 					"army_node_dungeon",
-					"army_node_story"
+					"army_node_story",
+					"army_node_competition"
 				};
 
 		public ArmyData data { get; private set; }
@@ -96,6 +97,11 @@ namespace Gui
 		/// <summary>
 		/// Called when the widget has been added to its parent.  Use this to perform any parent dependent initialization
 		/// </summary>
+		public ButtonWidget getArmyButton()
+		{
+			return _armyButton;
+		}
+
 		public override void OnAddedToParent()
 		{
 			base.OnAddedToParent();
@@ -444,7 +450,8 @@ namespace Gui
 				Quest,
 				DailyQuest,
 				Dungeon,
-				StoryQuest
+				StoryQuest,
+				Competition
 			}
 
 			public ArmyData()

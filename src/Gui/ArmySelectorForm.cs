@@ -13,7 +13,7 @@ namespace Gui
 		/// Starts at float.Epsilon so the first OnUpdate tick refreshes the start button at once.
 		/// </summary>
 		private float _updateStartButtonRemainTime = float.Epsilon;
-		private const float _deltaUpdateStartButtonstate = 0.5f;
+		internal const float _deltaUpdateStartButtonstate = 0.5f;
 		// tab PvP
 		[Widget.BindWidget("myWinsCountText")]
 		private RichTextWidget _myWinsCountText;
@@ -55,7 +55,7 @@ namespace Gui
 		/// Treat a remaining cooldown of one second or less as already over, so the button is not
 		/// held back by rounding.
 		/// </summary>
-		private System.TimeSpan _smallestTimeForCompareAccessRatingPvpBattle = new System.TimeSpan(0, 0, 1);
+		internal static readonly System.TimeSpan _smallestTimeForCompareAccessRatingPvpBattle = new System.TimeSpan(0, 0, 1);
 		private int _minPVPlevel;
 
 		/// <summary>
@@ -65,6 +65,11 @@ namespace Gui
 		{
 			get { return _form; }
 			private set { _form = value; }
+		}
+
+		public IBlinker startBlinker
+		{
+			get { return _startButton; }
 		}
 
 		/// <summary>
@@ -278,7 +283,7 @@ namespace Gui
 		private void _tryStartBattle()
 		{
 			// Does nothing when there is no network, and no message is shown.
-			if (!Tablet.isNetworkAviable)
+			if (!global::Tablet.isNetworkAviable)
 				return;
 
 			if (_session == null)

@@ -65,7 +65,7 @@ namespace Gui
             {
                 if(resurrectItem != null)
                 {
-                    totalPrice = resurrectItem.actualPrice;
+                    totalPrice = (ulong)resurrectItem.actualPrice;
                 }
                 else
                 {

@@ -99,6 +99,15 @@ namespace Gui
             }
         }
 
+        public StoreUnitWidget.ActionType CurrentActionType
+        {
+            get { return _ressurectionMode ? StoreUnitWidget.ActionType.Resurrect : StoreUnitWidget.ActionType.Upgrade; }
+        }
+
+        public IBlinker upgradeBlinker { get { return _btnUpgrade; } }
+
+        public IBlinker resurrectBlinker { get { return _btnResurrect; } }
+
         public bool Visible
         {
             get

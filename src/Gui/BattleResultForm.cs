@@ -315,7 +315,7 @@ namespace Gui
 								if (unitInfoWidget.creatureUid == _mLotteryCreature.creatureId)
 								{
 									mLotteryUnit.initStoreItem(_mLotteryCreature.creatureId, (int) _mLotteryCreature.count,
-									                           false);
+									                           false, true, false);
 									mLotteryAnimation.Stop();
 									mLotteryAnimation.Visible = false;
 									mLotteryEffectGood.StartEffectEx();
@@ -420,7 +420,7 @@ namespace Gui
 			// These end types count as a win. Every other end type is a loss for all visuals
 			// below.
 			mIsWin = battleResult.battleEndType == SharedTypes.BattleEndType.WinHero	||
-					 battleResult.battleEndType == SharedTypes.BattleEndType.Old0		||
+					 battleResult.battleEndType == SharedTypes.BattleEndType.EscapeEnemy		||
 					 battleResult.battleEndType == SharedTypes.BattleEndType.NotActiveEnemy;
 			if (mShareButton != null && mCloseButton != null)
 			{
@@ -547,12 +547,12 @@ namespace Gui
 								creatureNoDead.initStoreItem(creatureDesc.creatureId,
 															(int)
 															(creatureDesc.deadCountForClient - creatureDesc.lostCount),
-															false);
+															false, true, false);
 								if (creatureDesc.lostCount > 0)
 								{
 									var creatureLostCount = new UnitInfoWidget(UnitInfoWidget.SizeType.Big);
 									creatureLostCount.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.lostCount,
-																	false);
+																	false, true, false);
 									usedWidget.setCreature(creatureNoDead, false, drawOffset, false);
 									deadWidget.setCreature(creatureLostCount, atLeftQueue, false, useOffsetY);
 								}
@@ -584,7 +584,7 @@ namespace Gui
 			double expBonus = 0.0;
 			double expBattleMod = session.playerData.description.impacts.expBattleBonusRelModifer;
 			int expAbsoluteMod = session.playerData.description.impacts.expBattleBonusAbsModifer;
-			bool license = session.playerData.checkLicense(GlobalImpacts.GlobalImpactsIds.GlobalLicenseNullExperience);
+			bool license = session.playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseNullExperience);
 			expBonus = expBattleMod;
 			bool isExtraForSameRace = battleResult.goldReward.onlyOneRaceBonusGold != 0;
 			if (isExtraForSameRace)
@@ -775,7 +775,7 @@ namespace Gui
 									var creature = new UnitInfoWidget(UnitInfoWidget.SizeType.Big);
 									if (creatureDesc.deadCountForClient > 0)
 									{
-										creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient);
+										creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient, true, true, false);
 										mFriendHero.setCreature(creature);
 									}
 								}
@@ -790,7 +790,7 @@ namespace Gui
 									var creature = new UnitInfoWidget(UnitInfoWidget.SizeType.Big);
 									if (creatureDesc.deadCountForClient > 0)
 									{
-										creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient);
+										creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient, true, true, false);
 										mFriendEnemy.setCreature(creature);
 									}
 								}
@@ -882,7 +882,7 @@ namespace Gui
 								var creature = new UnitInfoWidget(UnitInfoWidget.SizeType.Big);
 								if (creatureDesc.deadCountForClient > 0)
 								{
-									creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient);
+									creature.initStoreItem(creatureDesc.creatureId, (int)creatureDesc.deadCountForClient, true, true, false);
 									mEnemyArmies.setCreature(creature);
 								}
 							}

@@ -6,7 +6,7 @@ namespace Gui
     /// <summary>
     /// Основной класс кнопки. Текст размещается посередине кнопки.
     /// </summary>
-    public class ButtonWidget : RichTextWidget, IToolTipOwner
+    public class ButtonWidget : RichTextWidget, IToolTipOwner, IBlinker
     {
         public new const string TypeName = "button";
 
@@ -111,6 +111,8 @@ namespace Gui
 
         public ButtonWidget()
         {
+            // A blinking button shows its mouse-over look on every highlight.
+            mBlinker = new HighlightBlinker(on => { mBlinkHighlighted = on; Invalidate(); });
             if (this.GetType() == typeof(ButtonWidget))
                 Reset();
         }
@@ -186,6 +188,7 @@ namespace Gui
         public override void OnUpdate(float theDelta)
         {
             base.OnUpdate(theDelta);
+            mBlinker.update(theDelta);
 
             if (mState == ButtonState.Pressed)
             {
@@ -259,7 +262,7 @@ namespace Gui
             if (mIsMouseDown && mIsMouseOver || mPressed)
                 return ButtonState.Pressed;
 
-            if (mIsMouseOver)
+            if (mIsMouseOver || mBlinkHighlighted)
                 return ButtonState.Active;
 
             return ButtonState.Normal;
@@ -336,6 +339,28 @@ namespace Gui
         protected ButtonState mState;
 
         #endregion //protected members
+
+        #region IBlinker
+        private HighlightBlinker mBlinker;
+        private bool mBlinkHighlighted = false;
+
+        public bool blinking
+        {
+            get { return mBlinker.blinking; }
+            set { mBlinker.blinking = value; }
+        }
+
+        public BlinkStrategy blinkStrategy
+        {
+            get { return mBlinker.blinkStrategy; }
+            set { mBlinker.blinkStrategy = value; }
+        }
+
+        public BlinkStrategy makeDefaultBlinkStrategy()
+        {
+            return mBlinker.makeDefaultBlinkStrategy();
+        }
+        #endregion IBlinker
 
         public void raiseButtonEvent(ButtonEvent buttonEvent, object eventParam)
         {

@@ -64,7 +64,14 @@ namespace Gui
         protected DrumWidget _movingDrum;
 
         protected ItemForCredits2 _itemForCredits2;
-        private ItemDesc _itemDesc;
+        protected ItemDesc _itemDesc;
+
+        /// <summary>
+        /// When set, the form only reports the player's choice (Result) to it and the caller buys.
+        /// </summary>
+        protected Action<BuyingByCrystalForm> _actionResult = null;
+
+        public BuyingByCrystalFormResult Result { get; protected set; }
 
         /// <summary>
         /// Starts at 0 so that setting it to 1 in _init passes the change check and formats the end
@@ -148,6 +155,9 @@ namespace Gui
                     {
                         if (theButton == _closeBtn)
                         {
+                            Result = BuyingByCrystalFormResult.No;
+                            if (_actionResult != null)
+                                _actionResult(this);
                             close();
                         }
                         else if (theButton == _buyBtn)
@@ -158,7 +168,7 @@ namespace Gui
             }
         }
 
-        protected void _init()
+        protected void _init(uint iStartValue = 1)
         {
             _buyBtn.Invalidate();
 
@@ -185,7 +195,7 @@ namespace Gui
 
             // Must be set after _itemForCredits2 is assigned, because the setter reads its price;
             // show assigns it before calling _init.
-            iCurrentValue = 1;
+            iCurrentValue = iStartValue;
 
             _titlePriceIcon.ImageId = priceImageName;
             _goldImage.ImageId = Logic.ShopHelper.getPriceIconId(false);
@@ -236,7 +246,7 @@ namespace Gui
             _updateValue((int)iCurrentValue + num);
         }
 
-        protected void _updateValue(int iValue)
+        protected virtual void _updateValue(int iValue)
         {
             // Quantity is clamped to at least 1, so stepping down from 1 stays at 1.
             iCurrentValue = (uint)(iValue > 1 ? iValue : 1);
@@ -250,6 +260,13 @@ namespace Gui
 
         protected void _onBuy()
         {
+            Result = BuyingByCrystalFormResult.Yes;
+            if (_actionResult != null)
+            {
+                _actionResult(this);
+                close();
+                return;
+            }
             Logic.SimpleItemMallTradeTask _task = new Logic.SimpleItemMallTradeTask();
             // The task is added to the session before its fields are set.
             GameCore.getSession().addTask(_task);

@@ -222,7 +222,7 @@ namespace Gui
             get { return toolTip; }
         }
 
-        bool Common.IToolTipOwner.IsMouseOver
+        bool IToolTipOwner.IsMouseOver
         {
             get { return IsMouseOver; }
         }

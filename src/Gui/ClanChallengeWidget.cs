@@ -200,7 +200,7 @@ public sealed class ClanChallengeWidget : CustomWidget
 	[BindWidget( "centerChallenge")] private readonly ClanSubchallengeWidget _centerChallenge;
 	[BindWidget( "rightChallenge")] private readonly ClanSubchallengeWidget _rightChallenge;
 
-	private static readonly Logger.Logger _log = Logger.Logger.get( typeof( ClanChallengeWidget));
+	private static readonly Common.Logger.Logger _log = Common.Logger.Logger.get( typeof( ClanChallengeWidget));
 	private static ClanChallengeWidget _instance = null;
 	private static ClanPvPChallenge _lastChallenge = null;
 	private bool _challengeIsActive = false;

@@ -54,7 +54,7 @@ namespace Gui
 			_edit.Text = session.playerData.clanDescription.msgOfTheDay;
 			
 			// Each change of the text re-renders the preview.
-			_edit.Listener += (EditWidget.EditListener)((EditWidget theEdit, EditEvent theEvent, object theParam) => {
+			_edit.Listener += (EditListener)((EditWidget theEdit, EditEvent theEvent, object theParam) => {
 				if (theEvent == EditEvent.Changed)
 					_message.Format(theEdit.Text);
 				return true;

@@ -136,9 +136,7 @@ namespace Gui
                 {
                     SharedTypes.ItemForCredits2 item =
                         _session.playerData.itemsForCredits.getLotDataByItemId(
-                            _session.baseCoefficients.clan_itemIdBuyPoints,
-                            _session.playerData.description.level,
-                            _session.playerData.description.payLastUnixTime);
+                            _session.baseCoefficients.clan_itemIdBuyPoints);
                     Loot.ItemDesc itemDesc = _session.itemsCollection.dictItemDefaults.ContainsKey(_session.baseCoefficients.clan_itemIdBuyPoints) ? _session.itemsCollection.dictItemDefaults
                     [_session.baseCoefficients.clan_itemIdBuyPoints] : null;
                     if (item == null || itemDesc == null)
@@ -242,7 +240,7 @@ namespace Gui
                     foreach (var donate in donateList)
                     {
                         var itemInfo = _session.itemsCollection.dictItemDefaults.ContainsKey(donate.itemId) ? _session.itemsCollection.dictItemDefaults[donate.itemId] : null;
-                        var itemForCredits = _session.playerData.itemsForCredits.getLotDataByItemId(donate.itemId, _session.playerData.description.level, _session.playerData.description.payLastUnixTime);
+                        var itemForCredits = _session.playerData.itemsForCredits.getLotDataByItemId(donate.itemId);
                         var clan = _session.playerData.clanDescription;
                         // Name lookup order is the lot's st1 first, then the item's statName, then
                         // its uid. If none of these is found, the name stays empty.
@@ -488,7 +486,7 @@ namespace Gui
             {
                 string dynamicBtnText = string.Empty;
                 uint purchaseItemId = _session.baseCoefficients.clan_itemIdBuyPoints;
-                var item = _session.playerData.itemsForCredits.getLotDataByItemId(purchaseItemId, _session.playerData.description.level, _session.playerData.description.payLastUnixTime);
+                var item = _session.playerData.itemsForCredits.getLotDataByItemId(purchaseItemId);
                 if (item != null)
                 {
                     // The label depends on which currency the lot is priced in. With no lot, an

@@ -82,7 +82,7 @@ namespace Gui
             WaitingForm.Activate(TextManager.Singleton.ParseAndFormat("CCRF_Waiting"), 1.0f);
             GameCore.getSession().serverLocation.getClanHeroNames((SharedTypes.ClanHeroNames result, int status) =>
                 {
-                    if (status == (int) ResultType.OK && result != null && result.list != null)
+                    if (status == 0 && result != null && result.list != null)
                     {
                         foreach (var item in result.list)
                         {
@@ -197,7 +197,7 @@ namespace Gui
                     SocialNetworkApi socialNetworkApi = GameCore.getSocialNetworkApi();
                     if (socialNetworkApi != null)
                     {
-                        socialNetworkApi.Publish(sharingInfo);
+                        socialNetworkApi.Publish(sharingInfo.EventKey, sharingInfo.SocialNetworkID, sharingInfo.Title, sharingInfo.Text, sharingInfo.Description, sharingInfo.Image, sharingInfo.Properties, sharingInfo.Actions, sharingInfo.StatProperties, sharingInfo.SharingCallback);
                     }
                     close();
                 }

@@ -73,9 +73,9 @@ public sealed class ClanSubchallengeWidget : CustomWidget
 			var res = ClanChallengeHelper.checkConditionStartSubchallenge( crrChallenge, subchallengeId, GameCore.getSession().playerData.description, clanLevel, out joinResult, out resultDesc, out insufficLeadsPercent);
 			if( res)
 			{
-				// With no current challenge the id is sent as -1 cast to uint.
+				// With no current challenge the id is sent as uint.MaxValue (-1 as uint).
 				GameCore.getSession().sendStartBattleClanPve(
-						(uint)( crrChallenge == null ? -1 : crrChallenge._id),
+						( crrChallenge == null ? uint.MaxValue : crrChallenge._id),
 						subchallengeId
 						,false
 					);

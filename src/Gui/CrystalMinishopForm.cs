@@ -93,7 +93,7 @@ namespace Gui
             // A partial update rebuilds the list only when it is empty, so an existing price list
             // is kept.
             _updateData(false);
-            Gui.SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
+            SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
             if (snapi != null && _session != null)
             {
                 Loot.ItemDesc itemDefaults = _session.itemsCollection.getItemDefaults(crystalForReal.itemId);
@@ -124,7 +124,7 @@ namespace Gui
             {
                 if (item.itemId == itemId)
                 {
-                    Gui.SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
+                    SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
                     if (snapi != null && _session != null)
                     {
                         Loot.ItemDesc itemDefaults = _session.itemsCollection.getItemDefaults(item.itemId);
@@ -166,7 +166,7 @@ namespace Gui
                     && _session.playerData.itemsForCredits != null
                     && _session.playerData.itemsForCredits.crystalForReal != null)
                 {
-                    Gui.SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
+                    SocialNetworkApi snapi = GameCore.getSocialNetworkApi();
                     // Without the social network API the list stays empty, because prices cannot
                     // be formatted.
                     if(snapi != null)

@@ -28,7 +28,7 @@ namespace Gui
     
     public CursorResource()
     {
-      mType = Resource.ResourceType.Cursor;
+      mType = ResourceType.Cursor;
       
       // Only the most derived constructor calls Reset, so it runs once with every field of the
       // final type already initialised.

@@ -23,7 +23,7 @@ namespace Gui
             XmlTextReader    aReader = null;
             // The file name is a Unity resource path, not a disk path. Returns false if the asset
             // is missing.
-            UnityEngine.TextAsset    anAsset = Common.ResourcesEx.LoadResources<UnityEngine.TextAsset>(theFileName);
+            UnityEngine.TextAsset    anAsset = ResourcesEx.LoadResources<UnityEngine.TextAsset>(theFileName);
             if ( anAsset == null )
                 return false;
             aReader = new XmlTextReader(new System.IO.MemoryStream(anAsset.bytes, false));

@@ -405,7 +405,7 @@ namespace Gui
 				int state = iState - (int)times;
 				if (state < 0)
 				{
-					state += mImage.Cols * mImage.Rows;
+					state += (int)(mImage.Cols * mImage.Rows);
 				}
 				iState = (ushort)state;
 			}

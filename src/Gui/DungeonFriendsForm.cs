@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Gui;
-using Gui.Widget;
+using static Gui.Widget;
 using Geom2d;
 using Graphics;
 using Common;
@@ -37,6 +37,11 @@ public class DungeonFriendsForm : Form
 
 
   // --- Static methods -------------------
+  public ButtonWidget getInviteButton()
+  {
+    return _inviteBtn;
+  }
+
   public DungeonFriendsForm()
   {
     // Reset runs only for this exact type, so a subclass constructor can run its own setup before
@@ -217,7 +222,7 @@ public class DungeonFriendsForm : Form
     {
         if (logicSession.moneyType == SharedTypes.MoneyType.Crystal)
         {
-            ulong money = heroDescription.GetMoney(SharedTypes.MoneyType.Crystal);
+            ulong money = (ulong)heroDescription.GetMoney(SharedTypes.MoneyType.Crystal);
             // The balance is truncated to uint for display, so values above uint.MaxValue wrap
             // around.
             _credits_count.Format(Helper.GetFormattedMoneyString((uint)money));
@@ -226,7 +231,7 @@ public class DungeonFriendsForm : Form
     else
     {
 
-        ulong money = heroDescription.GetMoney(SharedTypes.MoneyType.Money);
+        ulong money = (ulong)heroDescription.GetMoney(SharedTypes.MoneyType.Money);
         _credits_count.Format(Helper.GetFormattedMoneyString((uint)money));
     }
   }

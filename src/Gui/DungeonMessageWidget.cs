@@ -112,7 +112,7 @@ namespace Gui
 
 			// While Accepting, the button stays visible but locked, so a second accept cannot be
 			// sent while the first is still pending.
-			isCanAcceptRequest = Logic.DungeonManager.RequestState.Pending == idri.requestState
+			isCanAcceptRequest = Logic.DungeonManager.RequestState.Incoming == idri.requestState
 					|| Logic.DungeonManager.RequestState.Accepting == idri.requestState;
 
 			isAcceptButtonLocked = Logic.DungeonManager.RequestState.Accepting == idri.requestState;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using String = System.String;
 
 using Gui;
-using SocialNetworkApi;
+using static SocialNetworkApi;
 
 namespace Gui
 {

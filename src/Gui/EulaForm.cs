@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Gui.Widget;
+using static Gui.Widget;
 using Common;
 using Logic;
 
@@ -152,7 +152,7 @@ public sealed class EulaForm : Form
         // closes.
         if (!IsEulaAccept)
         {
-            Tablet.instance.OnEulaClose(true);
+            global::Tablet.instance.OnEulaClose(true);
         }
     }
   }

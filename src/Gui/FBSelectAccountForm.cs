@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Gui.Widget;
+using static Gui.Widget;
 using Common;
 using Logic;
 using SharedTypes;
@@ -83,7 +83,7 @@ public class FBSelectAccountForm : Form
             if(_activate != null)
             {
                 // The confirmation shows a longer cut-off name (34) than the button does (14).
-                string lastName = Helper.getEllipsisWidgetText(34, _userNameLocal);
+                string lastName = Helper.getEllipsisWidgetText(34, _userNameLocal, false, 0);
                 FBSureAccountForm.show(lastName, _userLevelLocal.ToString(), delegate(FBSureAccountForm result)
                 {
                     if(result.FormResult == FBSureAccountForm.FormResults.Ok)
@@ -101,7 +101,7 @@ public class FBSelectAccountForm : Form
             _formResult = FormResults.Facebook;
             if(_activate != null)
             {
-                string lastName = Helper.getEllipsisWidgetText(34, _userNameSN);
+                string lastName = Helper.getEllipsisWidgetText(34, _userNameSN, false, 0);
                 FBSureAccountForm.show(lastName, _userLevelSN.ToString(), delegate(FBSureAccountForm result)
                 {
                     if(result.FormResult == FBSureAccountForm.FormResults.Ok)
@@ -147,7 +147,7 @@ public class FBSelectAccountForm : Form
         _userNameSN = userData.first_name + " " + userData.last_name;
         _txtTitle.Format(_userNameSN);
         _userLevelSN = level;
-        string lastName = Helper.getEllipsisWidgetText(14, _userNameSN);
+        string lastName = Helper.getEllipsisWidgetText(14, _userNameSN, false, 0);
         _btnFacebook.Format(lastName, _userLevelSN);
     }
 
@@ -164,7 +164,7 @@ public class FBSelectAccountForm : Form
         }
         else
         {
-            _btnLocal.Format(Helper.getEllipsisWidgetText(14, _userNameLocal), level);
+            _btnLocal.Format(Helper.getEllipsisWidgetText(14, _userNameLocal, false, 0), level);
             _txtBtnLocTitle.TextId = "FBSelectAccountFormLocalTitleGA";
         }
     }

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Gui.Widget;
+using static Gui.Widget;
 using Common;
 using Logic;
 using SharedTypes;

@@ -144,7 +144,7 @@ namespace Gui
             _buyButton.DetachSelf();
             _gettersBack.DetachSelf();
             var onLeft = false;
-            _gettersArea.RemoveChilds<Widget>(widget => true, false);
+            _gettersArea.RemoveChilds(widget => true, false);
             var sizer = new SizerWidget(onLeft ? SizerWidget.Type.TopLeft : SizerWidget.Type.BottomRight)
             {
                 HorzAnchor = onLeft ? WidgetHorzAnchor.Left : WidgetHorzAnchor.Right,

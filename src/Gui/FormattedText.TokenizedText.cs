@@ -432,7 +432,7 @@ namespace Gui
                         {
                             //Glyph
                             ImageRect img = new ImageRect(textFormat.Font);
-                            img.type = symbol.Pack == Pack.None ? ImageRectType.Glyph : ImageRectType.StackedGlyph;
+                            img.type = symbol.Pack == Glyph.PackCannels.None ? ImageRectType.Glyph : ImageRectType.StackedGlyph;
                             if (textFormat.Font.HasBorder)
                                 img.type |= ImageRectType.GlyphWithBorder;
                             img.color = textFormat.Color;

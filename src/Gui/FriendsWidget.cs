@@ -272,6 +272,17 @@ namespace Gui
 			_isScrollWhilePressedRunning = false;
 		}
 		
+		/// <summary>
+		/// Sets the online-only filter as a click on its checkbox does.
+		/// </summary>
+		public void showOnlineFriendsOnly(bool onlineOnly)
+		{
+			if (_mOnline == null)
+				return;
+			_mOnline.Checked = onlineOnly;
+			OnCheckboxEvent(_mOnline, CheckboxEvent.Changed);
+		}
+
 		public void OnCheckboxEvent(CheckboxWidget theButton, CheckboxEvent theEvent)
 		{
 			if (!_isInited)
@@ -724,7 +735,7 @@ namespace Gui
                                 // Placeholder entry with empty profile fields.
                                 // SetSpellsInfoCallback fills them in from the hero descriptions.
                                 FriendsBarItem item = new FriendsBarItem(string.Empty, -1, FriendsBarItem.ItemStatus.AppUser,
-                                                                        string.Empty, string.Empty, string.Empty, (uint)0, true, 
+                                                                        string.Empty, string.Empty, string.Empty, 0, true, 
                                                                         false, false, (uint)0, 0, string.Empty, 
                                                                         SharedTypes.DEVICE_TYPE.DEVICE_TYPE_WEBPLAYER, 0);
                                 item.mSpellOnline = sd.online;

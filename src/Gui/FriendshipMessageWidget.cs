@@ -29,7 +29,12 @@ public sealed class FriendshipMessageWidget : MailMessageWidget
 
 	private Mode _mode;
 
-	private static Logger.Logger _log = Logger.Logger.get( typeof(FriendshipMessageWidget) );
+	[Widget.BindWidget("rejectButton")]
+	private ButtonExWidget _rejectButton;
+	[Widget.BindWidget("messageIcon")]
+	private ImageWidget _messageIcon;
+
+	private static Common.Logger.Logger _log = Common.Logger.Logger.get( typeof(FriendshipMessageWidget) );
 
 	public FriendshipMessageWidget(Mode mode)
 		: base()
@@ -108,7 +113,7 @@ public sealed class FriendshipMessageWidget : MailMessageWidget
 
         // Buttons stay visible while accepting, but are locked, which stops a second accept or a
         // reject from being sent.
-        isCanAcceptRequest = request.requestState == FriendshipManager.RequestState.Ready || FriendshipManager.RequestState.Accepting == request.requestState;
+        isCanAcceptRequest = request.requestState == FriendshipManager.RequestState.Incoming || FriendshipManager.RequestState.Accepting == request.requestState;
         isAcceptButtonLocked = FriendshipManager.RequestState.Accepting == request.requestState;
         isRequestAccepted = FriendshipManager.RequestState.Accepted == request.requestState;
         _updateRequestWidgetMode();

@@ -3,7 +3,6 @@ using Logic;
 using SharedTypes;
 using Common;
 using Gui;
-using Gui.Widget;
 using Geom2d;
 using Graphics;
 using UnityEngine;

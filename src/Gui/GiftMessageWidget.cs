@@ -48,7 +48,7 @@ namespace Gui
 			
 			giftItemId = igi.info.itemId;
 			// Accepting still shows the accept button, but it is locked until the server answers.
-			isCanAcceptGift = GiftsManager.GiftState.Invalid == igi.giftState || GiftsManager.GiftState.Accepting == igi.giftState;
+			isCanAcceptGift = GiftsManager.GiftState.Incoming == igi.giftState || GiftsManager.GiftState.Accepting == igi.giftState;
 			isAcceptButtonLocked = GiftsManager.GiftState.Accepting == igi.giftState;
 			isGiftTaken = GiftsManager.GiftState.Accepted == igi.giftState;
 			

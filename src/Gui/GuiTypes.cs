@@ -34,6 +34,10 @@ namespace Gui
 		MouseWheel,
 		DownTick,
 		Click,
+		/// <summary>
+		/// Older name of MouseEnter.
+		/// </summary>
+		MouseOver = MouseEnter,
 	}
 
 	/// <summary>
@@ -243,11 +247,16 @@ namespace Gui
 		end,
 	}
 
+	/// <summary>
+	/// Color and Count are the older names of color and end.
+	/// </summary>
 	public enum FillWidgetAttributes
 	{
 		begin = 0,
 		color = begin,
 		end,
+		Color = color,
+		Count = end,
 	}
 
 	public enum FlyTextEvent
@@ -301,15 +310,26 @@ namespace Gui
 		MouseDown,
 		MouseUp,
 		MouseClick,
+		/// <summary>
+		/// Older names of MouseEnter and MouseLeave.
+		/// </summary>
+		Enter = MouseEnter,
+		Leave = MouseLeave,
+		HIDE = MouseLeave,
 	}
 
 	public delegate void HintAreaListener(HintAreaWidget theWidget, HintAreaEvent theEvent, object theParam1, object theParam2, object theParam3);
 
+	/// <summary>
+	/// TooltipText and Count are the older names of tooltip and end.
+	/// </summary>
 	public enum HintAreaWidgetAttributes
 	{
 		begin = 0,
 		tooltip = begin,
 		end,
+		TooltipText = tooltip,
+		Count = end,
 	}
 
 	/// <summary>
@@ -546,7 +566,7 @@ namespace Gui
 
 	public enum PanelEvent
 	{
-		KeyPress,
+		KeyPressed,
 		MouseEnter,
 		Scroll,
 	}
@@ -729,11 +749,15 @@ namespace Gui
 
 	public delegate void StoreUnitListener(StoreUnitWidget theWidget, StoreUnitWidget.StoreUnitEvent theEvent);
 
+	/// <summary>
+	/// amount is the older name of end, the attribute count.
+	/// </summary>
 	public enum TestItemWidgetAttributes
 	{
 		begin = 0,
 		reserved = begin,
 		end,
+		amount = end,
 	}
 
 	public enum TextViewWidgetAttributes

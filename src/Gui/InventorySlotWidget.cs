@@ -9,7 +9,7 @@ namespace Gui
 	/// One inventory grid or hero-equipment cell; handles touch dragging, stacked counts and
 	/// selection borders.
 	/// </summary>
-	public sealed class InventorySlotWidget : CustomWidget, IDragDropElement 
+	public sealed class InventorySlotWidget : CustomWidget, IDragDropElement, IToolTipOwner
 	{
 		public const string TypeName = "inventorySlotWidget";
 
@@ -53,19 +53,23 @@ namespace Gui
 
 	    private Loot.ItemDesc _item;
 	    private Geom2d.Vector _pressedPos;
+	    private ToolTipData _toolTipData = new ToolTipData();
+
+	    ToolTipData IToolTipOwner.ToolTip { get { return _toolTipData; } }
+	    bool IToolTipOwner.IsMouseOver { get { return IsMouseOver; } }
 
 	    public InventorySlotWidget()
 	    {
 	        Reset();
 	    }
 
-	    public InventorySlotWidget(InventoryForm inventoryForm)
+	    public InventorySlotWidget(IInventoryContainer inventoryForm)
 	        : this()
 	    {
 	        this.inventoryForm = inventoryForm;
 	    }
 
-		public InventoryForm inventoryForm { get; private set; }
+		public IInventoryContainer inventoryForm { get; private set; }
 	    /// <summary>
 	    /// UInt32.MaxValue is the sentinel for an empty slot; isHasItem depends on it.
 	    /// </summary>
@@ -86,6 +90,7 @@ namespace Gui
 	        }
 	    }
 	    public ulong itemsInStackCount {	get; private set; }
+	    public SharedTypes.ItemInstanceDescription inst { get; private set; }
 	    public bool AllowDrop { get; set; }
 	    public bool isOnHero { get; set; }
 	    public bool isEquipment 
@@ -116,7 +121,7 @@ namespace Gui
 	        }
 	    }
 	    
-	    public void setInventoryForm(InventoryForm form)
+	    public void setInventoryForm(IInventoryContainer form)
 	    {
 	        this.inventoryForm = form;
 	    }
@@ -130,8 +135,9 @@ namespace Gui
 	        return false;
 	    }
 
-		public void setBaseItemId(uint baseItemId, ulong count)
+		public void setBaseItemId(uint baseItemId, ulong count, SharedTypes.ItemInstanceDescription inst = null)
 		{
+	        this.inst = inst;
 	        // The stack count is kept only when an item id is given; clearing the slot leaves the
 	        // previous count in place.
 	        if (baseItemId != System.UInt32.MaxValue)

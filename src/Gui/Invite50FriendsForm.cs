@@ -106,6 +106,11 @@ namespace Gui
             isDownloadedData = false;
         }
 
+        public ButtonWidget getInviteButton()
+        {
+            return _inviteButton;
+        }
+
         public Invite50FriendsForm()
         {
             if (GetType() == typeof(Invite50FriendsForm))
@@ -300,7 +305,7 @@ namespace Gui
                         FriendListItemWidget item = new FriendListItemWidget(string.Format("{0} {1}", user.first_name, user.last_name), user.sn_uid);
                         item.Listener = OnFriendsItemListener;
                         item.Name = string.Format("friend_item_{0}_", user.client_id);
-                        _friendsList.AddItem(item);
+                        _friendsList.AddItem(item, false);
                     }
 
                     _friendsList.ResizeAllItemToMaxWidth();
@@ -355,7 +360,7 @@ namespace Gui
                         FriendListItemWidget item = new FriendListItemWidget(string.Format("{0} {1}", user.first_name, user.last_name), user.sn_uid);
                         item.Listener = OnFriendsItemListener;
                         item.Name = string.Format("friend_item_{0}_", user.client_id);
-                        _friendsList.AddItem(item);
+                        _friendsList.AddItem(item, false);
                     }
 
                     _friendsList.ResizeAllItemToMaxWidth();

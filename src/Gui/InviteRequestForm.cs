@@ -31,7 +31,7 @@ namespace Gui
             YesNoCancel
         };
 
-        private static Logger.Logger _log = Logger.Logger.get(typeof(InviteRequestForm));
+        private static Common.Logger.Logger _log = Common.Logger.Logger.get(typeof(InviteRequestForm));
 
         private const int nMaxNameLength = 20;
 

@@ -17,7 +17,7 @@ namespace Gui
 
         public const string resItemsFolder = "textures/";
 
-        private static Logger.Logger _log = Logger.Logger.get(typeof(LevelUpForm));
+        private static Common.Logger.Logger _log = Common.Logger.Logger.get(typeof(LevelUpForm));
 
         [Widget.BindWidget("avatar")]
         private Widget _avatar;

@@ -123,14 +123,14 @@ namespace Gui {
 				switch (_snID) {
 				case SocialNetworkApi.SocialNetworkId.SocialNetworkGameCenter:
 					if (isEnableGC) {
-						Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LoginFB_JM" : "LF_Message_Help_PlayGC");
+						global::Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LoginFB_JM" : "LF_Message_Help_PlayGC");
 					}
 					else {
-						Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LoginFB_JM" : "LF_Message_Help_PlayGA");
+						global::Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LoginFB_JM" : "LF_Message_Help_PlayGA");
 					}
 					break;
 				case SocialNetworkApi.SocialNetworkId.SocialNetworkFacebook:
-					Tablet.ShowMsgDialof("LF_Title_Help_", "LF_Message_Help_PlayFB");
+					global::Tablet.ShowMsgDialof("LF_Title_Help_", "LF_Message_Help_PlayFB");
 					break;
 				default:
   	      Debug.LogError("... _snID - NOT SUPPORTED");
@@ -140,13 +140,13 @@ namespace Gui {
 				switch (_snID) {
 				case SocialNetworkApi.SocialNetworkId.SocialNetworkGameCenter:
 					if (isEnableGC) {
-						Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LogoutFB_JM" : "LF_Message_Help_LoginFB");
+						global::Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LogoutFB_JM" : "LF_Message_Help_LoginFB");
 					} else {
-						Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LogoutFB_JM" : "LF_Message_Help_LoginFB");
+						global::Tablet.ShowMsgDialof("LF_Title_Help_", _isJointMode ? "LF_Message_Help_LogoutFB_JM" : "LF_Message_Help_LoginFB");
 					}
 					break;
 				case SocialNetworkApi.SocialNetworkId.SocialNetworkFacebook:
-					Tablet.ShowMsgDialof("LF_Title_Help_", "LF_Message_Help_LogoutFB");
+					global::Tablet.ShowMsgDialof("LF_Title_Help_", "LF_Message_Help_LogoutFB");
 					break;
 				default:
   	      Debug.LogError("... _snID - NOT SUPPORTED");
@@ -189,7 +189,7 @@ namespace Gui {
 		/// paths pass true.
 		/// </summary>
 		private void LoginToFacebook(bool needRequestToken) {
-			Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkFacebook);
+			global::Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkFacebook);
 
 			_snApi = GameCore.getSocialNetworkApi();
 			if (_snApi == null) {
@@ -240,7 +240,7 @@ namespace Gui {
 		private void _OnGetFacebookUserDataCallback(SocialNetworkUserData newUserData) {
 			_userData = newUserData;
 			
-			Tablet.snUserName = _userData.first_name +" "+ _userData.last_name;
+			global::Tablet.snUserName = _userData.first_name +" "+ _userData.last_name;
 			
 			// ANTIHACK: на клиенте есть настройка "количество неправильных сообщений после чего выдается Suspended".
 			// При подключении нового аккаунта эта настройка сбрасывается, и Юзверь юзает чит-движки, сколь душе угодно.
@@ -249,12 +249,12 @@ namespace Gui {
 			// A different uid from the one last stored clears eulaRead, so a newly connected
 			// account must accept the EULA again before StartGame lets it play.
 			if (string.IsNullOrEmpty(stored_uid) || stored_uid != _userData.sn_uid) {
-				Tablet.LogFB("connected the new user");
+				global::Tablet.LogFB("connected the new user");
 				PlayerPrefs.SetString("fb_uid_prev", _userData.sn_uid);
 				PlayerPrefs.Save();
 				EulaForm.eulaRead = false;
 			} else {
-				Tablet.LogFB("connected the previous user");
+				global::Tablet.LogFB("connected the previous user");
 			}
 
 			_snApi.LoadAvatar(_userData.photo, _userData.sex, _OnAvatarLoadedCallback, false, null);
@@ -285,7 +285,7 @@ namespace Gui {
 				_btnLogin_FB.TextId = "LF_Button_LogoutFB";
 				_btnStartGame.Enabled = true;
 				_txtMessage.TextId = isUsedSystemAccount ? "LF_Message_UserInfoSA" : "LF_Message_UserInfo";
-				_txtMessage.Format(Tablet.snUserName);
+				_txtMessage.Format(global::Tablet.snUserName);
 				_iconAvatar.Visible = true;
 				// Remembered so that init can restore the Facebook session on the next launch.
 				PlayerPrefs.SetString("login_sn", "FACEBOOK");
@@ -612,7 +612,7 @@ namespace Gui {
 
 		private void LoginToGameCenter() {
 			// isEnableGC is fixed at false here, so this initialises the Unity guest network.
-			Tablet.InitSocialNetwork(isEnableGC ? SocialNetworkApi.SocialNetworkId.SocialNetworkGameCenter : SocialNetworkApi.SocialNetworkId.SocialNetworkGuestUnity);
+			global::Tablet.InitSocialNetwork(isEnableGC ? SocialNetworkApi.SocialNetworkId.SocialNetworkGameCenter : SocialNetworkApi.SocialNetworkId.SocialNetworkGuest);
 
 			_snApi = GameCore.getSocialNetworkApi();
 			if (_snApi == null) {
@@ -629,7 +629,7 @@ namespace Gui {
 			PlayerPrefs.SetString("login_sn", isEnableGC ? "GC" : "GUEST");
 			PlayerPrefs.Save();
 			// Guest name is "Player_" plus the old guest id.
-			Tablet.snUserName = isEnableGC ? OSXNative.SNGC_GetUserName() : "Player_" + SocialNetworkGuestApi.GetOldSNID(false);
+			global::Tablet.snUserName = isEnableGC ? OSXNative.SNGC_GetUserName() : "Player_" + SocialNetworkGuestApi.GetOldSNID(false);
 			if (isEnableGC) {
 				// The Game Center path tries the legacy ids in turn: "ga"+old id, then the bare
 				// old id. Each existing one leads to a Game Center check. With none found, the
@@ -994,7 +994,7 @@ namespace Gui {
 				UnityEngine.Debug.LogError("LoginForm: create falture!");
 			}
 			
-			Tablet.OpenInstallLandingPage();
+			global::Tablet.OpenInstallLandingPage();
 		}
 
 		public void OnClose() {

@@ -270,7 +270,7 @@ public sealed class MailForm : Form
 		while(_giftWidgets.Count < incomingGiftCount)
 		{
 			GiftMessageWidget widget = new GiftMessageWidget();
-			_messagePanel.AddChildAfterLastOf(widget, _giftsTitle);
+			_messagePanel.AddChildAfterLastOf<GiftMessageWidget>(widget, _giftsTitle);
 			_giftWidgets.Add(widget);
 		}
 		
@@ -311,7 +311,7 @@ public sealed class MailForm : Form
 		while(_dungeonRequestWidgets.Count < incomingRequestsCount)
 		{
 			DungeonMessageWidget widget = new DungeonMessageWidget(DungeonMessageWidget.Mode.Request);
-			_messagePanel.AddChildAfterLastOf(widget, _dungeonInviteTitle);
+			_messagePanel.AddChildAfterLastOf<DungeonMessageWidget>(widget, _dungeonInviteTitle);
 			_dungeonRequestWidgets.Add(widget);
 		}
 		
@@ -350,7 +350,7 @@ public sealed class MailForm : Form
 		while(_dungeonAcceptWidgets.Count < acceptedRequestsCount)
 		{
 			DungeonMessageWidget widget = new DungeonMessageWidget(DungeonMessageWidget.Mode.Accept);
-			_messagePanel.AddChildAfterLastOf(widget, _dungeonAcceptTitle);
+			_messagePanel.AddChildAfterLastOf<DungeonMessageWidget>(widget, _dungeonAcceptTitle);
 			_dungeonAcceptWidgets.Add(widget);
 		}
 		
@@ -384,7 +384,7 @@ public sealed class MailForm : Form
 		while(_collectionAcceptWidgets.Count < incomingCollectionsCount)
 		{
 			CollectionMessageWidget widget = new CollectionMessageWidget();
-			_messagePanel.AddChildAfterLastOf(widget, _collectionAcceptTitle);
+			_messagePanel.AddChildAfterLastOf<CollectionMessageWidget>(widget, _collectionAcceptTitle);
 			_collectionAcceptWidgets.Add(widget);
 		}
 		
@@ -419,7 +419,7 @@ public sealed class MailForm : Form
 		while(_castleAttackLogWidgets.Count < incomingCastleLogCount)
 		{
 			CastleAttackMessageWidget widget = new CastleAttackMessageWidget();
-			_messagePanel.AddChildAfterLastOf(widget, _castleLogTitle);
+			_messagePanel.AddChildAfterLastOf<CastleAttackMessageWidget>(widget, _castleLogTitle);
 			_castleAttackLogWidgets.Add(widget);
 		}
 		

@@ -91,7 +91,7 @@ public abstract class MailMessageWidget : CustomWidget
                 _setAvatar(t);
               }
             },
-            true);
+            true, null);
           }
         }
 

@@ -993,7 +993,7 @@ namespace Gui
 		public SocialNetworkApi.SocialNetworkId GetSocialNetwork()
 		{
 			SocialNetworkApi apiComponent = GameCore.getSocialNetworkApi();
-			return apiComponent == null ? SocialNetworkApi.SocialNetworkId.DEFAULT : apiComponent.GetSocialNetworkId();
+			return apiComponent == null ? SocialNetworkApi.SocialNetworkId.SocialNetworkDefault : apiComponent.GetSocialNetworkId();
 		}
 
 		public Platform GetPlatform()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Protocol;
 
 namespace Gui
 {
@@ -61,6 +62,11 @@ namespace Gui
 		private int _playerClientId;
 		private Logic.LogicSession _session = GameCore.getSession();
 		
+		public ButtonWidget getNodeShopButton()
+		{
+			return _node_shop_button;
+		}
+
 		//----------------------------------------
 		// Constructor
 		//----------------------------------------

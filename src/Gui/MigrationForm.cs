@@ -106,7 +106,7 @@ namespace Gui
             _rightUserLevel = userLevel;
             // Only the right name is shortened for its button; the left button shows the full
             // name.
-            string shortUserName = Helper.getEllipsisWidgetText(8, _rightUserName);
+            string shortUserName = Helper.getEllipsisWidgetText(8, _rightUserName, false, 0);
             btnRight.Format(new object[] { shortUserName, _rightUserLevel });
         }
 
@@ -125,7 +125,7 @@ namespace Gui
                     // set before the left button can be confirmed meaningfully.
                     if (this._controlType == MigrationForm.ControlType.Select)
                     {
-                        userName = Helper.getEllipsisWidgetText(30, "Player_" + _leftUserName); 
+                        userName = Helper.getEllipsisWidgetText(30, "Player_" + _leftUserName, false, 0); 
                         userLevel = _leftUserLevel;
                     }
                     else
@@ -151,7 +151,7 @@ namespace Gui
                     OSXNative.LogStrW(string.Concat("ControlTYPE == " , this._controlType));
                     if (this._controlType == MigrationForm.ControlType.Select)
                     {
-                        String userName = Helper.getEllipsisWidgetText(30, "Player_" + _rightUserName);
+                        String userName = Helper.getEllipsisWidgetText(30, "Player_" + _rightUserName, false, 0);
 
                         FBSureAccountForm.show(userName, _rightUserLevel, (result) =>
                         {

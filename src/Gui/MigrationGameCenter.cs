@@ -97,7 +97,7 @@ namespace Gui
 			string s = Helper.getEllipsisWidgetText(
 					8,
 					_rightUserName,
-					true);
+					true, 0);
 			btnRight.Format(s, _rightUserLevel);
 		}
 		
@@ -114,7 +114,7 @@ namespace Gui
 						leftShortenedName = Helper.getEllipsisWidgetText(
 							30,
 							"Player_" + _leftUserName,
-							true);
+							true, 0);
 						// In Select mode the left button confirms the left account. In GCFree mode
 						// it confirms using the right account's data.
 						leftLevel = _leftUserLevel;
@@ -142,7 +142,7 @@ namespace Gui
 						string rightShortenedName = Helper.getEllipsisWidgetText(
 							30,
 							"Player_" + _rightUserName,
-							true);
+							true, 0);
 						FBSureAccountForm.show(rightShortenedName, _rightUserLevel,
 							delegate (FBSureAccountForm result) {
 								if (result.FormResult == FBSureAccountForm.FormResults.Ok)

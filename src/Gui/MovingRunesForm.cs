@@ -73,7 +73,7 @@ namespace Gui
             _updateValue(iCurrentValue);
 
             // The picture and text always come from the rune book side.
-            var item = _destination.RuneType == RuneItemType.RUNEBOOK ? _destination : _source;
+            var item = _destination.RuneType == RunebookWidget.RuneTypes.RT_BOOK ? _destination : _source;
 
             var riw = item as RuneItemWidget;
             if (riw != null && null != riw.ItemDesc)
@@ -146,7 +146,7 @@ namespace Gui
             QuickRuneItemWidget qriw = null; //с таким будем двигать
             RuneItemWidget riw = null; //в такой будем передвигать
 
-            if (_source.RuneType == RuneItemType.RUNEBOOK)
+            if (_source.RuneType == RunebookWidget.RuneTypes.RT_BOOK)
             {
                 riw = _source as RuneItemWidget;
                 qriw = _destination as QuickRuneItemWidget;

@@ -197,6 +197,15 @@ namespace Gui
             _medalOfValorWidget.setInfo(node);
         }
 
+        /// <summary>
+        /// The buy button of the item or unit on offer with this id, or null when none offers it.
+        /// </summary>
+        public ButtonWidget getItemButton(uint itemId)
+        {
+            return _itemLeftWidget.getBuyButton(itemId) ?? _itemRigthWidget.getBuyButton(itemId)
+                ?? _unitLeftWidget.getBuyButton(itemId) ?? _unitRigthWidget.getBuyButton(itemId);
+        }
+
         // Form
         public static NodeShopForm Show(uint globalNodeId)
         {

@@ -61,6 +61,14 @@ namespace Gui
       base.OnChildRemoved(theWidget);
     }
 
+    /// <summary>
+    /// The buy button while this widget offers the item with this id, else null.
+    /// </summary>
+    public ButtonWidget getBuyButton(uint itemId)
+    {
+      return this._itemDesc != null && this._itemDesc.uid == itemId ? this._buyButtonWidget : null;
+    }
+
     public void init(System.Action buyEventHandler)
     {
       this._buyEventHandler = buyEventHandler;

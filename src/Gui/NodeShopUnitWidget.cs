@@ -54,7 +54,7 @@ namespace Gui
 
     private void _onContextParam(string theName, ref string theValue, ref bool theResult)
     {
-      Helper.GetUnitContextParam(this._creatureDesc, theName, ref theValue, ref theResult, false, (SharedTypes.Unit) null, false);
+      Helper.GetUnitContextParam(this._creatureDesc, theName, ref theValue, ref theResult, false, null, false);
     }
 
     public override void OnAddedToParent()
@@ -75,7 +75,7 @@ namespace Gui
         case ButtonEvent.MouseEnter:
           if (this._creatureDesc == null)
             break;
-          (ToolTip.ForceShow((Widget) this, UnitInfoTooltipForm.TypeName, 0.5f) as UnitInfoTooltipForm).setUnitDescription(this._creatureDesc, (UnitArmyStore) null, (SharedTypes.HeroItem) null, true, false, false);
+          (ToolTip.ForceShow((Widget) this, UnitInfoTooltipForm.TypeName, 0.5f) as UnitInfoTooltipForm).setUnitDescription(this._creatureDesc, null, null, true, false, false);
           break;
         case ButtonEvent.MouseLeave:
           ToolTip.Hide(UnitInfoTooltipForm.TypeName);
@@ -89,6 +89,14 @@ namespace Gui
       if (this._buyButtonWidget != null)
         this._buyButtonWidget.Listener -= new ButtonListener(this.onButtonEvent);
       base.OnChildRemoved(theWidget);
+    }
+
+    /// <summary>
+    /// The buy button while this widget offers the item with this id, else null.
+    /// </summary>
+    public ButtonWidget getBuyButton(uint itemId)
+    {
+      return this._itemDesc != null && this._itemDesc.uid == itemId ? this._buyButtonWidget : null;
     }
 
     public void init(System.Action buyEventHandler)

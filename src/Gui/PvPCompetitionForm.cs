@@ -372,7 +372,7 @@ namespace Gui {
         //------------------------------------------------------------------------------
         private void OnRessurectCallback(int result, int status) {
             switch(result) {
-                case (int)RAIResult.Ok:
+                case 1:
                     break;
 
                 default:
@@ -383,9 +383,10 @@ namespace Gui {
         //------------------------------------------------------------------------------
         private bool _updateRessurectCost() {
             List<SharedTypes.ArmyStoreDescription> storeArmiesDesc;
-            // Writes the cost straight into _ressurectMoneyCost. The store army list is computed
-            // but not used.
-            SharedTypes.ResurrectHelper.calculateFitCurrentLeadershipCost(_session.playerData.description, out storeArmiesDesc, out _ressurectMoneyCost);
+            uint staminaCost;
+            // Writes the cost straight into _ressurectMoneyCost. The store army list and the
+            // stamina cost are computed but not used.
+            SharedTypes.ResurrectHelper.calculateFitCurrentLeadershipCost(_session.playerData.description, out storeArmiesDesc, out _ressurectMoneyCost, out staminaCost);
             
             _txtRecoveryPrice.Format(_ressurectMoneyCost);
 
@@ -407,7 +408,7 @@ namespace Gui {
         }
 
         private void _tryStartBattle() {
-            if (!Tablet.isNetworkAviable) {
+            if (!global::Tablet.isNetworkAviable) {
                 return;
             }
 

@@ -377,7 +377,7 @@ namespace Gui
             if (theItem == null)
                 return;
 
-            if (theEvent == ListViewEvent.ItemClick)
+            if (theEvent == ListViewEvent.ItemMouseClick)
             {
                 UInt32 newUid = UInt32.MaxValue;
                 // The UID is recovered from the item name built by _getQstItemName. A name
@@ -592,7 +592,7 @@ namespace Gui
                 {
                     if (!hasReward(rwd, quest,out tmpValueVar))
                     {
-                        _log.Debug("Reward {0} is {1}", rwd.getReadableName(), tmpValueVar);
+                        _log.Debug("Reward {0} is {1}", rwd.getReadableName(false), tmpValueVar);
                         continue;
                     }
 
@@ -740,7 +740,7 @@ namespace Gui
             long rewardValue = 0;
             if (!hasReward(rwd, quest, out rewardValue))
             {
-                _log.Error("Reward {0} is {1}", rwd.getReadableName(), rewardValue);
+                _log.Error("Reward {0} is {1}", rwd.getReadableName(false), rewardValue);
                 return false;
             }
 
@@ -875,7 +875,7 @@ namespace Gui
             long rewardValue = 0;
             if (!hasReward(rwd, quest, out rewardValue))
             {
-                _log.Error("Reward {0} is {1}", rwd.getReadableName(), rewardValue);
+                _log.Error("Reward {0} is {1}", rwd.getReadableName(false), rewardValue);
                 return null;
             }
             

@@ -94,7 +94,7 @@ namespace Gui
             }
 
             // Truncated with an ellipsis at 29 to fit the row.
-            text = Helper.getEllipsisWidgetText(29, text);
+            text = Helper.getEllipsisWidgetText(29, text, false, 0);
 
             // The text widget's format expects the colour first and the text second.
             _textWidget.Format(new object[] { color, text });

@@ -10,9 +10,9 @@ namespace Gui
 
 	//////////////////////////////////////////////////////////////////////////
 	
-	using FontCollection	= System.Collections.Generic.Dictionary<Strings, FontResource>;
-	using ImgCollection		= System.Collections.Generic.Dictionary<Strings, ImageResource>;
-	using CursorCollection	= System.Collections.Generic.Dictionary<Strings, CursorResource>;
+	using FontCollection	= System.Collections.Generic.Dictionary<System.String, FontResource>;
+	using ImgCollection		= System.Collections.Generic.Dictionary<System.String, ImageResource>;
+	using CursorCollection	= System.Collections.Generic.Dictionary<System.String, CursorResource>;
 	
 	////////////////////////////////////////////////////////////////////////////
 	

@@ -28,6 +28,15 @@ namespace Gui
         private SharedTypes.MailReward _mailReward;
         private string _playerLanguage;
 
+        [Widget.BindWidget("massMailIcon")]
+        private ImageWidget _massMailIcon;
+        [Widget.BindWidget("itemsInSlotCount")]
+        private RichTextWidget _itemsInSlotCount;
+        [Widget.BindWidget("messageAcceptedCheckboxMailReward")]
+        private CheckboxWidget _messageAcceptedCheckboxCheckboxMailReward;
+        [Widget.BindWidget("itemImageMailReward")]
+        private ImageWidget _itemImageMailReward;
+
         public RewardMessageWidget()
         {
             // Reset runs only for this exact type, so a derived widget is not reset from this
@@ -50,7 +59,7 @@ namespace Gui
             rewardItemId = iri.rewardInfo.itemId;
             // Accepting still counts as acceptable, so the button stays visible while the request
             // is in flight.
-            isCanAcceptReward = (RewardsManager.RewardState.NotTaken == iri.rewardState) || (RewardsManager.RewardState.Accepting == iri.rewardState);
+            isCanAcceptReward = (RewardsManager.RewardState.Incoming == iri.rewardState) || (RewardsManager.RewardState.Accepting == iri.rewardState);
             // A reward in the Accepting state locks the button, so a second click cannot send
             // another accept request.
             isAcceptButtonLocked = (RewardsManager.RewardState.Accepting == iri.rewardState);

@@ -46,7 +46,7 @@ namespace Gui
         [BindWidget("hint")]
         private HintAreaWidget _hint = null;
 
-        private UpgradeUnit.UpgradeDescOneLevel _desc = null;
+        private DataStructs.UpgradeUnit.UpgradeDescOneLevel _desc = null;
         private RollCrownsProgressWidget _parent = null;
         private ChangeImageData _changeImageData = null;
 
@@ -107,7 +107,7 @@ namespace Gui
         /// The parent is required before any image lookup, since image ids and transition settings
         /// come from it.
         /// </summary>
-        public void setData(UpgradeUnit.UpgradeDescOneLevel desc, State currState, RollCrownsProgressWidget parent, ArmyUnit creatureDesc)
+        public void setData(DataStructs.UpgradeUnit.UpgradeDescOneLevel desc, State currState, RollCrownsProgressWidget parent, ArmyUnit creatureDesc)
         {
             _desc = desc;
             _currState = currState;

@@ -41,7 +41,7 @@ namespace Gui {
     /// </summary>
     private int _currUpgrLvl = -1;
     private int _maxUpgrLvl = 0;
-    private UpgradeUnit.UpgradeUnitDescription _allUpgr = null;
+    private DataStructs.UpgradeUnit.UpgradeUnitDescription _allUpgr = null;
     private int _itemWidth;
     private bool _needUpgrade;
 
@@ -131,7 +131,7 @@ namespace Gui {
       } else {
         if (_currUpgrLvl < 0 || _currUpgrLvl != creatureDesc.upgradeLevel) {
           _getSettings();
-          _allUpgr = UpgradeUnit.UpgradeUnitManager.getUpgrDescByCreatureId(creatureDesc.uid);
+          _allUpgr = DataStructs.UpgradeUnit.UpgradeUnitManager.getUpgrDescByCreatureId(creatureDesc.uid);
           _currUpgrLvl = (int)creatureDesc.upgradeLevel;
           _maxUpgrLvl = _allUpgr.getUpgradesCount();
           _init(creatureDesc);

@@ -372,7 +372,7 @@ namespace Gui
 		}
 
 		private bool _bClickedWidget = false;
-		Vector _aBeginPos = null;
+		Vector _aBeginPos = Vector.Empty;
 
 		/// <summary>
 		/// Leaves the tooltip keys unresolved when the slot has no description.

@@ -497,7 +497,7 @@ namespace Gui
 				!_session.waitingForStartBattle &&
 				!_session.waitingForTradeOperationResult &&
 				!this.mItemLocked &&
-				Logic.ShopHelper.canBuy(uint.MaxValue, this.itemDesc, null, this.premiumShopItem);
+				Logic.ShopHelper.canBuy(uint.MaxValue, this.itemDesc, null, this.premiumShopItem, false);
 			}
 		}
 

@@ -496,7 +496,10 @@ namespace Gui
             }
         }
 
-        public enum Type { Horizontal, Vertical }
+        /// <summary>
+        /// TopLeft and BottomRight stack their items like Vertical.
+        /// </summary>
+        public enum Type { Horizontal, Vertical, TopLeft, BottomRight }
 
         public delegate void _rowItemsFunc(SizerWidget sizer);
 

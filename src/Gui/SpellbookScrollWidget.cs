@@ -77,6 +77,7 @@ namespace Gui
 		/// This is really BASIC item id
 		/// </summary>
 		public uint scrollItemId { get { return this._baseItemId; } }
+		public IBlinker scrollUpgradeBlinker { get { return _scrollUpgradeButton; } }
 
 		public uint currentUpgradeLevel { get; private set; }
 		public uint maxUpgradeLevel { get; private set; }

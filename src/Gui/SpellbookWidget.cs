@@ -41,6 +41,7 @@ namespace Gui
 		private List<SpellbookPage> _pages = new List<SpellbookPage>();
 		
 		private List<SpellbookScrollWidget> _spellbookItems = new List<SpellbookScrollWidget>( MAX_SLOTS_PER_PAGE_COUNT );
+		public List<SpellbookScrollWidget> spellbookItems { get { return _spellbookItems; } }
 		private List<SpellbookQuickScrollWidget> _quickScrolls = new List<SpellbookQuickScrollWidget>( QUICK_SCROLLS_COUNT );
 		private List<ImageWidget> _quickScrollPanels = new List<ImageWidget>(MAX_SLOTS_PER_PAGE_COUNT);
 		
@@ -182,7 +183,7 @@ namespace Gui
 		
 		private void _showQuickScrolls(bool usePersistentData)
 		{
-			Logic.LogicSession session = Gui.GameCore.getSession();
+			Logic.LogicSession session = GameCore.getSession();
 			
 			if (session == null)
 				return;
@@ -763,7 +764,7 @@ namespace Gui
 					
 					if (itemDesc != null)
 					{
-						this.ability = Gui.RPG.AbilityBase.getAbilityById(itemDesc.abilityToCast);
+						this.ability = RPG.AbilityBase.getAbilityById(itemDesc.abilityToCast);
 					}
 					
 					if (iiDesc.count > 0ul)
@@ -781,7 +782,7 @@ namespace Gui
 			}
 		}
 		
-		public interface IDragOnSpellbook
+		public interface IDragOnSpellbook : IDragDropElement
 		{
 			Geom2d.Size dragImageSize { get; }
 			string dragImageName { get; }

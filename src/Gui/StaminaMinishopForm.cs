@@ -277,6 +277,8 @@ namespace Gui
             }
             
             #region IShopItemDesc implementation
+            public string buyItemBtnTooltip { get { return string.Empty; } }
+            public string useItemBtnTooltip { get { return string.Empty; } }
 			public ulong itemsCount { get; set; }
 
             public string itemNameText { get; set; }

@@ -51,7 +51,7 @@ namespace Gui
 		{
 			base.OnTick();
 			
-			Logic.LogicSession session = Gui.GameCore.getSession();
+			Logic.LogicSession session = GameCore.getSession();
 
 			if ( session != null && session.playerData != null && session.playerData.description != null )
 			{

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Gui
 {
-	public class StoreUnitWidget : CustomWidget, IDragDropElement, IToolTipOwner, IMouseEventsSubscriber
+	public class StoreUnitWidget : CustomWidget, IDragDropElement, IToolTipOwner, IMouseEventsSubscriber, IBlinker
 		{
 		#region enum
 
@@ -16,6 +16,8 @@ namespace Gui
 			Store = 0,
 			Stack,
 			Shop,
+			// Units in the crypt (the graveyard of the army manager).
+			Sklep,
 			}
 
 		public enum SizeType
@@ -36,6 +38,15 @@ namespace Gui
 			{
 			MouseEnter = 0,
 			MouseLeave,
+			}
+
+		/// <summary>
+		/// The action the unit info panel offers for the selected unit.
+		/// </summary>
+		public enum ActionType
+			{
+			Upgrade,
+			Resurrect,
 			}
 
 		#endregion
@@ -92,6 +103,7 @@ namespace Gui
 
 		public StoreUnitWidget(string formName)
 			{
+			_createBlinker();
 			_preConstructWidget(formName);
 			// Reset runs only when this exact class is constructed. A subclass must call Reset
 			// itself once its own construction is complete.
@@ -101,6 +113,7 @@ namespace Gui
 
 		public StoreUnitWidget(SizeType _size)
 			{
+			_createBlinker();
 			_preConstructWidget(_size);
 			if (this.GetType() == typeof(StoreUnitWidget))
 				Reset();
@@ -499,6 +512,42 @@ namespace Gui
 			_selector.Visible			= (_bSelected && !_isComingSoon);
 			}
 
+		#region IBlinker
+		private HighlightBlinker					_blinker;
+
+		/// <summary>
+		/// A blinking unit shows its selection frame on every highlight; off restores the frame of
+		/// the real selection.
+		/// </summary>
+		private void _createBlinker()
+			{
+			_blinker = new HighlightBlinker(on =>
+				{
+				if (on && _selector != null)
+					_selector.Visible = true;
+				else
+					_updateSelectionWidget();
+				});
+			}
+
+		public bool blinking
+			{
+			get { return _blinker.blinking; }
+			set { _blinker.blinking = value; }
+			}
+
+		public BlinkStrategy blinkStrategy
+			{
+			get { return _blinker.blinkStrategy; }
+			set { _blinker.blinkStrategy = value; }
+			}
+
+		public BlinkStrategy makeDefaultBlinkStrategy()
+			{
+			return _blinker.makeDefaultBlinkStrategy();
+			}
+		#endregion
+
 		private Widget _getWidget(string name)
 			{
 			Widget widget = FindWidget(name);
@@ -886,6 +935,7 @@ namespace Gui
 		public override void OnUpdate(float theDelta)
 			{
 			base.OnUpdate(theDelta);
+			_blinker.update(theDelta);
 
 			// Any touch count other than one resets the click flag and skips touch handling for
 			// this frame.

@@ -50,11 +50,12 @@ namespace Gui
 			base.OnBindWidget(theChild);
 			if (theChild.Name == "Chat") {
 				mChatWidget = theChild as ChatWidget;
-				// The tab ids are text keys; the third argument picks the chat message type each
-				// tab filters on.
-				mChatWidget.AddTabByIds("chat_tab_0", "chat_tab_tool_tip0", (uint)ChatMessageType.Local);
-				mChatWidget.AddTabByIds("chat_tab_1", "chat_tab_tool_tip1", (uint)ChatMessageType.Clan);
-				mChatWidget.AddTabByIds("chat_tab_2", "chat_tab_tool_tip2", (uint)ChatMessageType.Whisper);
+				// The tab ids are text keys; the third argument picks the chat channel each tab
+				// shows. Whispers have no fixed channel (each private room gets its own), so the
+				// third tab shows the system channel.
+				mChatWidget.AddTabByIds("chat_tab_0", "chat_tab_tool_tip0", ChatChannel.GLOBAL_CHANNEL);
+				mChatWidget.AddTabByIds("chat_tab_1", "chat_tab_tool_tip1", ChatChannel.CLAN_CHANNEL);
+				mChatWidget.AddTabByIds("chat_tab_2", "chat_tab_tool_tip2", ChatChannel.SYSTEM_CHANNEL);
 				// OnChatEvent2 is added first and sets theEcho to true; OnChatEvent then leaves it
 				// unchanged.
 				mChatWidget.Listener += new ChatListener(OnChatEvent2);

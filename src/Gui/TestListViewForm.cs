@@ -154,7 +154,7 @@ namespace Gui
 		{
 			switch (theEvent)
 			{
-			case ListViewEvent.Selected:
+			case ListViewEvent.Selchanged:
 				if (mTextWidget != null)
 				{
 					// A selection event with no item shows the literal text "null".

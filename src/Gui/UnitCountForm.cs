@@ -412,7 +412,7 @@ namespace Gui
 			}
 			else if (objType == ObjectType.ItemUnit || objType == ObjectType.Item)
 			{
-				ItemDesc iDef = GameCore.getSession().itemsCollection.getItemDefaults(Uid);
+				Loot.ItemDesc iDef = GameCore.getSession().itemsCollection.getItemDefaults(Uid);
 				if (iDef == null)
 				{
 					_log.ErrorA("Item description {0} not found", Uid);
@@ -571,6 +571,11 @@ namespace Gui
 				return _count1Orig != count1 || _count2Orig != count2;
 
 			return true;
+		}
+
+		public ButtonWidget getOkButton()
+		{
+			return FindWidget("okBtn") as ButtonWidget;
 		}
 
 		public override void OnButtonEvent(ButtonWidget theButton, ButtonEvent theEvent, object theParam)

@@ -97,6 +97,28 @@ namespace Gui
       _initAsDamageAbility(info.isEfficiency, info.damageValues, info.lossesValues, info.casterClass, info.targetClass, info.isLockDamage, info.isLockRange, info.lockDmgVal);
     }
 
+    // The heal and resurrect data carry no values, so their tooltips stay empty, as an AOE damage
+    // tooltip without targets does.
+    private void _tryInitHealAOE(HealAOEPreCalc info)
+    {
+      _initAsDamageAOE(null);
+    }
+
+    private void _tryInitHealPoint(HealPointPreCalc info)
+    {
+      _initAsDamageAOE(null);
+    }
+
+    private void _tryInitRessurectAOE(RessurectAOEPreCalc info)
+    {
+      _initAsDamageAOE(null);
+    }
+
+    private void _tryInitRessurectPoint(RessurectPointPreCalc info)
+    {
+      _initAsDamageAOE(null);
+    }
+
     private void _initAsLocked(string name)
     {
       // Records how far the background extends past the panel before the resize, so that margin is

@@ -389,7 +389,7 @@ namespace Gui
 				{
 					form = Gui.ToolTip.ForceShow(this, ToolTipName, ToolTipDelay) as UnitInfoTooltipForm;
 				}
-				form.setUnitDescription(unitDesc, null, null, isPlayerUnit);
+				form.setUnitDescription(unitDesc, null, null, isPlayerUnit, false, false);
 			}
 			else 
 			{
@@ -403,7 +403,7 @@ namespace Gui
 		{
 			bool unitResult = false;
 			string unitName = String.Empty;
-			Helper.GetUnitContextParam(unitDesc, "unit_name", ref unitName, ref unitResult);
+			Helper.GetUnitContextParam(unitDesc, "unit_name", ref unitName, ref unitResult, false, null, false);
 			
 			if(!unitResult)
 				return String.Empty;

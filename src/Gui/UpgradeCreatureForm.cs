@@ -65,6 +65,11 @@ namespace Gui
             }
         }
 
+        public UpgradeCreatureInstructorWidget instructorLeftWidget
+        {
+            get { return _instructorLeftWidget; }
+        }
+
         #endregion
 
         #region Bind Widget

@@ -83,6 +83,8 @@ namespace Gui
 		uint _upgradeAbilityId = uint.MaxValue;
 		long _upgradeCost;
 
+		public IBlinker upgradeBlinker { get { return _upgradeBtn; } }
+
 		public UpgradeSpellForm() 
 		{
             // Reset only for this exact type so derived forms do their own setup.
@@ -177,7 +179,7 @@ namespace Gui
 							{
 								UpgradeSpellForm._lock = true;
 								_upgradeBtn.Enabled = false;
-								_session.playerData.description.AddMoney(MoneyType.Money, -this._upgradeCost);
+								_session.playerData.description.AddMoney(MoneyType.Money, -this._upgradeCost, false);
 							
 								_session.serverLocation.upgradeSpellRequest(this._upgradeAbilityId);
                                 _closeBtn.Enabled = false;
@@ -220,7 +222,7 @@ namespace Gui
                 this._upgradeBtn.Enabled = false;
                 _effectUpgrade.start();
             }
-            else if (!UpgradeSpellDataList.isCanNextUpgrade(this._session.playerData.description, abilityId, false))
+            else if (!UpgradeSpellDataList.isCanNextUpgrade(this._session.playerData.description, abilityId, false, null))
             {
                 this._upgradeBtn.Enabled = false;
             }
@@ -301,7 +303,7 @@ namespace Gui
             // уровень прокачки и максимальный уровень прокачки для переданного спелла
             uint realUpgradeLevel;
             uint newUpgradeLevel;
-            AbilityBase aBase = UpgradeSpellManager.getInstanceAbilityByUpgradeData(this._upgradeAbilityId, uSpells, out realUpgradeLevel, out newUpgradeLevel);
+            AbilityBase aBase = UpgradeSpellManager.getInstanceAbilityByUpgradeData(this._upgradeAbilityId, uSpells, out realUpgradeLevel, out newUpgradeLevel, uint.MaxValue);
             if (null == aBase)
             {
                 this._upgradeBtn.Enabled = false;
@@ -336,7 +338,7 @@ namespace Gui
 
             this._spellDescTxt.Text = getUpgradeParamDescr(cUpgradeSpellData_onLevel);
             this._spellCostTxt.Format(cUpgradeSpellData_onLevel.cost);
-            this.setUpgradeCost(cUpgradeSpellData_onLevel.cost);
+            this.setUpgradeCost((long)cUpgradeSpellData_onLevel.cost);
             this._spellAccessLvlTxt.Format(cUpgradeSpellData_onLevel.minLevel);
 
             // Вывод звездочек с уровнями

@@ -55,6 +55,7 @@ namespace Gui
                 case "EulaForm": return new EulaForm();
                 case "ArmyInfoForm": return new ArmyInfoForm();
                 case "SpecialOfferForm": return new SpecialOfferForm();
+                case "PersonalOfferForm": return new PersonalOfferForm();
                 case "NodeShopForm": return new NodeShopForm();
                 // The waiting form is registered under its TypeName constant, so renaming the
                 // constant keeps activation and creation in step.

@@ -217,8 +217,8 @@ namespace Gui
 
                 // ForceShow skips the usual hover delay, so the unit info appears immediately on
                 // mouse over.
-                UnitInfoTooltipForm form = Gui.ToolTip.ForceShow(this, globalPosition, "UnitInfoTooltipForm") as UnitInfoTooltipForm; //ForceShow - игнорирует delay
-                form.setUnitDescription(_unit);
+                UnitInfoTooltipForm form = Gui.ToolTip.ForceShow(this, globalPosition, "UnitInfoTooltipForm", 0f) as UnitInfoTooltipForm; //ForceShow - игнорирует delay
+                form.setUnitDescription(_unit, null, null, false, false, false);
                 return;
             }
             // мышка была убрана

@@ -39,6 +39,7 @@ namespace Gui
         private Logger _log = Logger.get(typeof(WorkshopCollectionComponentWidget));
 
         private CollectionComponentInfo _componentInfo = null;
+        private uint _neededCount = 0;
 
         public WorkshopCollectionComponentWidget()
         {
@@ -54,6 +55,19 @@ namespace Gui
             this.collection = collection;
             this.itemId = itemId;
         }
+
+        /// <summary>
+        /// A component of an evolve cost: it belongs to no collection, so it shows only the icon and
+        /// the owned and needed counts, without the ask and buy buttons.
+        /// </summary>
+        public WorkshopCollectionComponentWidget(uint itemId, uint neededCount):
+            this()
+        {
+            this.itemId = itemId;
+            _neededCount = neededCount;
+        }
+
+        public bool isEvolveComponent { get; set; }
 
         public override string GetTypeName()
         {
@@ -124,6 +138,21 @@ namespace Gui
 
                 _updateGettersArea(collected);
             }
+            else if (isEvolveComponent && itemId != uint.MaxValue && Parent != null)
+            {
+                var session = GameCore.getSession();
+                var item = session == null ? null : session.itemsCollection.getItemDefaults(itemId);
+                if (item == null)
+                    return;
+
+                var owned = (uint)session.playerData.inventoryHelper.countItems(itemId);
+                _iconUnavailable.Visible = !isAvailable;
+                _iconImage.ImageId = "textures/" + item.icon.Substring(0, Math.Max(item.icon.IndexOf("."), 0));
+                _quantityText.Format(owned, _neededCount);
+                _quantityFillInProgress.Visible = owned < _neededCount;
+                _quantityFillCollected.Visible = owned >= _neededCount;
+                _gettersArea.Visible = false;
+            }
         }
 
         /// <summary>
@@ -189,6 +218,9 @@ namespace Gui
         /// </summary>
         private void _updateAskButton()
         {
+            // An evolve component, or one not yet updated, has no component info to show.
+            if (_componentInfo == null)
+                return;
             var session = GameCore.getSession();
             var requestInfo = GameCore.getSession().playerData.description.listAskCollectionItems._requestsList.FirstOrDefault(data => data.itemId == itemId);
 

@@ -99,7 +99,7 @@ namespace Gui
 			{
 				if (buttonEvent == ButtonEvent.Click)
 				{
-					PremiumShopForm.ShowByItemId(itemId);
+					PremiumShopForm.Show(itemId);
 				}
 			};
 		}

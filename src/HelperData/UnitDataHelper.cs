@@ -89,7 +89,7 @@ namespace HelperData
         {
             // Array is indexed by UnitClass; classes not filled in below stay null and are
             // reported as not found.
-            _imageIdClassList = new ImageIdByTier[(int) UnitClass.TotalCount];
+            _imageIdClassList = new ImageIdByTier[(int) UnitClass.MAX_VAL];
 
             // Note: keep strong order!
             _imageIdClassList[(int) UnitClass.Defender] = new ImageIdByTier("klass_defender_tir1", "klass_defender_tir2",
@@ -119,10 +119,10 @@ namespace HelperData
             /// </summary>
             public ImageIdByTier(string tier1Img, string tier2Img, string tier3Img)
             {
-                _imgByTier = new string[(int) UnitTir.TotalCount];
-                _imgByTier[(int) UnitTir.Tir1] = UnitByClassIconPath + tier1Img;
-                _imgByTier[(int) UnitTir.Tir2] = UnitByClassIconPath + tier2Img;
-                _imgByTier[(int) UnitTir.Tir3] = UnitByClassIconPath + tier3Img;
+                _imgByTier = new string[(int) UnitTir.MAX_VAL];
+                _imgByTier[(int) UnitTir.T1] = UnitByClassIconPath + tier1Img;
+                _imgByTier[(int) UnitTir.T2] = UnitByClassIconPath + tier2Img;
+                _imgByTier[(int) UnitTir.T3] = UnitByClassIconPath + tier3Img;
             }
 
             public string getDataByTier(UnitTir unitTier)

@@ -69,7 +69,7 @@ namespace Logic
             _log.Assert(startPlayerLevel != 0, "startPlayerLevel must be more then 0");
             // With the null-experience license, an experience reward is worth 0 whatever Value or
             // BaseParamName say. This check calls the session without testing it for null.
-            if ((Name == CCounter.getParam(CPlayerParam.ePlayerParamType.Experience)) && GameCore.getSession().playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseNullExperience))
+            if ((Name == CCounter.getParam(ePlayerParamType.Experience)) && GameCore.getSession().playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseNullExperience))
             {
                 return 0;
             }
@@ -129,7 +129,7 @@ namespace Logic
             if (to == null || isEmpty())
                 return;
 
-            foreach (var item in this)
+            foreach (CReward item in this)
             {
                 CStorageFolder container = new CStorageFolder();
                 // The folder is attached before it is filled. It is the same object, so its

@@ -201,7 +201,7 @@ namespace Logic
             _session.castleManager.onClearLogMessages(logId, bRemoveAll, delegate(SharedTypes.CastleLogOperationResult result, int status)
             {
                 // Check result
-                if (result.operationState != SharedTypes.CastleLogOperationResult.COR_unknown)
+                if (result.operationState != SharedTypes.CastleActionState.UnknownError)
                 {
                     waitForServerOperation = false;
                     if (_onIncomingCastleAttackLogChanged != null)

@@ -160,7 +160,7 @@ namespace Logic
                 pair.Add(new PostParamPair("st2", st2));
                 pair.Add(new PostParamPair("st3", st3));
                 pair.Add(new PostParamPair("uniqueTag", uniqueTag));
-                api.SendStatisticsInfo("InviteResponse", "Dungeon", pair);
+                api.SendStatisticsInfo("InviteResponse", "Dungeon", pair, null);
             }
         }
 

@@ -229,7 +229,7 @@ namespace Logic
                     break;
             }
             InviteRequestForm.Show(_shd, text,
-                close_btn_enable ? InviteRequestForm.ButtonsMode.Refuse_Close : InviteRequestForm.ButtonsMode.Refuse_None, 
+                close_btn_enable ? InviteRequestForm.ButtonsMode.YesNoCancel : InviteRequestForm.ButtonsMode.YesNo, 
                 auto_rejecting,
                 _msgBoxClosed, _texture);
         }

@@ -388,7 +388,7 @@ namespace Logic
                     {
                         if (Gui.TutorialManager.Singleton.Started)
                         {
-                            Common.Statistics.Standalone.Kontagent.Singleton.CustomEvent("StartedTutorial", "TutorialNew", "Tablets");
+                            Common.Statistics.Standalone.Kontagent.Singleton.CustomEvent("StartedTutorial", "TutorialNew", "Tablets", null, null);
                         }
                     }
 

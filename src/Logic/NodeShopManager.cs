@@ -9,7 +9,7 @@ using SharedTypes;
 using Logic;
 using UnityDebug = UnityEngine.Debug;
 
-using AI.WorldGraph;
+using static AI.WorldGraph;
 
 namespace Logic
 {
@@ -447,7 +447,7 @@ namespace Logic
                     }
                     else
                     {
-                        staminaForWalk = Logic.NodeBehaviour.getStaminaNeed(path);
+                        staminaForWalk = NodeBehaviour.getStaminaNeed(path);
                     }
                 }
             }

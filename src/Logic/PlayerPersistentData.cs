@@ -63,6 +63,8 @@ namespace Logic
 		public readonly DungeonManager dungeonManager;
 		public readonly InventoryHelper inventoryHelper;
 		public readonly CastleAttackLogManager castleAttackLogManager;
+		public readonly RewardsManager rewardsManager;
+		public readonly FriendshipManager friendshipManager;
 
 		#region значки "висящие" у игрока
 		private List<ActorLogicState> _actorStates = new List<ActorLogicState>(); 
@@ -107,6 +109,8 @@ namespace Logic
 			dungeonManager = new DungeonManager( _session );
 			inventoryHelper = new InventoryHelper( _session );
 			castleAttackLogManager = new CastleAttackLogManager(session);
+			rewardsManager = new RewardsManager( _session );
+			friendshipManager = new FriendshipManager( _session );
 			customSettings = new PlayerCustomSettings();
 			isAllTiers = false;
 		}
@@ -336,9 +340,9 @@ namespace Logic
 				{
 					eQuestStageState stateCurr = stageCurr.state;
 					eQuestStageState stateOld = stageOld.state;
-					// Stage notices fire only for changes into states other than NONE or ENABLED.
+					// Stage notices fire only for changes into states other than INVISIBLE or ENABLED.
 					// The single-stage overload further limits them to COMPLETED or FAILED.
-					if( stateCurr != stateOld && stateCurr != eQuestStageState.QSS_NONE && stateCurr != eQuestStageState.QSS_ENABLED )
+					if( stateCurr != stateOld && stateCurr != eQuestStageState.QSS_INVISIBLE && stateCurr != eQuestStageState.QSS_ENABLED )
 					{
 						_updateQuestStageInfoMessage( stageCurr );
 					}
@@ -383,9 +387,9 @@ namespace Logic
 					questNew.initByActiveQuestDescription( desc );
 					_questsActive[ i ] = desc;
 					_updateQuestStageInfoMessage( questOld, questNew );
-					// A quest whose new state is QS_NONE gets no quest-level notice, but its stage
+					// A quest that is still running gets no quest-level notice, but its stage
 					// notices above still fire.
-					if( questNew.QState != eQuestState.QS_NONE )
+					if( questNew.QState != eQuestState.QUEST_RUNNING )
 					{
 						_updateQuestInfoMessage( questNew );
 					}

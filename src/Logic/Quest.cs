@@ -644,7 +644,7 @@ namespace Logic
 			return name.StartsWith(getKilledUnitPrefixName());
 		}
 
-		public static string getParam(CPlayerParam.ePlayerParamType type)
+		public static string getParam(ePlayerParamType type)
 		{
 			return getParamPrefixName() + "_" + ((int)type).ToString();
 		}
@@ -668,7 +668,7 @@ namespace Logic
 			return uint.Parse(id);
 		}
 
-		public static string getReadableCounterName(string label, bool bFull)
+		public static string getReadableCounterName(string label, bool bFull = false)
 		{
 			var logic = GameCore.getSession();
 			string name = string.Empty;

@@ -45,9 +45,9 @@ namespace Logic
         /// </summary>
         public static void SelectCountDialog(ItemDesc item, uint price, uint limit, System.Action<bool, uint> callback)
         {
-            // Anything that is not a Creature is shown as a Spell.
+            // Anything that is not a Creature is shown as an Item.
             Gui.UnitCountForm.ObjectType type =
-                item.category == ItemDecl.ItemCategories.Creature ? Gui.UnitCountForm.ObjectType.Creature : Gui.UnitCountForm.ObjectType.Spell;
+                item.category == ItemDecl.ItemCategories.Creature ? Gui.UnitCountForm.ObjectType.Unit : Gui.UnitCountForm.ObjectType.Item;
             Gui.UnitCountForm form = Gui.UnitCountForm.Show();
             form.setBuyData(item.uid, type, limit, 1, price, 0, Gui.UnitCountForm.BuyType.Money);
             form.Listener = (Gui.Form _, Gui.FormEvent formEvent, object eventParam) => {

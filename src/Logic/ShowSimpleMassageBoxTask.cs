@@ -70,7 +70,7 @@ namespace Logic {
 
             // With showButtons false the box has no buttons, so it closes only if something else
             // closes it.
-            Gui.SimpleMessageBox.Show( _label, _isUseTemplate, _showButtons ? ( _isQuestion ? Gui.SimpleMessageBox.ButtonsMode.YesNo : Gui.SimpleMessageBox.ButtonsMode.Ok ) : Gui.SimpleMessageBox.ButtonsMode.Nothing, _msgBoxClosed, _templateParams );
+            Gui.SimpleMessageBox.Show( _label, _isUseTemplate, _showButtons ? ( _isQuestion ? Gui.SimpleMessageBox.ButtonsMode.YesNo : Gui.SimpleMessageBox.ButtonsMode.Ok ) : Gui.SimpleMessageBox.ButtonsMode.Unknown, _msgBoxClosed, _templateParams );
             // Returning false keeps the task active until the box closes.
             return false;
 		}

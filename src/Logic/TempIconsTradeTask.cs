@@ -70,7 +70,7 @@ namespace Logic {
 			}
 			// The credits flag on the lot decides which currency is checked and offered for
 			// purchase.
-			var currency = this.shopItem.credits ? MoneyType.Credits : MoneyType.Money;
+			var currency = this.shopItem.credits ? MoneyType.Crystal : MoneyType.Money;
 			// _price is stored because _sendBuyRequest sends it with the request.
 			if( (uint)session.playerData.description.GetMoney( currency ) >= _price ) {
 				callback( true );

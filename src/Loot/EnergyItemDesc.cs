@@ -712,7 +712,7 @@ namespace Loot
 					// weight of 0 still drops when the roll is 0.
 					for (int i = 0; i < table.items.Count; ++i)
 					{
-						uint roll = RandomStatic.Next(101u);
+						uint roll = (uint)RandomStatic.Next(101);
 						if (roll <= table.items[i].weight)
 							items.Add(table.items[i].itemId);
 					}

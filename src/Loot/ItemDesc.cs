@@ -74,6 +74,7 @@ namespace Loot
 		// ----------------------------------------
 		public string getNameTag() { return "item_system_"+baseItemId+"_name"; }
 		public string getDescriptionTag() { return "item_system_"+baseItemId+"_description"; }
+		public string getCommentTag() { return "item_system_"+baseItemId+"_comment"; }
 
 		// ----------------------------------------
 		public bool load(CStorageFolder folder,
@@ -236,14 +237,14 @@ namespace Loot
 				}
 				var dictContentType = parameters[0] as Dictionary<string, ItemDecl.ContentType>;
 
-				if (!this._resolve(from, "type", dictContentType, out this.type)) { return; }
+				if (!Resolve(from, "type", dictContentType, out this.type)) { return; }
 
 				this.uid = from.GetItemAsUInt("uid");
 				this.count = from.GetItemAsUInt("count");
 			}
 			public void Serialize(CStorageFolder to, params object[] parameters) { throw new NotImplementedException(); }
 
-			private bool _resolve<T>(CStorageFolder folder, string strgElName, Dictionary<string, T> dict, out T value)
+			public static bool Resolve<T>(CStorageFolder folder, string strgElName, Dictionary<string, T> dict, out T value)
 			{
 				value = default(T);
 

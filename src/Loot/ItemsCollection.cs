@@ -258,6 +258,13 @@ namespace Loot
 
 		private EquipmentDescription _equipmentDesc;
 
+		/// <summary>
+		/// Energy descriptions of the items whose folder in the items data holds energy triggers,
+		/// keyed by item uid.
+		/// </summary>
+		private Dictionary<UInt32, EnergyItemDesc> _energyItemDescs;
+		private const string ENERGY_TRIGGERS_NAME = "triggers";
+
 		private static readonly Logger _log = Logger.get(typeof(ItemsCollection));
 
 		// --------------------------------------------------
@@ -308,6 +315,7 @@ namespace Loot
 		{
 			itemDefaults = new List<ItemDesc>();
 			itemTypeDefaults = new List<ItemDesc>();
+			_energyItemDescs = new Dictionary<UInt32, EnergyItemDesc>();
 
 			// fill item descs from storage folder
 			// read itemDefaults
@@ -415,6 +423,17 @@ namespace Loot
 			return null;
 		}
 
+		/// <summary>
+		/// Returns false and a null description for an item without energy.
+		/// </summary>
+		public bool GetEnergyDescription(UInt32 itemId, out EnergyItemDesc energyItemDesc)
+		{
+			energyItemDesc = null;
+			if (_energyItemDescs == null)
+				return false;
+			return _energyItemDescs.TryGetValue(itemId, out energyItemDesc);
+		}
+
 		// ---------------------------------------- static
 		public static bool assertItemType(ItemDesc itemDesc, ItemDecl.ItemTypes itemType)
 		{
@@ -477,6 +496,15 @@ namespace Loot
 			Dictionary<string, ItemDecl.ContentType> dictContentType;
 			this._fillDictionaryOverEnum(typeof (ItemDecl.ContentType), out dictContentType);
 
+			Dictionary<string, ItemDecl.TriggerEventType> dictTriggerEvents;
+			this._fillDictionaryOverEnum(typeof (ItemDecl.TriggerEventType), out dictTriggerEvents);
+
+			Dictionary<string, ItemDecl.EnergyChangeConditionType> dictEnergyConditions;
+			this._fillDictionaryOverEnum(typeof (ItemDecl.EnergyChangeConditionType), out dictEnergyConditions);
+
+			Dictionary<string, ItemDecl.Operand> dictOperands;
+			this._fillDictionaryOverEnum(typeof (ItemDecl.Operand), out dictOperands);
+
 			// Only folder entries are items; other children are skipped, and items that fail to
 			// load are logged and left out.
 			foreach (var item in rootFolder.Items)
@@ -489,6 +517,17 @@ namespace Loot
 				if (newItem.load(folder, dictItemCategories, dictItemTypes,
 					dictItemSubtypes, dictItemQuality, dictItemBinding, dictContentType)) {
 					this.itemDefaults.Add(newItem);
+
+					// An item with energy keeps its energy data (uid, maxEnergy, startEnergy,
+					// triggers, limit effects, evolve settings) in its own folder.
+					if (null != folder.GetFolder(ENERGY_TRIGGERS_NAME))
+					{
+						var energyDesc = new EnergyItemDesc();
+						if (energyDesc.load(folder, dictTriggerEvents, dictEnergyConditions, dictOperands))
+							this._dictAddChecked(this._energyItemDescs, energyDesc.uid, energyDesc);
+						else
+							_log.ErrorA("Failed to load energy desc of item id=" + newItem.uid + ".");
+					}
 				}
 				else
 				{
@@ -514,6 +553,27 @@ namespace Loot
 				var enumValue = enumValues.GetValue(i);
 				dict.Add(enumNames[i].ToLower(), (T) enumValue);
 			}
+		}
+
+		/// <summary>
+		/// Adds the box as a base item, or refreshes the item of the same uid that an earlier call
+		/// added.
+		/// </summary>
+		public void addCustomLotteryBox(SharedTypes.CustomLotteryBox box)
+		{
+			if (box == null || dictItemDefaults == null)
+				return;
+
+			ItemDesc desc;
+			if (dictItemDefaults.TryGetValue(box.uid, out desc))
+			{
+				box.merge(desc);
+				return;
+			}
+
+			desc = box.getItemDesc();
+			itemDefaults.Add(desc);
+			dictItemDefaults.Add(desc.uid, desc);
 		}
 
 		private bool _dictAddChecked<TKey, TValue>(Dictionary<TKey, TValue> dict, TKey key, TValue value)

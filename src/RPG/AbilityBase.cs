@@ -3874,7 +3874,7 @@ namespace RPG
 
             _add[(int)UpgradedParams.Heal_Heal]             = _addHeal_Heal;
             _add[(int)UpgradedParams.Hot_Heal]              = _addHot_Heal;
-            _add[(int)UpgradedParams.Hot_AddHeal]           = _addHot_AddHeal;
+            _add[(int)UpgradedParams.Hot_HealAdd]           = _addHot_AddHeal;
             _add[(int)UpgradedParams.Dot_DmgMin]            = _addDot_DmgMin;
             _add[(int)UpgradedParams.Dot_DmgMax]            = _addDot_DmgMax;
             _add[(int)UpgradedParams.Dot_DmgAdd]            = _addDot_DmgAdd;

@@ -1,4 +1,4 @@
-using GlobalImpacts;
+using static SharedTypes.GlobalImpacts;
 using Storage;
 using System.Collections.Generic;
 using Common.Logger;

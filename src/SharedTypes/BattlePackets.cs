@@ -5,7 +5,7 @@ using Network.Core.BinSaver;
 using UnityEngine;
 using MyHashTable = System.Collections.Generic.Dictionary<int, int>;
 using SharedTypes;
-using GlobalImpacts;
+using static SharedTypes.GlobalImpacts;
 
 namespace SharedTypes
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MongoDB.Bson.Serialization.Attributes;
 using Battle1;
-using BattleReward.Gold;
+using static BattleReward.Gold;
 using Network.Core.BinSaver;
 using Protocol;
 using Units;
@@ -33,6 +33,18 @@ namespace SharedTypes
             set
             {
                 _battleEndType = (int) value;
+            }
+        }
+
+        /// <summary>
+        /// How the battle ended for the hero of this result; battleEndType is already told from
+        /// his side (WinHero, EscapeEnemy...).
+        /// </summary>
+        public BattleEndType heroBattleEndType
+        {
+            get
+            {
+                return battleEndType;
             }
         }
 

@@ -45,7 +45,7 @@ namespace SharedTypes
 		/// </summary>
 		public CastleStructure getStructure(int structureId)
 		{
-			ClientPlayerData plData = GameCore.getSession().playerData;
+			Logic.PlayerPersistentData plData = GameCore.getSession().playerData;
 			return plData.castle.castle.structures.Find(structure => (structure.uid == structureId));
 		}
 	}

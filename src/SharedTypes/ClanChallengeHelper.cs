@@ -354,7 +354,7 @@ namespace SharedTypes
                 {
                     var critterUnit = unitInstances[critter.unitId];
                     sb.Append(string.Format("critter to top ld {0} \n", critterUnit.name));
-                    var armyLd = ArmyDescription.getArmyMonsterLeadership(result.Stacks, false);
+                    var armyLd = ArmyDescription.getArmyMonsterLeadership(result.Stacks);
                     var leadershipLeft = leadership - armyLd;
                     _log.Warn(string.Format("Left leadership {0}",leadershipLeft));
                     // Prevents the unsigned subtraction above from wrapping when the army already

@@ -10,7 +10,7 @@ namespace SharedTypes
     // ClanDescription
     //*************************************************
     [BsonIgnoreExtraElements]
-	public class ClanDescription : IDataStruct
+	public partial class ClanDescription : IDataStruct
 	{
         /// <summary>
         /// MongoDB document key, not part of the binary form; the game-level identifier is clanId.
@@ -45,8 +45,8 @@ namespace SharedTypes
         }
 
         /// <summary>
-        /// Binary field order for clan data. _lastActivityTime is last even though it is declared
-        /// further down; new fields can only be appended.
+        /// Binary field order for clan data. _lastActivityTime, points and challengeProgress come
+        /// last even though they are declared further down; new fields can only be appended.
         /// </summary>
         public void serialize(ISaver saver)
         {
@@ -61,6 +61,8 @@ namespace SharedTypes
             saver.Add(ref _alive);
             saver.Add(ref _msgOfTheDay);
             saver.Add(ref _lastActivityTime);
+            saver.Add(ref points);
+            saver.Add(ref challengeProgress);
         }
 
         [BsonElement(Order=1, ElementName = "clanId")]

@@ -96,13 +96,13 @@ namespace SharedTypes
     Tower_Right,
     Tower_Left,
     /// <summary>
-    /// COUNT equals the number of real structure types (6), so it must stay after the last real
+    /// Count equals the number of real structure types (6), so it must stay after the last real
     /// type.
     /// </summary>
-    COUNT,
+    Count,
 
     /// <summary>
-    /// Unknown is -1 and is not counted by COUNT.
+    /// Unknown is -1 and is not counted by Count.
     /// </summary>
     Unknown = -1
   }

@@ -20,7 +20,7 @@ namespace SharedTypes
 	public class HeroCastleData : IDataStruct
 	{
 		[BsonId]
-		public ObjectId _id { get; set; }
+		public MongoDB.Bson.ObjectId _id { get; set; }
 		
 		[BsonElement("heroId", Order = 1)]
 		public UInt64 heroId;

@@ -803,6 +803,79 @@ namespace SharedTypes
             get { return _timeAccessNextAsyncPvp; }
             set { _timeAccessNextAsyncPvp = value; }
         }
+
+        /// <summary>
+        /// Unix time of the last payment; BaseCoefficients.defaultLastPayUnixTime (0 by default)
+        /// marks a hero who never paid.
+        /// </summary>
+        [BsonElement("payLastUnixTime", Order = 92)]
+        public int payLastUnixTime;
+
+        /// <summary>
+        /// Unix time of the first login.
+        /// </summary>
+        [BsonElement("installTime", Order = 93)]
+        public int installTime;
+
+        [BsonElement("admin", Order = 94)]
+        public bool isAdmin;
+
+        /// <summary>
+        /// Chat moderator's apprentice: may ban players in chat.
+        /// </summary>
+        [BsonElement("prentice", Order = 95)]
+        public bool isPrentice;
+
+        /// <summary>
+        /// Incoming friendship requests that wait for an answer.
+        /// </summary>
+        [BsonIgnoreIfNull]
+        [BsonElement("friendshipRequests", Order = 96)]
+        public List<FriendshipRequestInfo> friendshipRequests;
+
+        [BsonIgnoreIfNull]
+        [BsonElement("mailRewardsInfo", Order = 97)]
+        public AvailableMailRewards mailRewardsInfo;
+
+        [BsonElement("offers", Order = 98)]
+        public OffersDescription offers;
+
+        [BsonElement("pvpCompetitionsStat", Order = 99)]
+        public PvpCompetitionStatList listPvpCompetitionsStat;
+
+        [BsonElement("pveChallengesStat", Order = 100)]
+        public PveChallengeStatList listPveChallengesStat;
+
+        [BsonElement("moralCreatures", Order = 101)]
+        public MoralUnitDataList listMoralCreatures;
+
+        /// <summary>
+        /// A competition is actual while the current unix time lies in [startTime, endTime) and the
+        /// hero's level fits its bounds (0 means no bound). Once the hero has a stat for this run
+        /// of the competition, the level it started with counts, so levelling up during the run
+        /// does not shut the hero out.
+        /// </summary>
+        public bool IsPvpCompetitionActual(PvpCompetition competition)
+        {
+            if (competition == null)
+                return false;
+
+            int now = ZENRAVIA.Server.Times.TimeManager.getUnixTime();
+            if (now < competition.startTime || now >= competition.endTime)
+                return false;
+
+            uint heroLevel = level;
+            var stat = listPvpCompetitionsStat != null ? listPvpCompetitionsStat.findData(competition._id) : null;
+            if (stat != null && stat.startTime == competition.startTime)
+                heroLevel = stat.startPlayerLevel;
+
+            if (competition.minPlayerLevel > 0 && heroLevel < competition.minPlayerLevel)
+                return false;
+            if (competition.maxPlayerLevel > 0 && heroLevel > competition.maxPlayerLevel)
+                return false;
+
+            return true;
+        }
 	
 
         /// <summary>
@@ -852,6 +925,10 @@ namespace SharedTypes
             clanChevron = String.Empty;
             payLastTime = DateTime.MinValue.ToBinary();
             _timeAccessNextAsyncPvp = DateTime.MinValue.ToBinary();
+            offers = new OffersDescription();
+            listPvpCompetitionsStat = new PvpCompetitionStatList();
+            listPveChallengesStat = new PveChallengeStatList();
+            listMoralCreatures = new MoralUnitDataList();
         }
 
         public void serialize(ISaver saver)
@@ -956,6 +1033,16 @@ namespace SharedTypes
             saver.Add(ref clanChevron);
             saver.Add(ref payLastTime);
             saver.Add(ref aPvpOpponentInfo);
+            saver.Add(ref payLastUnixTime);
+            saver.Add(ref installTime);
+            saver.Add(ref isAdmin);
+            saver.Add(ref isPrentice);
+            saver.Add(ref friendshipRequests);
+            saver.Add(ref mailRewardsInfo);
+            saver.Add(ref offers);
+            saver.Add(ref listPvpCompetitionsStat);
+            saver.Add(ref listPveChallengesStat);
+            saver.Add(ref listMoralCreatures);
 
         }
 
@@ -1031,7 +1118,7 @@ namespace SharedTypes
                 var premLic = _findActivePremiumLicense(out licSubId);
                 if (premLic != null)
                 {
-                    if (tier == Units.UnitTir.unitTir0)
+                    if (tier == Units.UnitTir.T1)
                     {
                         staminaCost = (int)premLic.getTier1RessurectStaminaCost(licSubId);
                     }

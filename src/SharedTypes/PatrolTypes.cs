@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 
 using Loot;
+using Storage;
 using MongoDB.Bson.Serialization.Attributes;
 using Network.Core.BinSaver;
 

@@ -285,7 +285,7 @@ namespace SharedTypes
 		/// </summary>
 		public void Deserialize(Storage.CStorageFolder prms, params object[] parameters)
 		{
-			foreach (var competition in prms.Items)
+			foreach (Storage.CStorageFolder competition in prms.Items)
 			{
 				var info = new Logic.PveChallengeInfo();
 				info.Deserialize(competition);

@@ -172,7 +172,7 @@ namespace SharedTypes
 
             BaseCoefficients bc = GameCore.getSession().baseCoefficients;
             // This is computed in float, so large point values lose precision before flooring.
-            float dblclancurr = (float)points * bc.clan_coeff3CalcTokensPerPointForDonate;
+            float dblclancurr = (float)points * (float)bc.clan_coeff3CalcTokensPerPointForDonate;
             clancurr = (int)Math.Floor(dblclancurr);
 
             return clancurr;

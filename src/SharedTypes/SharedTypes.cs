@@ -7,7 +7,7 @@ using Network.Core.BinSaver;
 using MongoDB.Bson.Serialization.Attributes;
 using DataStructs;
 using DataStructs.UpgradeUnit;
-using GlobalImpacts;
+using static SharedTypes.GlobalImpacts;
 using ItemsCollections;
 using JetBrains.Annotations;
 using MongoDB.Bson;
@@ -821,6 +821,13 @@ namespace SharedTypes {
         public Panels activePanels = new Panels();
         public List<Item> store = new List<Item>();
 
+        /// <summary>
+        /// Item id of the power rune the player holds; uint.MaxValue when none is held now, and
+        /// null while the player has never received one (the first one is free).
+        /// </summary>
+        [BsonIgnoreIfNull]
+        public UInt32DataStruct powerRuneItemId;
+
         private Logger _log = Logger.get(typeof (RunesData));
 
         public bool addRemoveRuneFromStore(uint itemId, long itemCount, out Item item) {
@@ -914,12 +921,14 @@ namespace SharedTypes {
         public void serialize(ISaver saver) {
             saver.Add(ref activePanels);
             saver.Add(ref store);
+            saver.Add(ref powerRuneItemId);
         }
 
         public ICopy getCopy() {
             return new RunesData {
                 activePanels = (Panels)activePanels.getCopy(),
-                store = Copy.Copy.getListCopy(store)
+                store = Copy.Copy.getListCopy(store),
+                powerRuneItemId = powerRuneItemId == null ? null : new UInt32DataStruct(powerRuneItemId.data)
             };
         }
 

@@ -47,6 +47,14 @@ namespace SharedTypes
 			return 0;
 		}
 
+		/// <summary>
+		/// The leadership cost of one creature of the stack.
+		/// </summary>
+		public UInt32 getUnitLeadership()
+		{
+			return getCreatureLeadershipCost(creature_id);
+		}
+
 		public UInt32 getStackLeadership()
         {
 			UInt32 ret = 0;

@@ -15,7 +15,19 @@ namespace SharedTypes
             Error_NotEnoughStamina,
             Error_Cooldown,
             Error_ArmyTooSmall,
-            PlayerLevelTooSmallForBattle
+            PlayerLevelTooSmallForBattle,
+            // Clan challenge and PvP competition conditions (ClanChallengeHelper, PvpCompetition).
+            RatingLessAllowable,
+            RatingAboveAllowable,
+            PlayerLevelLessAllowable,
+            PlayerLevelAboveAllowable,
+            ClanLevelLessAllowable,
+            ClanLevelAboveAllowable,
+            NotFoundNecessaryUnits,
+            FoundNotAvailableUnits,
+            InsufficientLeadershipPercent,
+            InsufficientStack,
+            InsufficientUnitLevel
         }
 
         public TryJoinPvPPoolResult() { }

@@ -101,7 +101,7 @@ namespace SharedTypes
             if (null == nextDataOneLevel)
                 return false;
 
-            if(checkMoney && nextDataOneLevel.cost > heroDescription.GetMoney(MoneyType.Money))
+            if(checkMoney && (long)nextDataOneLevel.cost > heroDescription.GetMoney(MoneyType.Money))
                 return false;
 
             if (nextDataOneLevel.minLevel > heroDescription.level)

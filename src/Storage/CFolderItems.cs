@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common.Logger;
 using JetBrains.Annotations;
 
@@ -13,6 +14,17 @@ namespace Storage
 
 		public CFolderItems()
 		{
+		}
+
+		public CStorageItem this[int index]
+		{
+			get { return m_Items[index]; }
+		}
+
+		// Typed enumerator, so foreach (var item in folder.Items) gives CStorageItem
+		public new List<CStorageItem>.Enumerator GetEnumerator()
+		{
+			return m_Items.GetEnumerator();
 		}
 
 		// Возвращает копию самого себя

@@ -74,6 +74,31 @@ namespace Storage
     public static class InfoListLoader<T> where T : IDeserialisable, new()
     {
         /// <summary>
+        /// Returns null when 'from' is null (a missing folder). Each subfolder gives one entry, in
+        /// order; items that are not folders are skipped.
+        /// </summary>
+        public static List<T> Load(CStorageFolder from, params object[] parameters)
+        {
+            if (from == null)
+            {
+                return null;
+            }
+            List<T> list = new List<T>(from.Count);
+            foreach (CStorageItem item in from.Items)
+            {
+                CStorageFolder itemFolder = item as CStorageFolder;
+                if (itemFolder == null)
+                {
+                    continue;
+                }
+                T info = new T();
+                info.Deserialize(itemFolder, parameters);
+                list.Add(info);
+            }
+            return list;
+        }
+
+        /// <summary>
         /// Returns null and adds nothing to 'to' when 'to' is null or the list is null or empty.
         /// The outer folder is attached before the items are written, and null entries are skipped,
         /// so it can end up with fewer item folders than the list has entries.
@@ -102,6 +127,31 @@ namespace Storage
 
     public static class InfoDictionaryLoader<T> where T : IDeserialisable, IUid, new()
     {
+        /// <summary>
+        /// Returns null when 'from' is null (a missing folder). Each subfolder gives one entry keyed
+        /// by its getUid(); a later entry with the same uid replaces the earlier one.
+        /// </summary>
+        public static Dictionary<uint, T> Load(CStorageFolder from, params object[] parameters)
+        {
+            if (from == null)
+            {
+                return null;
+            }
+            Dictionary<uint, T> dict = new Dictionary<uint, T>(from.Count);
+            foreach (CStorageItem item in from.Items)
+            {
+                CStorageFolder itemFolder = item as CStorageFolder;
+                if (itemFolder == null)
+                {
+                    continue;
+                }
+                T info = new T();
+                info.Deserialize(itemFolder, parameters);
+                dict[info.getUid()] = info;
+            }
+            return dict;
+        }
+
         /// <summary>
         /// Only the values are written, each by its own Serialize. The uint keys are not stored,
         /// and items appear in the dictionary's enumeration order.

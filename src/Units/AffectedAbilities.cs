@@ -67,14 +67,9 @@ namespace Units
             for (RPG.ClassAbility ca = RPG.ClassAbility.Damage; ca < RPG.ClassAbility.MAX_VAL; ++ca)
                 _listByAbilClass[(int)ca] = MomentAffected.BeforeRound;
 
-            _listByAbilClass[(int)RPG.ClassAbility.Armorpenetration] = MomentAffected.BeforeStep;
-            _listByAbilClass[(int)RPG.ClassAbility.Attrition] = MomentAffected.BeforeStep;
-            _listByAbilClass[(int)RPG.ClassAbility.Splash] = MomentAffected.BeforeStep;
-
-            _listByAbilClass[(int)RPG.ClassAbility.MultiHit] = MomentAffected.AfterStep;
-            _listByAbilClass[(int)RPG.ClassAbility.SelfHeal_Percent] = MomentAffected.AfterStep;
-            _listByAbilClass[(int)RPG.ClassAbility.SelfHeal_Points] = MomentAffected.AfterStep;
-            _listByAbilClass[(int)RPG.ClassAbility.Vampirism] = MomentAffected.AfterStep;
+            // Armorpenetration, Attrition and Splash (BeforeStep) and MultiHit, SelfHeal_Percent and
+            // SelfHeal_Points (AfterStep) were classes of another version; this ClassAbility has none of them.
+            _listByAbilClass[(int)RPG.ClassAbility.Vampiric] = MomentAffected.AfterStep;
         }
 
         /// <summary>

@@ -160,8 +160,7 @@ namespace Units
 			_minValueParam[(int)RpgParams.HealSize] = -99;
 			_maxValueParam[(int)RpgParams.HealSize] = 99;
 
-			_minValueParam[(int)RpgParams.SpellPower] = 1;
-			_maxValueParam[(int)RpgParams.SpellPower] = int.MaxValue;
+			// SpellPower (1..int.MaxValue) was a param of another version; this RpgParams has none.
 		}
 		#endregion
 		#endregion

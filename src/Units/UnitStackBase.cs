@@ -830,7 +830,7 @@ namespace Units
         #endregion
 
         #region for transport manager
-        public void synchro(UnitData data, BattleLogic bl)
+        public void synchro(BattleClientProtocol.UnitData data, BattleLogic bl)
         {
             CellBase cell = bl.arenaBoardBase.getCellById(data.cellId);
             currCount = (int)data.currUnitCount;

@@ -22,7 +22,7 @@ static class Program
     const float FrameStep = 1f / 30f;
 
     // The startup scene: one GameObject "GameCore" with these components (type names in the game's assembly).
-    static readonly string[] StartupScene = { "PermissionsChecker", "GuiInit", "GameCore" };
+    static readonly string[] StartupScene = { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" };
 
     // The components each level's scene holds, one root GameObject each.
     static readonly Dictionary<string, string[]> Levels = new Dictionary<string, string[]>

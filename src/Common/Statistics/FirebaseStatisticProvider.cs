@@ -425,11 +425,11 @@ namespace Common.Statistics
 			}
 
 			if (IsLong(pair.Value)) {
-				return new Parameter(pair.Key, Convert.ToInt64(pair.Value));
+				return new Parameter(pair.Key, System.Convert.ToInt64(pair.Value));
             }
 
             if (IsDouble(pair.Value)) {
-				return new Parameter(pair.Key, Convert.ToDouble(pair.Value));
+				return new Parameter(pair.Key, System.Convert.ToDouble(pair.Value));
             }
 
 			return new Parameter(pair.Key, pair.Value.ToString());

@@ -370,7 +370,7 @@ namespace Gui.Tablet
 			var isBonus = false;
 			if (isTargetOfAbility && !ab.isSpell)
 			{
-				if ((ab.classAbility == ClassAbility.Melee) || (ab.classAbility == ClassAbility.Dot))
+				if ((ab.classAbility == ClassAbility.Damage) || (ab.classAbility == ClassAbility.Dot))
 				{
 					isBonus = ArenaHelper.isBonusAttack(cell.arena.selectedUnit.stack.unitStackBase.unitBase.unitClass, stack.unitBase.unitClass);
 				}
@@ -1001,7 +1001,7 @@ namespace Gui.Tablet
 		/// This is an invisible 5×5 anchor that forwards tooltip data and hover state to its
 		/// parent. With no owner parent it reports no tooltip and no hover.
 		/// </summary>
-		private class ToolTipWidget : Gui.Tablet.Widget, IToolTipOwner
+		private class ToolTipWidget : Gui.Widget, IToolTipOwner
 		{
 			public ToolTipWidget()
 			{

@@ -1,5 +1,8 @@
-namespace Loot.ItemDecl
+namespace Loot
 {
+    // ItemDecl is a class, so `ItemDecl.X` resolves wherever `using Loot;` is in force.
+    public static partial class ItemDecl
+    {
     public enum EnergyChangeConditionType
     {
         /// <summary>
@@ -26,7 +29,8 @@ namespace Loot.ItemDecl
     {
         Unknown = -1,
         GiveOneItem = 0,
-        GiveItems = 1
+        GiveItems = 1,
+        Destroy = 2
     }
 
     public enum EvolveDirection
@@ -52,5 +56,6 @@ namespace Loot.ItemDecl
         Unknown = -1,
         BattleEnd = 0,
         SacrificeItem = 1
+    }
     }
 }

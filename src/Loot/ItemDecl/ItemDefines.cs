@@ -1,5 +1,8 @@
-namespace Loot.ItemDecl
+namespace Loot
 {
+    // ItemDecl is a class, so `ItemDecl.X` resolves wherever `using Loot;` is in force.
+    public static partial class ItemDecl
+    {
     public enum ContentType
     {
         Item = 0,
@@ -26,6 +29,7 @@ namespace Loot.ItemDecl
         SingleUnit,
         GroupOfUnits,
         AllUnits,
+        CastleUpgrade,
     }
 
     public enum EquipmentUnitParam
@@ -138,11 +142,13 @@ namespace Loot.ItemDecl
         FullBooster = 40,
         CreateClan = 41,
         RenameClan = 42,
+        CustomLotteryBox = 43,
     }
 
     public enum ModiferType
     {
         Prefix = 0,
         Suffix,
+    }
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using Common.Logger;
-using SharedTypes.GlobalImpacts;
+using static SharedTypes.GlobalImpacts;
 using Storage;
 using ZENRAVIA.Server.Times;
 

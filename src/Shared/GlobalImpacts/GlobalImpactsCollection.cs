@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SharedTypes.GlobalImpacts;
+using static SharedTypes.GlobalImpacts;
 using Storage;
 using Loot;
 using Shared.GlobalImpacts.GlobalBuffs;

@@ -5,6 +5,11 @@ namespace Shared.GlobalImpacts
   /// </summary>
   public enum GlobalImpactsIds : short
   {
+    /// <summary>
+    /// No impact kind; a filter set to it matches every licence.
+    /// </summary>
+    ImpactUnknown = 0,
+
     GlobalBuffMobilization = 1,
 
     GlobalLicenseMegaphone = 2,

@@ -26,6 +26,7 @@ namespace ZalsaRio.UnityClient
 	/// </summary>
 	public class LocationClient : ILocationClient
   {
+		public const int typeId = LILocationClient._typeId;
 		private NetworkClient m_Parent;
 		private Common.Logger.Logger _log = Common.Logger.Logger.get(typeof(LocationClient));
 		public LocationClient(NetworkClient parent)
@@ -105,14 +106,14 @@ namespace ZalsaRio.UnityClient
 			// id is still recorded, and a later call with the same id will not try the scene load
 			// again.
 			session.locationId = locationId;
-			LocationDescription locationInfo = session.locationDescriptions.getInfo(locationId);
+			LocationDescription locationInfo = session.locationDescriptions.getInfo(locationId, false);
 			if(locationInfo == null)
 			{
 				_log.ErrorA("Not found info for location id {0}", locationId);
 				return;
 			}
 			
-			session.addTask(new LoadSceneTask(locationInfo.clientName, SceneMode.Adventure, (uint)locationId));
+			session.addTask(new LoadSceneTask(locationInfo.clientName, SceneMode.Adventure, (uint)locationId, false, string.Empty));
 		}
 		
 		private bool _sendTutorialFriendRequest = false;
@@ -287,7 +288,7 @@ namespace ZalsaRio.UnityClient
 				_log.Error("Version check failed, R-objects declarations are not the same on the client and on the server" + Environment.NewLine +
 					"Client version hash: '{0}'" + Environment.NewLine +
 					"Server version hash: '{1}'", Network.Client.ClientNetwork.the.versionCheck.versionHashCode, serverVersionHash);
-				GameCore.getSession().addTask(new ShowSimpleMassageBoxTask("MT_DisconnectedWrongVersion", false, true));
+				GameCore.getSession().addTask(new ShowSimpleMassageBoxTask("MT_DisconnectedWrongVersion", false, true, -1, null, true));
 				return;
 			}
 			

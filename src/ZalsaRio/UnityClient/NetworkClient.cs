@@ -39,16 +39,16 @@ namespace ZalsaRio.UnityClient
       clientNetwork.registerType(LocationClient.typeId, this);
       clientNetwork.registerType(ChatClient.typeId, this);
 
-			clientNetwork.registerRType(RIBattleClient.typeId, new Network.Core.RClasses.RemoteEntityFactory(RIBattleClient.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(RIChatClient.typeId, new Network.Core.RClasses.RemoteEntityFactory(RIChatClient.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(ZENRAVIA.Server.ChatServer.RIChatRoomForClient.typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.ChatServer.RIChatRoomForClient.remoteEntityFactoryFunc));
-			clientNetwork.registerRType(AI.RAILocation.typeId, new Network.Core.RClasses.RemoteEntityFactory(AI.RAILocation.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(RBattleInstance.typeId, new Network.Core.RClasses.RemoteEntityFactory(RBattleInstance.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(ZENRAVIA.Server.Location.Neighbours.RINeighbourManager.typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.Neighbours.RINeighbourManager.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(RIArmyManager.typeId, new Network.Core.RClasses.RemoteEntityFactory(RIArmyManager.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(ZENRAVIA.Server.Location.CastleManager.RICastleManager.typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.CastleManager.RICastleManager.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(AI.RICustomSettings.typeId, new Network.Core.RClasses.RemoteEntityFactory(AI.RICustomSettings.remoteEntityFactoryFunc));
-      clientNetwork.registerRType(ZENRAVIA.Server.Location.RIChatService.typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.RIChatService.remoteEntityFactoryFunc));
+			clientNetwork.registerRType(RIBattleClient._typeId, new Network.Core.RClasses.RemoteEntityFactory(RIBattleClient.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(RIChatClient._typeId, new Network.Core.RClasses.RemoteEntityFactory(RIChatClient.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(ZENRAVIA.Server.ChatServer.RIChatRoomForClient._typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.ChatServer.RIChatRoomForClient.remoteEntityFactoryFunc));
+			clientNetwork.registerRType(AI.RAILocation._typeId, new Network.Core.RClasses.RemoteEntityFactory(AI.RAILocation.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(RBattleInstance._typeId, new Network.Core.RClasses.RemoteEntityFactory(RBattleInstance.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(ZENRAVIA.Server.Location.Neighbours.RINeighbourManager._typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.Neighbours.RINeighbourManager.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(RIArmyManager._typeId, new Network.Core.RClasses.RemoteEntityFactory(RIArmyManager.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(ZENRAVIA.Server.Location.CastleManager.RICastleManager._typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.CastleManager.RICastleManager.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(AI.RICustomSettings._typeId, new Network.Core.RClasses.RemoteEntityFactory(AI.RICustomSettings.remoteEntityFactoryFunc));
+      clientNetwork.registerRType(ZENRAVIA.Server.Location.RIChatService._typeId, new Network.Core.RClasses.RemoteEntityFactory(ZENRAVIA.Server.Location.RIChatService.remoteEntityFactoryFunc));
     }
     
 
@@ -202,7 +202,7 @@ namespace ZalsaRio.UnityClient
         var kickCode = (Network.Core.ServerKick) code;
         _log.Error("Client kick code - {0}, data - {1}", kickCode, data);
 
-        if (kickCode == Network.Core.ServerKick.BAN)
+        if (kickCode == Network.Core.ServerKick.SERVER_PLAYER_BANNED)
         {
           // shows modal
           if (!string.IsNullOrEmpty(data))
@@ -228,7 +228,7 @@ namespace ZalsaRio.UnityClient
 						  return;
             } // if (split.Length == 2)
           } // if (!string.IsNullOrEmpty(data))
-        } // if (kickCode == Network.Core.ServerKick.BAN)
+        } // if (kickCode == Network.Core.ServerKick.SERVER_PLAYER_BANNED)
       } // if (reason == Network.Core.CloseReason.KICK_CLIENT)
 
       GameCore.ShowDisconnectDialog(false, "MT_DisconnectedFromServer_Tablet");

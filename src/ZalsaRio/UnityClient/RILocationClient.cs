@@ -131,7 +131,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
 
         // The short id must equal the RCall number in the comment above. Ids 0 to 54 belong to the
         // interface methods, and 225 and 226 to the commit and apply calls.
-        this.rCall((short)0 , parameters);
+        this.rCall((byte)0 , parameters);
     }
 
     /**
@@ -153,7 +153,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, ListSerializer.toArray(nodes));
         parameters.Add((byte)1, ListSerializer.toArray(nodesVictories));
 
-        this.rCall((short)1 , parameters);
+        this.rCall((byte)1 , parameters);
     }
 
     /**
@@ -174,7 +174,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         // variable.
         parameters.Add((byte)0, StructSerializer.toArray(ref history));
 
-        this.rCall((short)2 , parameters);
+        this.rCall((byte)2 , parameters);
     }
 
     /**
@@ -193,7 +193,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, errorCode);
 
-        this.rCall((short)3 , parameters);
+        this.rCall((byte)3 , parameters);
     }
 
     /**
@@ -219,7 +219,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)4, RObjSerializer.toArray(chatService));
         parameters.Add((byte)5, serverVersionHash);
 
-        this.rCall((short)4 , parameters);
+        this.rCall((byte)4 , parameters);
     }
 
     /**
@@ -241,7 +241,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, RObjSerializer.toArray(battle));
         parameters.Add((byte)1, showCountdownTimer);
 
-        this.rCall((short)5 , parameters);
+        this.rCall((byte)5 , parameters);
     }
 
     /**
@@ -263,7 +263,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)2, isUseTemplate);
         parameters.Add((byte)3, mbId);
 
-        this.rCall((short)6 , parameters);
+        this.rCall((byte)6 , parameters);
     }
 
     /**
@@ -284,7 +284,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, (long)agressor.value);
         parameters.Add((byte)1, errorCode);
 
-        this.rCall((short)7 , parameters);
+        this.rCall((byte)7 , parameters);
     }
 
     /**
@@ -303,7 +303,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, serverUnixTime);
 
-        this.rCall((short)8 , parameters);
+        this.rCall((byte)8 , parameters);
     }
 
     /**
@@ -322,7 +322,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref dungeons));
 
-        this.rCall((short)9 , parameters);
+        this.rCall((byte)9 , parameters);
     }
 
     /**
@@ -340,7 +340,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
 
         // No-argument calls pass the static RMethodParams.DictionaryEmpty instead of allocating a
         // new table.
-        this.rCall((short)10 , RMethodParams.DictionaryEmpty);
+        this.rCall((byte)10 , RMethodParams.DictionaryEmpty);
     }
 
     /**
@@ -359,7 +359,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref data));
 
-        this.rCall((short)11 , parameters);
+        this.rCall((byte)11 , parameters);
     }
 
     /**
@@ -379,7 +379,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, StructSerializer.toArray(ref chatContent));
         parameters.Add((byte)1, chatId);
 
-        this.rCall((short)12 , parameters);
+        this.rCall((byte)12 , parameters);
     }
 
     /**
@@ -397,7 +397,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
 
         // The reply comes back through processResponse, which dispatches on this same id 13. The
         // id here and the case label there must change together.
-        this.rCallWithRet((short)13,
+        this.rCallWithRet((byte)13,
             RMethodParams.DictionaryEmpty,
             this, callback
         );
@@ -426,7 +426,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)4, (int)creature_id3);
         parameters.Add((byte)5, (int)count3);
 
-        this.rCall((short)14 , parameters);
+        this.rCall((byte)14 , parameters);
     }
 
     /**
@@ -446,7 +446,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, name);
         parameters.Add((byte)1, param);
 
-        this.rCall((short)15 , parameters);
+        this.rCall((byte)15 , parameters);
     }
 
     /**
@@ -465,7 +465,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref malls));
 
-        this.rCall((short)16 , parameters);
+        this.rCall((byte)16 , parameters);
     }
 
     /**
@@ -484,7 +484,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, index);
 
-        this.rCall((short)17 , parameters);
+        this.rCall((byte)17 , parameters);
     }
 
     /**
@@ -503,7 +503,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, moveError);
 
-        this.rCall((short)18 , parameters);
+        this.rCall((byte)18 , parameters);
     }
 
     /**
@@ -522,7 +522,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref castle));
 
-        this.rCall((short)19 , parameters);
+        this.rCall((byte)19 , parameters);
     }
 
     /**
@@ -541,7 +541,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, ListSerializer.toArray(states));
 
-        this.rCall((short)20 , parameters);
+        this.rCall((byte)20 , parameters);
     }
 
     /**
@@ -560,7 +560,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, ListSerializer.toArray(nodes));
 
-        this.rCall((short)21 , parameters);
+        this.rCall((byte)21 , parameters);
     }
 
     /**
@@ -579,7 +579,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref collectionInfo));
 
-        this.rCall((short)22 , parameters);
+        this.rCall((byte)22 , parameters);
     }
 
     /**
@@ -598,7 +598,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref quest));
 
-        this.rCall((short)23 , parameters);
+        this.rCall((byte)23 , parameters);
     }
 
     /**
@@ -619,7 +619,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         // class.
         parameters.Add((byte)0, (long)playerId.value);
 
-        this.rCall((short)24 , parameters);
+        this.rCall((byte)24 , parameters);
     }
 
     /**
@@ -638,7 +638,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref description));
 
-        this.rCall((short)25 , parameters);
+        this.rCall((byte)25 , parameters);
     }
 
     /**
@@ -657,7 +657,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref events));
 
-        this.rCall((short)26 , parameters);
+        this.rCall((byte)26 , parameters);
     }
 
     /**
@@ -685,7 +685,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)6, isPathRestore);
         parameters.Add((byte)7, isStaminaBoosted);
 
-        this.rCall((short)27 , parameters);
+        this.rCall((byte)27 , parameters);
     }
 
     /**
@@ -704,7 +704,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref victoriesCount));
 
-        this.rCall((short)28 , parameters);
+        this.rCall((byte)28 , parameters);
     }
 
     /**
@@ -725,7 +725,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, (int)nodeId);
         parameters.Add((byte)1, bForceMovedFromLocked);
 
-        this.rCall((short)29 , parameters);
+        this.rCall((byte)29 , parameters);
     }
 
     /**
@@ -744,7 +744,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref mallInfo));
 
-        this.rCall((short)30 , parameters);
+        this.rCall((byte)30 , parameters);
     }
 
     /**
@@ -763,7 +763,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, index);
 
-        this.rCall((short)31 , parameters);
+        this.rCall((byte)31 , parameters);
     }
 
     /**
@@ -780,7 +780,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         }
 
         // No arguments, so the static empty table is passed as in patrolModeInitAsFinishState.
-        this.rCall((short)32 , RMethodParams.DictionaryEmpty);
+        this.rCall((byte)32 , RMethodParams.DictionaryEmpty);
     }
 
     /**
@@ -799,7 +799,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref questinitData));
 
-        this.rCall((short)33 , parameters);
+        this.rCall((byte)33 , parameters);
     }
 
     /**
@@ -818,7 +818,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, abort);
 
-        this.rCall((short)34 , parameters);
+        this.rCall((byte)34 , parameters);
     }
 
     /**
@@ -837,7 +837,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref battleResult));
 
-        this.rCall((short)35 , parameters);
+        this.rCall((byte)35 , parameters);
     }
 
     /**
@@ -856,7 +856,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref counter));
 
-        this.rCall((short)36 , parameters);
+        this.rCall((byte)36 , parameters);
     }
 
     /**
@@ -879,7 +879,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)1, ListSerializer.toArray(activeArmies));
         parameters.Add((byte)2, ListSerializer.toArray(dungeonArmies));
 
-        this.rCall((short)37 , parameters);
+        this.rCall((byte)37 , parameters);
     }
 
     /**
@@ -899,7 +899,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, StructSerializer.toArray(ref reward));
         parameters.Add((byte)1, sessionId);
 
-        this.rCall((short)38 , parameters);
+        this.rCall((byte)38 , parameters);
     }
 
     /**
@@ -918,7 +918,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref quest));
 
-        this.rCall((short)39 , parameters);
+        this.rCall((byte)39 , parameters);
     }
 
     /**
@@ -939,7 +939,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, RObjSerializer.toArray(location));
         parameters.Add((byte)1, locationId);
 
-        this.rCall((short)40 , parameters);
+        this.rCall((byte)40 , parameters);
     }
 
     /**
@@ -961,7 +961,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, ListSerializer.toArray(nodesDisabled));
         parameters.Add((byte)1, ListSerializer.toArray(nodesActive));
 
-        this.rCall((short)41 , parameters);
+        this.rCall((byte)41 , parameters);
     }
 
     /**
@@ -980,7 +980,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref result));
 
-        this.rCall((short)42 , parameters);
+        this.rCall((byte)42 , parameters);
     }
 
     /**
@@ -1002,7 +1002,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)0, (long)agressor.value);
         parameters.Add((byte)1, requestId);
 
-        this.rCall((short)43 , parameters);
+        this.rCall((byte)43 , parameters);
     }
 
     /**
@@ -1021,7 +1021,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref data));
 
-        this.rCall((short)44 , parameters);
+        this.rCall((byte)44 , parameters);
     }
 
     /**
@@ -1040,7 +1040,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, errorCode);
 
-        this.rCall((short)45 , parameters);
+        this.rCall((byte)45 , parameters);
     }
 
     /**
@@ -1058,7 +1058,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
 
         // The reply is dispatched by case 46 in processResponse, so this id and that label must
         // match.
-        this.rCallWithRet((short)46,
+        this.rCallWithRet((byte)46,
             RMethodParams.DictionaryEmpty,
             this, callback
         );
@@ -1080,7 +1080,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, ListSerializer.toArray(invites));
 
-        this.rCall((short)47 , parameters);
+        this.rCall((byte)47 , parameters);
     }
 
     /**
@@ -1099,7 +1099,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref description));
 
-        this.rCall((short)48 , parameters);
+        this.rCall((byte)48 , parameters);
     }
 
     /**
@@ -1118,7 +1118,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref result));
 
-        this.rCall((short)49 , parameters);
+        this.rCall((byte)49 , parameters);
     }
 
     /**
@@ -1141,7 +1141,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         parameters.Add((byte)1, (int)abilityId);
         parameters.Add((byte)2, (int)level);
 
-        this.rCall((short)50 , parameters);
+        this.rCall((byte)50 , parameters);
     }
 
     /**
@@ -1160,7 +1160,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, ListSerializer.toArray(curentEvents));
 
-        this.rCall((short)51 , parameters);
+        this.rCall((byte)51 , parameters);
     }
 
     /**
@@ -1183,7 +1183,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         // stays long.
         parameters.Add((byte)2, (int)nomey);
 
-        this.rCall((short)52 , parameters);
+        this.rCall((byte)52 , parameters);
     }
 
     /**
@@ -1202,7 +1202,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         var parameters = new System.Collections.Generic.Dictionary<byte, object>(1);
         parameters.Add((byte)0, StructSerializer.toArray(ref staminaIncTimer));
 
-        this.rCall((short)53 , parameters);
+        this.rCall((byte)53 , parameters);
     }
 
     /**
@@ -1222,7 +1222,7 @@ public sealed class RILocationClient: Network.Core.RClasses.REntityBase {
         // length is unsigned and sent as int. Values above int.MaxValue arrive negative.
         parameters.Add((byte)0, (int)length);
 
-        this.rCall((short)54 , parameters);
+        this.rCall((byte)54 , parameters);
     }
 
     #endregion

@@ -28,17 +28,17 @@ namespace UnityEngine
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-        // A resource name is its path under Resources/ without the last extension (a file of exactly that name also matches).
+        // A resource name is its path under Resources/ without the last extension (a file of exactly that name also matches); case is ignored, as the engine does.
         public static Object Load(string path, Type systemTypeInstance)
         {
-            string full = Path.Combine(Application.ResourcesPath, path.Replace('\\', '/'));
-            string dir = Path.GetDirectoryName(full), leaf = Path.GetFileName(full);
+            string full = FindPath(path), leaf = Path.GetFileName(path.Replace('\\', '/'));
+            string dir = full == null ? null : Path.GetDirectoryName(full);
             if (leaf.Length == 0 || !Directory.Exists(dir))
                 return null;
             var files = Directory.GetFiles(dir);
             Array.Sort(files, StringComparer.Ordinal);
             foreach (var file in files)
-                if (Path.GetFileNameWithoutExtension(file) == leaf || Path.GetFileName(file) == leaf)
+                if (string.Equals(Path.GetFileNameWithoutExtension(file), leaf, StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetFileName(file), leaf, StringComparison.OrdinalIgnoreCase))
                 {
                     var asset = LoadFile(file);
                     if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
@@ -53,7 +53,7 @@ namespace UnityEngine
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             var found = new List<Object>();
-            string full = Path.Combine(Application.ResourcesPath, path.Replace('\\', '/'));
+            string full = FindPath(path);
             if (Directory.Exists(full))
             {
                 var files = Directory.GetFiles(full, "*", SearchOption.AllDirectories);
@@ -75,6 +75,24 @@ namespace UnityEngine
         }
 
         // Text and data files load as TextAsset, images as a blank Texture2D of the image's size, sounds as a blank AudioClip.
+        // The folders of path under Resources/, matched without regard to case; the last segment is kept as given.
+        static string FindPath(string path)
+        {
+            string dir = Application.ResourcesPath;
+            var parts = path.Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                string next = null;
+                if (Directory.Exists(dir))
+                    foreach (var d in Directory.GetDirectories(dir))
+                        if (string.Equals(Path.GetFileName(d), parts[i], StringComparison.OrdinalIgnoreCase)) { next = d; break; }
+                if (next == null)
+                    return i == parts.Length - 1 ? Path.Combine(dir, parts[i]) : null;
+                dir = next;
+            }
+            return dir;
+        }
+
         static Object LoadFile(string file)
         {
             Object asset;

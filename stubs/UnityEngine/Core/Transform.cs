@@ -120,6 +120,8 @@ namespace UnityEngine
             return m_parent == null ? v : m_parent.TransformPoint(v);
         }
 
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+
         internal Vector3 InverseTransformPoint(Vector3 p)
         {
             var q = m_parent == null ? p : m_parent.InverseTransformPoint(p);

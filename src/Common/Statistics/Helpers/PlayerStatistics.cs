@@ -68,7 +68,7 @@ namespace Common.Statistics.Helpers
             UserGold = heroInfo.GetMoney(MoneyType.Money);
             UserCrystals = heroInfo.GetMoney(MoneyType.Crystal);
             UserRating = heroInfo.pvpHeroInfo.eloRating;
-            UserLeadership = heroInfo.buffedLeadership(true);
+            UserLeadership = heroInfo.buffedLeadership;
             UserExp = heroInfo.totalExp;
 
             var kingAura = PremiumLicenseHelper.FindPremium();

@@ -174,7 +174,7 @@ namespace Common.Statistics.Standalone
             if (data == null)
                 data = new List<PostParamPair>();
 
-            data.Add(new PostParamPair("ts", Convert.ToInt32(DateTime.UtcNow.Subtract(new DateTime(1972, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString()));
+            data.Add(new PostParamPair("ts", System.Convert.ToInt32(DateTime.UtcNow.Subtract(new DateTime(1972, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString()));
             JsonObject jsonData = null;
 
             // If building the JSON fails, the event is still sent, without a data parameter.
@@ -265,6 +265,16 @@ namespace Common.Statistics.Standalone
             SendEvent(EventType.GoalCount, data);
         }
 
+        /// <summary>
+        /// A payment, with its value in cents as "v".
+        /// </summary>
+        public void TrackRevenue(string value)
+        {
+            List<PostParamPair> data = new List<PostParamPair>();
+            data.Add(new PostParamPair("v", value));
+            SendEvent(EventType.RevenueTracking, data);
+        }
+
         protected void SendEvent(EventType eType, List<PostParamPair> data)
         {
             // "s" is appended before the type check, so the list changes even when the type is
@@ -281,7 +291,7 @@ namespace Common.Statistics.Standalone
                 {
                     // The pair's value is overwritten with its base64 form, e.g. "ab" becomes
                     // "YWI=".
-                    param.value = Convert.ToBase64String(Encoding.UTF8.GetBytes(param.value));
+                    param.value = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(param.value));
                 }
 
                 // Pairs with empty values are left out. The query ends with a trailing "&".
@@ -310,7 +320,7 @@ namespace Common.Statistics.Standalone
         {
             // A TimeSpan over DateTime ticks counts seconds since year 1. "x16" gives 16 hex
             // digits and Substring(8) keeps the low 8, e.g. 0xE8F1A2B3C gives "8f1a2b3c".
-            string strTS = Convert.ToInt64(new TimeSpan(System.DateTime.UtcNow.Ticks).TotalSeconds).ToString("x16").Substring(8);
+            string strTS = System.Convert.ToInt64(new TimeSpan(System.DateTime.UtcNow.Ticks).TotalSeconds).ToString("x16").Substring(8);
 
             Logic.LogicSession session = GameCore.getSession();
             if (session != null)

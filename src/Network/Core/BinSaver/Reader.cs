@@ -126,6 +126,9 @@ namespace Network.Core.BinSaver
 		public void Add(ref long   v ) {	v = _reader.ReadInt64();				}
 		public void Add(ref ulong  v ) {	v = _reader.ReadUInt64();				}
 		public void Add(ref char   v ) {	v = _reader.ReadChar();					}
+		public void Add(ref Guid     v ) {	v = new Guid(_ReadString());		}
+		public void Add(ref DateTime v ) {	v = new DateTime(_reader.ReadInt64());	}
+		public void Add(ref TimeSpan v ) {	v = new TimeSpan(_reader.ReadInt64());	}
 
 		public void Add(ref List<int   > v ) { _AddList(ref v, r => r.ReadInt32()		); }
 		public void Add(ref List<uint  > v ) { _AddList(ref v, r => r.ReadUInt32()	); }

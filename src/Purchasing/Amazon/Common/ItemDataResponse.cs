@@ -18,12 +18,29 @@ namespace Purchasing.Amazon.Common
         Status _status;
         HashSet<Item> _available_skus;
         HashSet<string> _unavailable_skus;
+
+        public ItemDataResponse(string json)
+        {
+            var jo = JSON.getJSONObject(json);
+            _request_id = JSON.getRequestID(jo);
+            string status = JSON.getStatus(jo);
+            _status = string.IsNullOrEmpty(status) ? Status.UNDEFINED : (Status)System.Enum.Parse(typeof(Status), status, true);
+            _available_skus = new HashSet<Item>();
+            var available = JSON.getAvailableSKUs(jo);
+            if (available != null)
+                for (int i = 0; i < available.Count; i++)
+                    _available_skus.Add(new Item(available.GetObject(i)));
+            _unavailable_skus = new HashSet<string>();
+            var unavailable = JSON.getUnavailableSKUs(jo);
+            if (unavailable != null)
+                foreach (var sku in unavailable)
+                    _unavailable_skus.Add(sku as string);
+        }
         
         public override string ToString() {
             // Each available item is preceded by a separator line and one more closes the list.
             string line_sep = "\n========\n" ;
             string sku_list = string.Empty;
-            // Both sets must be non-null or ToString throws.
             foreach(var item in _available_skus) {
                 sku_list += line_sep + item;
             }

@@ -36,7 +36,7 @@ public class LicenseArmyInspector : GlobalBuffBase {
 
     }
 
-    public override short globalImpactId { get {return (short)GlobalImpactsIds.LicenseArmyInspector;}}
+    public override short globalImpactId { get {return (short)GlobalImpactsIds.GlobalLicenseArmyInspector;}}
     /// <summary>
     /// Time-limited, so the buff expires.
     /// </summary>

@@ -41,7 +41,7 @@ public class LicenseAuraCommander : GlobalBuffBase {
         }
     }
 
-    public override short globalImpactId { get { return (short)GlobalImpactsIds.LicenseAuraCommander; } }
+    public override short globalImpactId { get { return (short)GlobalImpactsIds.GlobalLicenseAuraCommander; } }
     public override bool isTimeLimited {    get {return true;}}
 }
 }

@@ -47,7 +47,7 @@ public class LicenseFriendlyNeighbour : GlobalBuffBase {
         }
     }
 
-    public override short globalImpactId { get { return (short)GlobalImpactsIds.LicenseFriendlyNeighbour; } }
+    public override short globalImpactId { get { return (short)GlobalImpactsIds.GlobalLicenseFriendlyNeighbour; } }
     public override bool isTimeLimited { get { return false; } }
 
 

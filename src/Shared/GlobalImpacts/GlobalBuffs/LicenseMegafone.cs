@@ -25,7 +25,7 @@ public class LicenseMegafone : GlobalBuffBase {
      }
 
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseMegafone;}}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseMegaphone;}}
     /// <summary>
     /// Time-limited.
     /// </summary>

@@ -24,7 +24,7 @@ public class LicenseNullExperience : GlobalBuffBase {
         base._modifersInitFunc(modifers, strLevel, impactParams);
     }
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseNullExperience;}}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseNullExperience;}}
     public override bool isTimeLimited {get {return true;}}
 
     /// <summary>

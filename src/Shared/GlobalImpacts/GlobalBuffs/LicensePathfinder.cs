@@ -24,7 +24,7 @@ public class LicensePathfinder : GlobalBuffBase {
 
     }
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicensePathfinder;}}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicensePathfinder;}}
     /// <summary>
     /// Time-limited.
     /// </summary>

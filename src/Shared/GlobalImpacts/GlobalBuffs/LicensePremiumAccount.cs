@@ -158,7 +158,7 @@ public class LicensePremiumAccount : GlobalBuffBase {
         modifers.freeAdventureStaminaMovement = freeAdventureStaminaMovement == 0 ? false : true;
     }
 
-    public override short globalImpactId { get { return (short)GlobalImpactsIds.LicensePremiumAccount; } }
+    public override short globalImpactId { get { return (short)GlobalImpactsIds.GlobalLicensePremiumAccount; } }
     public override bool isTimeLimited { get { return true; } }
 
 

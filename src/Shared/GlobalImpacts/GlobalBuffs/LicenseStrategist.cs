@@ -26,7 +26,7 @@ namespace Shared.GlobalImpacts.GlobalBuffs {
             base._modifersInitFunc(modifers, strLevel, impactParams);
         }
 
-        public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseStrategist;}}
+        public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseStrategist;}}
         /// <summary>
         /// Time-limited.
         /// </summary>

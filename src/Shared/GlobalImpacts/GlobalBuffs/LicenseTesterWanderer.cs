@@ -13,7 +13,7 @@ namespace Shared.GlobalImpacts.GlobalBuffs {
 
             return new LicenseTesterWanderer();
         }
-        public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseTesterWanderer;}}
+        public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseTesterWanderer;}}
     }
 
 

@@ -41,7 +41,7 @@ public class LicenseTradingStamp : GlobalBuffBase {
         
     }
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseTradingStamp;}}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseTradingStamp;}}
     public override bool isTimeLimited {get {return true;}}
 
 }

@@ -25,7 +25,7 @@ public class LicenseTutorialBattle : GlobalBuffBase {
 
     }
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseTutorialBattle;}}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseTutorialBattle;}}
     public override bool isTimeLimited {get {return false;}}
     
     public override bool showInBuffsBar {

@@ -25,7 +25,7 @@ public class LicenseViewHealthInBattle : GlobalBuffBase {
         base._modifersInitFunc(modifers, strLevel, impactParams);
     }
 
-    public override short globalImpactId {get {return (short)GlobalImpactsIds.LicenseViewHealthInBattle; }}
+    public override short globalImpactId {get {return (short)GlobalImpactsIds.GlobalLicenseViewHealthInBattle; }}
     /// <summary>
     /// Time-limited.
     /// </summary>

@@ -11,6 +11,10 @@ namespace MongoDB.Bson.Serialization.Attributes
         public string ElementName;
         public int Order = 0;
 
+        public BsonElementAttribute()
+        {
+        }
+
         public BsonElementAttribute(string elementName)
         {
             ElementName = elementName;

@@ -83,7 +83,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             _commitChanges(_tinyWriter.GetByteData());
 
         }
-        public delegate void onSetCastleNameCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult result, int status);
+        public delegate void onSetCastleNameCallbackFunc(SharedTypes.CastleOperationResult result, int status);
         /// <summary>
         /// Remote method 0. Parameter keys start at 1; key 0 is used only by the 225 and 226 change
         /// calls. The dictionary capacity is one more than the number of parameters added.
@@ -106,7 +106,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(0, __pars, this, callback);
 
         }
-        public delegate void onClearLogMessagesCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogOperationResult result, int status);
+        public delegate void onClearLogMessagesCallbackFunc(SharedTypes.CastleLogOperationResult result, int status);
         /// <summary>
         /// Remote method 1. Both arguments are sent as given, and the server decides how
         /// lastClientLogId and clearAll interact.
@@ -125,7 +125,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(1, __pars, this, callback);
 
         }
-        public delegate void onUpgradeStructureCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult result, int status);
+        public delegate void onUpgradeStructureCallbackFunc(SharedTypes.StructureOperationResult result, int status);
         /// <summary>
         /// Remote method 2; its reply is a StructureOperationResult, the same type used by methods
         /// 5, 7, 8 and 9.
@@ -143,7 +143,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(2, __pars, this, callback);
 
         }
-        public delegate void onUpgradeCastleCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult result, int status);
+        public delegate void onUpgradeCastleCallbackFunc(SharedTypes.CastleOperationResult result, int status);
         /// <summary>
         /// Remote method 3 has no arguments, so the shared empty parameter dictionary is sent
         /// instead of a new one.
@@ -158,7 +158,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(3, RMethodParams.DictionaryEmpty, this, callback);
 
         }
-        public delegate void onStartLogCounterAttackCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogCounterattackResult result, int status);
+        public delegate void onStartLogCounterAttackCallbackFunc(SharedTypes.CastleLogCounterattackResult result, int status);
         /// <summary>
         /// Remote method 4; its reply is deserialized as CastleLogCounterattackResult in case 4.
         /// </summary>
@@ -175,7 +175,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(4, __pars, this, callback);
 
         }
-        public delegate void onBuildStructureCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult result, int status);
+        public delegate void onBuildStructureCallbackFunc(SharedTypes.StructureOperationResult result, int status);
         /// <summary>
         /// Remote method 5. It has the same shape as upgrade, unlock and collect, and only the
         /// method id tells them apart.
@@ -193,7 +193,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(5, __pars, this, callback);
 
         }
-        public delegate void onGetBoosterCooldownContextCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.BoosterContextResult result, int status);
+        public delegate void onGetBoosterCooldownContextCallbackFunc(SharedTypes.BoosterContextResult result, int status);
         /// <summary>
         /// Remote method 6. Key 1 holds operationId and key 2 holds structUid, and the server reads
         /// them by key, so the two must not be swapped.
@@ -212,7 +212,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(6, __pars, this, callback);
 
         }
-        public delegate void onStartProductionCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult result, int status);
+        public delegate void onStartProductionCallbackFunc(SharedTypes.StructureOperationResult result, int status);
         /// <summary>
         /// Remote method 7. Key 1 holds structUid and key 2 holds activeSlotId.
         /// </summary>
@@ -230,7 +230,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(7, __pars, this, callback);
 
         }
-        public delegate void onUnlockStructureCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult result, int status);
+        public delegate void onUnlockStructureCallbackFunc(SharedTypes.StructureOperationResult result, int status);
         /// <summary>
         /// Remote method 8; unlock a structure.
         /// </summary>
@@ -247,7 +247,7 @@ namespace ZENRAVIA.Server.Location.CastleManager {
             rCallWithRet(8, __pars, this, callback);
 
         }
-        public delegate void onCollectResourcesCallbackFunc(ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult result, int status);
+        public delegate void onCollectResourcesCallbackFunc(SharedTypes.StructureOperationResult result, int status);
         /// <summary>
         /// Remote method 9; collect resources from a structure.
         /// </summary>
@@ -336,12 +336,12 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult __data = null;
+                        SharedTypes.CastleOperationResult __data = null;
                         // A null or non-byte[] reply is treated as a failure without calling the
                         // deserializer; the deserializer itself can also clear __dataStatusOk
                         // through its out parameter.
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.CastleOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -381,9 +381,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogOperationResult __data = null;
+                        SharedTypes.CastleLogOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.CastleLogOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -419,9 +419,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult __data = null;
+                        SharedTypes.StructureOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -457,9 +457,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult __data = null;
+                        SharedTypes.CastleOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.CastleOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -495,9 +495,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogCounterattackResult __data = null;
+                        SharedTypes.CastleLogCounterattackResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.CastleLogCounterattackResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.CastleLogCounterattackResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -533,9 +533,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult __data = null;
+                        SharedTypes.StructureOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -571,9 +571,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.BoosterContextResult __data = null;
+                        SharedTypes.BoosterContextResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.BoosterContextResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.BoosterContextResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -609,9 +609,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult __data = null;
+                        SharedTypes.StructureOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -647,9 +647,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult __data = null;
+                        SharedTypes.StructureOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
@@ -685,9 +685,9 @@ namespace ZENRAVIA.Server.Location.CastleManager {
                         }
 
                         bool __dataStatusOk = true;
-                        ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult __data = null;
+                        SharedTypes.StructureOperationResult __data = null;
                         if(retValue != null && retValue is byte[]) {
-                            __data = StructDeserializer.fromArray<ZENRAVIA.Server.Location.CastleManager.SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
+                            __data = StructDeserializer.fromArray<SharedTypes.StructureOperationResult>(network, (byte[]) retValue, out __dataStatusOk);
                         } else {
                             __dataStatusOk = false;
                         }
