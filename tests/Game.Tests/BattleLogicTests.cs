@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using Battle;
+using BattleLogic1;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SynchroRandomTests
+    {
+        [Fact]
+        public void DrawsFollowTheSixteenBitGeneratorFromTheStartSeed()
+        {
+            var rnd = new SynchroRandom();
+            var draws = new List<int>();
+            for (int i = 0; i < 8; i++)
+                draws.Add(rnd.next(0, 9));
+            Assert.Equal(new[] { 4, 1, 2, 3, 4, 9, 2, 1 }, draws);
+            Assert.Equal(52991UL, rnd.getCurrSeed());
+        }
+
+        [Fact]
+        public void RangeIsInclusiveAndSetSeedReplaysTheSequence()
+        {
+            var rnd = new SynchroRandom();
+            Assert.Equal(new[] { 95, 82, 13, 84, 55 }, new[] { rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100) });
+            ulong seed = rnd.getCurrSeed();
+            int a = rnd.next(5, 5), b = rnd.next(0, 1000);
+            Assert.Equal(5, a);
+            rnd.setSeed(seed);
+            Assert.Equal(5, rnd.next(5, 5));
+            Assert.Equal(b, rnd.next(0, 1000));
+        }
+
+        [Fact]
+        public void ChanceZeroNeverAndHundredAlwaysSucceeds()
+        {
+            var rnd = new SynchroRandom();
+            for (int i = 0; i < 50; i++)
+            {
+                Assert.False(rnd.checkChance(0));
+                Assert.True(rnd.checkChance(100));
+            }
+        }
+    }
+
+    public class CommandQueueTests
+    {
+        private static Command Cmd(List<string> log, string name, bool async)
+        {
+            return new Command { action = d => { log.Add((string)d); return async; }, data = name };
+        }
+
+        [Fact]
+        public void QueuedCommandsRunInOrderAndAfterCurrJumpsTheQueue()
+        {
+            var log = new List<string>();
+            var mgr = new CommandManager();
+            mgr.add(Cmd(log, "a", false), CmdExecType.InQueue);
+            mgr.add(Cmd(log, "b", false), CmdExecType.InQueue);
+            mgr.add(Cmd(log, "c", false), CmdExecType.AfterCurr);
+            Assert.False(mgr.isNotCmd);
+            for (int i = 0; i < 5; i++)
+                mgr.tryExecuteNextCmd();
+            Assert.Equal(new[] { "c", "a", "b" }, log);
+            Assert.True(mgr.isNotCmd);
+        }
+
+        [Fact]
+        public void AnAsynchronousCommandHoldsTheQueueUntilEnded()
+        {
+            var log = new List<string>();
+            var mgr = new CommandManager();
+            mgr.add(Cmd(log, "anim", true), CmdExecType.InQueue);
+            mgr.add(Cmd(log, "next", false), CmdExecType.InQueue);
+            mgr.tryExecuteNextCmd();
+            mgr.tryExecuteNextCmd();
+            Assert.Equal(new[] { "anim" }, log);
+            mgr.ended();
+            mgr.tryExecuteNextCmd();
+            Assert.Equal(new[] { "anim", "next" }, log);
+        }
+
+        [Fact]
+        public void ForceAndNullCommandsAreNotQueued()
+        {
+            var log = new List<string>();
+            var mgr = new CommandManager();
+            mgr.add(null, CmdExecType.InQueue);
+            mgr.add(Cmd(log, "forced", false), CmdExecType.Force);
+            mgr.tryExecuteNextCmd();
+            Assert.Empty(log);
+            Assert.True(mgr.isNotCmd);
+        }
+    }
+}
