@@ -154,6 +154,8 @@ public class GameCore : MonoBehaviour
 
         _resourcesEx = new ResourcesEx();
         _statisticProvider = new StatisticProviderAggregator();
+        _statisticProvider.AddProvider<Common.Statistics.FacebookStatisticProvider>();
+        _statisticProvider.AddProvider<Common.Statistics.FirebaseStatisticProvider>();
 
         _bundleLoader = _getOrAdd<BundleLoader>(gameObject);
         if (_bundleLoader._assetsLoader == null)

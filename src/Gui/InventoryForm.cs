@@ -214,7 +214,7 @@ namespace Gui
             if (_itemName != null)
             {
                 if (itemDesc != null)
-                    _itemName.Format(itemDesc.name);
+                    _itemName.TextId = itemDesc.name;
                 else
                     _itemName.Text = string.Empty;
             }

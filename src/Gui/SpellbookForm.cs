@@ -100,7 +100,7 @@ namespace Gui
         public static void setFormTitle(string textId)
         {
             if (_form != null && _form._title != null)
-                _form._title.Format(textId);
+                _form._title.TextId = textId;
         }
 
         /// <summary>

@@ -56,6 +56,7 @@ namespace Gui
                 case "ArmyInfoForm": return new ArmyInfoForm();
                 case "SpecialOfferForm": return new SpecialOfferForm();
                 case "PersonalOfferForm": return new PersonalOfferForm();
+                case "ClanChallengeMessageForm": return new ClanChallengeMessageForm();
                 case "NodeShopForm": return new NodeShopForm();
                 // The waiting form is registered under its TypeName constant, so renaming the
                 // constant keeps activation and creation in step.

@@ -406,6 +406,10 @@ namespace Logic
             baseCoefficients = new BaseCoefficients();
             baseCoefficients.Load(DATA_PATH);
 
+            // The army screens read the army unit descriptions and their groups outside battle too.
+            DataStructs.ArmyUnit.init(ResourceLoader.getArmyUnitData());
+            DataStructs.GroupsArmyUnit.loadData(ResourceLoader.getGroupUnitsData());
+
             itemsCollection = new ItemsCollection();
             itemsCollection.loadItemsFromData(DATA_PATH);
             itemsConstructor = new ItemConstuctor(itemsCollection);

@@ -197,9 +197,8 @@ namespace Units
 
 		public bool			setUnitData(DataStructs.ArmyUnit au, BattleLogic1.ArmyOwnerBase armyOwner)
 		{
-			int ds = 0;
-			int hs = 0;
-			// For non-pawns ds and hs stay 0, so DamageSize and HealSize are set to 0 below.
+			int ds = Convert.ToInt32(au.damageSize);
+			int hs = Convert.ToInt32(au.healSize);
 			int maxHealth = Convert.ToInt32(au.maxHealth);
 			if(au.isPawn)
 			{

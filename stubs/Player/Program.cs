@@ -24,7 +24,7 @@ static class Program
     // The startup scene: one GameObject "GameCore" with these components (type names in the game's assembly).
     static readonly string[] StartupScene = { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" };
 
-    // The components each level's scene holds, one root GameObject each.
+    // The components each level's scene holds, one root GameObject each (the levels BundleLoader knows).
     static readonly Dictionary<string, string[]> Levels = new Dictionary<string, string[]>
     {
         { "startup", StartupScene },
@@ -39,6 +39,10 @@ static class Program
         { "akordar_dungeon", new[] { "Arena" } }, { "akordar_dungeon_add1", new[] { "Arena" } },
         { "seaport", new[] { "Arena" } }, { "seaport_add1", new[] { "Arena" } },
         { "beach", new[] { "Arena" } }, { "beach_add1", new[] { "Arena" } },
+        // The castle is loaded as a location (LocationClient's LoadSceneTask, Adventure mode: InitSceneTask finds
+        // Location.instance); its siege is a battle scene (BattleClient's arenaSceneName: FindObjectOfType(Arena)).
+        { "castle", new[] { "Location" } },
+        { "acastle_01_siege_01", new[] { "Arena" } },
     };
 
     static Assembly s_game;

@@ -62,6 +62,8 @@ namespace UnityEngine
             {
                 if (m_url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
                     m_bytes = File.ReadAllBytes(new Uri(m_url).LocalPath);
+                else if (!new Uri(m_url).IsLoopback)
+                    m_error = "Cannot resolve destination host";   // this machine has no network but itself: no request leaves it
                 else
                 {
                     var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, m_url);

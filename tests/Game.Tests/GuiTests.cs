@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using Geom2d;
+using Gui;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The GUI as the startup scene carries it: GuiInit and GuiSystem on one GameObject, frames run by PlayerLoop.Step and
+    // input fed through PlayerLoop, as the player does. Forms come from their layouts under Resources/forms.
+    public class GuiTests : IDisposable
+    {
+        const float Frame = 1f / 30f;
+        readonly GameObject mScene;
+
+        public GuiTests()
+        {
+            mScene = new GameObject("GameCore");
+            // GuiInit is internal to the game's assembly: added by type name, as the player builds the startup scene.
+            mScene.AddComponent(typeof(GuiSystem).Assembly.GetType("GuiInit"));
+            mScene.AddComponent(typeof(GuiSystem));
+            PlayerLoop.Step(Frame);
+        }
+
+        public void Dispose()
+        {
+            Gui.Manager.Singleton.DeactivateAllForms();
+            PlayerLoop.Step(Frame);
+            UnityEngine.Object.DestroyImmediate(mScene);
+        }
+
+        // Screen point of a layout point (the engine's mouse origin is bottom left).
+        static void MoveTo(Vector thePos)
+        {
+            PlayerLoop.SetMousePosition(thePos.x, Screen.height - thePos.y);
+            PlayerLoop.Step(Frame);
+        }
+
+        static void Click(Vector thePos)
+        {
+            MoveTo(thePos);
+            PlayerLoop.MouseButton(0, true);
+            PlayerLoop.Step(Frame);
+            PlayerLoop.MouseButton(0, false);
+            PlayerLoop.Step(Frame);
+        }
+
+        static Vector CenterOf(Widget theWidget)
+        {
+            Geom2d.Rect r = theWidget.WorldRect;
+            return new Vector(r.X + r.Width / 2, r.Y + r.Height / 2);
+        }
+
+        [Fact]
+        public void FormOpensFromItsLayoutWithItsWidgetsBound()
+        {
+            FBSureAccountForm form = FBSureAccountForm.showAskNewGame(f => { });
+            Assert.NotNull(form);
+            PlayerLoop.Step(Frame);
+
+            Assert.Same(form, Gui.Manager.Singleton.FindForm(FBSureAccountForm.TypeName));
+            // The layout's size and the centre anchors against the 1024x768 screen.
+            Assert.Equal(new Geom2d.Rect(312, 264, 400, 240), form.WorldRect);
+            // showAskNewGame writes through the bound fields: they hold the layout's widgets.
+            var title = (RichTextWidget)form.FindWidget("txtTitle");
+            var content = (RichTextWidget)form.FindWidget("txtContent");
+            Assert.Equal("FBSureAccountFormTitleNewGame", title.TextId);
+            Assert.Equal("FBSureAccountFormTextDelAcc", content.TextId);
+            Assert.True(content.WordWrap);
+            Assert.IsType<ButtonWidget>(form.FindWidget("btnOk"));
+        }
+
+        [Fact]
+        public void RichTextFormatsItsTextAndMeasuresIt()
+        {
+            var form = FBSureAccountForm.showAskNewGame(f => { });
+            var content = (RichTextWidget)form.FindWidget("txtContent");
+
+            content.Text = "Hi [?], level [?]{sep:!}";
+            content.Format("Ann", 7);
+            Assert.Equal("Hi Ann, level 7!", content.Text);
+            // The default font: 8 units a glyph, 16 a line.
+            Assert.Equal(new Size(16 * 8, 16), content.GetTextSize());
+
+            // Word wrap at the 360-unit width: four words on the first line, two on the second.
+            content.Text = "aaaaaaaaa aaaaaaaaa aaaaaaaaa aaaaaaaaa aaaaaaaaa aaaaaaaaa";
+            Assert.Equal(new Size(39 * 8, 32), content.GetTextSize());
+        }
+
+        [Fact]
+        public void ClickThroughGuiSystemReachesTheButtonsListener()
+        {
+            var results = new List<FBSureAccountForm.FormResults>();
+            var form = FBSureAccountForm.showAskNewGame(f => results.Add(f.FormResult));
+            PlayerLoop.Step(Frame);
+            var ok = form.FindWidget("btnOk");
+            var cancel = form.FindWidget("btnFacebook");
+
+            // Pressed over one button and released over the other: no click.
+            MoveTo(CenterOf(ok));
+            PlayerLoop.MouseButton(0, true);
+            PlayerLoop.Step(Frame);
+            MoveTo(CenterOf(cancel));
+            PlayerLoop.MouseButton(0, false);
+            PlayerLoop.Step(Frame);
+            Assert.Empty(results);
+            Assert.NotNull(Gui.Manager.Singleton.FindForm(FBSureAccountForm.TypeName));
+
+            Click(CenterOf(ok));
+            Assert.Equal(new[] { FBSureAccountForm.FormResults.Ok }, results);
+            Assert.Null(Gui.Manager.Singleton.FindForm(FBSureAccountForm.TypeName));
+        }
+
+        [Fact]
+        public void PanelScrollsByItsScrollBar()
+        {
+            var form = Gui.Manager.Singleton.ActivateForm(TestPanelForm.TypeName);
+            PlayerLoop.Step(Frame);
+            var panel = (PanelWidget)form.FindWidget("panel");
+            var scroll = (ScrollBarWidget)form.FindWidget("scroll");
+            Assert.Same(scroll, panel.VertScrollBar);
+            Assert.Equal(200, scroll.MaxScrollPos);
+
+            // A press on the track's end jumps the thumb there; the panel shows its last 200 units.
+            Geom2d.Rect bar = scroll.WorldRect;
+            Click(new Vector(bar.X + 10, bar.Y + bar.Height - 1));
+            Assert.Equal(200, scroll.ScrollPos);
+            Assert.Equal(new Vector(0, -200), panel.Origin);
+            // The mouse over the lower half of the panel is now over the last child.
+            Geom2d.Rect view = panel.WorldRect;
+            MoveTo(new Vector(view.X + 125, view.Y + 150));
+            Assert.Same(form.FindWidget("button1"), Gui.Manager.Singleton.OverWidget);
+
+            // Dragging the thumb back to the top shows the start again.
+            MoveTo(new Vector(bar.X + 10, bar.Y + bar.Height - 5));
+            PlayerLoop.MouseButton(0, true);
+            PlayerLoop.Step(Frame);
+            MoveTo(new Vector(bar.X + 10, bar.Y - 30));
+            PlayerLoop.MouseButton(0, false);
+            PlayerLoop.Step(Frame);
+            Assert.Equal(0, scroll.ScrollPos);
+            Assert.Equal(Vector.Empty, panel.Origin);
+        }
+
+        [Fact]
+        public void InfoMessageYesNoReachItsCallback()
+        {
+            var answers = new List<InfoMessageForm.InfoButton>();
+            InfoMessageForm box = InfoMessageForm.show();
+            box.init(InfoMessageForm.DialogMode.YesNo, InfoMessageForm.BackType.Unknown, b => answers.Add(b));
+            box.setSimpleText("Leave?");
+            PlayerLoop.Step(Frame);
+            Assert.False(box.FindWidget("closeButton").Visible);
+
+            Click(CenterOf(box.FindWidget("noButton")));
+            Assert.Equal(new[] { InfoMessageForm.InfoButton.NO }, answers);
+            Assert.Null(Gui.Manager.Singleton.FindForm(InfoMessageForm.TypeName));
+
+            box = InfoMessageForm.show();
+            box.init(InfoMessageForm.DialogMode.YesNo, InfoMessageForm.BackType.Unknown, b => answers.Add(b));
+            PlayerLoop.Step(Frame);
+            Click(CenterOf(box.FindWidget("yesButton")));
+            Assert.Equal(new[] { InfoMessageForm.InfoButton.NO, InfoMessageForm.InfoButton.Yes }, answers);
+
+            // Escape answers a question with No.
+            box = InfoMessageForm.show();
+            box.init(InfoMessageForm.DialogMode.YesNo, InfoMessageForm.BackType.Unknown, b => answers.Add(b));
+            PlayerLoop.KeyDown(KeyCode.Escape);
+            PlayerLoop.Step(Frame);
+            PlayerLoop.KeyUp(KeyCode.Escape);
+            PlayerLoop.Step(Frame);
+            Assert.Equal(InfoMessageForm.InfoButton.NO, answers[2]);
+            Assert.Null(Gui.Manager.Singleton.FindForm(InfoMessageForm.TypeName));
+        }
+    }
+}

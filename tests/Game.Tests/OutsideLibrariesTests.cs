@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Common.Statistics;
+using Firebase.Analytics;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Social networks, store and statistics as the game wires them: the startup scene's GameCore with its SocialNetworkApi
+    // and the SocialNetworkAPI object's networks; the game's web server (callback.*.php) is a local HTTP listener whose
+    // replies each test writes.
+    public class OutsideLibrariesTests : IDisposable
+    {
+        private readonly HttpListener _web = new HttpListener();
+        private readonly List<NameValueCollection> _requests = new List<NameValueCollection>();
+        private readonly string _canvas;
+        private Func<string, string> _reply = path => "{}";
+
+        public OutsideLibrariesTests()
+        {
+            if (GameCore.instance == null)
+            {
+                // The startup scene, as the player builds it.
+                GameObject go = new GameObject("GameCore");
+                foreach (string name in new[] { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" })
+                    go.AddComponent(typeof(GameCore).Assembly.GetType(name));
+                PlayerLoop.Step(1f / 30f);
+            }
+
+            _canvas = GameCore.gameCanvas;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            GameCore.gameCanvas = "http://127.0.0.1:" + port + "/";
+            _web.Prefixes.Add(GameCore.gameCanvas);
+            _web.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            _web.Close();
+            GameCore.gameCanvas = _canvas;
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext ctx = _web.GetContext();
+                    string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    NameValueCollection fields = System.Web.HttpUtility.ParseQueryString(body);
+                    fields["_path"] = ctx.Request.Url.AbsolutePath;
+                    fields["_action"] = ctx.Request.QueryString["action"];
+                    lock (_requests)
+                        _requests.Add(fields);
+                    byte[] answer = Encoding.UTF8.GetBytes(_reply(ctx.Request.Url.AbsolutePath));
+                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                    ctx.Response.Close();
+                }
+            }
+            catch (Exception)
+            {
+                // Listener closed.
+            }
+        }
+
+        private static void RunFramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+            {
+                PlayerLoop.Step(1f / 30f);
+                Thread.Sleep(5);
+            }
+        }
+
+        // LoginForm's guest start (LoginToGameCenter with isEnableGC false, then AuthToServer's OnLoadStartupResources):
+        // the guest network becomes the active one, its login succeeds at once through the native callback, and the auth
+        // call posts the device id to callback.ga.php and hands the reply back.
+        [Fact]
+        public void GuestLoginSucceedsAndAuthPostsTheDeviceIdToTheGuestCallback()
+        {
+            Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkGuest);
+            SocialNetworkApi sn = GameCore.getSocialNetworkApi();
+            Assert.Equal(SocialNetworkApi.SocialNetworkId.SocialNetworkGuest, sn.GetSocialNetworkId());
+
+            int succeeded = 0, failed = 0;
+            sn.Login(true, () => succeeded++, () => failed++);
+            Assert.Equal(1, succeeded);
+            Assert.Equal(0, failed);
+
+            _reply = path => "{\"client_id\":42}";
+            string authReply = null;
+            sn.Auth(VersionNumber.getVersionString(), SocialNetworkApi.GetPlatform(), reply => authReply = reply);
+            RunFramesUntil(() => authReply != null);
+
+            Assert.Equal("{\"client_id\":42}", authReply);
+            NameValueCollection sent;
+            lock (_requests)
+                sent = Assert.Single(_requests, r => r["_path"] == "/callback.ga.php");
+            Assert.Equal("auth", sent["_action"]);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, sent["deviceUniqueIdentifier"]);
+            Assert.Equal(SocialNetworkApi.GetPlatform(), sent["platform"]);
+        }
+
+        // Facebook's app request (invite) dialog: the native side answers by message to GameCore's object, and
+        // FacebookApi parses that JSON with Jayrock into the prompt's callback.
+        [Fact]
+        public void FacebookAppRequestReplyIsParsedIntoTheRecipients()
+        {
+            Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkFacebook);
+            SocialNetworkApi sn = GameCore.getSocialNetworkApi();
+
+            bool? result = null;
+            List<string> uids = null;
+            Assert.True(sn.OpenAppRequestsPrompt("invite", "ev1", new List<string> { "fb11", "fb22" }, "title", "message", null,
+                (ok, ids) => { result = ok; uids = ids; }));
+            PlayerLoop.Step(1f / 30f);
+            GameCore.instance.gameObject.SendMessage("_SNFBCB_RequestDone", "{\"success\":1,\"fbUIDs\":\"11,22\"}");
+            Assert.True(result);
+            Assert.Equal(new[] { "11", "22" }, uids);
+
+            // Not a success, no recipients, a success that is not a number, not JSON: no recipients, not sent.
+            foreach (string reply in new[] { "{\"success\":0,\"fbUIDs\":\"11\"}", "{\"success\":1}", "{\"success\":\"1\",\"fbUIDs\":\"11\"}", "sent" })
+            {
+                result = null;
+                uids = new List<string>();
+                GameCore.instance.gameObject.SendMessage("_SNFBCB_RequestDone", reply);
+                Assert.False(result, reply);
+                Assert.Null(uids);
+            }
+        }
+
+        // The item store's purchase: with the store the game selects by id (none of a platform) the prompt does not open
+        // and no answer comes; with the default store current the prompt answers unpaid, and stays so.
+        [Fact]
+        public void ItemStorePurchaseIsAnsweredUnpaid()
+        {
+            ItemsStoreApi store = new GameObject("ItemsStore").AddComponent<ItemsStoreApi>();
+            Loot.ItemDesc item = new Loot.ItemDesc { baseItemId = 501, statCategory = "crystals", statName = "crystals_100" };
+            int answers = 0;
+            store.InitItemsStore(ItemsStoreApi.ItemsStoreId.ItemsStoreDefault);
+            Assert.False(store.OpenPaymentPrompt(item, 499, 1, true, paid => answers++));
+
+            store.InitItemsStore(new ItemsStoreDefault(), "default");
+            var answered = new List<bool>();
+            Assert.False(store.OpenPaymentPrompt(item, 499, 1, true, paid => answered.Add(paid)));
+            for (int i = 0; i < 60; i++)
+                PlayerLoop.Step(1f / 30f);
+            Assert.Equal(new[] { false }, answered);
+            Assert.Equal(0, answers);
+            UnityEngine.Object.Destroy(store.gameObject);
+        }
+
+        // The statistics aggregator with the providers a device build has (Facebook first, then Firebase; GameCore adds
+        // none yet): a report reaches each in turn. Facebook's drops it, as its SDK is not up; Firebase queues it with
+        // its parameters.
+        [Fact]
+        public void StatisticsAggregatorHandsAReportToItsProviders()
+        {
+            StatisticProviderAggregator stats = new StatisticProviderAggregator();
+            stats.AddProvider<FacebookStatisticProvider>();
+            stats.AddProvider<FirebaseStatisticProvider>();
+            lock (FirebaseAnalytics.PendingEvents)
+                FirebaseAnalytics.PendingEvents.Clear();
+
+            stats.ReportPurchaseCancelled("crystals", "crystals_100", "USD", 4.99f, "closed");
+
+            LoggedEvent sent = Assert.Single(FirebaseAnalytics.PendingEvents);
+            Assert.Equal("purchase_cancelled", sent.Name);
+            var parameters = sent.Parameters.ToDictionary(p => p.Name, p => p.Value);
+            Assert.Equal("crystals_100", parameters["ContentID"]);
+            Assert.Equal(4.99, (double)parameters["valueToSum"], 3);
+            Assert.Equal("closed", parameters["reason"]);
+        }
+    }
+}
