@@ -25,8 +25,8 @@ namespace Game.Tests
         static readonly ObjectId HeroId = new ObjectId(7), MobId = ObjectId.getObjectIdByMobUid(8);
 
         // The Arena as the arena level holds it (its Awake loads the grid), and the battle logic as Arena.initArena
-        // builds it: new BattleLogic(mode) then initByData. (initArena itself needs the ArenaForm layout, which is not
-        // shipped yet: Start stops at the form, after loading the battle data.)
+        // builds it: new BattleLogic(mode) then initByData. (Start stops at SelectedUnit.init, after loading the battle
+        // data: the scene's prefabs such as cellSelectPrefab are GameObjects the engine stand-in can't load, so initArena can't run.)
         static BattleLogic StartBattle(List<DynamicObstacles> obstacles, params StackDescription[] mobArmy)
         {
             // The session the game creates after login (GameCore._onAuth); the battle rules read its BaseCoefficients.
@@ -122,6 +122,47 @@ namespace Game.Tests
             Assert.True(checker.isBattleNeedFinish(StackOn(bl, 10), wolves, out winner, out byPawn));
             Assert.Equal(HeroId, winner);
             Assert.False(byPawn);
+        }
+
+        // A move, then a strike and its counterattack as the hit frame resolves them (AbilityUsingProcessor.tryUsing_srv:
+        // canCast, InteractionCalc.calcDamage on bl.synchroRandom, then the struck stack's chance roll and its default
+        // ability). tryUsing_srv itself plays the hit on the unit models, which the arena can't build here (no prefabs).
+        [Fact]
+        public void MovedStrikeAndCounterattackFollowTheSeededFormulas()
+        {
+            var bl = StartBattle(null);
+            UnitStackBase footmen = StackOn(bl, 10), wolves = StackOn(bl, 14);
+            var strike = (RPG.DamageAbility)footmen.unitBase.defaultAbility;
+            var targets = new LinkedList<TargetData>();
+            Assert.False(strike.canCast(footmen, wolves, bl, targets, true));
+            footmen.moveToCellForLife(bl.arenaBoardBase.getCellById(13));
+            targets.Clear();
+            Assert.True(strike.canCast(footmen, wolves, bl, targets, true));
+            TargetData td = targets.First.Value;
+            Assert.Same(wolves, td.stack);
+
+            // Seed 3 draws 45906, 1525, 42844, 59959, 9078 (x -> (25214903917x + 11) & 0xFFFF).
+            bl.synchroRandom.setSeed(3);
+            var res = new InteractionCalc.Result();
+            int delta;
+            // Crit roll 45906 % 100 = 6 against chance 0; damage 3 x [2..4]: 6 + 1525 % 7 = 12; battle mod 1 + (15 - 10) x 0.05;
+            // resist: UnitBase floors the physical resist at 1%, so x 0.99. Applied rounded: 15.
+            InteractionCalc.calcDamage(footmen, wolves, strike, td.distanceToCaster, td.distanceToCastTarget, td.coneAttenuate, res, bl.synchroRandom);
+            Assert.Equal(-14.85, res.value, 3);
+            wolves.changeHeal(res.value, footmen, strike, out delta);
+            Assert.Equal(4, wolves.currCount);   // 40 - 15 = 25 health: 4 wolves, the last with 1
+            Assert.Equal(1u, wolves.currHealth);
+
+            // The wolves' counterattack (ability 1003, chance 100): 42844 % 100 = 44 passes; then their strike,
+            // 4 x [2..4]: 8 + 9078 % 9 = 14 at battle mod 1 (attack 10 = defence 10), x 0.99: applied rounded, 14.
+            Assert.True(wolves.unitBase.counterAttackChecker.canUseCounterattack);
+            Assert.True(bl.synchroRandom.checkChance(wolves.unitBase.counterAttackChecker.counterAttack.chanceActivate));
+            var counter = (RPG.DamageAbility)wolves.unitBase.defaultAbility;
+            InteractionCalc.calcDamage(wolves, footmen, counter, 1, 0, td.coneAttenuate, res, bl.synchroRandom);
+            Assert.Equal(-13.86, res.value, 3);
+            footmen.changeHeal(res.value, wolves, counter, out delta);
+            Assert.Equal(2, footmen.currCount);  // 30 - 14 = 16 health: 2 footmen, the last with 6
+            Assert.Equal(6u, footmen.currHealth);
         }
 
         static int CountCells(BattleLogic bl)
