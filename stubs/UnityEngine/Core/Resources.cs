@@ -74,7 +74,6 @@ namespace UnityEngine
             return Scene.ToArray(found, systemTypeInstance);
         }
 
-        // Text and data files load as TextAsset, images as a blank Texture2D of the image's size, sounds as a blank AudioClip.
         // The folders of path under Resources/, matched without regard to case; the last segment is kept as given.
         static string FindPath(string path)
         {
@@ -93,6 +92,7 @@ namespace UnityEngine
             return dir;
         }
 
+        // Text and data files load as TextAsset, images as a blank Texture2D of the image's size, sounds as a blank AudioClip.
         static Object LoadFile(string file)
         {
             Object asset;
