@@ -28,10 +28,7 @@ namespace Game.Tests
         {
             if (GameCore.instance == null)
             {
-                // The startup scene, as the player builds it.
-                GameObject go = new GameObject("GameCore");
-                foreach (string name in new[] { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" })
-                    go.AddComponent(typeof(GameCore).Assembly.GetType(name));
+                StartupScene.Build();
                 PlayerLoop.Step(1f / 30f);
             }
 

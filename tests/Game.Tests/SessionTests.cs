@@ -27,15 +27,8 @@ namespace Game.Tests
         public SessionTests()
         {
             // A new process: no core or form left by an earlier test.
-            if (GameCore.instance != null)
-            {
-                UnityEngine.Object.DestroyImmediate(GameCore.instance.gameObject);
-                GameCore.instance = null;
-            }
             Gui.Manager.Singleton.DeactivateAllForms();
-            mScene = new GameObject("GameCore");
-            foreach (string name in new[] { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" })
-                mScene.AddComponent(typeof(GameCore).Assembly.GetType(name));
+            mScene = StartupScene.Build();
             // The bundles load (and, with no bundle server here, fail) before the player signs in.
             for (int i = 0; i < 3000 && !GameCore.getBundleLoader()._assetsLoader.IsLoadingCompleted(); i++)
                 PlayerLoop.Step(Frame);

@@ -15,17 +15,10 @@ namespace Game.Tests
         public void StartupSceneReachesTheLoginScreenAndStopsAtTheEula()
         {
             // A new process and a new install: no core left by an earlier test, no sign-in or EULA answer stored.
-            if (GameCore.instance != null)
-            {
-                Object.DestroyImmediate(GameCore.instance.gameObject);
-                GameCore.instance = null;
-            }
             PlayerPrefs.DeleteKey("login_sn");
             PlayerPrefs.DeleteKey("eula_read");
 
-            var scene = new GameObject("GameCore");
-            foreach (string name in new[] { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" })
-                scene.AddComponent(typeof(GameCore).Assembly.GetType(name));
+            StartupScene.Build();
             for (int i = 0; i < 5; i++)
                 PlayerLoop.Step(Frame);
 
