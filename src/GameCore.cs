@@ -247,7 +247,7 @@ public class GameCore : MonoBehaviour
         {
             JsonObject reply = JsonConvert.Import<JsonObject>(json_result);
             if (reply != null && reply.Contains("client_id"))
-                clientId = Convert.ToInt32(reply["client_id"]);
+                clientId = ((JsonNumber)reply["client_id"]).ToInt32();
             else if (reply != null && reply.Contains("error"))
                 _log.ErrorA("Auth error: {0}", reply["error"]);
         }

@@ -20,13 +20,14 @@ namespace Game.Tests
             typeof(GameCore).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             foreach (var arena in Object.FindObjectsOfType(typeof(Arena)))
                 Object.DestroyImmediate(((Arena)arena).gameObject);
+            ArenaScene.Remove();
         }
 
         static readonly ObjectId HeroId = new ObjectId(7), MobId = ObjectId.getObjectIdByMobUid(8);
 
         // The Arena as the arena level holds it (its Awake loads the grid), and the battle logic as Arena.initArena
-        // builds it: new BattleLogic(mode) then initByData. (Start stops at SelectedUnit.init, after loading the battle
-        // data: the scene's prefabs such as cellSelectPrefab are GameObjects the engine stand-in can't load, so initArena can't run.)
+        // builds it: new BattleLogic(mode) then initByData. No screen or visuals: Start stops at SelectedUnit.init, after
+        // loading the battle data, since this arena has no prefabs (the last test builds the whole level).
         static BattleLogic StartBattle(List<DynamicObstacles> obstacles, params StackDescription[] mobArmy)
         {
             // The session the game creates after login (GameCore._onAuth); the battle rules read its BaseCoefficients.
@@ -124,45 +125,59 @@ namespace Game.Tests
             Assert.False(byPawn);
         }
 
-        // A move, then a strike and its counterattack as the hit frame resolves them (AbilityUsingProcessor.tryUsing_srv:
-        // canCast, InteractionCalc.calcDamage on bl.synchroRandom, then the struck stack's chance roll and its default
-        // ability). tryUsing_srv itself plays the hit on the unit models, which the arena can't build here (no prefabs).
+        // A battle as the game runs it: the sign-in reply makes the session and the network client (GameCore._onAuth; the
+        // relay connection fails here), the server's initBattle reaches BattleClient, LoadSceneTask loads the arena level once
+        // its bundles are in, InitArenaTask runs Arena.initArena (cells from the level's prefabs, unit models from the
+        // creatures bundle: ArenaScene). The server's moved attack then goes through the command queue: the footmen walk
+        // 10 -> 13, the hit moment of "attack" calls AbilityUsingProcessor.tryUsing_srv, which queues the wolves'
+        // counterattack, resolved at its own hit moment.
         [Fact]
-        public void MovedStrikeAndCounterattackFollowTheSeededFormulas()
+        public void MovedAttackAndCounterattackAreResolvedByTheProcessorOnTheSynchronisedRandom()
         {
-            var bl = StartBattle(null);
+            StartupScene.Build();
+            PlayerLoop.Step(1f / 30f);
+            ArenaScene.Install("footman", "wolf");
+            typeof(GameCore).GetMethod("_onAuth", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(GameCore.instance, new object[] { "{\"client_id\": 7}" });
+            Logic.LogicSession session = GameCore.getSession();
+            session.setPlayerId(HeroId);
+            session.playerData.description = new HeroDescription();
+            var hero = new BattleHeroDescription();
+            hero.activeArmyDescription.stacks[2] = new StackDescription(101, 3);
+            var data = new InitBattleData
+            {
+                battleId = 1, arenaSceneName = "city", arenaGridName = "test_arena",
+                players = { new BattleClientProtocol.Player { objectId = HeroId, side = SideType.AGGRESSOR, battleHeroDesc = hero } },
+                mobs = { new Mob { objectId = MobId, side = SideType.DEFENDER, army = new List<StackDescription> { new StackDescription(102, 5) } } },
+            };
+            data.battleMode = BattleMode.Pve;
+            GameCore.getNetworkClient().battleClient.initBattle(data, false);
+            for (int i = 0; i < 150 && (session.arena == null || session.arena.bl == null); i++)
+                PlayerLoop.Step(1f / 30f);
+            PlayerLoop.Step(1f / 30f);
+            BattleLogic bl = session.arena.bl;
             UnitStackBase footmen = StackOn(bl, 10), wolves = StackOn(bl, 14);
-            var strike = (RPG.DamageAbility)footmen.unitBase.defaultAbility;
-            var targets = new LinkedList<TargetData>();
-            Assert.False(strike.canCast(footmen, wolves, bl, targets, true));
-            footmen.moveToCellForLife(bl.arenaBoardBase.getCellById(13));
-            targets.Clear();
-            Assert.True(strike.canCast(footmen, wolves, bl, targets, true));
-            TargetData td = targets.First.Value;
-            Assert.Same(wolves, td.stack);
+            Assert.Same(bl.arenaBoardBase.getCellById(10).cellClient, footmen.unitModel.cell);
 
-            // Seed 3 draws 45906, 1525, 42844, 59959, 9078 (x -> (25214903917x + 11) & 0xFFFF).
-            bl.synchroRandom.setSeed(3);
-            var res = new InteractionCalc.Result();
-            int delta;
-            // Crit roll 45906 % 100 = 6 against chance 0; damage 3 x [2..4]: 6 + 1525 % 7 = 12; battle mod 1 + (15 - 10) x 0.05;
-            // resist: UnitBase floors the physical resist at 1%, so x 0.99. Applied rounded: 15.
-            InteractionCalc.calcDamage(footmen, wolves, strike, td.distanceToCaster, td.distanceToCastTarget, td.coneAttenuate, res, bl.synchroRandom);
-            Assert.Equal(-14.85, res.value, 3);
-            wolves.changeHeal(res.value, footmen, strike, out delta);
-            Assert.Equal(4, wolves.currCount);   // 40 - 15 = 25 health: 4 wolves, the last with 1
+            // The server's turn order: the wolves (initiative 30) first, then the footmen.
+            Assert.True(bl.roundSystem.startNewRound(bl));
+            Assert.True(bl.roundSystem.nextStep(true));
+            Assert.Same(footmen, bl.roundSystem.currMover.stack);
+            GameCore.getNetworkClient().battleClient.actionMovedAttack(new ActionMovedAttack(wolves.id, footmen.id, 1001, new List<int> { 10, 11, 12, 13 }, true));
+            for (int i = 0; i < 300 && !(session.arena.commandManager.isNotCmd && !AnimationPlayer.isPlayedAnims()); i++)
+                PlayerLoop.Step(1f / 30f);
+
+            // The random as the battle starts it (4179159) draws 63894, 2281, 8512, 43083, 2554 (x -> (25214903917x + 11) & 0xFFFF).
+            // The strike: crit roll 94 against chance 0; 3 x [2..4]: 6 + 2281 % 7 = 12; battle mod 1 + (15 - 10) x 0.05; resist
+            // floored at 1%: 14.85, applied as 15 of the wolves' 40 health: 4 wolves, the last with 1.
+            Assert.Equal(13, footmen.cell.id);
+            Assert.Equal(4, wolves.currCount);
             Assert.Equal(1u, wolves.currHealth);
-
-            // The wolves' counterattack (ability 1003, chance 100): 42844 % 100 = 44 passes; then their strike,
-            // 4 x [2..4]: 8 + 9078 % 9 = 14 at battle mod 1 (attack 10 = defence 10), x 0.99: applied rounded, 14.
-            Assert.True(wolves.unitBase.counterAttackChecker.canUseCounterattack);
-            Assert.True(bl.synchroRandom.checkChance(wolves.unitBase.counterAttackChecker.counterAttack.chanceActivate));
-            var counter = (RPG.DamageAbility)wolves.unitBase.defaultAbility;
-            InteractionCalc.calcDamage(wolves, footmen, counter, 1, 0, td.coneAttenuate, res, bl.synchroRandom);
-            Assert.Equal(-13.86, res.value, 3);
-            footmen.changeHeal(res.value, wolves, counter, out delta);
-            Assert.Equal(2, footmen.currCount);  // 30 - 14 = 16 health: 2 footmen, the last with 6
-            Assert.Equal(6u, footmen.currHealth);
+            // The counterattack (ability 1003, chance 100: 12 passes), the wolves' strike: 4 x [2..4]: 8 + 2554 % 9 = 15 at
+            // battle mod 1, x 0.99, applied as 15 of 30: 2 footmen, the last with 5; it is spent for the round.
+            Assert.Equal(2, footmen.currCount);
+            Assert.Equal(5u, footmen.currHealth);
+            Assert.False(wolves.unitBase.counterAttackChecker.canUseCounterattack);
         }
 
         static int CountCells(BattleLogic bl)

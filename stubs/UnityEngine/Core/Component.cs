@@ -23,6 +23,7 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject != null ? m_gameObject.m_transform : null; } }
+        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
 
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }

@@ -29,6 +29,7 @@ namespace UnityEngine
         public Transform transform { get { return m_transform; } }
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
 
         public bool activeSelf { get { return m_activeSelf; } }
 

@@ -39,7 +39,7 @@ namespace UnityEngine
                     Scene.Call(b, message, null, false);
         }
 
-        // One frame: Start, Update, Invoke timers, coroutines, LateUpdate, camera scripts' OnPreRender/OnPostRender, OnGUI,
+        // One frame: Start, Update, Invoke timers, coroutines, animations, LateUpdate, camera scripts' OnPreRender/OnPostRender, OnGUI,
         // then the Destroy calls that are due and a requested level load.
         public static void Step(float dt)
         {
@@ -57,6 +57,7 @@ namespace UnityEngine
             Send(Scene.behaviours.ToArray(), "Update", true);
             InvokeTimer.RunDue();
             Coroutine.ResumeAll();
+            Animation.UpdateAll(Time.deltaTime);
             Send(Scene.behaviours.ToArray(), "LateUpdate", true);
 
             foreach (var camera in Object.FindObjectsOfType(typeof(Camera)))

@@ -331,6 +331,7 @@ namespace UnityEngine
             var dst = new GameObject(src.name);
             dst.m_activeSelf = src.m_activeSelf;
             dst.layer = src.layer;
+            dst.tag = src.tag;
             dst.hideFlags = src.hideFlags;
             var st = src.m_transform;
             var dt = dst.m_transform;

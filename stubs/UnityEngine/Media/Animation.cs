@@ -1,4 +1,7 @@
-// Stand-in for the Unity engine's legacy animation: Animation, AnimationClip, AnimationState, WrapMode (placeholders that keep their values; nothing advances them).
+// Stand-in for the Unity engine's legacy animation: Animation, AnimationClip, AnimationState, WrapMode.
+// Clips have no curves; each frame (PlayerLoop.Step, after coroutines and before LateUpdate) advances the time of the playing
+// states by deltaTime x speed and wraps it by the wrap mode (Once stops and rewinds at the end, ClampForever holds, Loop and
+// PingPong go on).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -36,11 +39,17 @@ namespace UnityEngine
 
     public class Animation : Behaviour, IEnumerable
     {
+        private static readonly List<Animation> s_animations = new List<Animation>();
+
         private List<AnimationState> mStates = new List<AnimationState>();
         private AnimationClip mClip;
         private int mOwnerId; // instance id of the object whose states these are; a clone (Instantiate) copies them on first use
 
-        public Animation() { mOwnerId = GetInstanceID(); }
+        public Animation()
+        {
+            mOwnerId = GetInstanceID();
+            s_animations.Add(this);
+        }
 
         public bool playAutomatically { get; set; } = true;
 
@@ -89,14 +98,21 @@ namespace UnityEngine
             return mClip != null && Play(mClip.name);
         }
 
+        // Stops (and rewinds) the others; the state keeps its time, so a state already playing goes on and one whose time was
+        // set before Play starts there.
         public bool Play(string animation)
         {
             AnimationState state = this[animation];
             if (state == null)
                 return false;
             foreach (AnimationState s in States())
-                s.enabled = false;
-            state.time = 0f;
+            {
+                if (s != state)
+                {
+                    s.enabled = false;
+                    s.time = 0f;
+                }
+            }
             state.enabled = true;
             return true;
         }
@@ -129,6 +145,31 @@ namespace UnityEngine
                 mOwnerId = GetInstanceID();
             }
             return mStates;
+        }
+
+        // One frame of every enabled Animation on an active object (PlayerLoop.Step).
+        internal static void UpdateAll(float deltaTime)
+        {
+            s_animations.RemoveAll(a => a.m_destroyed || a.m_gameObject == null || a.m_gameObject.m_destroyed);
+            foreach (Animation a in s_animations.ToArray())
+                if (!a.m_destroyed && a.m_enabled && a.m_gameObject.activeInHierarchy)
+                    a.Step(deltaTime);
+        }
+
+        private void Step(float deltaTime)
+        {
+            foreach (AnimationState s in States())
+            {
+                if (!s.enabled)
+                    continue;
+                s.time += deltaTime * s.speed;
+                WrapMode mode = s.wrapMode == WrapMode.Default ? WrapMode.Once : s.wrapMode;
+                if (mode == WrapMode.Once && (s.time >= s.length || s.time <= 0f))
+                {
+                    s.enabled = false;
+                    s.time = 0f;
+                }
+            }
         }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
         private float mAspect = -1f; // below zero: follows the pixel size
         private RenderTexture mTargetTexture;
 
-        // The first enabled camera on an active GameObject.
+        // The first enabled camera tagged "MainCamera" on an active GameObject.
         public static Camera main
         {
             get
@@ -16,7 +16,7 @@ namespace UnityEngine
                 foreach (Object obj in FindObjectsOfType(typeof(Camera)))
                 {
                     Camera camera = (Camera)obj;
-                    if (camera.enabled && camera.gameObject.activeInHierarchy)
+                    if (camera.enabled && camera.gameObject.activeInHierarchy && camera.gameObject.tag == "MainCamera")
                         return camera;
                 }
                 return null;
