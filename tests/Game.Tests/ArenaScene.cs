@@ -21,7 +21,8 @@ namespace Game.Tests
         public static void Install(params string[] unitAtomNames)
         {
             var loader = GameCore.getBundleLoader()._assetsLoader;
-            for (int i = 0; i < 3000 && !loader.IsLoadingCompleted(); i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!loader.IsLoadingCompleted() && clock.Elapsed.TotalSeconds < 60)
                 PlayerLoop.Step(1f / 30f);
             s_prefabs = new GameObject("prefabs");
             s_prefabs.SetActive(false);
