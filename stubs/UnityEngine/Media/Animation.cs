@@ -39,17 +39,11 @@ namespace UnityEngine
 
     public class Animation : Behaviour, IEnumerable
     {
-        private static readonly List<Animation> s_animations = new List<Animation>();
-
         private List<AnimationState> mStates = new List<AnimationState>();
         private AnimationClip mClip;
         private int mOwnerId; // instance id of the object whose states these are; a clone (Instantiate) copies them on first use
 
-        public Animation()
-        {
-            mOwnerId = GetInstanceID();
-            s_animations.Add(this);
-        }
+        public Animation() { mOwnerId = GetInstanceID(); }
 
         public bool playAutomatically { get; set; } = true;
 
@@ -150,9 +144,8 @@ namespace UnityEngine
         // One frame of every enabled Animation on an active object (PlayerLoop.Step).
         internal static void UpdateAll(float deltaTime)
         {
-            s_animations.RemoveAll(a => a.m_destroyed || a.m_gameObject == null || a.m_gameObject.m_destroyed);
-            foreach (Animation a in s_animations.ToArray())
-                if (!a.m_destroyed && a.m_enabled && a.m_gameObject.activeInHierarchy)
+            foreach (Animation a in FindObjectsOfType(typeof(Animation)))
+                if (a.enabled)
                     a.Step(deltaTime);
         }
 
