@@ -218,6 +218,10 @@ public class GameCore : MonoBehaviour
 
         showLoadingForm("startup", SceneMode.Undefined, false);
 
+        // The texts of the language: the localization bundle's, then the web server's l10n file.
+        Common.TextManager.Singleton.ResourcePath = "localization/";
+        Common.TextManager.Singleton.Load(gameLanguage);
+
         LoginForm.tryShow();
     }
 
@@ -362,16 +366,17 @@ public class GameCore : MonoBehaviour
             PlayerPrefs.Save();
         }
 
+        // The forms go while the session is there: the widgets leave its events as they close.
+        Manager.Singleton.DeactivateAllForms();
+        if (_friendsBarCache != null)
+            _friendsBarCache.Reset();
+
         if (_networkClient != null)
             _networkClient.closeConnection();
         _networkClient = null;
         _session = null;
         isGameStarted = false;
         LoadSceneTask._FirstLoadCompleted = false;
-
-        Manager.Singleton.DeactivateAllForms();
-        if (_friendsBarCache != null)
-            _friendsBarCache.Reset();
 
         // The bundles stay loaded; the start goes on from the login form.
         Application.LoadLevel("startup");

@@ -4,8 +4,9 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// On web player and mobile the file is fetched by coroutine. Elsewhere it is read synchronously
-/// from Application.dataPath + url, so the callback runs before download returns.
+/// On web player and mobile, and for an http(s) url anywhere, the file is fetched by coroutine.
+/// Elsewhere it is read synchronously from Application.dataPath + url, so the callback runs
+/// before download returns.
 /// </summary>
 public class WwwDownloader : MonoBehaviour
 {
@@ -17,7 +18,7 @@ public class WwwDownloader : MonoBehaviour
 
     public void download(string url, Action<byte[]> callback)
     {
-        if (Application.isWebPlayer || Tablet.isMobile)
+        if (Application.isWebPlayer || Tablet.isMobile || url.StartsWith("http://") || url.StartsWith("https://"))
         {
             // Appends the current tick count so each request URL differs. URLs that already have a
             // query are left unchanged.

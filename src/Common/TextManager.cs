@@ -148,6 +148,8 @@ namespace Common
 					}
 					_log.Debug("External localization loaded succesfully.");
 					result = true;
+					// The download ends after forms may have shown their texts: they fetch them again.
+					Gui.Manager.Singleton.InvalidateAllText();
 				}
 				catch (Exception ex)
 				{

@@ -7,45 +7,17 @@
 //   text STRING   typed text, seen by the next frame
 //   quit          send OnApplicationQuit and exit 0
 // --frames N runs N frames with no input. When the input ends, the player quits as on `quit`.
+// Levels (Levels.cs) builds the startup scene and each level the game loads, and hands out the prefabs and bundle assets.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
 static class Program
 {
     const float FrameStep = 1f / 30f;
-
-    // The startup scene: one GameObject "GameCore" with these components (type names in the game's assembly).
-    static readonly string[] StartupScene = { "PermissionsChecker", "GuiInit", "GuiSystem", "GameCore" };
-
-    // The components each level's scene holds, one root GameObject each (the levels BundleLoader knows).
-    static readonly Dictionary<string, string[]> Levels = new Dictionary<string, string[]>
-    {
-        { "startup", StartupScene },
-        { "void_scene", new[] { "VoidSceneScript" } },
-        { "island_1", new[] { "Location" } },
-        { "adarion1_forest2", new[] { "Arena" } }, { "adarion1_forest2_add1", new[] { "Arena" } },
-        { "aellinia_1_forest_1", new[] { "Arena" } }, { "aellinia_1_forest_1_add1", new[] { "Arena" } },
-        { "adarion_1_forest_4", new[] { "Arena" } }, { "adarion_1_forest_4_add1", new[] { "Arena" } },
-        { "adarion_1_forest_6", new[] { "Arena" } }, { "adarion_1_forest_6_add1", new[] { "Arena" } },
-        { "abolo_02", new[] { "Arena" } }, { "abolo_02_add1", new[] { "Arena" } },
-        { "city", new[] { "Arena" } }, { "city_add1", new[] { "Arena" } },
-        { "akordar_dungeon", new[] { "Arena" } }, { "akordar_dungeon_add1", new[] { "Arena" } },
-        { "seaport", new[] { "Arena" } }, { "seaport_add1", new[] { "Arena" } },
-        { "beach", new[] { "Arena" } }, { "beach_add1", new[] { "Arena" } },
-        // The castle is loaded as a location (LocationClient's LoadSceneTask, Adventure mode: InitSceneTask finds
-        // Location.instance); its siege is a battle scene (BattleClient's arenaSceneName: FindObjectOfType(Arena)).
-        { "castle", new[] { "Location" } },
-        { "acastle_01_siege_01", new[] { "Arena" } },
-    };
-
-    static Assembly s_game;
 
     static int Main(string[] args)
     {
@@ -64,11 +36,8 @@ static class Program
             }
         }
 
-        try { s_game = Assembly.Load("Game"); }
-        catch (Exception e) { Console.WriteLine("Player: no game assembly (" + e.Message + ")"); }
-
-        PlayerLoop.LoadLevelRequested = BuildLevel;
-        var built = Build("GameCore", StartupScene);
+        Levels.Install();
+        var built = Levels.BuildObject("GameCore", Levels.StartupScene);
         Console.WriteLine("Player: startup scene built (" + string.Join(", ", built) + ")");
 
         if (frames >= 0)
@@ -156,50 +125,5 @@ static class Program
         PlayerLoop.Quit();
         Console.WriteLine("Player: quit");
         return 0;
-    }
-
-    static void BuildLevel(string level)
-    {
-        string[] components;
-        if (!Levels.TryGetValue(level, out components))
-        {
-            Console.WriteLine("Player: level " + level + " is not in the level table, loaded empty");
-            return;
-        }
-        foreach (var name in components)
-            Build(name, new[] { name });
-        Console.WriteLine("Player: level " + level + " built (" + string.Join(", ", components) + ")");
-    }
-
-    // A root GameObject with the named components; a type missing from the game's assembly is skipped with a log line.
-    static List<string> Build(string objectName, string[] typeNames)
-    {
-        var go = new GameObject(objectName);
-        var added = new List<string>();
-        foreach (var typeName in typeNames)
-        {
-            var type = FindType(typeName);
-            if (type == null || !typeof(Component).IsAssignableFrom(type))
-            {
-                Console.WriteLine("Player: component type " + typeName + " not found, skipped");
-                continue;
-            }
-            go.AddComponent(type);
-            added.Add(typeName);
-        }
-        return added;
-    }
-
-    static Type FindType(string name)
-    {
-        if (s_game == null)
-            return null;
-        var type = s_game.GetType(name);
-        if (type != null)
-            return type;
-        Type[] all;
-        try { all = s_game.GetTypes(); }
-        catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
-        return all.FirstOrDefault(t => t.Name == name);
     }
 }

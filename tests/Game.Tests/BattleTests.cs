@@ -12,30 +12,32 @@ namespace Game.Tests
 {
     // Battle data ships under Resources/data: the grid test_arena (5x3 hexes; heroes spawn in column 0, enemies in
     // column 4), the army units 101 Footman and 102 Wolf, the abilities 1001 (moved melee strike), 1002 (DefaultDefence), 1003 (wolf counterattack).
-    public class BattleTests : System.IDisposable
+    // The tests share one login (the session's BaseCoefficients give the battle rules; the last test plays a battle in it).
+    public class BattleTests : System.IDisposable, IClassFixture<LoggedIn>
     {
-        // The battle leaves no session or arena behind for the next test.
+        // The battle leaves no arena behind for the next test.
         public void Dispose()
         {
-            typeof(GameCore).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            Gui.Manager.Singleton.DeactivateAllForms();
             foreach (var arena in Object.FindObjectsOfType(typeof(Arena)))
                 Object.DestroyImmediate(((Arena)arena).gameObject);
-            ArenaScene.Remove();
+            Object.DestroyImmediate(GameObject.Find(CameraFreeMove.MainCameraName));
         }
 
-        static readonly ObjectId HeroId = new ObjectId(7), MobId = ObjectId.getObjectIdByMobUid(8);
+        static readonly ObjectId MobId = ObjectId.getObjectIdByMobUid(8);
 
-        // The Arena as the arena level holds it (its Awake loads the grid), and the battle logic as Arena.initArena
-        // builds it: new BattleLogic(mode) then initByData. No screen or visuals: Start stops at SelectedUnit.init, after
-        // loading the battle data, since this arena has no prefabs (the last test builds the whole level).
+        static ObjectId HeroId
+        {
+            get { return GameCore.getSession().playerId; }
+        }
+
+        // The arena level as the player builds it (the Arena's Awake loads the grid), and the battle logic as
+        // Arena.initArena builds it: new BattleLogic(mode) then initByData.
         static BattleLogic StartBattle(List<DynamicObstacles> obstacles, params StackDescription[] mobArmy)
         {
-            // The session the game creates after login (GameCore._onAuth); the battle rules read its BaseCoefficients.
-            if (GameCore.getSession() == null)
-                typeof(GameCore).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                    .SetValue(null, new Logic.LogicSession());
             Arena.loadingArenaGrid = "test_arena";
-            var arena = new GameObject("Arena").AddComponent<Arena>();
+            Levels.Build("city");
+            var arena = (Arena)Object.FindObjectOfType(typeof(Arena));
             Assert.True(arena.loader.isOk);
             PlayerLoop.Step(1f / 30f);   // Arena.Start loads the army units, abilities and runes
 
@@ -125,23 +127,16 @@ namespace Game.Tests
             Assert.False(byPawn);
         }
 
-        // A battle as the game runs it: the sign-in reply makes the session and the network client (GameCore._onAuth; the
-        // relay connection fails here), the server's initBattle reaches BattleClient, LoadSceneTask loads the arena level once
-        // its bundles are in, InitArenaTask runs Arena.initArena (cells from the level's prefabs, unit models from the
-        // creatures bundle: ArenaScene). The server's moved attack then goes through the command queue: the footmen walk
-        // 10 -> 13, the hit moment of "attack" calls AbilityUsingProcessor.tryUsing_srv, which queues the wolves'
-        // counterattack, resolved at its own hit moment.
+        // A battle as the game runs it, after the login: the server's initBattle reaches BattleClient (called here as the
+        // server would), LoadSceneTask loads the arena level once its bundles are in (served by the web part; the player's
+        // Levels builds the level and fills the creatures bundle with unit models), InitArenaTask runs Arena.initArena (cells
+        // from the level's prefabs, unit models from the creatures bundle). The server's moved attack then goes through the
+        // command queue: the footmen walk 10 -> 13, the hit moment of "attack" calls AbilityUsingProcessor.tryUsing_srv,
+        // which queues the wolves' counterattack, resolved at its own hit moment.
         [Fact]
         public void MovedAttackAndCounterattackAreResolvedByTheProcessorOnTheSynchronisedRandom()
         {
-            StartupScene.Build();
-            PlayerLoop.Step(1f / 30f);
-            ArenaScene.Install("footman", "wolf");
-            typeof(GameCore).GetMethod("_onAuth", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(GameCore.instance, new object[] { "{\"client_id\": 7}" });
             Logic.LogicSession session = GameCore.getSession();
-            session.setPlayerId(HeroId);
-            session.playerData.description = new HeroDescription();
             var hero = new BattleHeroDescription();
             hero.activeArmyDescription.stacks[2] = new StackDescription(101, 3);
             var data = new InitBattleData
@@ -152,9 +147,8 @@ namespace Game.Tests
             };
             data.battleMode = BattleMode.Pve;
             GameCore.getNetworkClient().battleClient.initBattle(data, false);
-            for (int i = 0; i < 150 && (session.arena == null || session.arena.bl == null); i++)
-                PlayerLoop.Step(1f / 30f);
-            PlayerLoop.Step(1f / 30f);
+            Assert.True(Play.Until(() => session.arena != null && session.arena.bl != null));
+            Play.Frames(1);
             BattleLogic bl = session.arena.bl;
             UnitStackBase footmen = StackOn(bl, 10), wolves = StackOn(bl, 14);
             Assert.Same(bl.arenaBoardBase.getCellById(10).cellClient, footmen.unitModel.cell);
@@ -164,8 +158,7 @@ namespace Game.Tests
             Assert.True(bl.roundSystem.nextStep(true));
             Assert.Same(footmen, bl.roundSystem.currMover.stack);
             GameCore.getNetworkClient().battleClient.actionMovedAttack(new ActionMovedAttack(wolves.id, footmen.id, 1001, new List<int> { 10, 11, 12, 13 }, true));
-            for (int i = 0; i < 300 && !(session.arena.commandManager.isNotCmd && !AnimationPlayer.isPlayedAnims()); i++)
-                PlayerLoop.Step(1f / 30f);
+            Assert.True(Play.Until(() => session.arena.commandManager.isNotCmd && !AnimationPlayer.isPlayedAnims()));
 
             // The random as the battle starts it (4179159) draws 63894, 2281, 8512, 43083, 2554 (x -> (25214903917x + 11) & 0xFFFF).
             // The strike: crit roll 94 against chance 0; 3 x [2..4]: 6 + 2281 % 7 = 12; battle mod 1 + (15 - 10) x 0.05; resist

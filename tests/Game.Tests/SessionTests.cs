@@ -13,48 +13,29 @@ using ZENRAVIA.Server.Times;
 
 namespace Game.Tests
 {
-    // The session as the game runs it: the startup scene's object (PermissionsChecker, GuiInit, GuiSystem and GameCore, as the
-    // player builds it) stepped by PlayerLoop.Step, so GameCore.Update ticks the session's task queue each frame. The session is
-    // the one the program creates after sign-in (new LogicSession, data from Resources/data): the test begins behind the login
-    // and hands it to GameCore's own field.
+    // The session as the game runs it: logged in through the server stand-in to the map (Play.LogIn), stepped frame by
+    // frame, so GameCore.Update ticks the session's task queue each frame.
     public class SessionTests : IDisposable
     {
-        const float Frame = 1f / 30f;
-        static readonly FieldInfo SessionField = typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static);
-        readonly GameObject mScene;
         readonly LogicSession mSession;
 
         public SessionTests()
         {
-            // A new process: no core or form left by an earlier test.
-            Gui.Manager.Singleton.DeactivateAllForms();
-            mScene = StartupScene.Build();
-            // The bundles load (and, with no bundle server here, fail) before the player signs in.
-            for (int i = 0; i < 3000 && !GameCore.getBundleLoader()._assetsLoader.IsLoadingCompleted(); i++)
-                PlayerLoop.Step(Frame);
-            Assert.True(GameCore.getBundleLoader()._assetsLoader.IsLoadingCompleted());
-            mSession = new LogicSession();
-            SessionField.SetValue(null, mSession);
-            // Behind the login, a scene is up (the map, as InitSceneTask leaves it): the start's forms are gone and message
-            // boxes may show.
-            Gui.Manager.Singleton.DeactivateAllForms();
-            mSession.setSceneState(SceneState.Normal);
+            Play.LogIn();
+            mSession = GameCore.getSession();
         }
 
         public void Dispose()
         {
-            SessionField.SetValue(null, null);
             // Running tasks leave the queue, so their shared executing flags are clear for the next test.
-            mSession.removeTasks(t => t.isExecuting);
-            Gui.Manager.Singleton.DeactivateAllForms();
-            UnityEngine.Object.DestroyImmediate(mScene);
-            PlayerLoop.Step(Frame);
+            if (GameCore.getSession() != null)
+                mSession.removeTasks(t => t.isExecuting);
+            Play.Stop();
         }
 
         static void Frames(int n)
         {
-            for (int i = 0; i < n; i++)
-                PlayerLoop.Step(Frame);
+            Play.Frames(n);
         }
 
         // Clicked as a person does: the pointer comes to the widget (a form opened under a still pointer is not hovered until it

@@ -18,6 +18,14 @@ namespace UnityEngine
         // Called with a level's name once Application.LoadLevel has destroyed the old scene; the host builds the level's root objects.
         public static Action<string> LoadLevelRequested;
 
+        // Called by Resources.Load with a path that no file under Resources/ matches (prefabs and materials are no files the
+        // stand-in can read); the host hands out the asset it provides for that path, or null.
+        public static Func<string, Object> ResourceRequested;
+
+        // Called when a downloaded asset bundle is opened (WWW.assetBundle), with the bundle's name (its file name less the
+        // extension); the host hands out the assets that bundle holds, or null.
+        public static Func<string, Object[]> AssetBundleRequested;
+
         // The name of the last level loaded.
         public static string loadedLevelName { get; private set; }
 

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Resources and TextAsset: assets read from the project's Resources/ folder.
+// Stand-in for the Unity engine's Resources and TextAsset: assets read from the project's Resources/ folder, and the assets
+// that the host provides for paths with no file (prefabs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,7 +35,7 @@ namespace UnityEngine
             string full = FindPath(path), leaf = Path.GetFileName(path.Replace('\\', '/'));
             string dir = full == null ? null : Path.GetDirectoryName(full);
             if (leaf.Length == 0 || !Directory.Exists(dir))
-                return null;
+                return Provided(path, systemTypeInstance);
             var files = Directory.GetFiles(dir);
             Array.Sort(files, StringComparer.Ordinal);
             foreach (var file in files)
@@ -44,7 +45,14 @@ namespace UnityEngine
                     if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
                         return asset;
                 }
-            return null;
+            return Provided(path, systemTypeInstance);
+        }
+
+        // An asset that the host provides for a path with no file (PlayerLoop.ResourceRequested).
+        static Object Provided(string path, Type type)
+        {
+            Object asset = PlayerLoop.ResourceRequested == null ? null : PlayerLoop.ResourceRequested(path);
+            return asset != null && type.IsInstanceOfType(asset) ? asset : null;
         }
 
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }

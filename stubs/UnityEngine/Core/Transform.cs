@@ -14,7 +14,7 @@ namespace UnityEngine
         internal readonly List<Transform> m_children = new List<Transform>();
 
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Normalized(value); } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
         public Vector3 position
@@ -26,7 +26,14 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-            set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+            set { m_localRotation = Normalized(m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value); }
+        }
+
+        // The engine keeps rotations normalised; a zero quaternion (new Quaternion()) becomes the identity.
+        static Quaternion Normalized(Quaternion q)
+        {
+            float m = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return m < 1e-5f ? Quaternion.identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }

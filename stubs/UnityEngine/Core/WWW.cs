@@ -110,7 +110,13 @@ namespace UnityEngine
             get
             {
                 if (m_assetBundle == null && m_done && m_error == null)
+                {
                     m_assetBundle = new AssetBundle();
+                    string name = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(new Uri(m_url).AbsolutePath));
+                    Object[] assets = PlayerLoop.AssetBundleRequested == null ? null : PlayerLoop.AssetBundleRequested(name);
+                    foreach (Object asset in assets ?? new Object[0])
+                        m_assetBundle.assets[asset.name] = asset;
+                }
                 return m_assetBundle;
             }
         }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's AssetBundle: a named set of objects (empty unless the engine stand-in fills it).
+// Stand-in for the Unity engine's AssetBundle: a named set of objects (a downloaded one holds what the host hands out for it:
+// PlayerLoop.AssetBundleRequested).
 using System;
 using System.Collections.Generic;
 
@@ -6,7 +7,7 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
-        // Filled by the stand-in that builds the bundle (e.g. WWW.assetBundle); keys are asset names.
+        // Filled by WWW.assetBundle; keys are asset names.
         internal readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         public Object mainAsset { get; internal set; }

@@ -1,0 +1,66 @@
+// The server stand-in's RAILocation (the client's proxy AI/RProxy.AI.RAILocation.cs is the contract: method ids and
+// argument keys, most starting at 1): the map and what the jobs ask of it, answered from the hero's state and the
+// game's data. The handlers of each area are registered by the partial files beside this one.
+using System.Collections.Generic;
+using Logic;
+using SharedTypes;
+
+namespace GameServer
+{
+    public partial class LocationService : ServerEntity
+    {
+        public LocationService(Player player) : base(player, AI.RAILocation._typeId, "RAILocation")
+        {
+            on(30, "setTutorialFriendData", args =>
+            {
+                hero.tutorialFriend.setData((string)args[1], (string)args[2], (string)args[3], (int)args[4]);
+                player.heroChanged();
+                return null;
+            });
+            registerMap();
+            registerBattle();
+            registerArmy();
+            registerShops();
+            registerSocial();
+            registerSession();
+        }
+
+        // Each area of the jobs registers its own handlers (LocationService.<Area>.cs beside this file).
+        partial void registerMap();
+        partial void registerBattle();
+        partial void registerArmy();
+        partial void registerShops();
+        partial void registerSocial();
+        partial void registerSession();
+
+        private Hero hero
+        {
+            get { return player.hero; }
+        }
+
+        private World world
+        {
+            get { return player.lobby.world; }
+        }
+
+        /// <summary>
+        /// What the map needs to draw, sent at login before enterToLocation: the nodes of the hero's location the hero
+        /// sees (all of them) and may enter (all of them), the node medals, the quests, the stamina timer.
+        /// </summary>
+        public void sendMapState()
+        {
+            List<uint> nodes = world.globalNodeIds(hero.locationId);
+            player.client.setHeroNodesVisible(nodes);
+            player.client.setHeroNodesActivity(new List<EntityFlags>(), nodes);
+            player.client.initHeroNodesMedal(new List<uint>(), new List<CountLimitPair>());
+            player.client.onInitQuestData(new QuestsInitData());
+            player.client.setStaminaIncrementTimer(new StaminaIncrementTimer());
+        }
+
+        /// <summary>Where the hero stands, sent once the client has entered the location.</summary>
+        public void sendPlayerNode()
+        {
+            player.client.setPlayerNodeId(hero.nodeId, false);
+        }
+    }
+}
