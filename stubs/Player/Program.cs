@@ -5,6 +5,7 @@
 //   click X Y     move there, button 0 down for one frame, then up for one frame
 //   key KEYCODE   a KeyCode name, down for one frame, then up for one frame
 //   text STRING   typed text, seen by the next frame
+//   show          print what the screen shows: each open form and the texts of its visible widgets
 //   quit          send OnApplicationQuit and exit 0
 // --frames N runs N frames with no input. When the input ends, the player quits as on `quit`.
 // Levels (Levels.cs) builds the startup scene and each level the game loads, and hands out the prefabs and bundle assets.
@@ -89,12 +90,44 @@ static class Program
             case "text":
                 PlayerLoop.AddInputString(rest);
                 return true;
+            case "show":
+                Show();
+                return true;
             case "quit":
                 Quit();
                 return false;
             default:
                 Console.WriteLine("Player: unknown command " + line);
                 return true;
+        }
+    }
+
+    // The headless player's look at the screen: the open forms, front last, each with the visible texts it shows.
+    static void Show()
+    {
+        var forms = (System.Collections.IEnumerable)typeof(Gui.Manager).GetField("mForms", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Gui.Manager.Singleton);
+        foreach (Gui.FormData data in forms)
+        {
+            var form = data.Form;
+            if (!form.Visible)
+                continue;
+            Console.WriteLine("Screen: " + form.GetType().Name);
+            ShowTexts(form, "  ");
+        }
+    }
+
+    static void ShowTexts(Gui.Widget widget, string indent)
+    {
+        for (var it = widget.FirstChild; it != null; it = it.Next)
+        {
+            if (!it.Value.Visible)
+                continue;
+            var text = it.Value as Gui.RichTextWidget;
+            var button = it.Value as Gui.ButtonWidget;
+            string shown = text != null ? text.Text : button != null ? button.Text : null;
+            if (!string.IsNullOrEmpty(shown))
+                Console.WriteLine(indent + it.Value.Name + ": " + shown.Replace("\n", " "));
+            ShowTexts(it.Value, indent);
         }
     }
 
