@@ -291,6 +291,14 @@ public class GameCore : MonoBehaviour
 
         if (_session != null)
             _session.processTasks();
+
+        // The quest guide that runs (Goto scripts) counts its hint's time down.
+        if (_session != null)
+            Goto.GotoManager.instance.logicFrame(dt);
+
+        // The friends cache sends the hero descriptions asked of it and drops stale ones (once a second).
+        if (_friendsBarCache != null)
+            _friendsBarCache.updateTimer();
     }
 
     private void OnApplicationQuit()
@@ -366,7 +374,10 @@ public class GameCore : MonoBehaviour
             PlayerPrefs.Save();
         }
 
-        // The forms go while the session is there: the widgets leave its events as they close.
+        // The tutorial's running part and its question belong to the session; its forms close first, so their
+        // closing shows no next step. The forms go while the session is there: the widgets leave its events as they
+        // close.
+        TutorialManager.Singleton.Reset();
         Manager.Singleton.DeactivateAllForms();
         if (_friendsBarCache != null)
             _friendsBarCache.Reset();

@@ -806,6 +806,9 @@ public partial class Location : MonoBehaviour, WorldGraph.IWorldGraphUser
 		// spawn
 		_spawnArmyWidgets(indexedArmies, true);
 		_spawnArmyWidgets(anyOrderArmies, false);
+
+		// A quest guide waiting for its army's marker looks again.
+		Goto.GotoManager.instance.onUpdateSubNodes();
 	}
 
 	private void _spawnArmyWidgets(List<ArmyNodeWidget.ArmyData> armies, bool isIndexed) {

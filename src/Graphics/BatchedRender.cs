@@ -27,6 +27,12 @@ namespace Graphics
         int nFrameId = 0;
         private IndexedList<Geometry> vGeometryList = new IndexedList<Geometry>();
         private IndexedList<Batch> vBatchesList = new IndexedList<Batch>();
+        private readonly List<int> vFreedLater = new List<int>();
+        /// <summary>
+        /// Set by a widget's finalizer around its FreeGeometry, on the collector's thread only.
+        /// </summary>
+        [ThreadStatic]
+        public static bool bFinalizing;
 
         public BatchedRender()
         {
@@ -82,6 +88,16 @@ namespace Graphics
         {
             if (nGeometryId == -1)
             {
+                return;
+            }
+            // A widget's finalizer frees on the collector's thread while a frame may be changing
+            // the lists: such an id is freed at the next RefreshGeometry, on the frames' thread.
+            if (bFinalizing)
+            {
+                lock (vFreedLater)
+                {
+                    vFreedLater.Add(nGeometryId);
+                }
                 return;
             }
             vGeometryList[nGeometryId].DeInit();
@@ -208,6 +224,15 @@ namespace Graphics
         /// </summary>
         public void RefreshGeometry()
         {
+            lock (vFreedLater)
+            {
+                foreach (int nGeometryId in vFreedLater)
+                {
+                    vGeometryList[nGeometryId].DeInit();
+                    vGeometryList.Remove(nGeometryId);
+                }
+                vFreedLater.Clear();
+            }
             if (!Enabled)
             {
                 return;

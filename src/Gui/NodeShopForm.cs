@@ -119,7 +119,7 @@ namespace Gui
                 {
                     // The travel request reads the node id from the manager, so it must run before
                     // close().
-                    Location.instance.tryNodeSelect(_manager.globalNodeId, false);
+                    Location.instance.tryNodeSelect(PlayerPersistentData.getNodeId(_manager.globalNodeId), false);
                     close();
                 }
             }

@@ -418,6 +418,12 @@ namespace Gui
                 if (theButton.Name == "globalCloseBtn" || 
                     theButton.Name == "closeBtn2")
                     close();   
+                // The quest's guide (Goto scripts) leads the hero to its target.
+                else if (theButton.Name == "gotoBtn" && _viewQuest != null && _isActiveQuest)
+                {
+                    Goto.GotoManager.instance.tryStartScript(_viewQuest, false);
+                    close();
+                }
             }
         }
 

@@ -16,8 +16,8 @@ namespace Gui
 			Store = 0,
 			Stack,
 			Shop,
-			// Units in the crypt (the graveyard of the army manager).
-			Sklep,
+			// The army manager's name for Store: the units of its store and graveyard tabs.
+			Sklep = Store,
 			}
 
 		public enum SizeType

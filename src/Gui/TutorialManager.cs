@@ -342,7 +342,7 @@ namespace Gui
 				mCanAskSkip = false;
 				mAsking = true;
 				TutorialData aStep = aQuestion.TutorialDataList[0];
-				TutorialBigForm.Show(aStep.Title, aStep.Text, null, false, true, delegate(bool theApply)
+				TutorialBigForm.Show(Text(aStep.TitleId), Text(aStep.TextId), null, false, true, delegate(bool theApply)
 				{
 					mAsking = false;
 					if (!theApply)
@@ -635,6 +635,15 @@ namespace Gui
 			mCurrentStep = aStep;
 		}
 
+		/// <summary>
+		/// A step's text, looked up when the step shows: config/tutorial is read at start, before the game's texts
+		/// arrive.
+		/// </summary>
+		private static string Text(string theId)
+		{
+			return TextManager.Singleton.GetText(theId);
+		}
+
 		private Widget FindStepWidget(TutorialData theStep)
 		{
 			if (string.IsNullOrEmpty(theStep.Form) || string.IsNullOrEmpty(theStep.Widget))
@@ -663,12 +672,12 @@ namespace Gui
 			{
 			case TutorialData.TutorialType.MessageBox:
 			case TutorialData.TutorialType.MapDescription:
-				TutorialDescriptionForm.Show(aStep.Title, aStep.Text, aStep.Button,
+				TutorialDescriptionForm.Show(Text(aStep.TitleId), Text(aStep.TextId), Text(aStep.ButtonId),
 					aWidget != null ? aWidget.WorldRect : Geom2d.Rect.Empty, aWidget != null, false);
 				break;
 
 			case TutorialData.TutorialType.PrincessBox:
-				TutorialBigForm.Show(aStep.Title, aStep.Text, null, false, false, delegate(bool theApply) { ShowNext(); });
+				TutorialBigForm.Show(Text(aStep.TitleId), Text(aStep.TextId), null, false, false, delegate(bool theApply) { ShowNext(); });
 				break;
 
 			case TutorialData.TutorialType.ToolTip:
@@ -677,7 +686,7 @@ namespace Gui
 					mWaitingForWidget = true;
 					break;
 				}
-				Watch(aWidget, TutorialToolTipForm.Show(aStep.Title, aStep.Text, aWidget.WorldRect, false));
+				Watch(aWidget, TutorialToolTipForm.Show(Text(aStep.TitleId), Text(aStep.TextId), aWidget.WorldRect, false));
 				break;
 
 			case TutorialData.TutorialType.Arrow:
@@ -794,9 +803,9 @@ namespace Gui
 					true);
 			}
 			if (aFound && mArena.arenaCamera != null)
-				TutorialToolTipForm.Show(theStep.Title, theStep.Text, mArena.arenaCamera, aPosition, false);
+				TutorialToolTipForm.Show(Text(theStep.TitleId), Text(theStep.TextId), mArena.arenaCamera, aPosition, false);
 			else
-				TutorialToolTipForm.Show(theStep.Title, theStep.Text, Geom2d.Rect.Empty, false);
+				TutorialToolTipForm.Show(Text(theStep.TitleId), Text(theStep.TextId), Geom2d.Rect.Empty, false);
 		}
 
 		#endregion

@@ -345,7 +345,9 @@ namespace Gui
 
 		~Widget()
 		{
+			BatchedRender.bFinalizing = true;
 			FreeGeometry();
+			BatchedRender.bFinalizing = false;
 		}
 
 		#endregion

@@ -221,6 +221,8 @@ namespace Logic
             _restoreCreatureMoralPeriod = _readInts(f.GetFolder("restoreCreatureMoralPeriod"), _restoreCreatureMoralPeriod);
             _feedCreatureMoralCost = _readUInts(f.GetFolder("feedCreatureMoralCost"), _feedCreatureMoralCost);
             _upgradeCreatureItemId = _readUInts(f.GetFolder("upgradeCreatureItemId"), _upgradeCreatureItemId);
+            // The tactic books and chance of each creature upgrade level, by tier ("level:books:chance;..." in tier_1..3).
+            DataStructs.UpgradeUnit.UpgradeUnitManager.loadUpgradeCreatureData(f.GetFolder("upgradeCreatureCost"));
 
             basePVEStepTime = f.GetItemAsFloat("basePVEStepTime", basePVEStepTime);
             basePVPStepTime = f.GetItemAsFloat("basePVPStepTime", basePVPStepTime);

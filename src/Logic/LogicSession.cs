@@ -349,7 +349,6 @@ namespace Logic
         public bool waitForFriends { get; set; }
 
         private ShareRewardData _shareRewards;
-        private readonly Dictionary<TutorialPart, bool> _tutorialDisabled = new Dictionary<TutorialPart, bool>();
 
         #endregion
 
@@ -393,6 +392,7 @@ namespace Logic
             _loadData();
 
             playerData = new PlayerPersistentData(this);
+            playerData.fillUnitsStoreInfo();
             eventProcessor = new StoredEventProcessor(this);
             aPvpCache = new APvpCache(this);
         }
@@ -409,6 +409,10 @@ namespace Logic
             // The army screens read the army unit descriptions and their groups outside battle too.
             DataStructs.ArmyUnit.init(ResourceLoader.getArmyUnitData());
             DataStructs.GroupsArmyUnit.loadData(ResourceLoader.getGroupUnitsData());
+            // So do the spellbook (spells and their upgrades), the runebook and the workshop (collection templates).
+            RPG.AbilityBase.loadData();
+            Runes.RuneManager.instance.loadRunesDataForClient();
+            ItemsCollections.Manager.loadDataForClientCode();
 
             itemsCollection = new ItemsCollection();
             itemsCollection.loadItemsFromData(DATA_PATH);
@@ -453,6 +457,19 @@ namespace Logic
             CStorageFolder locations = ResourceLoader.loadData("location_descriptions", null, false, false);
             if (locations != null)
                 locationDescriptions.Deserialize(locations);
+
+            // The actors' places (the actor dialog and the quest journal show them): the nodes that name them.
+            foreach (LocationDescription description in locationDescriptions.getLocations().Values)
+            {
+                NodeContainer nodes = getLocationNodes(description.clientName);
+                if (nodes == null)
+                    continue;
+                foreach (NodeDescription node in nodes.Nodes.Values)
+                {
+                    if (node.actors != null)
+                        node.actors.ForEach(actor => actorsContainer.addDislocation(description.clientName, actor, node));
+                }
+            }
 
             playerParams = new CPlayerParamsContainer();
 
@@ -663,6 +680,14 @@ namespace Logic
 
         public void sendStartBattleWithArmy(uint sessionId, bool showForm, bool isDungeon)
         {
+            // On the map the hero first walks to the army's subnode; the walk's end asks for the
+            // battle (Location.moveToSubnode).
+            if (location != null)
+            {
+                location.moveToSubnode(sessionId, isDungeon);
+                if (Location.isPlayerFakeMoving())
+                    return;
+            }
             setWaitingForStartBattle(WaitBattleState.WAIT_PVE, showForm);
             sendMessage(ServerMessage.START_BATTLE, ObjectId.invalidId, sessionId.ToString(), isDungeon ? 2 : 1);
         }
@@ -726,6 +751,7 @@ namespace Logic
                     return;
                 }
                 setWaitingForStartBattle(WaitBattleState.WAIT_PVP_RANKED, false);
+                SeekingRatedMatchForm.show();
             });
         }
 
@@ -894,15 +920,23 @@ namespace Logic
 
         #region tutorial
 
+        /// <summary>
+        /// A part is finished when its flag of the hero's settings is set (PlayerCustomSettings: Tutorial_Begin + the
+        /// part); setting it stores the flag on the server too.
+        /// </summary>
         public bool getTutorialDisabled(TutorialPart part)
         {
-            bool disabled;
-            return _tutorialDisabled.TryGetValue(part, out disabled) && disabled;
+            return playerData.customSettings.Is(_tutorialFlag(part));
         }
 
         public void setTutorialDisabled(TutorialPart part, bool disabled)
         {
-            _tutorialDisabled[part] = disabled;
+            playerData.customSettings.Set(_tutorialFlag(part), disabled);
+        }
+
+        private static CustomFlag _tutorialFlag(TutorialPart part)
+        {
+            return (CustomFlag)((int)CustomFlag.Tutorial_Begin + (int)part);
         }
 
         #endregion

@@ -440,10 +440,10 @@ namespace Logic
                 }
                 else
                 {
-                    MultiLink path = location.graph.makePath(location.currentNode.uid, globalNodeId, location);
+                    MultiLink path = location.graph.makePath(location.currentNode.uid, node.uid, location);
                     if (null == path)
                     {
-                        _log.Error("NodeShopManager._initLockPanel(): can't find path between nodes, srcNodeId={0}, dstNodeId={1}", location.currentNode.uid, globalNodeId);
+                        _log.Error("NodeShopManager._initLockPanel(): can't find path between nodes, srcNodeId={0}, dstNodeId={1}", location.currentNode.uid, node.uid);
                     }
                     else
                     {

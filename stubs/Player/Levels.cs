@@ -139,14 +139,20 @@ public static class Levels
         location.playerPrefab = (GameObject)Asset("player", () => Prefab("player", typeof(Player)));
     }
 
-    // An arena level: the main camera and the Arena's cell, selection and path prefabs.
+    // An arena level: the main camera (above the board, looking down on it: the arena grids lie from x 0 and z 0 towards
+    // +x and -z) and the Arena's cell, selection and path prefabs.
     static void SetUpArena(Arena arena)
     {
         var camera = SceneObject(CameraFreeMove.MainCameraName, typeof(Camera), typeof(MovableCamera));
         camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(2f, 5f, -0.866f);
+        camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
         arena.cellPrefab = (GameObject)Asset("cell", CellPrefab);
-        arena.cellSelectPrefab = (GameObject)Asset("cellselect", () => Prefab("cellselect", typeof(CellSelect)));
+        arena.cellSelectPrefab = (GameObject)Asset("cellselect", CellSelectPrefab);
         arena.cellPathPrefab = (GameObject)Asset("cellpath", () => Prefab("cellpath", typeof(MeshRenderer)));
+        arena.outlineSelfMaterial = new Material((Shader)null);
+        arena.outlineMouseOverSelfMaterial = new Material((Shader)null);
+        arena.outlineEnemyMaterial = new Material((Shader)null);
     }
 
     static GameObject CellPrefab()
@@ -156,7 +162,21 @@ public static class Levels
         cell.cellBonesAvailableTargetHighlightMaterial = new Material((Shader)null);
         cell.cellBonesForMoveHighlightMaterial = new Material((Shader)null);
         cell.cellAoeHighlightMaterial = new Material((Shader)null);
+        cell.mouseOverFriendPrefab = Prefab("cell_over_friend");
+        cell.mouseOverOtherPrefab = Prefab("cell_over_other");
         return cell.gameObject;
+    }
+
+    // The mover's selection: the marker under the player's own stack, and the enemy's, whose hiding plays its flip clip.
+    static GameObject CellSelectPrefab()
+    {
+        var select = Prefab("cellselect", typeof(CellSelect)).GetComponent<CellSelect>();
+        select.selectSelfPrefab = Prefab("select_self");
+        select.selectEnemyPrefab = Prefab("select_enemy", typeof(Animation));
+        var flip = new AnimationClip { length = 0.5f, wrapMode = WrapMode.Once };
+        flip.name = "fx_unit_select_flip";
+        select.selectEnemyPrefab.animation.AddClip(flip, flip.name);
+        return select.gameObject;
     }
 
     // The map's camera: the main camera, its collider kept in the camera's bounds, and its mover.
@@ -220,7 +240,8 @@ public static class Levels
         return units.Values.ToArray();
     }
 
-    // A creature model: the bones root AnimationPlayer looks up, a renderer for the outline and corpse helpers, and a
+    // A creature model: the bones root AnimationPlayer looks up, a renderer with its material for the outline and corpse
+    // helpers, and a
     // blank clip of 1 s for each animation the battle plays; the attack's hit comes half way through "attack".
     static GameObject UnitPrefab(string name)
     {
@@ -229,7 +250,7 @@ public static class Levels
         root.transform.parent = go.transform;
         var model = new GameObject("model");
         model.transform.parent = root.transform;
-        model.AddComponent<MeshRenderer>();
+        model.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse")) { name = name };
         model.AddComponent<TransparentCorpse>();
         var anim = go.AddComponent<Animation>();
         foreach (string clip in new[] { "idle", "death", "damage", "attack", "start", "move", "stop", "lturn", "rturn", "contra", "clock", "slew" })

@@ -3,9 +3,15 @@
 //   frames N      run N frames
 //   move X Y      move the mouse to X Y (the engine's screen coordinates: origin bottom left)
 //   click X Y     move there, button 0 down for one frame, then up for one frame
+//   press X Y     move the mouse to X Y and hold button 0 down (a `move` while it is held drags)
+//   release X Y   move the mouse to X Y and let button 0 go
+//   wheel D       turn the mouse wheel by D (positive: away from the player)
+//   touch PHASE X Y   the one finger on the touch screen: PHASE down, move or up, at X Y
+//   tap X Y       a finger's tap at X Y as the device reports it: the touch and button 0 down in one frame, up in the next
 //   key KEYCODE   a KeyCode name, down for one frame, then up for one frame
 //   text STRING   typed text, seen by the next frame
 //   show          print what the screen shows: each open form and the texts of its visible widgets
+//   component NAME   a new GameObject with the game's component NAME, as the editor places one in a scene
 //   quit          send OnApplicationQuit and exit 0
 // --frames N runs N frames with no input. When the input ends, the player quits as on `quit`.
 // Levels (Levels.cs) builds the startup scene and each level the game loads, and hands out the prefabs and bundle assets.
@@ -76,6 +82,26 @@ static class Program
                     return false;
                 PlayerLoop.MouseButton(0, false);
                 return RunFrames(1);
+            case "press":
+            case "release":
+                PlayerLoop.SetMousePosition(Coord(words, 0), Coord(words, 1));
+                PlayerLoop.MouseButton(0, cmd == "press");
+                return RunFrames(1);
+            case "wheel":
+                Input.QueueWheel(Coord(words, 0));
+                return RunFrames(1);
+            case "touch":
+                Input.QueueTouch(words[0] == "down" ? TouchPhase.Began : words[0] == "move" ? TouchPhase.Moved : TouchPhase.Ended,
+                    Coord(words, 1), Coord(words, 2));
+                return RunFrames(1);
+            case "tap":
+                Input.QueueTouch(TouchPhase.Began, Coord(words, 0), Coord(words, 1));
+                PlayerLoop.MouseButton(0, true);
+                if (!RunFrames(1))
+                    return false;
+                Input.QueueTouch(TouchPhase.Ended, Coord(words, 0), Coord(words, 1));
+                PlayerLoop.MouseButton(0, false);
+                return RunFrames(1);
             case "key":
                 if (!Enum.TryParse(rest, true, out key))
                 {
@@ -92,6 +118,9 @@ static class Program
                 return true;
             case "show":
                 Show();
+                return true;
+            case "component":
+                Console.WriteLine("Player: object " + rest + " with " + string.Join(", ", Levels.BuildObject(rest, new[] { rest })));
                 return true;
             case "quit":
                 Quit();

@@ -17,6 +17,7 @@ namespace GameServer
             uint value;
             player.hero.clientFlags.TryGetValue(flagType, out value);
             player.hero.clientFlags[flagType] = set ? value | (1u << bit) : value & ~(1u << bit);
+            ServerHost.Log("client flag " + flagType + " bit " + bit + (set ? " set" : " reset"));
             return null;
         }
     }

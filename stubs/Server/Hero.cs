@@ -43,9 +43,14 @@ namespace GameServer
         /// <summary>The client's settings flags: flag type to its bits.</summary>
         public readonly Dictionary<int, uint> clientFlags = new Dictionary<int, uint>();
 
+        /// <summary>The hero's data file: SERVER_HERO (a path, or a file name beside this one), else hero.xml.</summary>
         public static string DefaultPath
         {
-            get { return Path.Combine(Application.dataPath, "stubs", "Server", "hero.xml"); }
+            get
+            {
+                string file = System.Environment.GetEnvironmentVariable("SERVER_HERO");
+                return Path.Combine(Application.dataPath, "stubs", "Server", string.IsNullOrEmpty(file) ? "hero.xml" : file);
+            }
         }
 
         public static Hero Load(string fileName)

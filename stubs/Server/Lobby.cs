@@ -53,6 +53,26 @@ namespace GameServer
         public Hero hero { get; private set; }
         public World world { get; private set; }
 
+        private readonly List<KeyValuePair<double, Action>> _timers = new List<KeyValuePair<double, Action>>();
+        private double _time;
+
+        /// <summary>Runs the action in a service tick once the seconds have passed (a move's arrival...).</summary>
+        public void after(double seconds, Action action)
+        {
+            _timers.Add(new KeyValuePair<double, Action>(_time + seconds, action));
+        }
+
+        public override void service(double dt, double time)
+        {
+            _time = time;
+            base.service(dt, time);
+            foreach (KeyValuePair<double, Action> timer in _timers.FindAll(t => t.Key <= time))
+            {
+                _timers.Remove(timer);
+                timer.Value();
+            }
+        }
+
         public IEnumerable<Player> players
         {
             get { return _players.Values; }

@@ -17,12 +17,58 @@ namespace GameServer
                 player.heroChanged();
                 return null;
             });
+            on(3, "sendMessage", args =>
+            {
+                KeyValuePair<string, MessageHandler> handler;
+                int messageId = (int)args[1];
+                if (!_messages.TryGetValue(messageId, out handler))
+                {
+                    ServerHost.Log("RAILocation message " + messageId + ": not answered by the stand-in");
+                    return null;
+                }
+                ServerHost.Log("RAILocation message " + handler.Key);
+                handler.Value((long)args[2], (string)args[3], (int)args[4]);
+                return null;
+            });
+            on(52, "useInventoryItem", args =>
+            {
+                uint item = (uint)(int)args[1];
+                foreach (ItemUser user in _itemUsers)
+                {
+                    if (user(item))
+                        return null;
+                }
+                ServerHost.Log("useInventoryItem " + item + ": no user of that item in the stand-in");
+                return null;
+            });
             registerMap();
             registerBattle();
             registerArmy();
             registerShops();
             registerSocial();
             registerSession();
+        }
+
+        /// <summary>One of the client's messages (RAILocation.sendMessage: the object's id, a text, a number).</summary>
+        public delegate void MessageHandler(long objectTo, string strData, int data);
+
+        private readonly Dictionary<int, KeyValuePair<string, MessageHandler>> _messages = new Dictionary<int, KeyValuePair<string, MessageHandler>>();
+
+        /// <summary>Registers the handler of a message id (LogicSession.ServerMessage; a message box's answer is 3 + its button).</summary>
+        private void message(int messageId, string name, MessageHandler handler)
+        {
+            _messages[messageId] = new KeyValuePair<string, MessageHandler>(name, handler);
+        }
+
+        /// <summary>Uses an item of the hero's inventory (RAILocation.useInventoryItem): true when the item is of its kind.</summary>
+        public delegate bool ItemUser(uint itemId);
+
+        private readonly List<ItemUser> _itemUsers = new List<ItemUser>();
+
+        /// <summary>Registers a user of inventory items; each area uses the kinds of items it owns.</summary>
+        private void itemUser(ItemUser user)
+        {
+            _itemUsers.Add(user);
         }
 
         // Each area of the jobs registers its own handlers (LocationService.<Area>.cs beside this file).
@@ -53,7 +99,7 @@ namespace GameServer
             player.client.setHeroNodesVisible(nodes);
             player.client.setHeroNodesActivity(new List<EntityFlags>(), nodes);
             player.client.initHeroNodesMedal(new List<uint>(), new List<CountLimitPair>());
-            player.client.onInitQuestData(new QuestsInitData());
+            player.client.onInitQuestData(player.questsInit());
             player.client.setStaminaIncrementTimer(new StaminaIncrementTimer());
         }
 

@@ -67,6 +67,16 @@ namespace GameServer
             }
         }
 
+        /// <summary>The server's kick: each connected client gets the KICK event with the reason and its data.</summary>
+        public void Kick(Network.Core.ServerKick reason, string data)
+        {
+            lock (_sync)
+            {
+                foreach (Player player in new System.Collections.Generic.List<Player>(lobby.players))
+                    player.kick(reason, data);
+            }
+        }
+
         public static int Port(string address)
         {
             int colon = address.LastIndexOf(':');

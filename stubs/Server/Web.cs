@@ -26,6 +26,9 @@ namespace GameServer
         private TcpListener _listener;
         private Thread _thread;
 
+        /// <summary>The real-money purchases the market was asked for (callback.php request_item_id); none is ever paid.</summary>
+        public int marketRequests { get; private set; }
+
         public Web(string canvasUrl, Hero hero)
         {
             Uri canvas = new Uri(canvasUrl);
@@ -219,6 +222,7 @@ namespace GameServer
         {
             if (action == "request_item_id")
             {
+                marketRequests++;
                 note = "item " + _get(form, "item_id") + " for client " + _get(form, "client_id") + ": not sold, payments are off";
                 return _error(-1, "payments are not available");
             }

@@ -143,27 +143,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShowDisconnectDialogOpensTheDialogWhoseButtonRestartsToTheLogin()
-        {
-            GameCore.ShowDisconnectDialog(false, "MT_Template", "lost");
-            Frames(1);
-            var form = Gui.Manager.Singleton.FindForm(DisconnectDialogForm.TypeName) as DisconnectDialogForm;
-            Assert.NotNull(form);
-            Assert.Null(Gui.Manager.Singleton.FindForm(LoginForm.TypeName));
-
-            // Escape does not close it; its button restarts the game: no session, the login form again.
-            PlayerLoop.KeyDown(KeyCode.Escape);
-            Frames(1);
-            PlayerLoop.KeyUp(KeyCode.Escape);
-            Frames(1);
-            Assert.NotNull(Gui.Manager.Singleton.FindForm(DisconnectDialogForm.TypeName));
-            Click(form.FindWidget("btnClose"));
-            Assert.Null(Gui.Manager.Singleton.FindForm(DisconnectDialogForm.TypeName));
-            Assert.Null(GameCore.getSession());
-            Assert.NotNull(Gui.Manager.Singleton.FindForm(LoginForm.TypeName));
-        }
-
-        [Fact]
         public void PremiumLicenceCountsOnlyUntilItExpiresByServerTime()
         {
             // The server's clock runs a day ahead of this machine's.

@@ -29,7 +29,7 @@ namespace ZalsaRio.UnityClient
 		/// </summary>
 		public static string errorCodeToString(byte result)
 		{
-			return Common.TextManager.Singleton.ParseAndFormat("MT_PrivateChatError_" + result);
+			return "MT_PrivateChatError_" + result;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game's Android Java bridge (namespace AndroidJavaWrapper: Facebook, GoogleBilling, Amazon, GameApp,
-// GoogleAnalyticsSDK): there is no Android device here. Facebook sign-in never answers (not signed in); Google billing
+// GoogleAnalyticsSDK): there is no Android device here. Facebook sign-in answers not signed in (the plugin's
+// "_SNFBCB_OnLoginCancel" message to GameCore's object, which holds the game's Tablet.Listener); Google billing
 // answers, by message to the registered object as the plugin does, that billing is not supported, that nothing is
 // owned and that a purchase was cancelled (unpaid); the Amazon store is never ready; analytics events are dropped.
 using UnityEngine;
@@ -8,8 +9,14 @@ namespace AndroidJavaWrapper
 {
     public static class Facebook
     {
+        // The object the plugin sends its callbacks to: the startup scene's GameCore object.
+        private const string CallbackObject = "GameCore";
+
         public static void Login()
         {
+            GameObject receiver = GameObject.Find(CallbackObject);
+            if (receiver != null)
+                receiver.SendMessage("_SNFBCB_OnLoginCancel", SendMessageOptions.DontRequireReceiver);
         }
 
         public static void Logout()

@@ -47,7 +47,7 @@ namespace UnityEngine
                     Scene.Call(b, message, null, false);
         }
 
-        // One frame: Start, Update, Invoke timers, coroutines, animations, LateUpdate, camera scripts' OnPreRender/OnPostRender, OnGUI,
+        // One frame: Start, the mouse events on colliders (MouseEvents), Update, Invoke timers, coroutines, animations, LateUpdate, camera scripts' OnPreRender/OnPostRender, OnGUI,
         // then the Destroy calls that are due and a requested level load.
         public static void Step(float dt)
         {
@@ -62,6 +62,7 @@ namespace UnityEngine
                     b.m_started = true;
                     Scene.Call(b, "Start", null, false);
                 }
+            MouseEvents.Send();
             Send(Scene.behaviours.ToArray(), "Update", true);
             InvokeTimer.RunDue();
             Coroutine.ResumeAll();

@@ -1,0 +1,51 @@
+// The battle area's part of the hero's data: the scrolls on the hot spells panel (hero.xml, folder hot_spells; the
+// client sets them with RAILocation.setScrollOnHotSpellsPanel), the end of each node army's cooldown after the hero
+// beat it, and, from battle.xml beside hero.xml, the PvP rating tables and the rivals the asynchronous battles pair the
+// hero with (copies of other players: name, level, army).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SharedTypes;
+using Storage;
+using UnityEngine;
+
+namespace GameServer
+{
+    public partial class Hero
+    {
+        public class Rival
+        {
+            public int clientId;
+            public string name;
+            public uint level;
+            public long money;
+            public readonly List<Stack> army = new List<Stack>();
+        }
+
+        /// <summary>The scroll item on each slot of the hot spells panel (uint.MaxValue: an empty slot).</summary>
+        public readonly List<uint> hotSpells = new List<uint>();
+        /// <summary>A node army's session id to the end of its cooldown.</summary>
+        public readonly Dictionary<uint, DateTime> armyCooldowns = new Dictionary<uint, DateTime>();
+        public readonly List<Rival> rivals = new List<Rival>();
+        public readonly RatingsManagerData ratings = new RatingsManagerData { legionRatingNeed = new List<double>(), titleWinCounts = new List<uint>() };
+
+        partial void readBattle(CStorageFolder root)
+        {
+            foreach (CStorageFolder f in _folders(root, "hot_spells"))
+                hotSpells.Add(f.GetItemAsUInt("item"));
+            CStorageFolder battle = new CStorageFolder();
+            if (!CStorageSerializer.loadFromFile(Path.Combine(Application.dataPath, "stubs", "Server", "battle.xml"), battle))
+                return;
+            foreach (CStorageFolder f in _folders(battle, "legions"))
+                ratings.legionRatingNeed.Add(f.GetItemAsDouble("rating"));
+            foreach (CStorageFolder f in _folders(battle, "titles"))
+                ratings.titleWinCounts.Add(f.GetItemAsUInt("wins"));
+            foreach (CStorageFolder f in _folders(battle, "rivals"))
+            {
+                Rival rival = new Rival { clientId = f.GetItemAsInt("client_id"), name = f.GetItemAsString("name"), level = f.GetItemAsUInt("level"), money = f.GetItemAsInt64("money") };
+                _readStacks(f, "army", rival.army);
+                rivals.Add(rival);
+            }
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using System.Linq;
+using Gui;
+using Logic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The shops as a person plays them, with the server stand-in: the minishops, the premium shop, the real money packs,
+    // the lottery box.
+    public class CastleShopTests : IClassFixture<LoggedIn>
+    {
+        static LogicSession Session
+        {
+            get { return GameCore.getSession(); }
+        }
+
+        static GameServer.Hero Hero
+        {
+            get { return Play.Server.hero; }
+        }
+
+        static Form Panel
+        {
+            get { return Manager.Singleton.FindForm("AdventurePanel"); }
+        }
+
+        // The slot of the item in a minishop form.
+        static MinishopForRealItemWidget Slot(Form minishop, uint itemId)
+        {
+            for (var node = minishop.FindWidget("minishopItemWidget").FirstChild; node != null; node = node.Next)
+            {
+                var slot = node.Value as MinishopForRealItemWidget;
+                if (slot != null && slot.shopItemDesc != null && slot.shopItemDesc.itemDesc.uid == itemId)
+                    return slot;
+            }
+            return null;
+        }
+
+        static uint Count(uint itemId)
+        {
+            return (uint)Session.playerData.description.inventory.items.Where(i => i.itemId == itemId).Sum(i => (long)i.count);
+        }
+
+        // The first widget of the type under the widget that the condition picks (depth first).
+        static T Find<T>(Widget root, System.Func<T, bool> pick) where T : Widget
+        {
+            T found = root as T;
+            if (found != null && pick(found))
+                return found;
+            for (var node = root.FirstChild; node != null; node = node.Next)
+            {
+                found = Find(node.Value, pick);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        // Answers the open message box with the button, once it is laid out; returns the message's text.
+        static string Answer(string button)
+        {
+            Assert.True(Play.Until(() => Play.IsActive(InfoMessageForm.TypeName)));
+            Play.Frames(2);
+            Form message = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
+            string text = ((RichTextWidget)message.FindWidget("text")).Text;
+            // The pointer leaves first: the next box opens where the last one was answered.
+            PlayerLoop.SetMousePosition(0, 0);
+            Play.Frames(1);
+            Play.Click(message.FindWidget(button));
+            Play.Frames(2);
+            return text;
+        }
+
+        [Fact]
+        public void TwoPotionsBoughtForGoldInTheStaminaMinishopThenTooLittleGoldForTheThird()
+        {
+            Play.Click(Panel.FindWidget("hero_info_bar").FindWidget("stamina_bar").FindWidget("btnStaminaProgressExAddStamina"));
+            Assert.True(Play.Until(() => Play.IsActive(StaminaMinishopForm.TypeName)));
+            Form shop = Manager.Singleton.FindForm(StaminaMinishopForm.TypeName);
+            long money = Hero.money;
+
+            // Each purchase: the item in the hero's inventory, and the game's notice of it (closed with its OK).
+            foreach (uint potion in new uint[] { 2001, 2002 })
+            {
+                Play.Click(Slot(shop, potion).FindWidget("buyItemButton"));
+                Assert.True(Play.Until(() => Count(potion) == 1 && Play.IsActive(AwardDialog.TypeName)));
+                Play.Click(Manager.Singleton.FindForm(AwardDialog.TypeName).FindWidget("btnOk"));
+            }
+            Assert.Equal(money - 500 - 700, Hero.money);
+            Assert.Equal(Hero.money, Session.playerData.description.money);
+
+            // 900 for the large potion, 300 left: the game's own message, and no purchase.
+            Play.Click(Slot(shop, 2003).FindWidget("buyItemButton"));
+            Assert.Equal("You have too little gold for Large stamina potion. Buy gold?", Answer("noButton"));
+            Assert.True(Play.Until(() => !Play.IsActive(InfoMessageForm.TypeName)));
+            Assert.Equal(money - 1200, Hero.money);
+            Assert.Equal(0u, Count(2003));
+
+            Play.Click(shop.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(StaminaMinishopForm.TypeName)));
+        }
+
+        [Fact]
+        public void ALotteryBoxBoughtInThePremiumShopIsOpenedFromTheBag()
+        {
+            Play.Click(Panel.FindWidget("premiumShopBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(PremiumShopForm.TypeName)));
+            Play.Frames(2);
+            Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
+            // The tabs of the mall's categories by their order; the boosters' tab waits for level 5.
+            string[] tabs = { "Featured", "Goods", "Licences", "Boosters" };
+            Assert.All(Enumerable.Range(0, 4), i => Assert.EndsWith(tabs[i], ((ButtonWidget)shop.FindWidget("shop_tab_" + i)).Text));
+            Assert.False(shop.FindWidget("shop_tab_3").Enabled);
+            Assert.False(shop.FindWidget("w_shop_tab_4").Visible);
+
+            // The box, 8 crystals, on the first tab: the code asks first, the server sells it for the hero's crystals.
+            Play.Click(shop.FindWidget("shop_tab_0"));
+            Play.Frames(2);
+            long crystals = Hero.crystal;
+            ShopItemPremiumWidget box = Find<ShopItemPremiumWidget>(shop, w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2201);
+            Play.Click(box.FindWidget("buyButton"));
+            Assert.Equal("Buy it for crystals?", Answer("yesButton"));
+            Assert.True(Play.Until(() => Count(2201) == 1));
+            Assert.Equal(crystals - 8, Hero.crystal);
+            Assert.Equal(Hero.crystal, Session.playerData.description.crystal);
+            Play.Click(shop.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(PremiumShopForm.TypeName)));
+
+            // Used from the bag: the box's three prizes come out and the hero has them.
+            uint helmets = Count(1001), bags = Count(2101), hourglasses = Count(2401);
+            Play.Click(Panel.FindWidget("bagBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(InventoryForm.TypeName)));
+            Play.Frames(2);
+            Form bag = Manager.Singleton.FindForm(InventoryForm.TypeName);
+            Play.Click(Find<InventorySlotWidget>(bag, w => w.baseItemId == 2201 && !w.isOnHero));
+            Play.Click(bag.FindWidget("useBtn"));
+            Answer("yesButton");
+            Assert.True(Play.Until(() => Play.IsActive(LotteryBoxForm.TypeName)));
+            Assert.True(Play.Until(() => Count(2201) == 0 && Count(1001) == helmets + 1 && Count(2101) == bags + 1 && Count(2401) == hourglasses + 2));
+            Form lottery = Manager.Singleton.FindForm(LotteryBoxForm.TypeName);
+            Assert.True(Play.Until(() => lottery.FindWidget("buyBtn").Visible, 10));
+            var prizes = Enumerable.Range(0, 3).Select(i => ((RichTextWidget)lottery.FindWidget("itemSlot" + i).FindWidget("itemNameText")).Text).OrderBy(t => t);
+            Assert.Equal(new uint[] { 1001, 2101, 2401 }.Select(id => Common.TextManager.Singleton.GetText(Session.itemsCollection.getItemDefaults(id).name)).OrderBy(t => t), prizes);
+            Play.Click(lottery.FindWidget("globalCloseBtn"));
+            Play.Click(bag.FindWidget("globalCloseBtn"));
+        }
+
+        [Fact]
+        public void TooFewCrystalsForALicenceLeadToTheCrystalPacksWhichStayUnpaid()
+        {
+            Play.Click(Panel.FindWidget("premiumShopBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(PremiumShopForm.TypeName)));
+            Play.Frames(2);
+            Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
+            Play.Click(shop.FindWidget("shop_tab_2"));
+            Play.Frames(2);
+            long crystals = Hero.crystal;
+            ShopItemPremiumWidget licence = Find<ShopItemPremiumWidget>(shop, w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2501);
+            Play.Click(licence.FindWidget("buyButton"));
+            Assert.Equal("Buy it for crystals?", Answer("yesButton"));
+            // 30 crystals for the licence: the game's own message, and its way to the crystal packs.
+            Assert.Equal("You have too few crystals for Premium licence. Buy crystals?", Answer("yesButton"));
+            Assert.True(Play.Until(() => Play.IsActive(CrystalMinishopForm.TypeName)));
+            Play.Frames(2);
+            Form packs = Manager.Singleton.FindForm(CrystalMinishopForm.TypeName);
+            CrystalMiniShopRowWidget pack = Find<CrystalMiniShopRowWidget>(packs, w => true);
+            Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("Price")).Text);
+
+            // Real money: the store is asked and answers unpaid; the purchase ends cancelled, the crystals stay.
+            Play.Click(pack.FindWidget("Buy"));
+            Assert.True(Play.Until(() => Play.Server.web.marketRequests == 1));
+            Play.Frames(10);
+            Assert.Equal(crystals, Hero.crystal);
+            Play.Click(packs.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(CrystalMinishopForm.TypeName)));
+            Assert.Equal(0u, Count(2501));
+            Assert.Equal(crystals, Session.playerData.description.crystal);
+            Play.Click(shop.FindWidget("globalCloseBtn"));
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Gui;
+using Logic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The map as a person plays it, with the server stand-in: clicks on the nodes' icons (the engine's mouse events through
+    // the map's camera, NodeBehaviour, the walk's question), the server's moves along island_1's graph and its refusals,
+    // the market's node shop.
+    public class MapTests : IClassFixture<LoggedIn>
+    {
+        const uint Castle = 1, Village = 2, Market = 3, Tower = 8, TowerKey = 1002;
+
+        static GameServer.Hero Hero { get { return Play.Server.hero; } }
+
+        [Fact]
+        public void TheHeroWalksToANodeTwoLinksAwayAlongTheGraphForTheWaysStamina()
+        {
+            Location map = Location.instance;
+            uint from = map.currentNode.uid;
+            uint dest = new uint[] { Castle, Village, Market, 4, 5 }.First(n => n != from && map.graph.makePath(from, n, map)?.linksChain.Count == 2);
+            long need = NodeBehaviour.getStaminaNeed(map.graph.makePath(from, dest, map));
+            long stamina = Hero.stamina;
+
+            Assert.True(Map.Walk(dest));
+            Assert.Equal(dest, Hero.nodeId);
+            Assert.Equal(stamina - need, Hero.stamina);
+            Assert.Equal(Hero.stamina, GameCore.getSession().playerData.description.stamina);
+        }
+
+        [Fact]
+        public void WithoutItsKeyTheServerRefusesTheTowerAndTheMapShowsItShut()
+        {
+            Map.GoTo(Market);
+            Hero.inventory.RemoveAll(i => i.item == TowerKey);
+
+            // The client knows no lock, finds the way and asks; the server's rule refuses it and tells of the lock.
+            Map.AnswerWalk(Tower, true);
+            Assert.True(Play.Until(() => Map.Node(Tower).isLocked, 5));
+            Play.Frames(5);
+            Assert.Equal(Market, Hero.nodeId);
+            Assert.Equal(Market, Location.instance.currentNode.uid);
+            Assert.False(Location.instance.isMoving);
+        }
+
+        [Fact]
+        public void BuyingTheKeyInTheMarketsShopPaysItsPriceAndOpensTheTower()
+        {
+            Map.GoTo(Market);
+            Hero.inventory.RemoveAll(i => i.item == TowerKey);
+            long money = Hero.money;
+
+            NodeShopForm shop = Map.OpenShop();
+            Play.Click(shop.getItemButton(TowerKey));
+            Assert.True(Play.Until(() => Hero.itemCount(TowerKey) == 1, 5));
+            Play.Frames(10);
+            Assert.Equal(money - 200, Hero.money);
+            Assert.Equal(Hero.money, GameCore.getSession().playerData.description.money);
+            Assert.False(Map.Node(Tower).isLocked);
+            Play.Click(shop.FindWidget("globalCloseBtn"));
+        }
+
+        [Fact]
+        public void WithTooLittleMoneyTheShopAsksToBuyGoldAndSellsNothing()
+        {
+            Map.GoTo(Market);
+            long money = Hero.money;
+            Hero.money = 50;
+            Play.Server.lobby.players.First().heroChanged();
+            Play.Frames(10);
+
+            NodeShopForm shop = Map.OpenShop();
+            Play.Click(shop.getItemButton(1001));
+            Assert.True(Play.Until(() => Play.IsActive(InfoMessageForm.TypeName), 5));
+            Play.Frames(3);
+            Form message = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
+            string helmet = GameCore.getSession().itemsCollection.getItemDefaults(1001).name;
+            Assert.Equal(Common.TextManager.Singleton.ParseAndFormat("MT_NotEnoughMoney", helmet), ((RichTextWidget)message.FindWidget("text")).Text);
+            Play.Click(message.FindWidget("noButton"));
+            Play.Frames(10);
+            Assert.Equal(50, Hero.money);
+            Assert.Equal(1u, Hero.itemCount(1001));
+
+            Play.Click(shop.FindWidget("globalCloseBtn"));
+            Hero.money = money;
+            Play.Server.lobby.players.First().heroChanged();
+        }
+    }
+
+    // An actor's talk and the quest journal: the elder of the village offers his quest, the hero takes it and finds it in
+    // the journal with its goal.
+    public class ActorQuestTests : IDisposable
+    {
+        public void Dispose() { Play.Stop(); }
+
+        [Fact]
+        public void TheElderOffersAQuestTheHeroTakesItAndTheJournalShowsItsGoal()
+        {
+            Map.LogIn(2, 0, 0);
+            ActorDialogForm dialog = Map.TalkToElder();
+            Play.Click(dialog.FindWidget("applyBtn"));
+            Assert.True(Play.Until(() => Play.Server.hero.quests.Count == 1 && GameCore.getSession().playerData.hasActiveQuests(), 5));
+            Assert.Equal(1u, Play.Server.hero.quests[0].UID);
+
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            Play.Click(panel.FindWidget("questJournalBtn"));
+            Play.Frames(3);
+            Form journal = Manager.Singleton.FindForm(QuestJournalForm.TypeName);
+            Widget row = ((ListViewWidget)journal.FindWidget("questsList")).FindItem("qstItmAct_1");
+            Play.Click(row);
+            Assert.Equal("Wolves in the forest", ((RichTextWidget)journal.FindWidget("questTitle")).Text);
+            Assert.Contains(Texts(journal.FindWidget("questInfoPanel")), t => t == "Drive the wolves out of the forest.");
+        }
+
+        static System.Collections.Generic.IEnumerable<string> Texts(Widget widget)
+        {
+            for (var it = widget.FirstChild; it != null; it = it.Next)
+            {
+                var text = it.Value as RichTextWidget;
+                if (text != null)
+                    yield return text.Text;
+                foreach (string t in Texts(it.Value))
+                    yield return t;
+            }
+        }
+    }
+
+    // The quest handed in: its experience passes the level table's threshold, the hero's level rises and the client shows
+    // the new level.
+    public class LevelUpTests : IDisposable
+    {
+        public void Dispose() { Play.Stop(); }
+
+        [Fact]
+        public void HandingInTheKeyQuestGivesItsExperienceAndTheNewLevel()
+        {
+            Map.LogIn(2, 0, 0);
+            GameServer.Hero hero = Play.Server.hero;
+            while (!hero.quests.Exists(q => q.UID == 2))
+            {
+                Play.Click(Map.TalkToElder().FindWidget("applyBtn"));
+                Play.Frames(10);
+            }
+            // The quest's counter: the key got in the market.
+            Map.GoTo(3);
+            Play.Click(Map.OpenShop().getItemButton(1002));
+            Assert.True(Play.Until(() => GameServer.Player.isDone(hero.quests.Find(q => q.UID == 2)), 5));
+            Play.Click(Manager.Singleton.FindForm(NodeShopForm.TypeName).FindWidget("globalCloseBtn"));
+            Map.GoTo(2);
+
+            Play.Click(Map.TalkToElder().FindWidget("applyBtn"));
+            Assert.True(Play.Until(() => Play.IsActive("LevelUpForm"), 5));
+            Assert.Equal(4u, hero.level);
+            Assert.Equal(450u + 220 - 600, hero.exp);
+            Assert.Equal("Level 4!", ((RichTextWidget)Manager.Singleton.FindForm("LevelUpForm").FindWidget("levelTitle")).Text);
+            Assert.Equal(4u, GameCore.getSession().playerData.description.level);
+        }
+    }
+
+    // The daily reward: a hero last in yesterday, on his second day in a row, gets the third day's gold on his login.
+    public class DailyRewardTests : IDisposable
+    {
+        public void Dispose() { Play.Stop(); }
+
+        [Fact]
+        public void TheDaysFirstLoginShowsTheDailyRewardOfTheNextDayInARow()
+        {
+            Map.LogIn(1, 1, 2);
+            Assert.True(Play.Until(() => Play.IsActive("DailyRewardForm"), 5));
+            // (moneyBaseValue 10 + moneyBaseCoeff 50 x level 3) x moneyBaseCoeffA of day 3 (2).
+            Assert.Equal(1500 + 320, Play.Server.hero.money);
+            Form form = Manager.Singleton.FindForm("DailyRewardForm");
+            Assert.Equal("Gold: 320", ((RichTextWidget)form.FindWidget("money_reward_text")).Text);
+            Assert.True(form.FindWidget("reward_select_3").Visible);
+            Assert.Equal(3u, GameCore.getSession().playerData.description.kingRewardLevel);
+        }
+    }
+
+    static class Map
+    {
+        // A login with the hero of stubs/Server/hero.xml standing on the node, last in the given days ago, with that many
+        // daily rewards in a row (the server reads the file SERVER_HERO names).
+        public static void LogIn(uint node, int lastLoginDaysAgo, uint dailyRewards)
+        {
+            var hero = new XmlDocument();
+            hero.Load(GameServer.Hero.DefaultPath);
+            hero.SelectSingleNode("/folder/uint[@name='node']").InnerText = node.ToString();
+            XmlElement map = hero.CreateElement("folder");
+            map.SetAttribute("name", "map");
+            map.InnerXml = "<int name=\"last_login_days_ago\">" + lastLoginDaysAgo + "</int><uint name=\"daily_reward_level\">" + dailyRewards + "</uint>";
+            hero.DocumentElement.AppendChild(map);
+            string file = Path.Combine(Path.GetTempPath(), "map_tests_hero.xml");
+            hero.Save(file);
+            Environment.SetEnvironmentVariable("SERVER_HERO", file);
+            try { Play.LogIn(); }
+            finally { Environment.SetEnvironmentVariable("SERVER_HERO", null); }
+        }
+
+        public static NodeBehaviour Node(uint node)
+        {
+            return UnityEngine.Object.FindObjectsOfType(typeof(NodeBehaviour)).Cast<NodeBehaviour>().First(n => n.nodeUid == node && !n.intermediate);
+        }
+
+        // The node's icon clicked as a person does, and the walk's question answered.
+        public static void AnswerWalk(uint node, bool yes)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(Node(node).GetComponent<MeshCollider>().bounds.center);
+            PlayerLoop.SetMousePosition(p.x, p.y);
+            Play.Frames(3);
+            PlayerLoop.MouseButton(0, true);
+            Play.Frames(1);
+            PlayerLoop.MouseButton(0, false);
+            Assert.True(Play.Until(() => Play.IsActive(InfoMessageForm.TypeName), 5), "no walk question for node " + node);
+            Play.Frames(3);
+            Play.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget(yes ? "yesButton" : "noButton"));
+        }
+
+        // The walk answered, until the hero stands on the node and the camera that follows him has stopped.
+        public static bool Walk(uint node)
+        {
+            AnswerWalk(node, true);
+            Vector3 last = Vector3.zero;
+            return Play.Until(() => Location.instance.currentNode != null && Location.instance.currentNode.uid == node && !Location.instance.isMoving, 15)
+                && Play.Until(() => { Vector3 p = Camera.main.transform.position; bool still = (p - last).sqrMagnitude < 1e-6f; last = p; return still; }, 10);
+        }
+
+        public static void GoTo(uint node)
+        {
+            if (Location.instance.currentNode.uid != node)
+                Assert.True(Walk(node));
+        }
+
+        // The shop button of the node the hero stands on.
+        public static NodeShopForm OpenShop()
+        {
+            Play.Click(Node(Location.instance.currentNode.uid).infoWiget.getNodeShopButton());
+            Assert.True(Play.Until(() => Play.IsActive(NodeShopForm.TypeName), 5));
+            Play.Frames(3);
+            return (NodeShopForm)Manager.Singleton.FindForm(NodeShopForm.TypeName);
+        }
+
+        // The elder's portrait in the panel's actors row, clicked where he stands.
+        public static ActorDialogForm TalkToElder()
+        {
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            ActorWidget elder = null;
+            Assert.True(Play.Until(() => (elder = Actors(panel.FindWidget("actors_panel")).FirstOrDefault(a => a.data.actorUid == 1)) != null, 5));
+            Play.Frames(10);
+            Play.Click(elder.actorButton);
+            Assert.True(Play.Until(() => Play.IsActive(ActorDialogForm.TypeName), 5));
+            Play.Frames(3);
+            return (ActorDialogForm)Manager.Singleton.FindForm(ActorDialogForm.TypeName);
+        }
+
+        static System.Collections.Generic.IEnumerable<ActorWidget> Actors(Widget widget)
+        {
+            for (var it = widget.FirstChild; it != null; it = it.Next)
+            {
+                if (it.Value is ActorWidget && it.Value.Visible)
+                    yield return (ActorWidget)it.Value;
+                foreach (ActorWidget a in Actors(it.Value))
+                    yield return a;
+            }
+        }
+    }
+}
