@@ -73,13 +73,22 @@ namespace GameServer
         // has no GameCore of its own: the shared rules read the coefficients and items through its session.
         private static void _loadRules()
         {
-            if (GameCore.getSession() == null && GameCore.instance == null)
-                typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Logic.LogicSession());
+            ensureSession();
             DataStructs.ArmyUnit.init(ResourceLoader.getArmyUnitData());
             DataStructs.GroupsArmyUnit.loadData(ResourceLoader.getGroupUnitsData());
             AbilityBase.loadData();
             Runes.RuneManager.instance.loadRunesDataForClient();
             ItemsCollections.Manager.loadDataForClientCode();
+        }
+
+        /// <summary>
+        /// The session the shared code reads the game's data through (the unit table, the experience table), made once
+        /// in a server process with no game client of its own.
+        /// </summary>
+        public static void ensureSession()
+        {
+            if (GameCore.getSession() == null && GameCore.instance == null)
+                typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Logic.LogicSession());
         }
 
         // A blank model: the bones root AnimationPlayer looks up and the clips the rules play, woken once and put to sleep.

@@ -22,16 +22,16 @@ namespace GameServer
         {
             _readStacks(root, "units_store", store);
             _readStacks(root, "graveyard", graveyard);
-            foreach (CStorageFolder f in _folders(root, "equipment"))
+            foreach (CStorageFolder f in folders(root, "equipment"))
                 equipment[f.GetItemAsUInt("slot")] = f.GetItemAsUInt("item");
-            foreach (CStorageFolder f in _folders(root, "creature_upgrades"))
+            foreach (CStorageFolder f in folders(root, "creature_upgrades"))
                 creatureUpgrades[f.GetItemAsUInt("creature")] = f.GetItemAsUInt("level");
-            foreach (CStorageFolder f in _folders(root, "spell_upgrades"))
+            foreach (CStorageFolder f in folders(root, "spell_upgrades"))
                 spellUpgrades[f.GetItemAsUInt("ability")] = f.GetItemAsUInt("level");
             CStorageFolder runeFolder = root.GetFolder("runes");
             if (runeFolder == null)
                 return;
-            foreach (CStorageFolder f in _folders(runeFolder, "store"))
+            foreach (CStorageFolder f in folders(runeFolder, "store"))
                 runes.store.Add(new RunesData.Item(f.GetItemAsUInt("item"), f.GetItemAsInt("count")));
             _readRunePanel(runeFolder, "attack", runes.activePanels.attackPanel);
             _readRunePanel(runeFolder, "castle", runes.activePanels.castlePanel);
@@ -39,7 +39,7 @@ namespace GameServer
 
         private static void _readRunePanel(CStorageFolder root, string name, List<RunesData.Item> panel)
         {
-            foreach (CStorageFolder f in _folders(root, name))
+            foreach (CStorageFolder f in folders(root, name))
             {
                 int slot = f.GetItemAsInt("slot");
                 if (slot >= 0 && slot < panel.Count)

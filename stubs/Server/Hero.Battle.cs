@@ -31,16 +31,16 @@ namespace GameServer
 
         partial void readBattle(CStorageFolder root)
         {
-            foreach (CStorageFolder f in _folders(root, "hot_spells"))
+            foreach (CStorageFolder f in folders(root, "hot_spells"))
                 hotSpells.Add(f.GetItemAsUInt("item"));
             CStorageFolder battle = new CStorageFolder();
             if (!CStorageSerializer.loadFromFile(Path.Combine(Application.dataPath, "stubs", "Server", "battle.xml"), battle))
                 return;
-            foreach (CStorageFolder f in _folders(battle, "legions"))
+            foreach (CStorageFolder f in folders(battle, "legions"))
                 ratings.legionRatingNeed.Add(f.GetItemAsDouble("rating"));
-            foreach (CStorageFolder f in _folders(battle, "titles"))
+            foreach (CStorageFolder f in folders(battle, "titles"))
                 ratings.titleWinCounts.Add(f.GetItemAsUInt("wins"));
-            foreach (CStorageFolder f in _folders(battle, "rivals"))
+            foreach (CStorageFolder f in folders(battle, "rivals"))
             {
                 Rival rival = new Rival { clientId = f.GetItemAsInt("client_id"), name = f.GetItemAsString("name"), level = f.GetItemAsUInt("level"), money = f.GetItemAsInt64("money") };
                 _readStacks(f, "army", rival.army);

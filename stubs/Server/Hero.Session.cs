@@ -9,7 +9,7 @@ namespace GameServer
     {
         partial void readSession(CStorageFolder root)
         {
-            foreach (CStorageFolder f in _folders(root, "client_flags"))
+            foreach (CStorageFolder f in folders(root, "client_flags"))
                 clientFlags[f.GetItemAsInt("type")] = f.GetItemAsUInt("value");
         }
     }

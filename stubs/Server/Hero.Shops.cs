@@ -20,7 +20,7 @@ namespace GameServer
             castle.name = c.GetItemAsString("name");
             castle.upgradeLevel = c.GetItemAsInt("level");
             castle.upgradeCompleteTime = c.GetItemAsInt("upgrade_end", 0);
-            foreach (CStorageFolder f in _folders(c, "structures"))
+            foreach (CStorageFolder f in folders(c, "structures"))
             {
                 CastleStructure s = new CastleStructure((CastleStructureType)f.GetItemAsInt("type"));
                 s.uid = f.GetItemAsInt("uid");

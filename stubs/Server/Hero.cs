@@ -94,17 +94,18 @@ namespace GameServer
 
         private static void _readStacks(CStorageFolder root, string name, List<Stack> stacks)
         {
-            foreach (CStorageFolder f in _folders(root, name))
+            foreach (CStorageFolder f in folders(root, name))
                 stacks.Add(new Stack { creature = f.GetItemAsUInt("creature"), count = f.GetItemAsUInt("count") });
         }
 
         private static void _readItems(CStorageFolder root, string name, List<Item> items)
         {
-            foreach (CStorageFolder f in _folders(root, name))
+            foreach (CStorageFolder f in folders(root, name))
                 items.Add(new Item { item = f.GetItemAsUInt("item"), count = f.GetItemAsUInt("count") });
         }
 
-        private static IEnumerable<CStorageFolder> _folders(CStorageFolder root, string name)
+        /// <summary>The folders of the named list folder of root (none when it is missing).</summary>
+        public static IEnumerable<CStorageFolder> folders(CStorageFolder root, string name)
         {
             CStorageFolder list = root.GetFolder(name);
             if (list == null)

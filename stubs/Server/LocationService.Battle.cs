@@ -1,5 +1,6 @@
 // The battle area's RAILocation calls (keys as AI/RProxy.AI.RAILocation.cs sends them): message 6 starts a battle on a
-// node's army (the army's session id; 1 an army, 2 a dungeon); the PvP pool (tryJoinPvPPool answers with the pool's
+// node's army (the army's session id; 1 an army, 2 a dungeon); the friends a dungeon asks for, bought in the item mall
+// (getDungeonTradeContext); the PvP pool (tryJoinPvPPool answers with the pool's
 // figures and pairs the hero with a rival when the seek's time has passed, leavePvPPool takes the hero out); the PvP
 // top (the hero and the rivals by rating); the scrolls of the hot spells panel.
 using System.Collections.Generic;
@@ -21,6 +22,12 @@ namespace GameServer
                     player.startNodeBattle(sessionId, data == 2);
                 else
                     player.client.onStartBattleFailed((int)ZalsaRio.UnityClient.BattleStartErrorCodes.CantFindArmyById);
+            });
+            on(0, "getDungeonTradeContext", args =>
+            {
+                string context = player.dungeonTrade((uint)(int)args[1], (int)args[2]);
+                ServerHost.Log("dungeon friends: trade of " + args[2] + " for army " + args[1] + (context.Length > 0 ? ": " + context : ": refused"));
+                return context;
             });
             on(53, "tryJoinPvPPool", args =>
             {

@@ -62,7 +62,7 @@ namespace GameServer
         public ItemForCreditList2 list()
         {
             ItemForCreditList2 list = new ItemForCreditList2();
-            foreach (CStorageFolder f in _folders("categories"))
+            foreach (CStorageFolder f in Hero.folders(data, "categories"))
             {
                 list.categories.categories.Add(new ItemCategory
                 {
@@ -70,7 +70,7 @@ namespace GameServer
                     minLevel = f.GetItemAsUInt("minLevel"), isHidden = f.GetItemAsInt("isHidden", 0) != 0,
                 });
             }
-            foreach (CStorageFolder f in _folders("lots"))
+            foreach (CStorageFolder f in Hero.folders(data, "lots"))
             {
                 ItemForCredits2 lot = new ItemForCredits2
                 {
@@ -84,7 +84,7 @@ namespace GameServer
                 lot.actualizePrice();
                 list.items.Add(lot);
             }
-            foreach (CStorageFolder f in _folders("crystalForReal"))
+            foreach (CStorageFolder f in Hero.folders(data, "crystalForReal"))
             {
                 list.crystalForReal.Add(new CrystalForReal
                 {
@@ -180,17 +180,6 @@ namespace GameServer
         {
             ItemCategory category = list().categories.categories.Find(c => c.category == lot.cat);
             return category != null ? category.minLevel : 0;
-        }
-
-        private static IEnumerable<CStorageFolder> _folders(string name)
-        {
-            CStorageFolder list = data.GetFolder(name);
-            for (int i = 0; list != null && i < list.Count; i++)
-            {
-                CStorageFolder f = list.GetItem(i) as CStorageFolder;
-                if (f != null)
-                    yield return f;
-            }
         }
 
         private static IEnumerable<uint> _ids(string name)

@@ -1,8 +1,9 @@
 // The battle area's part of a connected client: the armies that stand on the location's nodes (from the nodes' data:
 // the army templates of "farm" and "fdun", the arenas of "fare"), sent at login, on each arrival at a node and after each
-// battle; a battle the
-// hero starts on a node's army or against a rival of the pool (the asynchronous PvP); and what a finished battle
-// changes in the hero (experience, money, scrolls, army losses to the graveyard, the army's cooldown) before the hero is back on the map.
+// battle; the dungeons whose battle asks for friends (OnSetDungeons at login) and the friends hired for them in the item
+// mall; a battle the hero starts on a node's army or against a rival of the pool (the asynchronous PvP); and what a
+// finished battle changes in the hero (experience, money, scrolls, army losses to the graveyard, the army's cooldown, a
+// won dungeon's friends) before the hero is back on the map.
 using System;
 using System.Collections.Generic;
 using Battle1;
@@ -25,10 +26,29 @@ namespace GameServer
         /// <summary>The result of the hero's last battle.</summary>
         public BattleResult lastBattle { get; private set; }
 
+        /// <summary>
+        /// The dungeons whose battle asks for friends (the node data's "friends" of its "fdun" entry), each with the friends
+        /// the hero has for it (a friend bought in the item mall is int.MinValue, HeroDungeonInfo.addFriend).
+        /// </summary>
+        public readonly HeroDungeons dungeons = new HeroDungeons();
+
         // The armies again each time the hero arrives at a node: the client marks the subnodes of the node it stands on.
         partial void loginBattle()
         {
+            BattleArena.ensureSession();
             client.onSetRatingsManagerData(hero.ratings);
+            foreach (NodeArmy army in nodeArmies())
+            {
+                if (army.isDungeon && army.friends > 0 && army.template != null)
+                {
+                    dungeons.requests.Add(new HeroDungeonInfo
+                    {
+                        nodeId = army.node.uid, armyId = army.template.uid, limitCount = army.friends,
+                        acceptedClients = new List<int>(), requestId = string.Empty,
+                    });
+                }
+            }
+            client.OnSetDungeons(dungeons);
             sendNodeArmies();
             nodeReached += node => sendNodeArmies();
         }
@@ -63,7 +83,7 @@ namespace GameServer
                 if (node.dungeonArmyInfo != null)
                 {
                     foreach (NodeDungeonArmyInfo info in node.dungeonArmyInfo)
-                        armies.Add(new NodeArmy(node, info.armyId, info.index, true, info.stamina, 0));
+                        armies.Add(new NodeArmy(node, info.armyId, info.index, true, info.stamina, 0) { friends = (int)info.friends });
                 }
             }
             return armies;
@@ -100,6 +120,8 @@ namespace GameServer
                 error = BattleStartErrorCodes.CantStartBattleWithEmptyPlayerArmy;
             else if (hero.stamina < army.stamina)
                 error = BattleStartErrorCodes.InternalServerError;
+            else if (isDungeon && dungeon(army) != null && !dungeon(army).canStartBattle())
+                error = BattleStartErrorCodes.CantFindArmyById;
             if (error != BattleStartErrorCodes.NoError)
             {
                 ServerHost.Log("battle on army " + sessionId + " not started: " + error);
@@ -113,6 +135,36 @@ namespace GameServer
                 armyTemplateId = army.template.uid, mobLevel = army.level,
             });
             _startBattle(data, army, null);
+        }
+
+        /// <summary>The friends' record of the dungeon's army, or null when its battle asks for none.</summary>
+        public HeroDungeonInfo dungeon(NodeArmy army)
+        {
+            return dungeons.requests.Find(d => d.nodeId == army.node.uid && army.template != null && d.armyId == army.template.uid);
+        }
+
+        /// <summary>
+        /// Friends for the dungeon of the army template on the hero's node, bought in the item mall (RAILocation
+        /// getDungeonTradeContext: the trade of the BuyDungeonFriend feature item, count friends): once paid, the items are
+        /// spent on the friends and the client hears of them as of a friend's accept (MESSAGE_TYPE_DUNGEON_ACCEPT).
+        /// </summary>
+        public string dungeonTrade(uint armyTemplate, int count)
+        {
+            HeroDungeonInfo info = dungeons.requests.Find(d => d.nodeId == hero.nodeId && d.armyId == armyTemplate);
+            uint item = ArmyRules.instance.coefficients.getFeatureItem(FeatureBuyType.BuyDungeonFriend);
+            if (info == null || count <= 0 || count > info.getNeededFriends())
+                return string.Empty;
+            return mall.openTrade(hero, item, count, () =>
+            {
+                for (int i = 0; i < count; i++)
+                    Mall.take(hero, item);
+                int bought = int.MinValue + count;
+                info.addFriend(bought);
+                storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_ACCEPT, new HeroDungeonRequest
+                {
+                    nodeId = info.nodeId, armyId = info.armyId, limitCount = info.limitCount, acceptedClient = bought, needClientUpdate = true,
+                });
+            });
         }
 
         /// <summary>
@@ -217,6 +269,13 @@ namespace GameServer
             }
             if (finished.army != null && result.battleEndType == BattleEndType.WinHero && finished.army.cooldownPeriod > 0)
                 hero.armyCooldowns[finished.army.sessionId] = DateTime.UtcNow.AddSeconds(finished.army.cooldownPeriod);
+            // A won dungeon has had its friends: the next battle there asks for them again.
+            HeroDungeonInfo done = finished.army != null && finished.army.isDungeon ? dungeon(finished.army) : null;
+            if (done != null && result.battleEndType == BattleEndType.WinHero)
+            {
+                done.acceptedClients.Clear();
+                storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_COMPLETE, done.getSimpleInfo());
+            }
             client.onFinishBattle(result);
             gainExperience(result.addExp);
             sendNodeArmies();
@@ -240,6 +299,9 @@ namespace GameServer
         public readonly bool isDungeon;
         public readonly int stamina;
         public readonly int cooldownPeriod;
+
+        /// <summary>The friends a dungeon's battle asks for (its data's "friends").</summary>
+        public int friends;
 
         public NodeArmy(NodeDescription node, uint templateId, int index, bool isDungeon, int stamina, int cooldownPeriod)
         {

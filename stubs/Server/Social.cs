@@ -66,9 +66,9 @@ namespace GameServer
                 return social;
             social.maxGiftsPerDay = folder.GetItemAsUInt("max_gifts_per_day", 0);
             social.elo = folder.GetItemAsDouble("elo", 0);
-            foreach (CStorageFolder f in _folders(folder, "gift_items"))
+            foreach (CStorageFolder f in Hero.folders(folder, "gift_items"))
                 social.giftItems[f.GetItemAsUInt("level")] = f.GetItemAsUInt("item");
-            foreach (CStorageFolder f in _folders(folder, "neighbours"))
+            foreach (CStorageFolder f in Hero.folders(folder, "neighbours"))
             {
                 social.neighbours.Add(new Neighbour
                 {
@@ -80,7 +80,7 @@ namespace GameServer
                     elo = f.GetItemAsDouble("elo", 0)
                 });
             }
-            foreach (CStorageFolder f in _folders(folder, "clans"))
+            foreach (CStorageFolder f in Hero.folders(folder, "clans"))
             {
                 Clan clan = new Clan
                 {
@@ -92,33 +92,20 @@ namespace GameServer
                     message = f.GetItemAsString("message", string.Empty),
                     points = f.GetItemAsInt64("points", 0)
                 };
-                foreach (CStorageFolder m in _folders(f, "members"))
+                foreach (CStorageFolder m in Hero.folders(f, "members"))
                 {
                     int clientId = m.GetItemAsInt("client_id");
                     clan.members.Add(new ClanDescription.ClanMember { heroId = (ulong)clientId, clientId = clientId, memberType = (ClanDescription.ClanMember.MemberType)m.GetItemAsInt("type", 0) });
                 }
-                foreach (CStorageFolder m in _folders(f, "invited"))
+                foreach (CStorageFolder m in Hero.folders(f, "invited"))
                     clan.invited.Add(m.GetItemAsInt("client_id"));
                 social.clans.Add(clan);
             }
-            foreach (CStorageFolder f in _folders(folder, "gifts"))
+            foreach (CStorageFolder f in Hero.folders(folder, "gifts"))
                 social.gifts.Add(new PlayerGiftInfo { fromPlayer = (ulong)f.GetItemAsInt("from"), itemId = f.GetItemAsUInt("item"), time = f.GetItemAsUInt("time") });
-            foreach (CStorageFolder f in _folders(folder, "gifted"))
+            foreach (CStorageFolder f in Hero.folders(folder, "gifted"))
                 social.gifted.Add(f.GetItemAsInt("client_id"));
             return social;
-        }
-
-        private static IEnumerable<CStorageFolder> _folders(CStorageFolder root, string name)
-        {
-            CStorageFolder list = root.GetFolder(name);
-            if (list == null)
-                yield break;
-            foreach (CStorageItem item in list.Items)
-            {
-                CStorageFolder folder = item as CStorageFolder;
-                if (folder != null)
-                    yield return folder;
-            }
         }
 
         public Neighbour neighbour(int clientId)

@@ -19,7 +19,8 @@ namespace Game.Tests
     // arena the game loads (the player's level table and the creatures bundle), by taps on the cells and the buttons the
     // attack widget offers over them, the hot scroll panel and the arena's own buttons; the server stand-in answers with
     // its own copy of the battle (the shared rules) and plays the other side. Data: Resources/data (the forest's wolves,
-    // template 1 on node 4, the crypt's guards, template 2 on node 5, the grid test_arena), stubs/Server/hero.xml (ten
+    // template 1 on node 4, the crypt's guards, template 2 on node 5, whose battle asks for two friends, the grid test_arena,
+    // the hired friend's item 3901 in base_coefficients' featureItems and stubs/Server/shop.xml), stubs/Server/hero.xml (ten
     // footmen, the Lightning scroll on the hot spells panel) and battle.xml (the rivals of the PvP pool).
     // The rules tests build the server's copy of a battle (BattleArena) from the same data the client gets.
     public class BattleTests : IClassFixture<LoggedIn>
@@ -78,6 +79,12 @@ namespace Game.Tests
         // army's button on its subnode, the army's form and its start (the hero walks to the subnode, then the battle begins).
         static void StartFromMap(uint node, bool dungeon)
         {
+            Start(OpenArmy(node, dungeon));
+        }
+
+        // The army's form opened from its button on the node's subnode; its start button.
+        static Widget OpenArmy(uint node, bool dungeon)
+        {
             Map.GoTo(node);
             ArmyNodeWidget army = null;
             Assert.True(Play.Until(() => (army = (ArmyNodeWidget)Manager.Singleton.FindForm("AdventurePanel").FindWidget(w =>
@@ -88,8 +95,29 @@ namespace Game.Tests
             Widget start = Manager.Singleton.FindForm("ArmyInfoForm").FindWidget("btnStartBattle");
             Assert.True(Play.Until(() => start.Visible && start.Enabled, 5));
             Play.Frames(3);
-            Play.Click(start);
-            Assert.True(Location.isPlayerFakeMoving());
+            CloseInvitation();
+            return start;
+        }
+
+        // The game's invitation to bring friends (InviteFriendForm, offered on the army form's first opening in every few
+        // sessions), closed when it has come over the army's form.
+        static void CloseInvitation()
+        {
+            if (Play.IsActive("InviteFriendForm"))
+                Play.Click(Manager.Singleton.FindForm("InviteFriendForm").FindWidget("globalCloseBtn"));
+        }
+
+        static void Start(Widget start)
+        {
+            // The start, clicked again while the army's form stays open.
+            for (int i = 0; i < 3 && Play.IsActive("ArmyInfoForm"); i++)
+            {
+                Play.Frames(3);
+                CloseInvitation();
+                Play.Click(start);
+                Play.Until(() => Location.isPlayerFakeMoving() || !Play.IsActive("ArmyInfoForm"), 2);
+            }
+            Assert.True(Location.isPlayerFakeMoving(), "the start did not send the hero to the army's subnode");
             Assert.True(Play.Until(HeroTurn, 30), "the battle did not come to the hero's turn");
         }
 
@@ -177,13 +205,25 @@ namespace Game.Tests
             // The beaten army rests for its cooldown.
             Assert.True(Play.Until(() => DateTime.FromBinary(Session.playerData.activeArmies.Find(a => a.nodeId == 4).cooldownTime) > DateTime.UtcNow, 5));
         }
+
         [Fact]
-        public void AMoveOutOfReachIsRefusedAndTheCryptsBattleEndsByEscape()
+        public void TheCryptsFriendsAreHiredThenAMoveOutOfReachIsRefusedAndItsBattleEndsByEscape()
         {
             HeroDescription before = Session.playerData.description;
-            long money = before.money;
+            long money = before.money, crystals = Play.Server.hero.crystal;
             uint exp = before.Exp;
-            StartFromMap(5, true);
+
+            // The crypt's battle asks for two friends: its start opens the crew's form, where the hero hires both in the
+            // item mall (the hidden lot of the BuyDungeonFriend item, 3 crystals each, and the purchase's confirmation); then the
+            // start goes.
+            Widget start = OpenArmy(5, true);
+            Play.Click(start);
+            Press("DungeonFriendsForm", "buyBtn");
+            Press("InfoMessageForm", "yesButton");
+            Assert.True(Play.Until(() => Session.playerData.dungeonManager.getDungeonInfo(5, 2).canStartBattle(), 10), "the friends were not hired");
+            Assert.Equal(crystals - 6, Play.Server.hero.crystal);
+            Play.Click(Manager.Singleton.FindForm("DungeonFriendsForm").FindWidget("globalCloseBtn"));
+            Start(start);
 
             // A cell beyond the stack's move range: the path finder finds no way to it, the widget offers no move, and
             // the stack stays where it is.

@@ -36,7 +36,9 @@ namespace Game.Tests
             Form panel = Manager.Singleton.FindForm("AdventurePanel");
             Widget bar = panel.FindWidget("hero_info_bar");
             Assert.Equal("1,500", ((RichTextWidget)bar.FindWidget("money_label")).Text);
-            Assert.Equal("3", ((ButtonWidget)bar.FindWidget("experience_bar").FindWidget("currentLevel")).Text);
+            // The experience bar carries the level an earlier bar showed, and moves to the hero's on its own frames.
+            var level = (ButtonWidget)bar.FindWidget("experience_bar").FindWidget("currentLevel");
+            Assert.True(Play.Until(() => level.Text == "3", 5), "level shown: " + level.Text);
 
             // The hero's own place in the panel's friends bar: the name and level the server's neighbour manager gives.
             Assert.True(Play.Until(() => HeroInFriendsBar(panel) == "Aldric 3"));
