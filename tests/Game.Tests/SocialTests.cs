@@ -93,9 +93,14 @@ namespace Game.Tests
             Play.Click(message.FindWidget("apply"));
             Assert.True(Play.Until(() => Text(info, "message") == "Meet at the castle"));
 
-            // The hero's own row: its settings offer leaving, and the clan, left empty, is gone.
-            Play.Click(row);
-            Play.Click(info.FindWidget("setup"));
+            // The hero's own row: its settings offer leaving, and the clan, left empty, is gone. The member list is built
+            // again when the server's answers come, which drops a selection made before: the row is taken as it stands.
+            Assert.True(Play.Until(() =>
+            {
+                Play.Click(All<ClanInfoItemWidget>(info)[0]);
+                Play.Click(info.FindWidget("setup"));
+                return Play.IsActive(ClanSettingsForm.TypeName);
+            }, 5), "the settings open");
             Form settings = Manager.Singleton.FindForm(ClanSettingsForm.TypeName);
             Play.Click(settings.FindWidget("turnOut_small"));
             Assert.True(Play.Until(() => Play.IsActive(InfoMessageForm.TypeName)));
