@@ -41,15 +41,20 @@ namespace Gui
 		{
 			get
 			{
-				if (_instance == null)
+				// A restart's new session gets a manager of its own; the books attached keep their listeners.
+				if (_instance == null || (_instance._session != GameCore.getSession() && GameCore.getSession() != null))
 				{
+					RunebookManager last = _instance;
 					_instance = new RunebookManager();
+					if (last != null)
+						_instance.onUpdatePanelListener = last.onUpdatePanelListener;
 				}
 
 				return _instance;
 			}
 		}
 		private		static	RunebookManager		_instance	= null;
+		private		LogicSession			_session;
 		protected		uint					_iRequestCache;
 		/// <summary>
 		/// Each read advances the counter. Reading it in a debugger or log uses up an id.
@@ -173,6 +178,7 @@ namespace Gui
 
 		private	RunebookManager()
 		{
+			_session = GameCore.getSession();
 			GameCore.getSession().heroDescUpdated	+= this.onUpdateHeroDescriptionFunc;
 		}
 

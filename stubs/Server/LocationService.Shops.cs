@@ -2,7 +2,7 @@
 // purchase that uses it (the BUY_ITEM_IN_ITEM_MALL message, "item;context;lot;price;feature" and the count, for every
 // trade context the areas open through Player.mall), and the use of
 // the shops' goods from the inventory: a lottery box gives three of its contents, a stamina potion its stamina, a bag of
-// gold its gold.
+// gold its gold; and the raid's calls (LocationService.Siege.cs).
 using System;
 using System.Collections.Generic;
 using Loot;
@@ -27,6 +27,7 @@ namespace GameServer
             });
             message(BuyItemInItemMall, "BUY_ITEM_IN_ITEM_MALL", (objectTo, strData, count) => _buy(strData, count));
             itemUser(_useShopGoods);
+            registerSiege();
         }
 
         private void _buy(string strData, int count)

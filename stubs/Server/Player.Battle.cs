@@ -1,9 +1,9 @@
 // The battle area's part of a connected client: the armies that stand on the location's nodes (from the nodes' data:
 // the army templates of "farm" and "fdun", the arenas of "fare"), sent at login, on each arrival at a node and after each
 // battle; the dungeons whose battle asks for friends (OnSetDungeons at login) and the friends hired for them in the item
-// mall; a battle the hero starts on a node's army or against a rival of the pool (the asynchronous PvP); and what a
-// finished battle changes in the hero (experience, money, scrolls, army losses to the graveyard, the army's cooldown, a
-// won dungeon's friends) before the hero is back on the map.
+// mall; a battle the hero starts on a node's army or against a rival (the asynchronous PvP of the pool, or the siege of
+// the rival's castle: Player.Siege.cs); and what a finished battle changes in the hero (experience, money, scrolls, army
+// losses to the graveyard, the army's cooldown, a won dungeon's friends) before the hero is back on the map.
 using System;
 using System.Collections.Generic;
 using Battle1;
@@ -96,7 +96,11 @@ namespace GameServer
             {
                 DateTime end;
                 hero.armyCooldowns.TryGetValue(army.sessionId, out end);
-                (army.isDungeon ? dungeon : normal).Add(army.describe(end));
+                NodeArmyDescription description = army.describe(end);
+                // The hero's quests that count this army (the map's quest guide looks for its marker by them).
+                if (army.template != null)
+                    description.army.quests = questsCounting(Logic.CCounter.getKilledArmyCounterName(army.template.uid));
+                (army.isDungeon ? dungeon : normal).Add(description);
             }
             client.onSetNodeArmies(hero.nodeId, normal, dungeon);
         }
@@ -169,27 +173,50 @@ namespace GameServer
 
         /// <summary>
         /// The pool pairs the hero with a rival (RAILocation.tryJoinPvPPool): an asynchronous battle against the copy of
-        /// the rival whose level is nearest the hero's, fought by the server; the copy's id is the rival's with the fake
-        /// player flag (Protocol.ObjectId.isFakePlayer).
+        /// the rival whose level is nearest the hero's, fought by the server.
         /// </summary>
         public bool startRivalBattle()
         {
-            if (battle != null || hero.rivals.Count == 0 || !hero.army.Exists(s => s.count > 0))
-                return false;
-            Hero.Rival rival = hero.rivals[0];
+            Hero.Rival rival = nearestRival(null);
+            return rival != null && startRivalBattle(rival, rival.army, null, null, new ClientAPvpInfo());
+        }
+
+        /// <summary>The rival whose level is nearest the hero's, of those the condition takes (null: all); null when none.</summary>
+        public Hero.Rival nearestRival(Predicate<Hero.Rival> cond)
+        {
+            Hero.Rival nearest = null;
             foreach (Hero.Rival r in hero.rivals)
             {
-                if (Math.Abs((long)r.level - hero.level) < Math.Abs((long)rival.level - hero.level))
-                    rival = r;
+                if ((cond == null || cond(r)) && (nearest == null || Math.Abs((long)r.level - hero.level) < Math.Abs((long)nearest.level - hero.level)))
+                    nearest = r;
             }
-            InitBattleData data = _battleData(BattleMode.AsyncPvp, null);
+            return nearest;
+        }
+
+        /// <summary>
+        /// An asynchronous battle against the copy of the rival, fought by the server: its stacks (the rival's army, or
+        /// the garrison of his castle in a raid) on the arena's scene and grid (the location's first arena where none is
+        /// named), with the APvP info that strengthens the defenders. The copy's id is the rival's with the fake player
+        /// flag (Protocol.ObjectId.isFakePlayer).
+        /// </summary>
+        public bool startRivalBattle(Hero.Rival rival, List<Hero.Stack> stacks, string scene, string grid, ClientAPvpInfo info)
+        {
+            if (battle != null || !hero.army.Exists(s => s.count > 0))
+                return false;
+            InitBattleData data = _battleData(BattleMode.AsyncPvp, scene, grid);
+            data.players.Add(new BattleClientProtocol.Player { objectId = rivalId(rival), side = SideType.DEFENDER, battleHeroDesc = rivalCopy(rival, stacks) });
+            data.aPvpInfo = info;
+            return _startBattle(data, null, rival);
+        }
+
+        /// <summary>The copy of the rival as a battle describes him: his stacks as its active army.</summary>
+        public static BattleHeroDescription rivalCopy(Hero.Rival rival, List<Hero.Stack> stacks)
+        {
             BattleHeroDescription copy = new BattleHeroDescription { name = rival.name, level = rival.level, clientId = rival.clientId, money = rival.money };
             copy.heroId = rivalId(rival).value;
-            for (int i = 0; i < rival.army.Count && i < copy.activeArmyDescription.stacks.Count; i++)
-                copy.activeArmyDescription.stacks[i] = new StackDescription(rival.army[i].creature, rival.army[i].count);
-            data.players.Add(new BattleClientProtocol.Player { objectId = rivalId(rival), side = SideType.DEFENDER, battleHeroDesc = copy });
-            data.aPvpInfo = new ClientAPvpInfo();
-            return _startBattle(data, null, rival);
+            for (int i = 0; i < stacks.Count && i < copy.activeArmyDescription.stacks.Count; i++)
+                copy.activeArmyDescription.stacks[i] = new StackDescription(stacks[i].creature, stacks[i].count);
+            return copy;
         }
 
         public static ObjectId rivalId(Hero.Rival rival)
@@ -197,15 +224,20 @@ namespace GameServer
             return new ObjectId((1UL << 33) | (uint)rival.clientId);
         }
 
-        // The arena the node's data names (its scene and grid; the location's first arena when the node names none), the
-        // hero as the aggressor.
+        // The arena the node's data names.
         private InitBattleData _battleData(BattleMode mode, NodeArenaInfo arena)
+        {
+            return _battleData(mode, arena != null ? arena.name : null, arena != null ? arena.grid : null);
+        }
+
+        // The arena's scene and grid (the location's first arena where none is named), the hero as the aggressor.
+        private InitBattleData _battleData(BattleMode mode, string scene, string grid)
         {
             InitBattleData data = new InitBattleData();
             data.battleId = _nextBattleId++;
             data.battleMode = mode;
-            data.arenaSceneName = arena != null ? arena.name : "city";
-            data.arenaGridName = arena != null && !string.IsNullOrEmpty(arena.grid) ? arena.grid : "test_arena";
+            data.arenaSceneName = !string.IsNullOrEmpty(scene) ? scene : "city";
+            data.arenaGridName = !string.IsNullOrEmpty(grid) ? grid : "test_arena";
             data.players.Add(new BattleClientProtocol.Player { objectId = playerId, side = SideType.AGGRESSOR, battleHeroDesc = new BattleHeroDescription(describe()) });
             return data;
         }
@@ -226,7 +258,8 @@ namespace GameServer
 
         /// <summary>
         /// What the battle's result changes in the hero: the gold, the scrolls used, the stacks lost (to the graveyard),
-        /// the experience (and the levels it passes: the map area's gainExperience); a beaten army rests for its cooldown. The client gets onFinishBattle, the hero
+        /// the experience (and the levels it passes: the map area's gainExperience); a beaten army rests for its cooldown, a
+        /// beaten rival loses the gold taken from him. The client gets onFinishBattle, the hero
         /// and the armies again, and enters the location.
         /// </summary>
         public void onBattleFinished(BattleService finished)
@@ -269,6 +302,12 @@ namespace GameServer
             }
             if (finished.army != null && result.battleEndType == BattleEndType.WinHero && finished.army.cooldownPeriod > 0)
                 hero.armyCooldowns[finished.army.sessionId] = DateTime.UtcNow.AddSeconds(finished.army.cooldownPeriod);
+            // The gold a won asynchronous battle takes is the rival's loss.
+            if (finished.rival != null)
+                finished.rival.money = Math.Max(0, finished.rival.money - result.goldReward.stolenGold);
+            // A beaten army counts for the quests that ask for it.
+            if (finished.army != null && finished.army.template != null && result.battleEndType == BattleEndType.WinHero)
+                countQuests(Logic.CCounter.getKilledArmyCounterName(finished.army.template.uid), 1);
             // A won dungeon has had its friends: the next battle there asks for them again.
             HeroDungeonInfo done = finished.army != null && finished.army.isDungeon ? dungeon(finished.army) : null;
             if (done != null && result.battleEndType == BattleEndType.WinHero)

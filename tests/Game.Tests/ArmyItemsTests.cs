@@ -38,7 +38,7 @@ namespace Game.Tests
 
         // A finger goes down on from, moves a third of its size within it (the code's drag threshold), moves over to and
         // lifts there; over runs while it is over to.
-        static void Drag(Widget from, Widget to, System.Action over = null)
+        internal static void Drag(Widget from, Widget to, System.Action over = null)
         {
             Vector2 a = Centre(from), b = Centre(to);
             Input.QueueTouch(TouchPhase.Began, a.x, a.y);
@@ -58,6 +58,14 @@ namespace Game.Tests
             return (StoreUnitWidget)ArmyManagerForm.Form.FindWidget("armyPanel").FindWidget(slot.ToString());
         }
 
+        // The army manager on the footmen's race tab (Kingdom; the form keeps the tab last chosen).
+        static void OpenArmyManager()
+        {
+            Play.Click(Panel("armyManagerBtn"));
+            Play.Frames(5);
+            Play.Click(ArmyManagerForm.Form.FindWidget("store_tab_0"));
+        }
+
         static StoreUnitWidget Store(uint creature)
         {
             return ArmyManagerForm.Form.unitWidgets.First(w => w.creatureUid == creature);
@@ -71,8 +79,7 @@ namespace Game.Tests
         [Fact]
         public void AUnitMovesFromTheArmyToTheGarrisonAndBack()
         {
-            Play.Click(Panel("armyManagerBtn"));
-            Play.Frames(5);
+            OpenArmyManager();
             uint footmen = Of(Hero.army, Footman).count + Of(Hero.store, Footman).count;
 
             // The army's footmen to the store, the garrison's tab, the store's footmen to the garrison's second slot.
@@ -123,8 +130,7 @@ namespace Game.Tests
         [Fact]
         public void TheGarrisonKeepsItsLastStackWithTheGamesMessage()
         {
-            Play.Click(Panel("armyManagerBtn"));
-            Play.Frames(5);
+            OpenArmyManager();
             Play.Click(ArmyManagerForm.Form.FindWidget("garrison_tab"));
             Drag(Stack(0), Store(Archer));
 
@@ -140,8 +146,7 @@ namespace Game.Tests
         [Fact]
         public void ACreatureIsUpgradedForItsTacticBookAndGoldAndWithoutBooksTheShopOpens()
         {
-            Play.Click(Panel("armyManagerBtn"));
-            Play.Frames(5);
+            OpenArmyManager();
             Play.Click(Stack(0));
             Play.Click(ArmyManagerForm.Form.unitInfoWidget.FindWidget("btnUpdrade"));
             UpgradeCreatureForm form = UpgradeCreatureForm.theForm;

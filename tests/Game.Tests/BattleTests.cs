@@ -29,7 +29,7 @@ namespace Game.Tests
         static Arena A { get { return Session.arena; } }
         static Widget AttackWidget { get { return Manager.Singleton.FindForm("ArenaForm").FindWidget("attack_widget"); } }
 
-        static bool HeroTurn()
+        internal static bool HeroTurn()
         {
             Arena a = A;
             return a != null && a.bl != null && a.bl.started && a.commandManager.isNotCmd && !AnimationPlayer.isPlayedAnims()
@@ -123,7 +123,7 @@ namespace Game.Tests
 
         // The hero's turns until the battle ends: the hot spell once on the nearest enemy, then the strongest thing a tap
         // offers: an attack from the side the widget offers, else a step towards the nearest enemy.
-        static int Fight(bool spell)
+        internal static int Fight(bool spell)
         {
             int actions = 0;
             while (Play.Until(() => HeroTurn() || Play.IsActive("BattleResultForm"), 30) && !Play.IsActive("BattleResultForm"))

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Gui;
 using Logic;
@@ -7,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The shops as a person plays them, with the server stand-in: the minishops, the premium shop, the real money packs,
-    // the lottery box.
+    // the lottery box; and the map's raid on a rival's castle, its siege fought on the castle's arena.
     public class CastleShopTests : IClassFixture<LoggedIn>
     {
         static LogicSession Session
@@ -177,6 +178,69 @@ namespace Game.Tests
             Assert.Equal(0u, Count(2501));
             Assert.Equal(crystals, Session.playerData.description.crystal);
             Play.Click(shop.FindWidget("globalCloseBtn"));
+        }
+
+        // ---- the raid on a rival's castle ----
+
+        // The raid button offers the rival's castle with its garrison; the attack with an army of one stack gets the game's
+        // message and, on its yes, the army manager, where the reserve's wolves join the army; the attack then besieges the
+        // castle: the siege's scene and board, the garrison strengthened by the castle's wall, played by the server, fought
+        // by taps until the result, which takes the rival's gold; the raid's stamina is spent.
+        [Fact]
+        public void TheRaidButtonLeadsToTheRivalsGarrisonWhoseAttackBesiegesHisCastleToTheResult()
+        {
+            Play.Click(Panel.FindWidget("raidBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(GarrisonArmyInfoForm.TypeName)));
+            Play.Frames(2);
+            Form garrison = Manager.Singleton.FindForm(GarrisonArmyInfoForm.TypeName);
+            Assert.Equal("Halvard", ((RichTextWidget)garrison.FindWidget("txtEmenyName")).Text);
+            Assert.Equal("Level 3", ((RichTextWidget)garrison.FindWidget("txtEmenyLevelValue")).Text);
+            Assert.Equal("Attack (2 stamina)", ((ButtonWidget)garrison.FindWidget("btnStartBattle")).Text);
+            // Its help, closed with Escape.
+            Play.Click(garrison.FindWidget("info_button"));
+            Assert.True(Play.IsActive(HelpRaidForm.TypeName));
+            PlayerLoop.KeyDown(KeyCode.Escape);
+            Play.Frames(1);
+            PlayerLoop.KeyUp(KeyCode.Escape);
+            Assert.True(Play.Until(() => !Play.IsActive(HelpRaidForm.TypeName) && Play.IsActive(GarrisonArmyInfoForm.TypeName)));
+
+            Play.Click(garrison.FindWidget("btnStartBattle"));
+            Assert.Equal("This battle takes an army of at least 2 stacks. Open your army?", Answer("yesButton"));
+            Assert.True(Play.Until(() => ArmyManagerForm.Form != null));
+            Play.Frames(5);
+            // The wolves' race tab (data/army_units), then a wolf of the reserve to the army's second slot.
+            Play.Click(ArmyManagerForm.Form.FindWidget("store_tab_3"));
+            ArmyItemsTests.Drag(ArmyManagerForm.Form.unitWidgets.First(w => w.creatureUid == 102), ArmyManagerForm.Form.FindWidget("armyPanel").FindWidget("1"));
+            Assert.True(Play.Until(() => Session.playerData.description.activeArmyDescription.countNonEmptyStacks == 2));
+            ArmyManagerForm.Form.Close();
+
+            long stamina = Hero.stamina, money = Hero.money, rivalMoney = Hero.rivals.First(r => r.name == "Halvard").money;
+            Play.Click(garrison.FindWidget("btnStartBattle"));
+            Assert.True(Play.Until(BattleTests.HeroTurn, 30), "the siege did not come to the hero's turn");
+            Assert.Equal("acastle_01_siege_01", PlayerLoop.loadedLevelName);
+            Assert.Equal("acastle_01_siege_01", Session.arena.bl.arenaBoardBase.arenaGridName);
+            Assert.Equal(Battle1.BattleMode.AsyncPvp, Session.arena.bl.battleMode);
+            var enemies = new List<Units.UnitStackBase>();
+            Session.arena.bl.stackContainer.enumStacks(us => us.startSide == Battle1.SideType.DEFENDER, enemies.Add, false);
+            Assert.Equal(new uint[] { 102, 103 }, enemies.Select(e => e.unitBase.creatureId).OrderBy(c => c));
+            Assert.All(enemies, e => Assert.True(e.owner.isFakePlayer));
+            // The wall (level 1) gives the defenders its 5 defence: the wolves' 10 become 15.
+            Assert.Equal(15, enemies.First(e => e.unitBase.creatureId == 102).unitBase.defence);
+
+            BattleTests.Fight(false);
+            GameServer.Player player = Play.Server.lobby.players.First();
+            Assert.Equal(Battle1.BattleMode.AsyncPvp, player.lastBattle.battleMode);
+            Assert.Equal(SharedTypes.BattleEndType.WinHero, player.lastBattle.battleEndType);
+            int stolen = player.lastBattle.goldReward.stolenGold;
+            Assert.True(stolen > 0);
+            Play.Frames(3);
+            Form result = Manager.Singleton.FindForm("BattleResultForm");
+            Assert.EndsWith("taken from the enemy +" + stolen, ((RichTextWidget)result.FindWidget("gold_text")).Text);
+            Play.Click(result.FindWidget("BR_closeBtn"));
+            Assert.True(Play.Until(() => Play.IsActive("AdventurePanel") && Session.sceneState == SceneState.Normal, 30));
+            Assert.Equal(stamina - 2, Hero.stamina);
+            Assert.Equal(money + player.lastBattle.goldReward.getSumm(), Hero.money);
+            Assert.Equal(rivalMoney - stolen, Hero.rivals.First(r => r.name == "Halvard").money);
         }
     }
 }
