@@ -454,6 +454,7 @@ namespace Gui
                 if (_form != null)
                 {
                     _form.init(armyData);
+                    Goto.GotoManager.instance.onShowArmyInfoForm(_form);
                 }
                 else
                 {
@@ -484,6 +485,7 @@ namespace Gui
                 }
                 else if(_btnStartBattle == theButton)
                 {
+                    Goto.GotoManager.instance.onClickStartBattleArmyInfoForm();
                     _tryStartBattle();
                 }
                 else if (_btnBuyBattle == theButton)

@@ -414,6 +414,8 @@ namespace GameServer
             ServerHost.Log(hero.name + " took quest " + questId);
             client.onAddNewQuest(desc);
             sendActorStates();
+            // The armies it counts list it now.
+            sendNodeArmies();
         }
 
         /// <summary>The hero's quests with a counter of that name still to fill (an army's description lists them).</summary>

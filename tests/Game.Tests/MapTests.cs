@@ -115,6 +115,17 @@ namespace Game.Tests
             Play.Click(row);
             Assert.Equal("Wolves in the forest", ((RichTextWidget)journal.FindWidget("questTitle")).Text);
             Assert.Contains(Texts(journal.FindWidget("questInfoPanel")), t => t == "Drive the wolves out of the forest.");
+
+            // Its goto: the quest's guide waits for the wolves' army on the forest's node, makes its button blink, then, on its
+            // click, the army's start.
+            Play.Click(journal.FindWidget("gotoBtn"));
+            Map.GoTo(4);
+            ArmyNodeWidget wolves = null;
+            Assert.True(Play.Until(() => (wolves = (ArmyNodeWidget)panel.FindWidget(w => w is ArmyNodeWidget && ((ArmyNodeWidget)w).data.armyDesc.nodeId == 4)) != null
+                && wolves.getArmyButton().blinking, 10), "the wolves' army button does not blink");
+            Play.Click(wolves.getArmyButton());
+            Assert.True(Play.Until(() => Play.IsActive("ArmyInfoForm"), 5));
+            Assert.True(((ArmyInfoForm)Manager.Singleton.FindForm("ArmyInfoForm")).getStartBattleButton().blinking);
         }
 
         static System.Collections.Generic.IEnumerable<string> Texts(Widget widget)
