@@ -263,6 +263,7 @@ namespace Gui
 				_form.armyType = iType;
 				_form._init();
 				_form._onCloseAction = action;
+				Goto.GotoManager.instance.onShowArmyManagerForm(_form);
 				return _form;
 			}
 			_form.Close();
@@ -1059,6 +1060,8 @@ namespace Gui
 					int tabIndex = System.Convert.ToInt32(theButton.Name.Substring("store_tab_".Length));
 					_selStoreUid = 0u;
 					_selectStoreTab(tabIndex, updateForce: false, bForceClean: false);
+					if (tabIndex == _graveyardTabId)
+						Goto.GotoManager.instance.onShowGraveyardTab(this);
 				}
 				else if (theButton == _armyTabBtn)
 				{
@@ -1723,6 +1726,7 @@ namespace Gui
 				}
 				storeUnitWidget.Select = (widget == storeUnitWidget);
 			}
+			Goto.GotoManager.instance.onSelectArmyManagerUnit(this, widget);
 		}
 
 		private void _clearSelection(PanelWidget panel)

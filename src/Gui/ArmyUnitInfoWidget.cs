@@ -694,6 +694,7 @@ namespace Gui
                 }
                 else if (theButton == _btnResurrect)
                 {
+                    Goto.GotoManager.instance.onClickResurrectUnitButton();
                     ArmyManagerForm.tryResurrectFromSklep(_unitDesc.uid);
                 }
                 else if (theButton == _btnBuy)

@@ -217,6 +217,7 @@ namespace Gui
                 // _init needs the freshly activated instance, because the widgets are bound by
                 // then.
                 _form._init(globalNodeId);
+                Goto.GotoManager.instance.onShowNodeShopForm(_form);
                 return _form;
             }
             close();

@@ -219,6 +219,7 @@ namespace Gui
 
 		public override void OnDeactivate()
 		{
+			Goto.GotoManager.instance.onCloseSelectCountDialog(isOk);
 			_form = null;
 			base.OnDeactivate();
 		}
@@ -352,6 +353,7 @@ namespace Gui
 			_countScrollWidget.Invalidate();
 
 			_updateText();
+			Goto.GotoManager.instance.onShowSelectCountDialog(this);
 		}
 
 		private void _showInfo()

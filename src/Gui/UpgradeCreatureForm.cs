@@ -285,6 +285,7 @@ namespace Gui
         {
             UpgradeCreatureForm.hide();
             theForm = Manager.Singleton.ActivateForm(UpgradeCreatureForm.TypeName) as UpgradeCreatureForm;
+            Goto.GotoManager.instance.onShowUpgradeCreatureForm(theForm);
             return theForm;
         }
 
@@ -504,6 +505,7 @@ namespace Gui
             {
                 if (data.isOk)
                 {
+                    Goto.GotoManager.instance.onUpgradeCreature(data.creatureId);
                     HeroDescription hDescription = GameCore.getSession().playerData.description;
                     uint heroUpgradeLvl = hDescription.listUpgradeCreatures.getCreatureUpgradeLevel(data.creatureId);
                     // If the hero description already has the new level the success plays now;

@@ -149,6 +149,7 @@ namespace Gui
             // The form reference is stored here, since OnDeactivate clears it.
             UpgradeSpellForm form = Manager.Singleton.ActivateForm(UpgradeSpellForm.TypeName, true) as UpgradeSpellForm;
             UpgradeSpellForm._form = form;
+            Goto.GotoManager.instance.onShowUpgradeSpellForm(form);
 
             return form;
 		} // Show()
@@ -243,6 +244,7 @@ namespace Gui
             if (1 == (byte)result)
             {
                 UpgradeSpellForm._updateHeroDescription(abilityId, level);
+                Goto.GotoManager.instance.onUpgradeSpell();
 
                 SpellbookForm.upgradeSpell(abilityId, level);
 

@@ -336,6 +336,7 @@ namespace Logic
                 return;
             }
 
+            Goto.GotoManager.instance.onSelectNodeShopItem(itm.itemDesc.uid);
             // The task is added to the session before its fields are filled in, so it must not
             // read them inside addTask.
             NodeShopTradeTask task = new NodeShopTradeTask();

@@ -1,7 +1,8 @@
 // RAILocation's army, item and spell calls (keys as src/AI/RProxy.AI.RAILocation.cs sends them): wearing and taking off
 // equipment, selling it, upgrading a creature, assembling a workshop collection, upgrading a spell and moving runes
 // between the runebook and its quick panels. Each changes the hero by the game's data and the rules the client's code
-// checks too, then sends the hero's description again; a refused request changes nothing.
+// checks too, then sends the hero's description again; a refused request changes nothing. A creature or spell upgraded
+// counts toward the quests' tutorial counters CreatureUpgrade (param_13_0_5) and SpellUpgrade (param_13_0_6).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +40,8 @@ namespace GameServer
                 UpgradeCreatureResult result = upgradeCreature(hero, (uint)(int)args[1], s_random.Next(100));
                 ServerHost.Log("creature " + result.creatureId + (result.isOk ? " upgraded to level " : " stays at level ") + result.newUpgradeLevel);
                 player.heroChanged();
+                if (result.isOk)
+                    player.countQuests(tutorialCounter(Logic.eEventsTutorialParam.CreatureUpgrade), 1);
                 return StructSerializer.toArray(ref result);
             });
             on(17, "createCollectionItemRequest", args =>
@@ -55,6 +58,8 @@ namespace GameServer
                 ServerHost.Log("spell " + ability + (level != 0 ? " upgraded to level " + level : " not upgraded"));
                 player.heroChanged();
                 player.client.upgradeSpellAnswer(level != 0 ? 1 : 0, ability, level);
+                if (level != 0)
+                    player.countQuests(tutorialCounter(Logic.eEventsTutorialParam.SpellUpgrade), 1);
                 return null;
             });
             on(55, "resurrectCreaturesFitCurrentLeadership", args =>
@@ -73,6 +78,12 @@ namespace GameServer
                 player.heroChanged();
                 return (int)(moved ? request : request | 0x80000000u);
             });
+        }
+
+        /// <summary>The quests' counter of a tutorial event (param_13_0_N: the Events param, Tutorial, the event).</summary>
+        public static string tutorialCounter(Logic.eEventsTutorialParam tutorialEvent)
+        {
+            return Logic.CCounter.getParam(Logic.ePlayerParamType.Events) + "_" + (int)Logic.eEventsParam.Tutorial + "_" + (int)tutorialEvent;
         }
 
         private static string _runes(RunesData runes)

@@ -229,6 +229,9 @@ namespace GameServer
             };
             storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PURCHASE_FOR_VIRTUAL_MONEY, purchase);
             countQuests(CCounter.getItemPrefixName() + "_" + itemId, count);
+            // Creatures hired in a node shop count toward the tutorial event CreatureBuy (param_13_0_2).
+            if (creature != uint.MaxValue)
+                countQuests(CCounter.getParam(ePlayerParamType.Events) + "_" + (int)eEventsParam.Tutorial + "_" + (int)eEventsTutorialParam.CreatureBuy, count);
             reportLocks();
             return _bought(Mall.Result.Bought, strData, count, purchase);
         }

@@ -14,6 +14,7 @@ namespace Game.Tests
     {
         const uint Footman = 101, Archer = 103;     // Resources/data/army_units; hero.xml: footmen in the army, archers in the garrison
         const uint Helmet = 1001, TacticBook = 3001, Iron = 3301, Leather = 3302, Shield = 3401, Lightning = 2001, StrengthRune = 3101;
+        const uint Frost = 1156955815, FrostScroll = 1999024094;   // the spell upgrade quest's guide's spell (Goto.Consts)
 
         static GameServer.Hero Hero
         {
@@ -258,6 +259,44 @@ namespace Game.Tests
             Assert.Equal("Level 2", ((RichTextWidget)form.FindWidget("upgrade_level")).Text);
             Assert.Equal("Hero level 5", ((RichTextWidget)form.FindWidget("access_level")).Text);
             Assert.False(form.FindWidget("upgrade_btn").Enabled);
+            UpgradeSpellForm.Close();
+            SpellbookForm.Close();
+        }
+
+        // The spell upgrade quest (6, the village elder's): its goto makes the spellbook's button blink, then the Frost scroll's
+        // upgrade button in the book, then the upgrade form's button; the upgrade fills the quest's counter.
+        [Fact]
+        public void TheSpellUpgradeQuestsGuideLeadsThroughTheSpellbookToTheUpgrade()
+        {
+            Map.GoTo(2);
+            for (int talk = 0; talk < 8 && !Hero.quests.Exists(q => q.UID == 6); talk++)
+            {
+                Play.Click(Map.TalkToElder().FindWidget("applyBtn"));
+                Play.Frames(10);
+            }
+            Assert.True(Hero.quests.Exists(q => q.UID == 6));
+            Play.Frames(5);
+            Play.Click(Panel("questJournalBtn"));
+            Play.Frames(3);
+            Form journal = Manager.Singleton.FindForm(QuestJournalForm.TypeName);
+            Play.Click(((ListViewWidget)journal.FindWidget("questsList")).FindItem("qstItmAct_6"));
+            Play.Click(journal.FindWidget("gotoBtn"));
+            Assert.True(((ButtonWidget)Panel("spellbookBtn")).blinking, "the spellbook's button does not blink");
+
+            Play.Click(Panel("spellbookBtn"));
+            Play.Frames(5);
+            SpellbookScrollWidget frost = SpellbookForm.Form.spellbookWidget.spellbookItems.First(w => w != null && w.scrollItemId == FrostScroll);
+            Assert.True(frost.scrollUpgradeBlinker.blinking, "the Frost scroll's upgrade button does not blink");
+            Play.Click(frost.FindWidget("scrollUpgradeButton"));
+            UpgradeSpellForm form = UpgradeSpellForm.form;
+            Assert.True(form.upgradeBlinker.blinking, "the upgrade button does not blink");
+            long money = Hero.money;
+
+            Play.Click(form.FindWidget("upgrade_btn"));
+            Assert.True(Play.Until(() => GameServer.Player.isDone(Hero.quests.Find(q => q.UID == 6)) && !UpgradeSpellForm.isLock));
+            Assert.Equal(1u, Hero.spellUpgrades[Frost]);
+            Assert.Equal(money - 200, Hero.money);
+            Assert.False(form.upgradeBlinker.blinking);
             UpgradeSpellForm.Close();
             SpellbookForm.Close();
         }

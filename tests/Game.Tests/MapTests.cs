@@ -152,7 +152,7 @@ namespace Game.Tests
         {
             Map.LogIn(2, 0, 0);
             GameServer.Hero hero = Play.Server.hero;
-            while (!hero.quests.Exists(q => q.UID == 2))
+            while (!hero.quests.Exists(q => q.UID == 3))
             {
                 Play.Click(Map.TalkToElder().FindWidget("applyBtn"));
                 Play.Frames(10);
@@ -162,6 +162,28 @@ namespace Game.Tests
             Play.Click(Map.OpenShop().getItemButton(1002));
             Assert.True(Play.Until(() => GameServer.Player.isDone(hero.quests.Find(q => q.UID == 2)), 5));
             Play.Click(Manager.Singleton.FindForm(NodeShopForm.TypeName).FindWidget("globalCloseBtn"));
+
+            // The hire quest's goto: the guide makes the market's shop button blink, then the wolves' buy button in the
+            // shop, then the count's OK; the wolves bought fill its counter.
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            Play.Click(panel.FindWidget("questJournalBtn"));
+            Play.Frames(3);
+            Form journal = Manager.Singleton.FindForm(QuestJournalForm.TypeName);
+            Play.Click(((ListViewWidget)journal.FindWidget("questsList")).FindItem("qstItmAct_3"));
+            Play.Click(journal.FindWidget("gotoBtn"));
+            ButtonWidget shopButton = Map.Node(3).infoWiget.getNodeShopButton();
+            Assert.True(Play.Until(() => shopButton.blinking, 5), "the market's shop button does not blink");
+            NodeShopForm shop = Map.OpenShop();
+            Assert.True(shop.getItemButton(2010644088).blinking, "the wolves' buy button does not blink");
+            Play.Click(shop.getItemButton(2010644088));
+            Assert.True(Play.Until(() => Play.IsActive(UnitCountForm.TypeName), 5));
+            Play.Frames(3);
+            ButtonWidget ok = ((UnitCountForm)Manager.Singleton.FindForm(UnitCountForm.TypeName)).getOkButton();
+            Assert.True(ok.blinking, "the count's OK does not blink");
+            Play.Click(ok);
+            Assert.True(Play.Until(() => GameServer.Player.isDone(hero.quests.Find(q => q.UID == 3)), 5));
+            Assert.False(ok.blinking);
+            Play.Click(shop.FindWidget("globalCloseBtn"));
             Map.GoTo(2);
 
             Play.Click(Map.TalkToElder().FindWidget("applyBtn"));
