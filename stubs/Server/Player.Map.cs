@@ -57,6 +57,7 @@ namespace GameServer
             _actorStatesSent.Clear();
             client.onSetNodeShoplInfo(nodeShops());
             sendActorStates();
+            _sendEvents();
             _dailyReward();
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the game's web server (GameCore.gameCanvas), on this machine only: the guest sign-in callbacks
 // (callback.ga.php), the market's calls (callback.php, answered as an unpaid store), the texts (l10n/<language>.xml,
-// files under stubs/Server/web/) and the asset bundles that BundleLoader knows, as blank placeholders. Every answer
-// is computed from the request and the hero's state; one line is logged for each request.
+// files under stubs/Server/web/), the asset bundles that BundleLoader knows and the events' plank images, as blank
+// placeholders. Every answer is computed from the request and the hero's state; one line is logged for each request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -176,6 +176,12 @@ namespace GameServer
                 contentType = "application/octet-stream";
                 body = _bundle(path.Substring(BundlesPath.Length), out status, out note);
             }
+            else if (path.StartsWith("events/") && path.EndsWith(".png") && method == "GET")
+            {
+                contentType = "image/png";
+                note = "blank image " + path;
+                body = _blankImage(600, 400);
+            }
             else
             {
                 status = 404;
@@ -267,6 +273,22 @@ namespace GameServer
             status = 200;
             note = "blank bundle " + name;
             return Encoding.ASCII.GetBytes("blank bundle " + name);
+        }
+
+        /// <summary>
+        /// The events' plank images (events.xml, TextEventForm): a blank placeholder, a PNG's signature and header with its
+        /// size and no pixels, as the engine stand-in's textures read it.
+        /// </summary>
+        private static byte[] _blankImage(int width, int height)
+        {
+            byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
+                0, 0, 0, 0, 0, 0, 0, 0, 8, 6, 0, 0, 0, 0, 0, 0, 0 };
+            for (int i = 0; i < 4; i++)
+            {
+                png[16 + i] = (byte)(width >> (24 - 8 * i));
+                png[20 + i] = (byte)(height >> (24 - 8 * i));
+            }
+            return png;
         }
 
         private static JsonObject _error(int statusCode, string error)

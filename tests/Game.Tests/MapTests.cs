@@ -90,6 +90,26 @@ namespace Game.Tests
             Hero.money = money;
             Play.Server.lobby.players.First().heroChanged();
         }
+
+        // The server's current event (stubs/Server/events.xml: a sale ending 3 hours after the server read it) in the actors
+        // row; its click opens its form with its time left and its button.
+        [Fact]
+        public void TheCurrentEventsIconInTheActorsRowOpensItsFormWithItsTimeLeft()
+        {
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            TextEventActorWidget sale = null;
+            Assert.True(Play.Until(() => (sale = (TextEventActorWidget)panel.FindWidget(w => w is TextEventActorWidget)) != null, 5));
+            Play.Frames(10);
+            Play.Click(sale.FindWidget("actorButton"));
+            Assert.True(Play.Until(() => Play.IsActive(TextEventForm.TypeName) && Manager.Singleton.FindForm(TextEventForm.TypeName).Visible, 5));
+            Play.Frames(3);
+            Form form = Manager.Singleton.FindForm(TextEventForm.TypeName);
+            string left = ((RichTextWidget)form.FindWidget("timeLeft")).Text, button = ((ButtonWidget)form.FindWidget("actionBtn")).Text;
+            Play.Click(form.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(TextEventForm.TypeName), 5));
+            Assert.Matches(@"^(2 h \d+|3 h 0) min left$", left);
+            Assert.Equal("OK", button);
+        }
     }
 
     // An actor's talk and the quest journal: the elder of the village offers his quest, the hero takes it and finds it in
@@ -281,8 +301,10 @@ namespace Game.Tests
         public static ActorDialogForm TalkToElder()
         {
             Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            Widget row = panel.FindWidget("actors_panel");
             ActorWidget elder = null;
-            Assert.True(Play.Until(() => (elder = Actors(panel.FindWidget("actors_panel")).FirstOrDefault(a => a.data.actorUid == 1)) != null, 5));
+            // His slot slides in after the slots above it (the server's current events first): found where it stands.
+            Assert.True(Play.Until(() => (elder = Actors(row).FirstOrDefault(a => a.data.actorUid == 1)) != null && elder.Parent.WorldRect.X == row.WorldRect.X, 5));
             Play.Frames(10);
             Play.Click(elder.actorButton);
             Assert.True(Play.Until(() => Play.IsActive(ActorDialogForm.TypeName), 5));
