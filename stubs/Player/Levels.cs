@@ -157,7 +157,7 @@ public static class Levels
 
     static GameObject CellPrefab()
     {
-        var cell = Prefab("cell", typeof(Cell), typeof(MeshFilter), typeof(MeshCollider), typeof(MeshRenderer), typeof(ToolTipOwner)).GetComponent<Cell>();
+        var cell = Prefab("cell", typeof(Cell), typeof(MeshFilter), typeof(MeshCollider), typeof(MeshRenderer), typeof(ToolTipOwner), typeof(TouchManager)).GetComponent<Cell>();
         cell.cellBonesMaterial = new Material((Shader)null);
         cell.cellBonesAvailableTargetHighlightMaterial = new Material((Shader)null);
         cell.cellBonesForMoveHighlightMaterial = new Material((Shader)null);

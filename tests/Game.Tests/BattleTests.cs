@@ -184,6 +184,25 @@ namespace Game.Tests
 
             StartFromMap(4, false);
             Assert.Equal(BattleMode.Pve, A.bl.battleMode);
+
+            // A finger held on the wolves' cell (the cell's TouchManager counts the long press) opens their tooltip: the
+            // unit panel with their one shown ability, its hint named from their data (the strike; the counterattack that
+            // always answers stays out). The pointer moved off the board closes it.
+            UnitStackBase wolves = Enemies(A.selectedUnit.stack.unitStackBase)[0];
+            Vector3 p = Camera.main.WorldToScreenPoint(wolves.cell.cellClient.transform.position);
+            Input.QueueTouch(TouchPhase.Began, p.x, p.y);
+            Assert.True(Play.Until(() => Play.IsActive("UnitInfoTooltipForm"), 3), "the long press opened no unit tooltip");
+            Input.QueueTouch(TouchPhase.Ended, p.x, p.y);
+            Play.Frames(3);
+            Widget info = Manager.Singleton.FindForm("UnitInfoTooltipForm").FindWidget("unitInfo");
+            HintAreaWidget strike = info.FindWidget("abilities_panel").FindWidgets<HintAreaWidget>(w => true).Single();
+            Assert.Empty(info.FindWidget("features_panel").FindWidgets<HintAreaWidget>(w => true));
+            string name = null;
+            bool found = false;
+            strike.ToolTip.Context("ability_name", ref name, ref found);
+            Assert.Equal("Strike", name);
+            PlayerLoop.SetMousePosition(5, 5);
+            Assert.True(Play.Until(() => !Play.IsActive("UnitInfoTooltipForm"), 2), "the unit tooltip stayed open");
             Assert.True(Fight(true) >= 3);
 
             Form result = Manager.Singleton.FindForm("BattleResultForm");

@@ -14,7 +14,7 @@ namespace Game.Tests
     // the market's node shop.
     public class MapTests : IClassFixture<LoggedIn>
     {
-        const uint Castle = 1, Village = 2, Market = 3, Tower = 8, TowerKey = 1002;
+        const uint Castle = 1, Village = 2, Market = 3, Tower = 8, TowerKey = 1002, Shield = 3401;
 
         static GameServer.Hero Hero { get { return Play.Server.hero; } }
 
@@ -109,6 +109,80 @@ namespace Game.Tests
             Assert.True(Play.Until(() => !Play.IsActive(TextEventForm.TypeName), 5));
             Assert.Matches(@"^(2 h \d+|3 h 0) min left$", left);
             Assert.Equal("OK", button);
+        }
+
+        // The tooltips: over a panel button its text ("ToolTipForm"), over a map node its name and the walk's stamina
+        // (FlexToolTipForm, through the node's ToolTipOwner); each goes when the pointer leaves.
+        [Fact]
+        public void HoveringAPanelButtonAndANodeShowsTheirTooltips()
+        {
+            Hover(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn").WorldRect);
+            Assert.Equal("Your bag: the items you carry (I)", TooltipText("ToolTipForm"));
+            Hover(5, 5);
+            Assert.False(Play.IsActive("ToolTipForm"));
+
+            Map.GoTo(Castle);
+            Vector3 p = Camera.main.WorldToScreenPoint(Map.Node(Village).GetComponent<MeshCollider>().bounds.center);
+            Hover(p.x, p.y);
+            long need = NodeBehaviour.getStaminaNeed(Location.instance.graph.makePath(Castle, Village, Location.instance));
+            Assert.Equal("Village\nWalk there: " + need + " stamina", TooltipText("FlexToolTipForm"));
+            Hover(5, 5);
+            Assert.False(Play.IsActive("FlexToolTipForm"));
+        }
+
+        // The workshop's notice of a made item shows the item's tooltip (CustomTooltipForm) while the pointer is on its icon.
+        [Fact]
+        public void TheWorkshopsNoticeOfTheMadeShieldShowsItsTooltip()
+        {
+            Play.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("workshopBtn"));
+            Play.Frames(10);
+            WorkshopForm form = WorkshopForm.Form;
+            Play.Click(form.FindWidget("tabs").FindWidget("smith").FindWidget("button"));
+            Play.Frames(5);
+            Play.Click(form.FindWidget(Shield.ToString()).FindWidget("make_button"));
+            Assert.True(Play.Until(() => Hero.itemCount(Shield) == 1, 5));
+            Play.Frames(10);
+            Hover(form.FindWidget("collection_notifier").FindWidget("result_tooltip_area").WorldRect);
+            Assert.Equal("Shield", TooltipText("CustomTooltipForm"));
+            Hover(5, 5);
+            Assert.False(Play.IsActive("CustomTooltipForm"));
+            form.close();
+        }
+
+        // The raid button asks the server for a rival; the waiting form covers the map until his castle's garrison comes.
+        [Fact]
+        public void TheRaidButtonWaitsUnderTheWaitingFormForTheServersRival()
+        {
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            Hover(panel.FindWidget("raidBtn").WorldRect);
+            PlayerLoop.MouseButton(0, true);
+            Play.Frames(1);
+            PlayerLoop.MouseButton(0, false);
+            Play.Frames(1);
+            Assert.True(Play.IsActive(WaitingForm.TypeName));
+            Assert.Equal("Looking for a castle to raid...", WaitingForm.instance.textWidget.Text);
+            Assert.True(Play.Until(() => Play.IsActive(GarrisonArmyInfoForm.TypeName), 5));
+            Assert.False(Play.IsActive(WaitingForm.TypeName));
+            GarrisonArmyInfoForm.Form.close();
+        }
+
+        // The pointer to the widget's centre, or to a point of the screen.
+        static void Hover(Geom2d.Rect r)
+        {
+            Hover(r.X + r.Width / 2, Screen.height - (r.Y + r.Height / 2));
+        }
+
+        static void Hover(float x, float y)
+        {
+            PlayerLoop.SetMousePosition(x, y);
+            Play.Frames(3);
+        }
+
+        static string TooltipText(string form)
+        {
+            Form f = null;
+            Assert.True(Play.Until(() => (f = Manager.Singleton.FindForm(form)) != null && f.isActive && f.Visible, 5), form + " is not shown");
+            return ((RichTextWidget)f.FindWidget(w => w is RichTextWidget && w.Visible)).Text;
         }
     }
 

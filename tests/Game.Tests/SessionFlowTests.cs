@@ -205,6 +205,26 @@ namespace Game.Tests
                 Assert.Equal(2, ((ListViewWidget)list.FindWidget("list")).GetItemCount());
                 Play.Click(list.FindWidget("close_button"));
                 Assert.Null(Manager.Singleton.FindForm(TestListViewForm.TypeName));
+
+                // The sample form's combo box: its drop-down (ListForm) lists the combo's items; the pick is the combo's
+                // text and the form's.
+                Play.Click(panel.FindWidget("test6"));
+                Form sample = Manager.Singleton.FindForm(TestScrollForm.TypeName);
+                var combo = (ComboBoxWidget)sample.FindWidget("combo");
+                Play.Click(combo);
+                Assert.True(Play.IsActive(ListForm.TypeName));
+                Play.Click(Manager.Singleton.FindForm(ListForm.TypeName).FindWidget("list").FindWidget("1"));
+                Assert.False(Play.IsActive(ListForm.TypeName));
+                Assert.Equal("Green", combo.Text);
+                Assert.Equal("Green", ((RichTextWidget)sample.FindWidget("text")).Text);
+                Play.Click(sample.FindWidget("close_button"));
+
+                // The message box with its OK, which closes it.
+                Play.Click(panel.FindWidget("test4"));
+                Form box = Manager.Singleton.FindForm(SimpleMessageBox.TypeName);
+                Assert.True(box.isActive && box.FindWidget("OkBtn").Visible && !box.FindWidget("YesNoBtn").Visible);
+                Play.Click(box.FindWidget("ok_button"));
+                Assert.False(Play.IsActive(SimpleMessageBox.TypeName));
             }
             finally
             {
