@@ -267,6 +267,14 @@ namespace Gui
             return new Size(aSize.Width + mTextIndent.Left + mTextIndent.Right, aSize.Height + mTextIndent.Top + mTextIndent.Bottom);
         }
 
+        // Its form's "{key}" values, once it is on a form.
+        public override void OnAddedToForm()
+        {
+            base.OnAddedToForm();
+            if (mContext == null)
+                InvalidateText();
+        }
+
         public override Size GetActualSize()
         {
             return GetActualSize(Width);
@@ -281,7 +289,9 @@ namespace Gui
                 if (!string.IsNullOrEmpty(mTextId))
                     aIgnores.Push(mTextId);
                 int aArgIndex = 0;
-                aText = TextManager.Singleton.ParseAndFormat(aText, aIgnores, mFormatArgs, ref aArgIndex, mContext);
+                // Without a context of its own, a text's "{key}" insets are its form's (Form.OnContextParam).
+                ContextKeyResolver aContext = mContext ?? (form != null ? new ContextKeyResolver(form.OnContextParam) : null);
+                aText = TextManager.Singleton.ParseAndFormat(aText, aIgnores, mFormatArgs, ref aArgIndex, aContext);
             }
             mText.SetText(aText);
             Invalidate();

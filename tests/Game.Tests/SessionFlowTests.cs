@@ -225,6 +225,12 @@ namespace Game.Tests
                 Assert.True(box.isActive && box.FindWidget("OkBtn").Visible && !box.FindWidget("YesNoBtn").Visible);
                 Play.Click(box.FindWidget("ok_button"));
                 Assert.False(Play.IsActive(SimpleMessageBox.TypeName));
+
+                // The full-screen sample: its text's "{param0}" is the form's value (Form.OnContextParam).
+                Play.Click(panel.FindWidget("test13"));
+                Form full = Manager.Singleton.FindForm("TestFullScreenForm");
+                Assert.Equal("Parameter: 1000", ((RichTextWidget)full.FindWidget("text0")).Text);
+                Play.Click(full.FindWidget("close_button"));
             }
             finally
             {
