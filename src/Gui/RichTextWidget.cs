@@ -83,7 +83,7 @@ namespace Gui
         /// </summary>
         public string Text
         {
-            get { return mText.ToString(); }
+            get { FormatPending(); return mText.ToString(); }
             set
             {
                 mTextId = string.Empty;
@@ -261,18 +261,28 @@ namespace Gui
         /// </summary>
         public virtual Size GetActualSize(int optimalLineWidth)
         {
+            FormatPending();
             mText.Width = optimalLineWidth - mTextIndent.Left - mTextIndent.Right;
             Size aSize = mText.GetTextSize();
             mText.Width = Width - mTextIndent.Left - mTextIndent.Right;
             return new Size(aSize.Width + mTextIndent.Left + mTextIndent.Right, aSize.Height + mTextIndent.Top + mTextIndent.Bottom);
         }
 
-        // Its form's "{key}" values, once it is on a form.
+        // Its form's "{key}" values, once it is on a form: formatted when it is next measured or laid out, after the form
+        // has taken its data.
         public override void OnAddedToForm()
         {
             base.OnAddedToForm();
-            if (mContext == null)
-                InvalidateText();
+            mFormContextPending = mContext == null && mFormatted;
+            Invalidate();
+        }
+
+        protected bool mFormContextPending;
+
+        void FormatPending()
+        {
+            if (mFormContextPending)
+                UpdateText();
         }
 
         public override Size GetActualSize()
@@ -282,6 +292,7 @@ namespace Gui
 
         protected void UpdateText()
         {
+            mFormContextPending = false;
             string aText = mTemplate;
             if (mFormatted && !string.IsNullOrEmpty(aText))
             {
@@ -354,6 +365,7 @@ namespace Gui
         public override void OnUpdateState()
         {
             base.OnUpdateState();
+            FormatPending();
 
             mLocalSequence.Clear();
             if (mText.Length > mLocalSequence.Capacity)

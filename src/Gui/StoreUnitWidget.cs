@@ -625,7 +625,8 @@ namespace Gui
 			_setSelectionInternal(true);
 			_updateFullInfoState();
 			_updateActionState();
-		    _bClickedWidget = true;
+		    // A finger's press (passed on as the left button) is no mouse click: its long press opens the full info.
+		    _bClickedWidget = Input.touchCount == 0;
 
 			// Drag starts immediately on press only while the tutorial runs. Otherwise a drag
 			// begins from touch movement in OnUpdate.

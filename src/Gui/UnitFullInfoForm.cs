@@ -104,6 +104,7 @@ namespace Gui
     
       _fillUnitInfo();
       _fillAbilities();
+      updateParams();
 
       Invalidate();
     }

@@ -27,6 +27,9 @@ namespace GameServer
         /// <summary>A node army's session id to the end of its cooldown.</summary>
         public readonly Dictionary<uint, DateTime> armyCooldowns = new Dictionary<uint, DateTime>();
         public readonly List<Rival> rivals = new List<Rival>();
+        /// <summary>The hero's victories toward each node's medal of valor (global node id), and the nodes whose medal he holds.</summary>
+        public readonly Dictionary<uint, uint> valorWins = new Dictionary<uint, uint>();
+        public readonly List<uint> valorMedals = new List<uint>();
         public readonly RatingsManagerData ratings = new RatingsManagerData { legionRatingNeed = new List<double>(), titleWinCounts = new List<uint>() };
 
         partial void readBattle(CStorageFolder root)

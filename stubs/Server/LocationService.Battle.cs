@@ -1,5 +1,6 @@
 // The battle area's RAILocation calls (keys as AI/RProxy.AI.RAILocation.cs sends them): message 6 starts a battle on a
-// node's army (the army's session id; 1 an army, 2 a dungeon); the friends a dungeon asks for, bought in the item mall
+// node's army (the army's session id; 1 an army, 2 a dungeon); message 2 the unit picked from a medal of valor
+// (Player.Valor.cs); the friends a dungeon asks for, bought in the item mall
 // (getDungeonTradeContext); the PvP pool (tryJoinPvPPool answers with the pool's
 // figures and pairs the hero with a rival when the seek's time has passed, leavePvPPool takes the hero out); the PvP
 // top (the hero and the rivals by rating); the scrolls of the hot spells panel.
@@ -23,6 +24,7 @@ namespace GameServer
                 else
                     player.client.onStartBattleFailed((int)ZalsaRio.UnityClient.BattleStartErrorCodes.CantFindArmyById);
             });
+            message(Protocol.MessageTypes.ValorMedalSelectUnit, "VALOR_MEDAL_SELECT_UNIT", (objectTo, strData, data) => player.pickValorUnit(strData, data));
             on(0, "getDungeonTradeContext", args =>
             {
                 string context = player.dungeonTrade((uint)(int)args[1], (int)args[2]);

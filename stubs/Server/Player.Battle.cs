@@ -49,6 +49,7 @@ namespace GameServer
                 }
             }
             client.OnSetDungeons(dungeons);
+            sendValorMedals();
             sendNodeArmies();
             nodeReached += node => sendNodeArmies();
         }
@@ -316,6 +317,8 @@ namespace GameServer
                 storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_COMPLETE, done.getSimpleInfo());
             }
             client.onFinishBattle(result);
+            if (finished.army != null && result.battleEndType == BattleEndType.WinHero)
+                valorWin(finished.army);
             gainExperience(result.addExp);
             sendNodeArmies();
             client.enterToLocation((AI.RAILocation)lobby.ptr(location), hero.locationId);

@@ -77,6 +77,24 @@ namespace Game.Tests
             return stacks.FirstOrDefault(s => s.creature == creature && s.count > 0);
         }
 
+        // A finger held on the army's footmen opens their full info, its texts the form's values of data/army_units.
+        [Fact]
+        public void AFingerHeldOnAStackOpensItsFullInfo()
+        {
+            OpenArmyManager();
+            Vector2 at = Centre(Stack(0));
+            Input.QueueTouch(TouchPhase.Began, at.x, at.y);
+            Play.Frames(30);
+            Input.QueueTouch(TouchPhase.Ended, at.x, at.y);
+            Play.Frames(3);
+            UnitFullInfoForm info = UnitFullInfoForm.form;
+            Assert.NotNull(info);
+            Assert.Equal("Footman", ((RichTextWidget)info.FindWidget("descText")).Text);
+            Assert.Equal("Health: 10", ((RichTextWidget)info.FindWidget("health")).Text);
+            UnitFullInfoForm.Close();
+            ArmyManagerForm.Form.Close();
+        }
+
         [Fact]
         public void AUnitMovesFromTheArmyToTheGarrisonAndBack()
         {

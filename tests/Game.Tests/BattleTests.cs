@@ -20,8 +20,8 @@ namespace Game.Tests
     // attack widget offers over them, the hot scroll panel and the arena's own buttons; the server stand-in answers with
     // its own copy of the battle (the shared rules) and plays the other side. Data: Resources/data (the forest's wolves,
     // template 1 on node 4, the crypt's guards, template 2 on node 5, whose battle asks for two friends, the grid test_arena,
-    // the hired friend's item 3901 in base_coefficients' featureItems and stubs/Server/shop.xml), stubs/Server/hero.xml (ten
-    // footmen, the Lightning scroll on the hot spells panel) and battle.xml (the rivals of the PvP pool).
+    // the hired friend's item 3901 in base_coefficients' featureItems and stubs/Server/shop.xml; the forest's medal of valor),
+    // stubs/Server/hero.xml (ten footmen, the Lightning scroll on the hot spells panel) and battle.xml (the rivals of the PvP pool).
     // The rules tests build the server's copy of a battle (BattleArena) from the same data the client gets.
     public class BattleTests : IClassFixture<LoggedIn>
     {
@@ -213,6 +213,21 @@ namespace Game.Tests
             Assert.Equal("Experience +" + r.addExp, Text(result, "exp_text"));
             Assert.StartsWith("Gold +" + r.goldReward.baseGold, Text(result, "gold_text"));
             BackToMap();
+
+            // The forest's medal of valor (its node data: one win) comes with its gold; of the units its form offers, the
+            // wolves picked join the army.
+            Logic.NodeValorMedalInfo medal = Location.instance.getNodeDesc(4).valorMedalInfo;
+            Assert.True(Play.Until(() => Play.IsActive("ValorMedalFormSmall"), 10), "the medal of valor's form did not open");
+            Play.Frames(3);
+            Form valor = Manager.Singleton.FindForm("ValorMedalFormSmall");
+            Assert.Contains(medal.moneyRewardForValorMedal.ToString(), Text(valor, "addInfo"));
+            Assert.False(valor.FindWidget("closeBtn").Enabled);
+            Play.Click(valor.FindWidgets<ValorMedalRewardWidget>(w => w.index == 1).Single().FindWidget("rewardBtn"));
+            Play.Click(valor.FindWidget("closeBtn"));
+            Assert.True(Play.Until(() => Session.playerData.description.activeArmyDescription.stacks.Exists(s => s.creature_id == 102 && s.count == 2), 5),
+                "the wolves of the medal did not join the army");
+            Assert.True(Session.playerData.isValorNode(Location.instance.uid, 4));
+            money += medal.moneyRewardForValorMedal;
 
             HeroDescription after = Session.playerData.description;
             Assert.Equal(money + r.goldReward.getSumm(), after.money);
