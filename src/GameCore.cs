@@ -290,11 +290,11 @@ public class GameCore : MonoBehaviour
         Common.CommandManager.Singleton.Update(dt);
 
         if (_session != null)
+        {
             _session.processTasks();
-
-        // The quest guide that runs (Goto scripts) counts its hint's time down.
-        if (_session != null)
+            // The quest guide that runs (Goto scripts) counts its hint's time down.
             Goto.GotoManager.instance.logicFrame(dt);
+        }
 
         // The friends cache sends the hero descriptions asked of it and drops stale ones (once a second).
         if (_friendsBarCache != null)

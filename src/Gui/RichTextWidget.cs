@@ -273,8 +273,9 @@ namespace Gui
         public override void OnAddedToForm()
         {
             base.OnAddedToForm();
-            mFormContextPending = mContext == null && mFormatted;
-            Invalidate();
+            mFormContextPending = mContext == null && mFormatted && !string.IsNullOrEmpty(mTemplate) && mTemplate.IndexOf('{') >= 0;
+            if (mFormContextPending)
+                Invalidate();
         }
 
         protected bool mFormContextPending;

@@ -4,10 +4,8 @@
 // hero with (copies of other players: name, level, army).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SharedTypes;
 using Storage;
-using UnityEngine;
 
 namespace GameServer
 {
@@ -37,7 +35,7 @@ namespace GameServer
             foreach (CStorageFolder f in folders(root, "hot_spells"))
                 hotSpells.Add(f.GetItemAsUInt("item"));
             CStorageFolder battle = new CStorageFolder();
-            if (!CStorageSerializer.loadFromFile(Path.Combine(Application.dataPath, "stubs", "Server", "battle.xml"), battle))
+            if (!CStorageSerializer.loadFromFile(dataFile("battle.xml"), battle))
                 return;
             foreach (CStorageFolder f in folders(battle, "legions"))
                 ratings.legionRatingNeed.Add(f.GetItemAsDouble("rating"));

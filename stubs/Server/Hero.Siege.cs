@@ -3,10 +3,8 @@
 // on (none: the default arena), the garrison that defends it and its structures (type of SharedTypes.CastleStructureType
 // and level), whose battle values (data/castle) strengthen the defenders.
 using System.Collections.Generic;
-using System.IO;
 using SharedTypes;
 using Storage;
-using UnityEngine;
 
 namespace GameServer
 {
@@ -30,7 +28,7 @@ namespace GameServer
                     return _rivalCastles;
                 _rivalCastles = new List<RivalCastle>();
                 CStorageFolder siege = new CStorageFolder();
-                if (!CStorageSerializer.loadFromFile(Path.Combine(Application.dataPath, "stubs", "Server", "siege.xml"), siege))
+                if (!CStorageSerializer.loadFromFile(dataFile("siege.xml"), siege))
                     return _rivalCastles;
                 foreach (CStorageFolder f in folders(siege, "castles"))
                 {

@@ -49,8 +49,14 @@ namespace GameServer
             get
             {
                 string file = System.Environment.GetEnvironmentVariable("SERVER_HERO");
-                return Path.Combine(Application.dataPath, "stubs", "Server", string.IsNullOrEmpty(file) ? "hero.xml" : file);
+                return dataFile(string.IsNullOrEmpty(file) ? "hero.xml" : file);
             }
+        }
+
+        /// <summary>A file of the server stand-in's data, beside hero.xml (stubs/Server).</summary>
+        public static string dataFile(string name)
+        {
+            return Path.Combine(Application.dataPath, "stubs", "Server", name);
         }
 
         public static Hero Load(string fileName)

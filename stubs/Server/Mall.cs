@@ -9,7 +9,6 @@ using System.IO;
 using Loot;
 using SharedTypes;
 using Storage;
-using UnityEngine;
 
 namespace GameServer
 {
@@ -32,7 +31,7 @@ namespace GameServer
 
         public static string DefaultPath
         {
-            get { return Path.Combine(Application.dataPath, "stubs", "Server", "shop.xml"); }
+            get { return Hero.dataFile("shop.xml"); }
         }
 
         private static CStorageFolder data

@@ -3,10 +3,8 @@
 // TextEventsData per platform and language; the client gets those of its own platform and language (its connection
 // parameters) that have begun and not ended (setCurrentEvent).
 using System.Collections.Generic;
-using System.IO;
 using SharedTypes;
 using Storage;
-using UnityEngine;
 using ZENRAVIA.Server.Times;
 
 namespace GameServer
@@ -30,7 +28,7 @@ namespace GameServer
         {
             TextEventsData data = new TextEventsData();
             CStorageFolder root = new CStorageFolder();
-            if (!CStorageSerializer.loadFromFile(Path.Combine(Application.dataPath, "stubs", "Server", "events.xml"), root))
+            if (!CStorageSerializer.loadFromFile(Hero.dataFile("events.xml"), root))
                 return data;
             int now = TimeManager.getUnixTime();
             foreach (CStorageFolder f in Hero.folders(root, "events"))

@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Jayrock.Json;
-using UnityEngine;
 
 namespace GameServer
 {
@@ -46,7 +45,7 @@ namespace GameServer
 
         public static string Root
         {
-            get { return Path.Combine(Application.dataPath, "stubs", "Server", "web"); }
+            get { return Hero.dataFile("web"); }
         }
 
         public void Start()

@@ -69,17 +69,24 @@ namespace Game.Tests
             Assert.Equal(new[] { "hello all", "who hunts wolves?" }, All<ChatMessageWidget>(chat).Select(m => m.MessageTextWidget.Text));
         }
 
-        [Fact]
-        public void AClanIsCreatedInTheItemMallItsMessageChangedAndLeftInItsSettings()
+        // The clan form from the panel, its create button, the clan's names typed and sent; the clan form.
+        static Form CreateClan(string name, string chevron)
         {
-            long money = Play.Server.hero.money;
             Play.Click(Panel.FindWidget("clanBtn"));
             Form info = Manager.Singleton.FindForm(ClanInfoForm.TypeName);
             Play.Click(info.FindWidget("createClan"));
             Form edit = Manager.Singleton.FindForm(ClanEditForm.TypeName);
-            Type(edit.FindWidget("fullName"), "Silver Hawks");
-            Type(edit.FindWidget("smallName"), "SH");
+            Type(edit.FindWidget("fullName"), name);
+            Type(edit.FindWidget("smallName"), chevron);
             Play.Click(edit.FindWidget("actionBtn"));
+            return info;
+        }
+
+        [Fact]
+        public void AClanIsCreatedInTheItemMallItsMessageChangedAndLeftInItsSettings()
+        {
+            long money = Play.Server.hero.money;
+            Form info = CreateClan("Silver Hawks", "SH");
             Assert.True(Play.Until(() => Text(info, "fromTitle") == "Clan Silver Hawks"));
             // The charter's lot is paid for, and the hero is the member list's leader.
             Assert.Equal(money - 500, Play.Server.hero.money);
@@ -115,13 +122,7 @@ namespace Game.Tests
         public void AClanNameTakenIsRefusedBeforeThePurchase()
         {
             long money = Play.Server.hero.money;
-            Play.Click(Panel.FindWidget("clanBtn"));
-            Form info = Manager.Singleton.FindForm(ClanInfoForm.TypeName);
-            Play.Click(info.FindWidget("createClan"));
-            Form edit = Manager.Singleton.FindForm(ClanEditForm.TypeName);
-            Type(edit.FindWidget("fullName"), "Iron Wolves");
-            Type(edit.FindWidget("smallName"), "WLF");
-            Play.Click(edit.FindWidget("actionBtn"));
+            Form info = CreateClan("Iron Wolves", "WLF");
             Assert.Equal("A clan of this name exists.", Message());
             Assert.Equal(money, Play.Server.hero.money);
             Assert.Null(GameCore.getSession().playerData.clanDescription);
