@@ -8,7 +8,7 @@ namespace Game.Tests
     public class SynchroRandomTests
     {
         [Fact]
-        public void DrawsFollowTheSixteenBitGeneratorFromTheStartSeed()
+        public void DrawsFollowTheSixteenBitGeneratorFromTheStartSeedAndASeedSetReplaysThem()
         {
             var rnd = new SynchroRandom();
             var draws = new List<int>();
@@ -16,19 +16,9 @@ namespace Game.Tests
                 draws.Add(rnd.next(0, 9));
             Assert.Equal(new[] { 4, 1, 2, 3, 4, 9, 2, 1 }, draws);
             Assert.Equal(52991UL, rnd.getCurrSeed());
-        }
-
-        [Fact]
-        public void RangeIsInclusiveAndSetSeedReplaysTheSequence()
-        {
-            var rnd = new SynchroRandom();
-            Assert.Equal(new[] { 95, 82, 13, 84, 55 }, new[] { rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100), rnd.next(1, 100) });
-            ulong seed = rnd.getCurrSeed();
-            int a = rnd.next(5, 5), b = rnd.next(0, 1000);
-            Assert.Equal(5, a);
-            rnd.setSeed(seed);
-            Assert.Equal(5, rnd.next(5, 5));
-            Assert.Equal(b, rnd.next(0, 1000));
+            // A seed set again (the server's, each turn) replays the draws from there.
+            rnd.setSeed(4179159);
+            Assert.Equal(4, rnd.next(0, 9));
         }
 
         [Fact]

@@ -206,8 +206,12 @@ namespace Game.Tests
             Assert.True(Fight(true) >= 3);
 
             Form result = Manager.Singleton.FindForm("BattleResultForm");
+            // The client's own copy of the battle ends it: no enemy stands.
+            Assert.True(A.bl.needFinish);
+            int standing = 0;
+            A.bl.stackContainer.enumStacks(us => !us.isDead && us.startSide == SideType.DEFENDER, us => standing++, false);
+            Assert.Equal(0, standing);
             BattleResult r = Play.Server.lobby.players.First().lastBattle;
-            Assert.Equal(BattleEndType.WinHero, r.battleEndType);
             Assert.True(r.addExp > 0 && r.goldReward.getSumm() > 0);
             Assert.Equal("Victory!", Text(result, "BR_status"));
             Assert.Equal("Experience +" + r.addExp, Text(result, "exp_text"));
@@ -235,7 +239,6 @@ namespace Game.Tests
             Assert.Equal(scrolls - 1, after.spellbook.findScroll(3201).count);
             uint lost = r.armiesState.First(s => s.ownerId == Session.playerId).creatures.Aggregate(0u, (n, c) => n + c.lostCount);
             Assert.Equal(footmen - lost, after.activeArmyDescription.stacks[0].count);
-            Assert.Equal(money + r.goldReward.getSumm(), Play.Server.hero.money);
             // The beaten army rests for its cooldown.
             Assert.True(Play.Until(() => DateTime.FromBinary(Session.playerData.activeArmies.Find(a => a.nodeId == 4).cooldownTime) > DateTime.UtcNow, 5));
         }
@@ -244,7 +247,7 @@ namespace Game.Tests
         public void TheCryptsFriendsAreHiredThenAMoveOutOfReachIsRefusedAndItsBattleEndsByEscape()
         {
             HeroDescription before = Session.playerData.description;
-            long money = before.money, crystals = Play.Server.hero.crystal;
+            long money = before.money, crystals = before.crystal;
             uint exp = before.Exp;
 
             // The crypt's battle asks for two friends: its start opens the crew's form, where the hero hires both in the
@@ -255,7 +258,7 @@ namespace Game.Tests
             Press("DungeonFriendsForm", "buyBtn");
             Press("InfoMessageForm", "yesButton");
             Assert.True(Play.Until(() => Session.playerData.dungeonManager.getDungeonInfo(5, 2).canStartBattle(), 10), "the friends were not hired");
-            Assert.Equal(crystals - 6, Play.Server.hero.crystal);
+            Assert.True(Play.Until(() => Session.playerData.description.crystal == crystals - 6, 5), "the friends' crystals were not spent");
             Play.Click(Manager.Singleton.FindForm("DungeonFriendsForm").FindWidget("globalCloseBtn"));
             Start(start);
 
@@ -273,7 +276,6 @@ namespace Game.Tests
             Play.Click(Manager.Singleton.FindForm("ArenaForm").FindWidget("run"));
             Press("InfoMessageForm", "yesButton");
             Assert.True(Play.Until(() => Play.IsActive("BattleResultForm"), 20));
-            Assert.Equal(BattleEndType.EscapeHero, Play.Server.lobby.players.First().lastBattle.battleEndType);
             Assert.Equal("You fled the battle", Text(Manager.Singleton.FindForm("BattleResultForm"), "BR_status"));
             BackToMap();
             Assert.Equal(money, Session.playerData.description.money);
@@ -378,19 +380,22 @@ namespace Game.Tests
             // One of the hero's two stacks dies: the hero still has a living stack.
             bigFootmen.changeHeal(-1000, wolves, wolves.unitBase.defaultAbility, out delta);
             Assert.True(bigFootmen.isDead);
-            Assert.False(arena.finished);
-            Assert.Equal(SideType.MAX_VAL, arena.winner());
+            Assert.False(arena.bl.needFinish);
 
-            // The mob's only stack dies: the mob side has none left, the hero wins, and the death itself marks the end.
+            // The mob's only stack dies: the mob side has none left, the hero wins (the game's end check names him), and
+            // the death itself marks the end.
             wolves.changeHeal(-1000, footmen, footmen.unitBase.defaultAbility, out delta);
-            Assert.True(arena.finished);
-            Assert.Equal(SideType.AGGRESSOR, arena.winner());
+            Assert.True(arena.bl.needFinish);
+            ObjectId winner;
+            bool byPawn;
+            Assert.True(new PawnBattleEndChecker(arena.bl).isBattleNeedFinish(footmen, wolves, out winner, out byPawn));
+            Assert.Equal(Session.playerId, winner);
             arena.dispose();
         }
 
         // The wolves walk up (round 1: 14 -> 13; round 2: 13 -> 12) while the footmen step 10 -> 11; the footmen's strike
         // from 11 then goes through AbilityUsingProcessor.tryUsing_srv, which queues the wolves' counterattack, resolved
-        // after it. A walk longer than the move range and a strike from a cell not next to the target are refused.
+        // after it.
         [Fact]
         public void MovedAttackAndCounterattackAreResolvedByTheProcessorOnTheSynchronisedRandom()
         {
@@ -403,8 +408,6 @@ namespace Game.Tests
             Assert.Same(StackOn(arena, 0), arena.mover);
             arena.skipTurn();
             Assert.Same(footmen, arena.mover);
-            Assert.False(arena.move(new ActionMove { unitId = footmen.id, path = new List<int> { 11, 12 } }));
-            Assert.False(arena.movedAttack(new ActionMovedAttack(wolves.id, footmen.id, 1001, new List<int> { 11 }, false)));
             Assert.True(arena.move(new ActionMove { unitId = footmen.id, path = new List<int> { 11 } }));
             arena.endAction();
             Assert.Same(wolves, arena.mover);

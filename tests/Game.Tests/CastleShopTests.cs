@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The shops as a person plays them, with the server stand-in: the minishops, the premium shop, the real money packs,
-    // the lottery box; and the map's raid on a rival's castle, its siege fought on the castle's arena.
+    // the lottery box; the hero's castle; and the map's raid on a rival's castle, its siege fought on the castle's arena.
     public class CastleShopTests : IClassFixture<LoggedIn>
     {
         static LogicSession Session
@@ -178,6 +178,29 @@ namespace Game.Tests
             Assert.Equal(0u, Count(2501));
             Assert.Equal(crystals, Session.playerData.description.crystal);
             Play.Click(shop.FindWidget("globalCloseBtn"));
+        }
+
+        // ---- the hero's castle, through CastleHelper's calls (the first commit holds no castle screen) ----
+
+        // A name shorter than the castle description's least is refused and the castle keeps its name; the mine's upgrade
+        // (no time in data/castle) raises its level at once for its next level's war points; a good name is taken.
+        [Fact]
+        public void TheMinesUpgradeSpendsItsWarPointsAndOnlyANameOfTheCastlesLengthIsTaken()
+        {
+            string name = Session.playerData.castle.castle.name;
+            SharedTypes.CastleStructure mine = Castle.CastleHelper.getStructure(1);
+            int level = mine.upgradeLevel;
+            long warPoints = Session.playerData.description.warPoints;
+            int cost = mine.getSructureDescription().getUpgradeDesc(level + 1).upgradeCost_WP;
+
+            Castle.CastleHelper.renameCastle("ab");
+            Castle.CastleHelper.upgradeStructure(1);
+            Assert.True(Play.Until(() => Castle.CastleHelper.getStructure(1).upgradeLevel == level + 1
+                && Session.playerData.description.warPoints == warPoints - cost, 5), "the mine was not upgraded for its war points");
+            Assert.Equal(name, Session.playerData.castle.castle.name);
+
+            Castle.CastleHelper.renameCastle("Aldric's hold");
+            Assert.True(Play.Until(() => Session.playerData.castle.castle.name == "Aldric's hold", 5), "the castle was not renamed");
         }
 
         // ---- the raid on a rival's castle ----

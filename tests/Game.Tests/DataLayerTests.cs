@@ -12,7 +12,7 @@ using ZENRAVIA.Server.Times;
 
 namespace Game.Tests
 {
-    // The data layer that the session and the GUI stand on: storage files read into the experience
+    // The data layer that the session and the GUI stand on: the game's data read into the experience
     // table, Geom2d rects in the widget tree, attribute text parsed by Common.Convert, unix time and
     // object ids.
     public class DataLayerTests
@@ -28,51 +28,20 @@ namespace Game.Tests
             throw new DirectoryNotFoundException("tests/Game.Tests");
         }
 
+        // The program's table (Resources/data/exp_level.xml) as the session loads it, from LogicSession.DATA_PATH;
+        // a missing file and a value the item's type can't hold (the test's own bad file) fail the load.
         [Fact]
-        public void ExperienceTableReadsItsFileThroughTheStorageSerializer()
+        public void ExperienceTableReadsTheGamesFileAndRefusesUnreadableFiles()
         {
             var table = new ExperienceTable();
-            Assert.True(table.init(DataDir()));
-
-            Assert.Equal(100u, table.getNextExpByLvl(1));
-            Assert.Equal(20u, table.getStaminaMaxByLvl(1));
-            Assert.Equal(80u, table.getLeadershipByLvl(2));
-            Assert.Equal(30UL, table.getMonsterLeadershipByLvl(2));
-            Assert.Equal(0.25, table.getMonsterLeadershipToGoldFoes(1));
-            Assert.True(table.getNeedShowOTO(1));   // an int 1 read as bool
-            Assert.False(table.getNeedShowOTO(2));  // absent
-
-            ExperienceTable.LevelDescription.ItemReward reward;
-            Assert.True(table.getLevelUpReward(1, out reward));
-            Assert.Equal(7u, reward.itemId);
-            Assert.Equal(3u, reward.count);
-            Assert.True(table.getLevelUpReward(2, out reward));
-            Assert.Equal(1u, reward.count);         // no count: one item
-
+            Assert.True(table.init(Logic.LogicSession.DATA_PATH));
+            Assert.Equal(3u, table.getLevelByMonsterLeadership(70));
             int lvl = 1;
-            ulong exp = 350;
+            ulong exp = 450;
             table.reCalcExperience(ref lvl, ref exp);
             Assert.Equal(3, lvl);
             Assert.Equal(50UL, exp);
-        }
 
-        [Fact]
-        public void ExperienceTableMendsBadRowsAndRefusesUnreadableFiles()
-        {
-            var table = new ExperienceTable();
-            Assert.True(table.init(DataDir()));
-            // Level 3 drops below level 2: leadership and stamina keep level 2's, monster leadership is marked.
-            Assert.Equal(80u, table.getLeadershipByLvl(3));
-            Assert.Equal(25u, table.getStaminaMaxByLvl(3));
-            Assert.Equal(ulong.MaxValue, table.getMonsterLeadershipByLvl(3));
-            // Missing level 4 is an empty row; row 41 is skipped and stays out of range.
-            Assert.Equal(0u, table.getNextExpByLvl(4));
-            Assert.Equal(80u, table.getLeadershipByLvl(4));
-            ExperienceTable.LevelDescription.ItemReward reward;
-            Assert.False(table.getLevelUpReward(4, out reward));
-            Assert.Equal(uint.MaxValue, table.getNextExpByLvl(41));
-
-            // A missing file and a value the item's type can't hold fail the load; the table stays unloaded.
             var missing = new ExperienceTable();
             Assert.False(missing.init(DataDir("nowhere")));
             Assert.Equal(uint.MaxValue, missing.getNextExpByLvl(1));

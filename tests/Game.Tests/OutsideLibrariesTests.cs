@@ -1,12 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Common.Statistics;
 using Firebase.Analytics;
 using UnityEngine;
@@ -15,15 +8,9 @@ using Xunit;
 namespace Game.Tests
 {
     // Social networks, store and statistics as the game wires them: the startup scene's GameCore with its SocialNetworkApi
-    // and the SocialNetworkAPI object's networks; the game's web server (callback.*.php) is a local HTTP listener whose
-    // replies each test writes.
-    public class OutsideLibrariesTests : IDisposable
+    // and the SocialNetworkAPI object's networks. The guest sign-in at the web stand-in is LoginTests' path.
+    public class OutsideLibrariesTests
     {
-        private readonly HttpListener _web = new HttpListener();
-        private readonly List<NameValueCollection> _requests = new List<NameValueCollection>();
-        private readonly string _canvas;
-        private Func<string, string> _reply = path => "{}";
-
         public OutsideLibrariesTests()
         {
             if (GameCore.instance == null)
@@ -31,84 +18,6 @@ namespace Game.Tests
                 StartupScene.Build();
                 PlayerLoop.Step(1f / 30f);
             }
-
-            _canvas = GameCore.gameCanvas;
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            GameCore.gameCanvas = "http://127.0.0.1:" + port + "/";
-            _web.Prefixes.Add(GameCore.gameCanvas);
-            _web.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        public void Dispose()
-        {
-            _web.Close();
-            GameCore.gameCanvas = _canvas;
-        }
-
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    HttpListenerContext ctx = _web.GetContext();
-                    string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                    NameValueCollection fields = System.Web.HttpUtility.ParseQueryString(body);
-                    fields["_path"] = ctx.Request.Url.AbsolutePath;
-                    fields["_action"] = ctx.Request.QueryString["action"];
-                    lock (_requests)
-                        _requests.Add(fields);
-                    byte[] answer = Encoding.UTF8.GetBytes(_reply(ctx.Request.Url.AbsolutePath));
-                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-                    ctx.Response.Close();
-                }
-            }
-            catch (Exception)
-            {
-                // Listener closed.
-            }
-        }
-
-        private static void RunFramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                PlayerLoop.Step(1f / 30f);
-                Thread.Sleep(5);
-            }
-        }
-
-        // LoginForm's guest start (LoginToGameCenter with isEnableGC false, then AuthToServer's OnLoadStartupResources):
-        // the guest network becomes the active one, its login succeeds at once through the native callback, and the auth
-        // call posts the device id to callback.ga.php and hands the reply back.
-        [Fact]
-        public void GuestLoginSucceedsAndAuthPostsTheDeviceIdToTheGuestCallback()
-        {
-            Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkGuest);
-            SocialNetworkApi sn = GameCore.getSocialNetworkApi();
-            Assert.Equal(SocialNetworkApi.SocialNetworkId.SocialNetworkGuest, sn.GetSocialNetworkId());
-
-            int succeeded = 0, failed = 0;
-            sn.Login(true, () => succeeded++, () => failed++);
-            Assert.Equal(1, succeeded);
-            Assert.Equal(0, failed);
-
-            _reply = path => "{\"client_id\":42}";
-            string authReply = null;
-            sn.Auth(VersionNumber.getVersionString(), SocialNetworkApi.GetPlatform(), reply => authReply = reply);
-            RunFramesUntil(() => authReply != null);
-
-            Assert.Equal("{\"client_id\":42}", authReply);
-            NameValueCollection sent;
-            lock (_requests)
-                sent = Assert.Single(_requests, r => r["_path"] == "/callback.ga.php");
-            Assert.Equal("auth", sent["_action"]);
-            Assert.Equal(SystemInfo.deviceUniqueIdentifier, sent["deviceUniqueIdentifier"]);
-            Assert.Equal(SocialNetworkApi.GetPlatform(), sent["platform"]);
         }
 
         // Facebook's app request (invite) dialog: the native side answers by message to GameCore's object, and
