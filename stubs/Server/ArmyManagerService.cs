@@ -3,6 +3,7 @@
 // the client the state the server holds, also when a request is refused.
 using System.Collections.Generic;
 using DataStructs;
+using DataStructs.UpgradeUnit;
 using Network.Core.RClasses;
 using SharedTypes;
 
@@ -16,7 +17,7 @@ namespace GameServer
             {
                 List<StackDescription> stacks = ListDeserializer.fromArray_IDataStruct<StackDescription>(player.lobby, (byte[])args[1]);
                 bool active = (bool)args[2];
-                string refused = setArmy(player.hero, stacks, active);
+                string refused = setArmy(player.hero, player.describe(), stacks, active);
                 ServerHost.Log((active ? "army" : "garrison") + (refused != null ? " refused: " + refused
                     : ": " + string.Join(" ", (active ? player.hero.army : player.hero.garrison).FindAll(st => st.count > 0).ConvertAll(st => st.count + "x" + st.creature))
                     + ", reserve: " + string.Join(" ", player.hero.store.ConvertAll(st => st.count + "x" + st.creature))));
@@ -38,10 +39,11 @@ namespace GameServer
         /// <summary>
         /// The army (or the garrison) becomes the stacks the client sent: its units come from the reserve and the ones it
         /// had go back there. Refused, with nothing changed, when the reserve lacks units, a creature is unknown, fills
-        /// two stacks or stands in the other army too, a stack costs more leadership than the hero has, or the army would
-        /// cost more in all; the reason is returned.
+        /// two stacks or stands in the other army too, or a stack costs more leadership than the hero's buffed leadership
+        /// (the game's rule, ArmyManagerForm._tryAddUnitToStack: each stack on its own, the unit's cost as the hero's
+        /// upgrades and equipment make it); the reason is returned.
         /// </summary>
-        public static string setArmy(Hero hero, List<StackDescription> stacks, bool active)
+        public static string setArmy(Hero hero, HeroDescription described, List<StackDescription> stacks, bool active)
         {
             List<Hero.Stack> army = active ? hero.army : hero.garrison;
             List<Hero.Stack> other = active ? hero.garrison : hero.army;
@@ -53,7 +55,8 @@ namespace GameServer
 
             List<Hero.Stack> next = new List<Hero.Stack>();
             HashSet<uint> creatures = new HashSet<uint>();
-            long leadership = 0;
+            described.impacts.calcImpacts(described);
+            uint leadership = described.impacts.getBuffedLeadership(described.leadership);
             for (int i = 0; i < stacks.Count && i < ArmyDescription.MAX_ARMY_SIZE; i++)
             {
                 StackDescription s = stacks[i];
@@ -62,23 +65,20 @@ namespace GameServer
                     next.Add(new Hero.Stack { creature = uint.MaxValue });
                     continue;
                 }
-                ArmyUnit unit = ArmyRules.instance.unit(s.creature_id);
+                ArmyUnit unit = UpgradeUnitManager.getInstanceDescription(s.creature_id, described.listUpgradeCreatures, described.equipment);
                 if (unit == null)
                     return "unknown creature " + s.creature_id;
                 if (!creatures.Add(s.creature_id))
                     return "creature " + s.creature_id + " in two stacks";
                 if (other.Exists(o => o.creature == s.creature_id && o.count > 0))
                     return "creature " + s.creature_id + " is in the other army";
-                if ((long)unit.leaderShipCost * s.count > hero.leadership)
-                    return "stack of " + s.count + " " + unit.name + " over the leadership";
-                leadership += (long)unit.leaderShipCost * s.count;
+                if ((long)unit.leaderShipCost * s.count > leadership)
+                    return "stack of " + s.count + " " + unit.name + " over the leadership " + leadership;
                 _add(reserve, s.creature_id, -(long)s.count);
                 if (reserve[s.creature_id] < 0)
                     return "reserve lacks " + (-reserve[s.creature_id]) + " " + unit.name;
                 next.Add(new Hero.Stack { creature = s.creature_id, count = s.count });
             }
-            if (leadership > hero.leadership)
-                return "army of " + leadership + " leadership over the hero's " + hero.leadership;
 
             army.Clear();
             army.AddRange(next);

@@ -2,7 +2,8 @@
 // equipment, selling it, upgrading a creature, assembling a workshop collection, upgrading a spell and moving runes
 // between the runebook and its quick panels. Each changes the hero by the game's data and the rules the client's code
 // checks too, then sends the hero's description again; a refused request changes nothing. A creature or spell upgraded
-// counts toward the quests' tutorial counters CreatureUpgrade (param_13_0_5) and SpellUpgrade (param_13_0_6).
+// counts toward the quests' tutorial counters CreatureUpgrade (param_13_0_5) and SpellUpgrade (param_13_0_6). A creature's
+// upgrade is also bought for crystals in the item mall (getUnitUpgradeTradeContext).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +44,13 @@ namespace GameServer
                 if (result.isOk)
                     player.countQuests(tutorialCounter(Logic.eEventsTutorialParam.CreatureUpgrade), 1);
                 return StructSerializer.toArray(ref result);
+            });
+            on(51, "getUnitUpgradeTradeContext", args =>
+            {
+                uint creatureId = (uint)(int)args[1];
+                string context = _upgradeTrade(creatureId);
+                ServerHost.Log("creature " + creatureId + ": upgrade trade" + (context.Length > 0 ? ": " + context : " refused"));
+                return context;
             });
             on(17, "createCollectionItemRequest", args =>
             {
@@ -141,6 +149,28 @@ namespace GameServer
                 return new UpgradeCreatureResult(creatureId, level, false);
             hero.creatureUpgrades[creatureId] = level + 1;
             return new UpgradeCreatureResult(creatureId, level + 1, true);
+        }
+
+        /// <summary>
+        /// The creature's next upgrade level bought in the item mall (the item of its tier, base_coefficients
+        /// upgradeCreatureItemId, priced by the level as its lot's feature key): once paid, the item is spent on the level.
+        /// </summary>
+        private string _upgradeTrade(uint creatureId)
+        {
+            uint level;
+            hero.creatureUpgrades.TryGetValue(creatureId, out level);
+            int books, chance;
+            DataStructs.ArmyUnit unit = ArmyRules.instance.unit(creatureId);
+            if (unit == null || ArmyRules.instance.nextUpgrade(creatureId, level, out books, out chance) == null)
+                return string.Empty;
+            uint item = Logic.BaseCoefficients.getUpgradeCreatureItemIdByTier(unit.tier);
+            return player.mall.openTrade(hero, item, 1, () =>
+            {
+                Mall.take(hero, item);
+                hero.creatureUpgrades[creatureId] = level + 1;
+                ServerHost.Log("creature " + creatureId + " upgraded to level " + (level + 1) + " for crystals");
+                player.countQuests(tutorialCounter(Logic.eEventsTutorialParam.CreatureUpgrade), 1);
+            }, (int)level + 1);
         }
 
         /// <summary>

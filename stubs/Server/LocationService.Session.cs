@@ -1,6 +1,8 @@
 // The session area's RAILocation handlers: the patrol's start (patrolModeStartRequest from PatrolModeStartForm,
 // patrolStartRequest from the video offer), granted only under a running premium account licence of the hero, as
-// PatrolModeStartForm checks it (GlobalImpacts.licenseIsPresent); without one the start is refused.
+// PatrolModeStartForm checks it (GlobalImpacts.licenseIsPresent); without one the start is refused. The patrol's end
+// (patrolModeEndRequest from PatrolModeProcessForm's buttons) closes the client's patrol, an abort when the hero's patrol
+// still runs (HeroDescription.isInPatrolMode).
 using System;
 using Shared.GlobalImpacts;
 using SharedTypes;
@@ -18,6 +20,13 @@ namespace GameServer
                     player.client.patrolModeStart(length);
                 else
                     player.client.patrolModeInvalidStartRequest();
+                return null;
+            });
+            on(7, "patrolModeEndRequest", args =>
+            {
+                bool running = player.describe().isInPatrolMode();
+                ServerHost.Log("patrol end: " + (running ? "the hero's patrol is aborted" : "no patrol of the hero runs"));
+                player.client.patrolModeExit(running);
                 return null;
             });
             on(71, "patrolStartRequest", args =>

@@ -2,7 +2,7 @@
 // purchase that uses it (the BUY_ITEM_IN_ITEM_MALL message, "item;context;lot;price;feature" and the count, for every
 // trade context the areas open through Player.mall), and the use of
 // the shops' goods from the inventory: a lottery box gives three of its contents, a stamina potion its stamina, a bag of
-// gold its gold; and the raid's calls (LocationService.Siege.cs).
+// gold its gold, a pack of tactic books its books; and the raid's calls (LocationService.Siege.cs).
 using System;
 using System.Collections.Generic;
 using Loot;
@@ -34,10 +34,12 @@ namespace GameServer
         {
             string[] parts = (strData ?? string.Empty).Split(';');
             uint itemId, price;
+            int feature;
             TryPurchaseItem purchase = null;
-            Mall.Result result = parts.Length < 4 || !uint.TryParse(parts[0], out itemId) || !uint.TryParse(parts[3], out price)
+            Mall.Result result = parts.Length < 5 || !uint.TryParse(parts[0], out itemId) || !uint.TryParse(parts[3], out price)
+                || !int.TryParse(parts[4], out feature)
                 ? Mall.Result.NoTrade
-                : player.mall.buy(hero, itemId, parts[1], count, price, out purchase);
+                : player.mall.buy(hero, itemId, parts[1], count, price, feature, out purchase);
             ServerHost.Log("item mall: " + strData + " x " + count + ": " + result + ", money " + hero.money + ", crystals " + hero.crystal);
             if (purchase != null)
             {
@@ -54,7 +56,8 @@ namespace GameServer
             bool lottery = item != null && item.type == ItemDecl.ItemTypes.LotteryBox;
             bool stamina = item != null && item.subtype == ItemDecl.ItemSubtypes.Stamina;
             bool gold = item != null && item.category == ItemDecl.ItemCategories.Money;
-            if (!lottery && !stamina && !gold)
+            bool books = item != null && item.type == ItemDecl.ItemTypes.TacticPack;
+            if (!lottery && !stamina && !gold && !books)
                 return false;
             if (!Mall.take(hero, itemId))
             {
@@ -67,6 +70,8 @@ namespace GameServer
             {
                 if (stamina)
                     hero.stamina += item.value;
+                else if (books)
+                    item.itemContents.ForEach(c => Mall.give(hero, c.uid, c.count));
                 else
                     hero.money += item.value;
                 player.storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_ITEM_USED, new Int32DataStruct((int)itemId));

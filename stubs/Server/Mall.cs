@@ -19,6 +19,8 @@ namespace GameServer
         {
             public uint itemId;
             public int count;
+            /// <summary>The feature key the trade is priced by (the lot's featurePrices), int.MinValue for the lot's price.</summary>
+            public int feature;
             public Action bought;
         }
 
@@ -79,6 +81,8 @@ namespace GameServer
                     discountItemsCount = uint.MaxValue,
                     st1 = string.Empty, st2 = string.Empty, st3 = string.Empty, featurePrices = new List<FeatureTablePriceItem>(),
                 };
+                foreach (CStorageFolder p in Hero.folders(f, "featurePrices"))
+                    lot.featurePrices.Add(new FeatureTablePriceItem { key = p.GetItemAsInt("key"), price = p.GetItemAsInt("price") });
                 lot.lotId = "lot" + lot.itemId;
                 lot.actualizePrice();
                 list.items.Add(lot);
@@ -101,17 +105,18 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A trade context for buying count of the item (empty: no trade). Only lots of the mall are traded, and no
-        /// licence: the game's licence checks stay in force.
+        /// A trade context for buying count of the item (empty: no trade), at the price of the lot's feature key when one is
+        /// given. Only lots of the mall are traded, and no licence: the game's licence checks stay in force.
         /// </summary>
-        public string openTrade(Hero hero, uint itemId, int count, Action bought)
+        public string openTrade(Hero hero, uint itemId, int count, Action bought, int feature = int.MinValue)
         {
             ItemForCredits2 lot = this.lot(itemId);
             ItemDesc desc = item(itemId);
-            if (lot == null || desc == null || count <= 0 || isLicence(desc) || _minLevel(lot) > hero.level)
+            if (lot == null || desc == null || count <= 0 || isLicence(desc) || _minLevel(lot) > hero.level
+                || (feature != int.MinValue && lot.getFeaturePriceItem(feature) == null))
                 return string.Empty;
             string context = "trade" + _nextTrade++;
-            _trades[context] = new Trade { itemId = itemId, count = count, bought = bought };
+            _trades[context] = new Trade { itemId = itemId, count = count, feature = feature, bought = bought };
             return context;
         }
 
@@ -121,20 +126,20 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The purchase of an open trade at the price the client saw (the lot's price times the count): the hero pays in the
-        /// lot's currency and gets the items; the trade is closed whatever the answer.
+        /// The purchase of an open trade at the price the client saw (the lot's price, or its feature key's, times the
+        /// count): the hero pays in the lot's currency and gets the items; the trade is closed whatever the answer.
         /// </summary>
-        public Result buy(Hero hero, uint itemId, string context, int count, uint price, out TryPurchaseItem purchase)
+        public Result buy(Hero hero, uint itemId, string context, int count, uint price, int feature, out TryPurchaseItem purchase)
         {
             purchase = null;
             Trade trade;
-            if (!_trades.TryGetValue(context, out trade) || trade.itemId != itemId || trade.count != count)
+            if (!_trades.TryGetValue(context, out trade) || trade.itemId != itemId || trade.count != count || trade.feature != feature)
                 return Result.NoTrade;
             _trades.Remove(context);
             ItemForCredits2 lot = this.lot(itemId);
             if (lot == null)
                 return Result.NoLot;
-            long total = (long)lot.actualPrice * count;
+            long total = (long)(feature != int.MinValue ? lot.getFeaturePriceItem(feature).actualPrice : lot.actualPrice) * count;
             if (total != price)
                 return Result.WrongPrice;
             if ((lot.credits ? hero.crystal : hero.money) < total)
@@ -150,7 +155,7 @@ namespace GameServer
             {
                 itemId = itemId, moneyType = lot.credits ? MoneyType.Crystal : MoneyType.Money, count = (uint)count, context = context,
                 crystalCount = lot.credits ? total : 0, fromPremiumShop = true, lotID = lot.lotId, visiblePrice = (uint)total,
-                featurePrices = new List<FeatureTablePriceItem>(), featureKey = int.MinValue,
+                featurePrices = new List<FeatureTablePriceItem>(), featureKey = feature,
             };
             return Result.Bought;
         }

@@ -12,7 +12,7 @@ namespace Game.Tests
     // finger's, as the code reads them (Input.touches).
     public class ArmyItemsTests : IClassFixture<LoggedIn>
     {
-        const uint Footman = 101, Archer = 103;     // Resources/data/army_units; hero.xml: footmen in the army, archers in the garrison
+        const uint Footman = 101, Wolf = 102, Archer = 103;     // Resources/data/army_units; hero.xml: footmen in the army, archers in the garrison
         const uint Helmet = 1001, TacticBook = 3001, Iron = 3301, Leather = 3302, Shield = 3401, Lightning = 2001, StrengthRune = 3101;
         const uint Frost = 1156955815, FrostScroll = 1999024094;   // the spell upgrade quest's guide's spell (Goto.Consts)
 
@@ -121,6 +121,20 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Of(Hero.army, Footman) != null));
             Assert.Equal(footmen, Hero.army[0].count);
             Assert.Equal(Archer, Of(Hero.garrison, Archer).creature);
+
+            // The game's leadership rule holds each stack on its own: with the footmen's count as his leadership, the
+            // reserve's wolves go to the second slot beside them, and the server takes the army.
+            uint leadership = Hero.leadership, wolves = Of(Hero.store, Wolf).count;
+            Hero.leadership = footmen;
+            Play.Server.lobby.players.First().heroChanged();
+            Play.Frames(5);
+            Play.Click(ArmyManagerForm.Form.FindWidget("store_tab_3"));
+            Drag(Store(Wolf), Stack(1));
+            Assert.True(Play.Until(() => Of(Hero.army, Wolf) != null), "the server refused the army");
+            Assert.Equal(wolves, Of(Hero.army, Wolf).count);
+            Assert.Equal(footmen, Of(Hero.army, Footman).count);
+            Hero.leadership = leadership;
+            Play.Server.lobby.players.First().heroChanged();
             ArmyManagerForm.Form.Close();
         }
 
@@ -163,7 +177,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ACreatureIsUpgradedForItsTacticBookAndGoldAndWithoutBooksTheShopOpens()
+        public void ACreatureIsUpgradedForItsTacticBookAndGoldWithoutBooksTheShopOpensAndCrystalsBuyIt()
         {
             OpenArmyManager();
             Play.Click(Stack(0));
@@ -187,6 +201,18 @@ namespace Game.Tests
             Assert.Equal(1u, Hero.creatureUpgrades[Footman]);
             Assert.Equal(money - 300, Hero.money);
             Manager.Singleton.DeactivateForm("TacticBookMinishopForm");
+
+            // The general's level 2 for crystals: the item mall's upgrade of tier 1 (base_coefficients), 15 crystals for
+            // level 2 (shop.xml), bought through the mall once the purchase is confirmed.
+            long crystals = Hero.crystal;
+            Play.Click(((UpgradeCreatureInstructorWidget)form.FindWidget("instructor_right")).button);
+            Assert.True(Play.Until(() => Play.IsActive(InfoMessageForm.TypeName)));
+            Play.Frames(2);
+            Play.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+            Assert.True(Play.Until(() => Hero.creatureUpgrades[Footman] == 2 && !UpgradeCreatureForm.waitCompleteUpgradeOperation));
+            Assert.Equal(crystals - 15, Hero.crystal);
+            Assert.Equal(money - 300, Hero.money);
+            Assert.Equal(2u, Described.listUpgradeCreatures.getCreatureUpgradeLevel(Footman));
             UpgradeCreatureForm.hide();
             ArmyManagerForm.Form.Close();
         }
