@@ -525,13 +525,6 @@ public class Arena : MonoBehaviour
 
         _getArenaSettingsData();
 
-        // Units of both sides are built from the army unit descriptions and their groups.
-        if(false == DataStructs.ArmyUnit.init(ResourceLoader.getArmyUnitData()) || false == DataStructs.GroupsArmyUnit.loadData(ResourceLoader.getGroupUnitsData()))
-        {
-            _log.Error("Arena.Start(): Invalid load army units description.");
-            return;
-        }
-
         if(false == RPG.AbilityBase.loadData())
         {
             _log.Error("Arena.Start(): Invalid load all abilities description.");

@@ -581,7 +581,7 @@ public partial class Location : MonoBehaviour, WorldGraph.IWorldGraphUser
 			foreach (KeyValuePair<uint, NodeDescription> nodeWithDesc in instance.nodes)
 			{
 				var nodeDesc = nodeWithDesc.Value;
-				if (nodeDesc == null || !nodeDesc.isNamed || nodeDesc.actors == null)
+				if (nodeDesc == null || !nodeDesc.isNamed)
 					continue;
 				var nodeTag = getNodeEmbrioName(nodeDesc.tag);
 				foreach (uint actorUid in nodeDesc.actors)

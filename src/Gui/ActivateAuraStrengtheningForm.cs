@@ -51,7 +51,7 @@ namespace Gui
             get
             {
                 if (!_iBattleCount.HasValue)
-                    _iBattleCount = (uint)GameCore.getSession().baseCoefficients.powerRune_freqOffer;
+                    _iBattleCount = GameCore.getSession().baseCoefficients.powerRune_freqOffer;
 
                 return _iBattleCount.Value;
             }

@@ -79,7 +79,8 @@ namespace Gui
         }
 
         /// <summary>
-        /// The shown text. Setting it shows the string as it is and forgets the text key.
+        /// The shown text. Setting it forgets the text key and shows the string with its insets
+        /// formatted (its "{key}" insets by the Context, or by its form's values).
         /// </summary>
         public string Text
         {
@@ -88,7 +89,7 @@ namespace Gui
             {
                 mTextId = string.Empty;
                 mFormatArgs = null;
-                mFormatted = false;
+                mFormatted = true;
                 mTemplate = value ?? string.Empty;
                 UpdateText();
             }

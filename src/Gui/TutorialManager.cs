@@ -673,7 +673,7 @@ namespace Gui
 			case TutorialData.TutorialType.MessageBox:
 			case TutorialData.TutorialType.MapDescription:
 				TutorialDescriptionForm.Show(Text(aStep.TitleId), Text(aStep.TextId), Text(aStep.ButtonId),
-					aWidget != null ? aWidget.WorldRect : Geom2d.Rect.Empty, aWidget != null, false);
+					aWidget != null ? aWidget.WorldRect : Manager.Singleton.ScaledRect, aWidget != null, false);
 				break;
 
 			case TutorialData.TutorialType.PrincessBox:

@@ -122,7 +122,7 @@ namespace Logic
         public uint powerRune_itemId = uint.MaxValue;
         public uint powerRune_minUserLevel = 1;
         public uint powerRune_minArmyPower = 0;
-        public int powerRune_freqOffer = 0;
+        public uint powerRune_freqOffer = 0;
         public long defaultLastPayUnixTime = 0;
         public List<uint> premiumLicenseShopContent = new List<uint>();
         public int premiumLicenseOfferFirstRemindTime = 0;
@@ -282,7 +282,7 @@ namespace Logic
             powerRune_itemId = f.GetItemAsUInt("powerRune_itemId", powerRune_itemId);
             powerRune_minUserLevel = f.GetItemAsUInt("powerRune_minUserLevel", powerRune_minUserLevel);
             powerRune_minArmyPower = f.GetItemAsUInt("powerRune_minArmyPower", powerRune_minArmyPower);
-            powerRune_freqOffer = f.GetItemAsInt("powerRune_freqOffer", powerRune_freqOffer);
+            powerRune_freqOffer = f.GetItemAsUInt("powerRune_freqOffer", powerRune_freqOffer);
             defaultLastPayUnixTime = f.GetItemAsInt64("defaultLastPayUnixTime", defaultLastPayUnixTime);
             premiumLicenseShopContent = new List<uint>(_readUInts(f.GetFolder("premiumLicenseShopContent"), premiumLicenseShopContent.ToArray()));
             premiumLicenseOfferFirstRemindTime = f.GetItemAsInt("premiumLicenseOfferFirstRemindTime", premiumLicenseOfferFirstRemindTime);

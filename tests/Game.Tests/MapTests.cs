@@ -56,6 +56,12 @@ namespace Game.Tests
             long money = Hero.money;
 
             NodeShopForm shop = Map.OpenShop();
+            // The key's tooltip takes its name and price from the item that the shop's offer names.
+            Loot.ItemDesc key = GameCore.getSession().itemsCollection.getItemDefaults(TowerKey);
+            Hover(shop.getItemButton(TowerKey).WorldRect);
+            string tip = TooltipText("ToolTipForm");
+            Assert.Contains(Common.TextManager.Singleton.GetText(key.name), tip);
+            Assert.Contains(key.itemPrice.ToString(), tip);
             Play.Click(shop.getItemButton(TowerKey));
             Assert.True(Play.Until(() => Hero.itemCount(TowerKey) == 1, 5));
             Play.Frames(10);

@@ -310,6 +310,8 @@ namespace Game.Tests
 
             // The map's part ends, and the closing part follows.
             Form last = Next(panel.FindWidget("setting"), TutorialDescriptionForm.TypeName);
+            // Its box, a step without a target widget, stands on the screen.
+            Assert.True(Manager.Singleton.ScaledRect.Contains(last.FindWidget("back").WorldRect));
             Assert.True(Play.Until(() => Finished(TutorialPart.Quest)));
             Assert.Equal(Common.TextManager.Singleton.GetText("TUT_FinalText"), ((RichTextWidget)last.FindWidget("text")).Text);
             Play.Click(last.FindWidget("ok_button"));
