@@ -1,7 +1,8 @@
 // The result of a finished battle as the server stand-in computes it from its copy of the battle: each side's losses
 // (the stacks' start and current counts), the gold of the game's BattleReward.Gold rules and the experience of
 // BattleReward.Experience for the winner (the killed enemies' leadership weighed by tier), the scrolls used; an escape
-// earns nothing.
+// earns nothing. A rated battle takes the stamina of the game's coefficients and moves the hero's rating by the Elo rule
+// (the K of his legion in battle.xml); the result carries the hero's rating after it.
 using System;
 using System.Collections.Generic;
 using Battle1;
@@ -31,7 +32,8 @@ namespace GameServer
             r.playerLvlBeforeBattle = player.hero.level;
             r.startTime = (int)new DateTimeOffset(started).ToUnixTimeSeconds();
             r.endTime = Player.serverUnixTime;
-            r.staminaForBattle = battle.army != null && endType != BattleEndType.EscapeHero ? battle.army.stamina : 0;
+            r.staminaForBattle = battle.army != null && endType != BattleEndType.EscapeHero ? battle.army.stamina
+                : battle.rated ? Math.Abs(BattleLogic.getBaseCoefficients().staminaPerRatedPvPBattle) : 0;
             r.armiesState = new List<BattleResult.ArmyState>();
             r.addItems = hero.commonLootOfBattleItems ?? new List<InventoryItemDescription>();
 
@@ -93,7 +95,19 @@ namespace GameServer
                     usage.scrollsUsageInfo.Add(new SpellbookDescription.ScrollUsageInfo { scrollItemId = spell.scrollId, timesUsed = (uint)owned.count - (uint)spell.count });
             }
             r.battleScrollsUsageInfo = new List<BattleResult.BattleScrollUsageInfo> { usage };
+            if (battle.rated)
+                r.deltaEloRating = _eloChange(player, battle.rival.elo, win);
+            r.newEloRating = (uint)Math.Round(player.social.elo + r.deltaEloRating);
             return r;
+        }
+
+        // The Elo rule: the K of the hero's legion times the score (1 a win, 0 else) less the score his rating and the
+        // rival's led to expect, 1 / (1 + 10^((rival - hero) / 400)).
+        private static int _eloChange(Player player, double rivalElo, bool win)
+        {
+            double elo = player.social.elo;
+            double expected = 1 / (1 + Math.Pow(10, (rivalElo - elo) / 400));
+            return (int)Math.Round(player.hero.legionK[player.hero.ratings.getLegion(elo)] * ((win ? 1 : 0) - expected));
         }
 
         // The killed foes' leadership, each weighed by its tier (BaseCoefficients.getExpTierMult), as the experience rules

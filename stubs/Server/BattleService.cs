@@ -29,6 +29,8 @@ namespace GameServer
         /// <summary>What the battle was fought for: the node's army, or the rival of an asynchronous battle.</summary>
         public readonly NodeArmy army;
         public readonly Hero.Rival rival;
+        /// <summary>A rated battle (the PvP pool's): it takes its stamina and moves the hero's rating.</summary>
+        public bool rated;
         public BattleResult result { get; private set; }
 
         private BattleService(Player player, InitBattleData data, BattleArena arena, NodeArmy army, Hero.Rival rival)
@@ -206,7 +208,8 @@ namespace GameServer
                 return;
             _over = true;
             result = BattleRewards.compute(this, endType, _started);
-            ServerHost.Log("battle " + _data.battleId + " finished: " + endType + ", exp " + result.addExp + ", gold " + result.goldReward.getSumm());
+            ServerHost.Log("battle " + _data.battleId + " finished: " + endType + ", exp " + result.addExp + ", gold " + result.goldReward.getSumm()
+                + ", stamina " + result.staminaForBattle + ", rating " + result.newEloRating + " (" + result.deltaEloRating.ToString("+0;-0;0") + ")");
             _client.battleFinish(result);
             player.onBattleFinished(this);
             player.lobby.releaseObject(this, typeId);

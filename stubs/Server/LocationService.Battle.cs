@@ -3,7 +3,7 @@
 // (Player.Valor.cs); the friends a dungeon asks for, bought in the item mall
 // (getDungeonTradeContext); the PvP pool (tryJoinPvPPool answers with the pool's
 // figures and pairs the hero with a rival when the seek's time has passed, leavePvPPool takes the hero out); the PvP
-// top (the hero and the rivals by rating); the scrolls of the hot spells panel.
+// top (the hero and the rivals by the ratings the server holds, the highest first); the scrolls of the hot spells panel.
 using System.Collections.Generic;
 using Network.Core.RClasses;
 using SharedTypes;
@@ -60,9 +60,10 @@ namespace GameServer
             on(9, "getPvpTop", args =>
             {
                 PvpTopHeroes top = new PvpTopHeroes();
-                top.topHeroes.Add(new PvpTopHeroEntry(player.playerId.value, hero.name, 1000));
+                top.topHeroes.Add(new PvpTopHeroEntry(player.playerId.value, hero.name, player.social.elo));
                 foreach (Hero.Rival rival in hero.rivals)
-                    top.topHeroes.Add(new PvpTopHeroEntry(Player.rivalId(rival).value, rival.name, 1000));
+                    top.topHeroes.Add(new PvpTopHeroEntry(Player.rivalId(rival).value, rival.name, rival.elo));
+                top.topHeroes.Sort((a, b) => b.heroRating.CompareTo(a.heroRating));
                 return StructSerializer.toArray(ref top);
             });
             on(5, "setScrollOnHotSpellsPanel", args =>

@@ -2,13 +2,16 @@
 // the army templates of "farm" and "fdun", the arenas of "fare"), sent at login, on each arrival at a node and after each
 // battle; the dungeons whose battle asks for friends (OnSetDungeons at login) and the friends hired for them in the item
 // mall; a battle the hero starts on a node's army or against a rival (the asynchronous PvP of the pool, or the siege of
-// the rival's castle: Player.Siege.cs); and what a finished battle changes in the hero (experience, money, scrolls, army
-// losses to the graveyard, the army's cooldown, a won dungeon's friends) before the hero is back on the map.
+// the rival's castle: Player.Siege.cs); the hero's PvP record (rating, rated wins and losses) in his description; and what
+// a finished battle changes in the hero (experience, money, scrolls, army losses to the graveyard, the army's cooldown, a
+// won dungeon's friends, a rated battle's stamina and rating) before the hero is back on the map.
 using System;
 using System.Collections.Generic;
 using Battle1;
 using BattleClientProtocol;
 using Logic;
+using Network.Core.BinSaver;
+using Network.Core.RClasses;
 using Protocol;
 using SharedTypes;
 using ZalsaRio.UnityClient;
@@ -62,6 +65,32 @@ namespace GameServer
                 d.hotSpells.scrolls.Add(uint.MaxValue);
             d.hotSpellsRows = 1;
             d.hotSpellsSlots = SharedTypes.HotSpells.DEFAULT_HOT_SPELLS;
+            d.pvpHeroInfo = pvpInfo(social.elo, hero.ratedWins, hero.ratedLosses);
+        }
+
+        /// <summary>
+        /// A PvP record as the client reads it: PvpHeroInfo's setters are its own, so the record goes through the wire's
+        /// encoding in its field order (rating, rated wins and losses, asynchronous wins and losses).
+        /// </summary>
+        public static PvpHeroInfo pvpInfo(double elo, uint wins, uint losses)
+        {
+            PvpRecord record = new PvpRecord { elo = elo, wins = wins, losses = losses };
+            return StructDeserializer.fromArray<PvpHeroInfo>(null, StructSerializer.toArray(ref record));
+        }
+
+        private class PvpRecord : IDataStruct
+        {
+            public double elo;
+            public uint wins, losses, asyncWins, asyncLosses;
+
+            public void serialize(ISaver saver)
+            {
+                saver.Add(ref elo);
+                saver.Add(ref wins);
+                saver.Add(ref losses);
+                saver.Add(ref asyncWins);
+                saver.Add(ref asyncLosses);
+            }
         }
 
         /// <summary>The armies on the hero's location, as the map's subnodes show them.</summary>
@@ -174,12 +203,15 @@ namespace GameServer
 
         /// <summary>
         /// The pool pairs the hero with a rival (RAILocation.tryJoinPvPPool): an asynchronous battle against the copy of
-        /// the rival whose level is nearest the hero's, fought by the server.
+        /// the rival whose level is nearest the hero's, fought by the server: a rated battle.
         /// </summary>
         public bool startRivalBattle()
         {
             Hero.Rival rival = nearestRival(null);
-            return rival != null && startRivalBattle(rival, rival.army, null, null, new ClientAPvpInfo());
+            if (rival == null || !startRivalBattle(rival, rival.army, null, null, new ClientAPvpInfo()))
+                return false;
+            battle.rated = true;
+            return true;
         }
 
         /// <summary>The rival whose level is nearest the hero's, of those the condition takes (null: all); null when none.</summary>
@@ -215,6 +247,7 @@ namespace GameServer
         {
             BattleHeroDescription copy = new BattleHeroDescription { name = rival.name, level = rival.level, clientId = rival.clientId, money = rival.money };
             copy.heroId = rivalId(rival).value;
+            copy.pvpHeroInfo = pvpInfo(rival.elo, 0, 0);
             for (int i = 0; i < stacks.Count && i < copy.activeArmyDescription.stacks.Count; i++)
                 copy.activeArmyDescription.stacks[i] = new StackDescription(stacks[i].creature, stacks[i].count);
             return copy;
@@ -260,7 +293,8 @@ namespace GameServer
         /// <summary>
         /// What the battle's result changes in the hero: the gold, the scrolls used, the stacks lost (to the graveyard),
         /// the experience (and the levels it passes: the map area's gainExperience); a beaten army rests for its cooldown, a
-        /// beaten rival loses the gold taken from him. The client gets onFinishBattle, the hero
+        /// beaten rival loses the gold taken from him; a rated battle moves the hero's rating (the rival's by as much the
+        /// other way) and counts as his rated win or loss. The client gets onFinishBattle, the hero
         /// and the armies again, and enters the location.
         /// </summary>
         public void onBattleFinished(BattleService finished)
@@ -306,6 +340,15 @@ namespace GameServer
             // The gold a won asynchronous battle takes is the rival's loss.
             if (finished.rival != null)
                 finished.rival.money = Math.Max(0, finished.rival.money - result.goldReward.stolenGold);
+            if (finished.rated)
+            {
+                social.elo += result.deltaEloRating;
+                finished.rival.elo -= result.deltaEloRating;
+                if (result.battleEndType == BattleEndType.WinHero)
+                    hero.ratedWins++;
+                else
+                    hero.ratedLosses++;
+            }
             // A beaten army counts for the quests that ask for it.
             if (finished.army != null && finished.army.template != null && result.battleEndType == BattleEndType.WinHero)
                 countQuests(Logic.CCounter.getKilledArmyCounterName(finished.army.template.uid), 1);

@@ -285,6 +285,10 @@ namespace Game.Tests
         [Fact]
         public void ARatedMatchFromTheArmySelectorPairsTheHeroWithAnAsynchronousRival()
         {
+            HeroDescription before = Session.playerData.description;
+            long stamina = before.stamina;
+            double rating = before.pvpHeroInfo.eloRating;
+            uint wins = before.pvpHeroInfo.winsRPvp;
             Play.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("duelBtn"));
             Press("ArmySelectorForm", "startBtn");
             Assert.True(Play.Until(() => Play.IsActive("SeekingRatedMatchForm")));
@@ -296,8 +300,19 @@ namespace Game.Tests
             Assert.All(Enemies(me), e => Assert.True(e.owner.isFakePlayer));
             Assert.Equal("Halvard", A.bl.armyOwnerContainer.getArmyOwnerById(Enemies(me)[0].owner).getName());
             Fight(false);
-            Assert.Equal(BattleMode.AsyncPvp, Play.Server.lobby.players.First().lastBattle.battleMode);
+            BattleResult r = Play.Server.lobby.players.First().lastBattle;
+            Assert.Equal(BattleMode.AsyncPvp, r.battleMode);
+            // The win moves the rating by the Elo rule: 1100 against Halvard's 1050, the silver legion's K of 24 (battle.xml).
+            Assert.Equal(BattleEndType.WinHero, r.battleEndType);
+            Assert.Equal(10, r.deltaEloRating);
+            Assert.Equal((uint)rating + 10, r.newEloRating);
             BackToMap();
+
+            // The rated battle took its stamina once and counts as the hero's rated win.
+            HeroDescription after = Session.playerData.description;
+            Assert.Equal(stamina - Session.baseCoefficients.staminaPerRatedPvPBattle, after.stamina);
+            Assert.Equal(wins + 1, after.pvpHeroInfo.winsRPvp);
+            Assert.Equal(r.newEloRating, after.pvpHeroInfo.iEloRating);
         }
 
         // ---- the rules, on the server's copy of a battle built from the data the client gets ----
