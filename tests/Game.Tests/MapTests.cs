@@ -278,7 +278,11 @@ namespace Game.Tests
             Play.Click(shop.getItemButton(2010644088));
             Assert.True(Play.Until(() => Play.IsActive(UnitCountForm.TypeName), 5));
             Play.Frames(3);
-            ButtonWidget ok = ((UnitCountForm)Manager.Singleton.FindForm(UnitCountForm.TypeName)).getOkButton();
+            // The count form takes the creature item's uid for its unit: its title names the wolves the item holds.
+            UnitCountForm count = (UnitCountForm)Manager.Singleton.FindForm(UnitCountForm.TypeName);
+            uint wolf = GameCore.getSession().itemsCollection.getItemDefaults(2010644088).itemContents[0].uid;
+            Assert.Equal(Common.TextManager.Singleton.ParseAndFormat("UCF_TitleBuy", DataStructs.ArmyUnit.getDescByCreatureId(wolf).name), ((RichTextWidget)count.FindWidget("title")).Text);
+            ButtonWidget ok = count.getOkButton();
             Assert.True(ok.blinking, "the count's OK does not blink");
             Play.Click(ok);
             Assert.True(Play.Until(() => GameServer.Player.isDone(hero.quests.Find(q => q.UID == 3)), 5));
