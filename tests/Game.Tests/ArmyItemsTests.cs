@@ -12,7 +12,7 @@ namespace Game.Tests
     // finger's, as the code reads them (Input.touches).
     public class ArmyItemsTests : IClassFixture<LoggedIn>
     {
-        const uint Footman = 101, Wolf = 2010644088, Archer = 103;     // Resources/data/army_units; hero.xml: footmen in the army, archers in the garrison
+        internal const uint Footman = 101, Wolf = 2010644088, Archer = 103;     // Resources/data/army_units; hero.xml: footmen in the army, archers in the garrison
         const uint Helmet = 1001, TacticBook = 3001, Iron = 3301, Leather = 3302, Shield = 3401, Lightning = 2001, StrengthRune = 3101;
         const uint Frost = 1156955815, FrostScroll = 1999024094;   // the spell upgrade quest's guide's spell (Goto.Consts)
 

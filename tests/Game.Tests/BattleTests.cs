@@ -228,7 +228,7 @@ namespace Game.Tests
             Assert.False(valor.FindWidget("closeBtn").Enabled);
             Play.Click(valor.FindWidgets<ValorMedalRewardWidget>(w => w.index == 1).Single().FindWidget("rewardBtn"));
             Play.Click(valor.FindWidget("closeBtn"));
-            Assert.True(Play.Until(() => Session.playerData.description.activeArmyDescription.stacks.Exists(s => s.creature_id == 2010644088 && s.count == 2), 5),
+            Assert.True(Play.Until(() => Session.playerData.description.activeArmyDescription.stacks.Exists(s => s.creature_id == ArmyItemsTests.Wolf && s.count == 2), 5),
                 "the wolves of the medal did not join the army");
             Assert.True(Session.playerData.isValorNode(Location.instance.uid, 4));
             money += medal.moneyRewardForValorMedal;
@@ -328,7 +328,7 @@ namespace Game.Tests
             {
                 battleId = 1, arenaSceneName = "city", arenaGridName = "test_arena", obstacles = obstacles,
                 players = { new BattleClientProtocol.Player { objectId = Session.playerId, side = SideType.AGGRESSOR, battleHeroDesc = hero } },
-                mobs = { new Mob { objectId = MobId, side = SideType.DEFENDER, army = mobArmy.Length > 0 ? new List<StackDescription>(mobArmy) : new List<StackDescription> { new StackDescription(2010644088, 5) } } },
+                mobs = { new Mob { objectId = MobId, side = SideType.DEFENDER, army = mobArmy.Length > 0 ? new List<StackDescription>(mobArmy) : new List<StackDescription> { new StackDescription(ArmyItemsTests.Wolf, 5) } } },
             };
             data.battleMode = BattleMode.Pve;
             return BattleArena.create(data);
@@ -366,7 +366,7 @@ namespace Game.Tests
         public void RoundOrderFollowsInitiativeAndAlternatesSidesOnTies()
         {
             // Hero: footmen (initiative 20) on cells 0 and 10; mob: wolves (30) on cell 14 and footmen (20) on cell 9.
-            BattleArena arena = Rules(null, new StackDescription(2010644088, 5), new StackDescription(101, 4));
+            BattleArena arena = Rules(null, new StackDescription(ArmyItemsTests.Wolf, 5), new StackDescription(101, 4));
             BattleLogic bl = arena.bl;
             uint a = StackOn(arena, 0).id, b = StackOn(arena, 10).id, wolf = StackOn(arena, 14).id, m = StackOn(arena, 9).id;
 

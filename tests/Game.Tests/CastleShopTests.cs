@@ -233,7 +233,7 @@ namespace Game.Tests
             Play.Frames(5);
             // The wolves' race tab (data/army_units), then a wolf of the reserve to the army's second slot.
             Play.Click(ArmyManagerForm.Form.FindWidget("store_tab_3"));
-            ArmyItemsTests.Drag(ArmyManagerForm.Form.unitWidgets.First(w => w.creatureUid == 2010644088), ArmyManagerForm.Form.FindWidget("armyPanel").FindWidget("1"));
+            ArmyItemsTests.Drag(ArmyManagerForm.Form.unitWidgets.First(w => w.creatureUid == ArmyItemsTests.Wolf), ArmyManagerForm.Form.FindWidget("armyPanel").FindWidget("1"));
             Assert.True(Play.Until(() => Session.playerData.description.activeArmyDescription.countNonEmptyStacks == 2));
             ArmyManagerForm.Form.Close();
 
@@ -245,10 +245,10 @@ namespace Game.Tests
             Assert.Equal(Battle1.BattleMode.AsyncPvp, Session.arena.bl.battleMode);
             var enemies = new List<Units.UnitStackBase>();
             Session.arena.bl.stackContainer.enumStacks(us => us.startSide == Battle1.SideType.DEFENDER, enemies.Add, false);
-            Assert.Equal(new uint[] { 103, 2010644088 }, enemies.Select(e => e.unitBase.creatureId).OrderBy(c => c));
+            Assert.Equal(new uint[] { 103, ArmyItemsTests.Wolf }, enemies.Select(e => e.unitBase.creatureId).OrderBy(c => c));
             Assert.All(enemies, e => Assert.True(e.owner.isFakePlayer));
             // The wall (level 1) gives the defenders its 5 defence: the wolves' 10 become 15.
-            Assert.Equal(15, enemies.First(e => e.unitBase.creatureId == 2010644088).unitBase.defence);
+            Assert.Equal(15, enemies.First(e => e.unitBase.creatureId == ArmyItemsTests.Wolf).unitBase.defence);
 
             BattleTests.Fight(false);
             GameServer.Player player = Play.Server.lobby.players.First();
