@@ -76,6 +76,9 @@ public class GuiSystem : MonoBehaviour
 		Manager manager = Manager.Singleton;
 		manager.CheckScreenResolution(new Size(Screen.width, Screen.height), getScaleFactor());
 		manager.CheckScreenMode(Screen.fullScreen);
+		// Forms shown or changed after the last frame's layout (by the game's own Updates) stand in place before the
+		// pointer is hit-tested against them.
+		manager.UpdateState();
 
 		if (Input.touchCount > 0)
 		{

@@ -65,9 +65,6 @@ namespace Game.Tests
             Play.Frames(2);
             Form message = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
             string text = ((RichTextWidget)message.FindWidget("text")).Text;
-            // The pointer leaves first: the next box opens where the last one was answered.
-            PlayerLoop.SetMousePosition(0, 0);
-            Play.Frames(1);
             Play.Click(message.FindWidget(button));
             Play.Frames(2);
             return text;
