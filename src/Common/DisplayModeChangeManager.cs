@@ -24,6 +24,12 @@ namespace Common
 					var quality = (GameSettings.RenderQualityPreset)( isHD ? 1 : 0 );
 					GameSettings.SetRenderQuality( quality );
 					break;
+				case GameSettings.Options.SOUND_MUTE:
+					Audio.SoundManager.Singleton.Mute = (bool)newValue;
+					break;
+				case GameSettings.Options.MUSIC_MUTE:
+					Audio.MusicManager.Singleton.Mute = (bool)newValue;
+					break;
 			}
 		}
 	}

@@ -99,7 +99,8 @@ namespace GameServer
         {
             ServerHost.Log("client " + node.clientId + " disconnected");
             _players.Remove(node.remoteNodeId);
-            node.destroy();
+            // The calls the client sent before it closed (its UNLINKs) are still queued: the node goes after them.
+            _enqueueTask(new Network.Core.Shared.ThreadTask(node.destroy));
         }
 
         /// <summary>The R-pointer the client gets for one of this node's objects; each object is one entity for good.</summary>

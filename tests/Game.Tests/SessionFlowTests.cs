@@ -41,6 +41,7 @@ namespace Game.Tests
                 Play.Click(settings.checkMusicMenu);
                 Play.Click(settings.checkHDMenu);
                 Assert.True(GameSettings.GetBoolOption(GameSettings.Options.MUSIC_MUTE));
+                Assert.True(Audio.MusicManager.Singleton.Mute);
                 Assert.Equal(GameSettings.RenderQualityPreset.FAST, GameSettings.GetRenderQuality());
                 // What the next start reads.
                 Assert.Equal(1, PlayerPrefs.GetInt("MUSIC_MUTE"));

@@ -58,15 +58,15 @@ namespace Game.Tests
             ChatWidget chat = (ChatWidget)Panel.FindWidget("ChatLog");
             Play.Click(chat.FindWidget("hide"));
             Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Showed), "the chat opens");
-            // The world chat's tab (the server's global room), then two lines and an empty one.
-            Play.Click(chat.FindWidget("tab2"));
+            // The world chat's tab (the server's global room; a clan's tab may stand beside it), then two lines and an empty one.
+            Play.Click(All<TabWidget>(chat).First(t => t.Visible && Equals(t.Tag, ChatChannel.GLOBAL_CHANNEL)));
             foreach (string line in new[] { "hello all", "who hunts wolves?", "" })
             {
                 Type(chat.FindWidget("edit"), line);
                 Press(KeyCode.Return);
             }
             Play.Frames(30);
-            Assert.Equal(new[] { "hello all", "who hunts wolves?" }, All<ChatMessageWidget>(chat).Select(m => m.MessageTextWidget.Text));
+            Assert.Equal(new[] { "Aldric: hello all", "Aldric: who hunts wolves?" }, All<ChatMessageWidget>(chat).Select(m => m.MessageTextWidget.Text));
         }
 
         // The clan form from the panel, its create button, the clan's names typed and sent; the clan form.
@@ -93,6 +93,8 @@ namespace Game.Tests
             Assert.True(Play.Until(() => All<ClanInfoItemWidget>(info).Count == 1));
             ClanInfoItemWidget row = All<ClanInfoItemWidget>(info)[0];
             Assert.Equal("Aldric", Text(row, "name"));
+            // The clan's room comes with its chat tab.
+            Assert.True(Play.Until(() => ((ChatWidget)Panel.FindWidget("ChatLog")).GetTab(ChatChannel.CLAN_CHANNEL) != null));
 
             Play.Click(info.FindWidget("btnChangeMessage"));
             Form message = Manager.Singleton.FindForm(ClanMessageForm.TypeName);

@@ -69,6 +69,11 @@ namespace ZalsaRio.UnityClient
 			else
 			{
 				_rooms[type] = chatRoom;
+				// A clan room given while the chat is shown (a clan created or joined) brings its tab, as the panel adds it at its start.
+				if (type == (byte)ChatRoomTypes.CLAN_CHAT_ROOM && _chatCtrl != null && _chatCtrl.GetTab(ChatChannel.CLAN_CHANNEL) == null)
+				{
+					_chatCtrl.AddTabByIds("chat_tab_2", "chat_tab_tool_tip2", ChatChannel.CLAN_CHANNEL);
+				}
 			}
 		}
 
@@ -249,6 +254,11 @@ namespace ZalsaRio.UnityClient
 		{
 			Line line = new Line();
 			line.channel = channel;
+			// The chat line shows who said it: "[chevron] nick: text".
+			if (!string.IsNullOrEmpty(nick))
+			{
+				text = (string.IsNullOrEmpty(chevron) ? string.Empty : "[" + chevron + "] ") + nick + ": " + text;
+			}
 			line.text = text;
 			line.nick = nick;
 			line.chevron = chevron;
