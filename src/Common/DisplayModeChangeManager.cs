@@ -24,6 +24,9 @@ namespace Common
 					var quality = (GameSettings.RenderQualityPreset)( isHD ? 1 : 0 );
 					GameSettings.SetRenderQuality( quality );
 					break;
+				case GameSettings.Options.FULL_SCREEN:
+					UnityEngine.Screen.fullScreen = (bool)newValue;
+					break;
 				case GameSettings.Options.SOUND_MUTE:
 					Audio.SoundManager.Singleton.Mute = (bool)newValue;
 					break;

@@ -58,9 +58,16 @@ namespace Game.Tests
                 Assert.Equal(GameSettings.RenderQualityPreset.FAST, GameSettings.GetRenderQuality());
                 Play.Click(Panel.FindWidget("setting"));
                 Assert.False(settings.Visible);
+                // The full screen switch takes the screen, and the panel closes.
+                Play.Click(Panel.FindWidget("setting"));
+                Play.Click(settings.checkFullScreenMenu);
+                Assert.True(Screen.fullScreen);
+                Assert.False(settings.Visible);
             }
             finally
             {
+                GameSettings.SetBoolOption(GameSettings.Options.FULL_SCREEN, false);
+                Screen.fullScreen = false;
                 GameSettings.SetBoolOption(GameSettings.Options.MUSIC_MUTE, false);
                 GameSettings.SetBoolOption(GameSettings.Options.HD_MODE, true);
                 GameSettings.SetRenderQuality(GameSettings.RenderQualityPreset.GOOD);
