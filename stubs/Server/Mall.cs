@@ -1,8 +1,9 @@
 // The server stand-in's item mall (shop.xml beside this file): the lots the client gets as its ItemForCreditList2 at login,
 // the trade contexts it asks for before a purchase (RAILocation.getItemMallTradeContext, the castle's booster context) and
 // the purchase itself (the BUY_ITEM_IN_ITEM_MALL message): the price is the lot's, paid in crystals or in game money from
-// the hero's state, and the item goes to the hero's inventory. Licences are not sold: a licence check of the game stays
-// in force. Nothing here takes real money: the crystal packs are only listed (the web part's market answers unpaid).
+// the hero's state, and the item goes to the hero's inventory (a rune to his runebook). Licences are not sold: a licence
+// check of the game stays in force. Nothing here takes real money: the crystal packs are only listed (the web part's
+// market answers unpaid).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,6 +163,11 @@ namespace GameServer
 
         public static void give(Hero hero, uint itemId, uint count)
         {
+            // A rune goes to the runebook (the hero's runes), where the client's runebook counts it.
+            RunesData.Item rune;
+            ItemDesc desc = item(itemId);
+            if (desc != null && desc.type == ItemDecl.ItemTypes.Rune && hero.runes.addRemoveRuneFromStore(itemId, count, out rune))
+                return;
             Hero.Item stack = hero.inventory.Find(i => i.item == itemId);
             if (stack == null)
                 hero.inventory.Add(new Hero.Item { item = itemId, count = count });

@@ -177,6 +177,33 @@ namespace Game.Tests
             Play.Click(shop.FindWidget("globalCloseBtn"));
         }
 
+        // The runebook's buy button for the Strength rune (a hidden lot of the mall): two of it, counted on the drum, for
+        // their crystals; the runes go to the runebook, whose count shows them.
+        [Fact]
+        public void RunesBoughtForCrystalsFromTheRunebookGoToTheBook()
+        {
+            Play.Click(Panel.FindWidget("spellbookBtn"));
+            Assert.True(Play.Until(() => SpellbookForm.Form != null));
+            Play.Frames(2);
+            Play.Click(SpellbookForm.Form.FindWidget("runebookTabBtn"));
+            Widget book = SpellbookForm.Form.FindWidget("runebookWidget");
+            Play.Click(book.FindWidget("rune0"));
+            int runes = Hero.runes.findRuneInStore(3101).count;
+            long crystals = Hero.crystal;
+            Play.Click(book.FindWidget("btnBuy"));
+            Assert.True(Play.Until(() => Play.IsActive(BuyingByCrystalForm.TypeName)));
+            Play.Frames(2);
+            Form buying = Manager.Singleton.FindForm(BuyingByCrystalForm.TypeName);
+            Play.Click(buying.FindWidget("movingDrum").FirstChild.Value);
+            Play.Click(buying.FindWidget("buyBtn"));
+            Assert.Equal("Buy it for crystals?", Answer("yesButton"));
+            Assert.True(Play.Until(() => Hero.runes.findRuneInStore(3101).count == runes + 2));
+            Assert.Equal(crystals - 4, Hero.crystal);
+            Play.Frames(5);
+            Assert.Equal((runes + 2).ToString(), ((RichTextWidget)book.FindWidget("rune0").FindWidget("countText")).Text);
+            SpellbookForm.Close();
+        }
+
         // ---- the hero's castle, through CastleHelper's calls (the first commit holds no castle screen) ----
 
         // A name shorter than the castle description's least is refused and the castle keeps its name; the mine's upgrade
