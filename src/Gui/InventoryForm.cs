@@ -218,11 +218,11 @@ namespace Gui
                 else
                     _itemName.Text = string.Empty;
             }
-            // Only items off the hero are sold or used; equipment is worn, not used.
+            // Only items off the hero are sold or used, and only those the data marks usable (equipment is worn, not used).
             if (_sellBtn != null)
                 _sellBtn.Enabled = itemDesc != null && !slot.isOnHero;
             if (_useBtn != null)
-                _useBtn.Enabled = itemDesc != null && !slot.isOnHero && itemDesc.category != ItemDecl.ItemCategories.Equipment;
+                _useBtn.Enabled = itemDesc != null && !slot.isOnHero && itemDesc.isUsable;
         }
 
         /// <summary>

@@ -205,6 +205,7 @@ namespace Gui
 				this.setHightlight(isSelected);
 				this._updateCursor();
 				var hideAllStars = true;
+				_scrollUpgradeButton.Visible = false;
 				if(null != _scrollDataInfo && null != _scrollDataInfo.ability && _scrollDataInfo.isPlayerKnowsScroll)
 				{
 					// Stars are shown only for scrolls that can be upgraded; otherwise every star
@@ -238,6 +239,7 @@ namespace Gui
 
 		public void clear()
 		{
+			this.scrollDataInfo = null;
 			if (_abilityNameText != null)
 				_abilityNameText.Format(string.Empty);
 			if (_scrollsCountText != null)

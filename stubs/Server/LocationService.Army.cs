@@ -72,7 +72,7 @@ namespace GameServer
             });
             on(55, "resurrectCreaturesFitCurrentLeadership", args =>
             {
-                bool done = resurrectIntoArmy(hero);
+                bool done = resurrectIntoArmy(hero, player.describe());
                 ServerHost.Log("fallen of the army " + (done ? "resurrected into it" : "not resurrected"));
                 player.heroChanged();
                 return done ? 1 : 0;
@@ -218,33 +218,24 @@ namespace GameServer
 
         /// <summary>
         /// The fallen of each army stack's creature go back into the stack as far as the leadership holds it, for their
-        /// resurrection gold each and the stamina of their tier a stack (as ResurrectHelper.calculateFitCurrentLeadershipCost
-        /// counts for the client); refused, with nothing changed, when nothing fits or the hero can't pay.
+        /// resurrection gold each and the stamina of their tier a stack, as the game's ResurrectHelper.calculateFitCurrentLeadershipCost
+        /// counts them for the client (the hero's buffed leadership, the units as his upgrades and equipment make them);
+        /// refused, with nothing changed, when nothing fits or the hero can't pay.
         /// </summary>
-        public static bool resurrectIntoArmy(Hero hero)
+        public static bool resurrectIntoArmy(Hero hero, HeroDescription described)
         {
-            long gold = 0, stamina = 0;
-            List<KeyValuePair<Hero.Stack, uint>> back = new List<KeyValuePair<Hero.Stack, uint>>();
-            foreach (Hero.Stack stack in hero.army)
-            {
-                DataStructs.ArmyUnit unit = ArmyRules.instance.unit(stack.creature);
-                Hero.Stack dead = hero.graveyard.Find(s => s.creature == stack.creature);
-                if (unit == null || unit.leaderShipCost == 0 || dead == null || hero.leadership / unit.leaderShipCost <= stack.count)
-                    continue;
-                uint count = Math.Min(hero.leadership / unit.leaderShipCost - stack.count, dead.count);
-                back.Add(new KeyValuePair<Hero.Stack, uint>(stack, count));
-                gold += (long)unit.resurrectCost * count;
-                stamina += ArmyRules.instance.coefficients.getStaminaResurrect(unit.tier);
-            }
-            if (back.Count == 0 || gold > hero.money || stamina > hero.stamina)
+            List<ArmyStoreDescription> back;
+            uint gold, stamina;
+            described.impacts.calcImpacts(described);
+            if (!ResurrectHelper.calculateFitCurrentLeadershipCost(described, out back, out gold, out stamina) || gold > hero.money || stamina > hero.stamina)
                 return false;
             hero.money -= gold;
             hero.stamina -= stamina;
-            foreach (KeyValuePair<Hero.Stack, uint> b in back)
+            foreach (ArmyStoreDescription b in back)
             {
-                b.Key.count += b.Value;
-                Hero.Stack dead = hero.graveyard.Find(s => s.creature == b.Key.creature);
-                dead.count -= b.Value;
+                hero.army.Find(s => s.creature == b.creature_id).count += b.count;
+                Hero.Stack dead = hero.graveyard.Find(s => s.creature == b.creature_id);
+                dead.count -= b.count;
                 if (dead.count == 0)
                     hero.graveyard.Remove(dead);
             }

@@ -257,6 +257,17 @@ namespace Game.Tests
             Assert.False(handSlot.isHasItem);
             Assert.Equal(1u, Hero.countItem(Helmet));
             Assert.False(Hero.equipment.ContainsValue(Helmet));
+
+            // A tactic book is no item to use (its data isn't is_usable): the bag sells it and doesn't offer to use it.
+            Hero.addItem(TacticBook, 1);
+            Play.Server.lobby.players.First().heroChanged();
+            Play.Frames(5);
+            Play.Click(grid.FindWidget(TacticBook.ToString()));
+            Assert.True(InventoryForm.Form.FindWidget("sellBtn").Enabled);
+            Assert.False(InventoryForm.Form.FindWidget("useBtn").Enabled);
+            Hero.addItem(TacticBook, -1);
+            Play.Server.lobby.players.First().heroChanged();
+            Play.Frames(5);
             InventoryForm.Close();
         }
 
@@ -287,6 +298,11 @@ namespace Game.Tests
         {
             Play.Click(Panel("spellbookBtn"));
             Play.Frames(5);
+            // The Order page holds none of his scrolls: its first slot is empty, no upgrade of the scroll shown before.
+            Play.Click(SpellbookForm.Form.FindWidget("orderScrollsBtn"));
+            Play.Click(SpellbookForm.Form.FindWidget("scrollSlot0").FindWidget("scrollUpgradeButton"));
+            Assert.Null(UpgradeSpellForm.form);
+            Play.Click(SpellbookForm.Form.FindWidget("allScrollsBtn"));
             Play.Click(SpellbookForm.Form.FindWidget("scrollSlot0").FindWidget("scrollUpgradeButton"));
             UpgradeSpellForm form = UpgradeSpellForm.form;
             Assert.NotNull(form);
