@@ -40,11 +40,11 @@ namespace Common
 								{
 									if (!(key == "hero.legion_index"))
 									{
-										if (!(key == "hero.rating.next"))
+										if (!(key == "hero.rating_next"))
 										{
-											if (!(key == "hero.rating.tooltip"))
+											if (!(key == "hero.rating_tooltip"))
 											{
-												if (key == "hero.rating.legion")
+												if (key == "hero.rating_legion")
 												{
 													result = true;
 													RatingsManagerData ratingsManagerData = GameCore.getSession().ratingsManagerData;
@@ -58,7 +58,7 @@ namespace Common
 												// legionRatingNeed entry, otherwise l2.
 												// legionRatingNeed must not be empty. The chosen
 												// text is formatted against this same context, so it
-												// must not itself contain hero.rating.tooltip.
+												// must not itself contain hero.rating_tooltip.
 												value = ((ratingsManagerData2.legionRatingNeed[ratingsManagerData2.legionRatingNeed.Count - 1] >= this._heroDesc.pvpHeroInfo.eloRating) ? "elo_rating.tooltip.l1" : "elo_rating.tooltip.l2");
 												result = true;
 												value = TextManager.Singleton.ParseAndFormat(value, this);

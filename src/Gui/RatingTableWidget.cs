@@ -106,7 +106,7 @@ namespace Gui
                 // against its own hero rating.
                 widget.ratingTooltip.ToolTip.Context += (string key, ref string value, ref bool result) => 
                 {
-                    if ("hero.rating.next" == key)
+                    if ("hero.rating_next" == key)
                     {
                         value  = "0";
                         result = true;
@@ -124,7 +124,7 @@ namespace Gui
                             }
                         }
                     }
-                    else if ("hero.rating.tooltip" == key)
+                    else if ("hero.rating_tooltip" == key)
                     {
                         var ratingsData = GameCore.getSession().ratingsManagerData;
 
@@ -134,7 +134,7 @@ namespace Gui
                         result = true;
                         value  = Common.TextManager.Singleton.ParseAndFormat(value, new Common.ContextKeyResolver((string innerKey, ref string innerValue, ref bool innerResult) =>
                         {
-                            if ("hero.rating.next" == innerKey)
+                            if ("hero.rating_next" == innerKey)
                             {
                                 innerValue  = "0";
                                 innerResult = true;
@@ -150,7 +150,7 @@ namespace Gui
                             }
                         }));
                     }
-                    else if ("hero.rating.legion" == key)
+                    else if ("hero.rating_legion" == key)
                     {
                         result = true;
 

@@ -157,7 +157,7 @@ public static class Levels
 
     static GameObject CellPrefab()
     {
-        var cell = Prefab("cell", typeof(Cell), typeof(MeshFilter), typeof(MeshCollider), typeof(MeshRenderer), typeof(ToolTipOwner), typeof(TouchManager)).GetComponent<Cell>();
+        var cell = Prefab("cell", typeof(Cell), typeof(MeshFilter), typeof(MeshCollider), typeof(MeshRenderer), typeof(TouchManager)).GetComponent<Cell>();
         cell.cellBonesMaterial = new Material((Shader)null);
         cell.cellBonesAvailableTargetHighlightMaterial = new Material((Shader)null);
         cell.cellBonesForMoveHighlightMaterial = new Material((Shader)null);
@@ -253,7 +253,7 @@ public static class Levels
         model.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse")) { name = name };
         model.AddComponent<TransparentCorpse>();
         var anim = go.AddComponent<Animation>();
-        foreach (string clip in new[] { "idle", "death", "damage", "attack", "start", "move", "stop", "lturn", "rturn", "contra", "clock", "slew" })
+        foreach (string clip in new[] { "idle", "death", "damage", "attack", "start", "move", "stop", "lturn", "rturn", "contra", "clock", "slew", "victory" })
         {
             var c = new AnimationClip { length = 1f, wrapMode = clip == "idle" ? WrapMode.Loop : clip == "death" ? WrapMode.ClampForever : WrapMode.Once };
             c.name = clip;

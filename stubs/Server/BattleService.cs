@@ -23,6 +23,7 @@ namespace GameServer
         private readonly InitBattleData _data;
         private readonly BattleArena _arena;
         private readonly DateTime _started = DateTime.UtcNow;
+        private int _steps;
         private RIBattleClient _client;
         private bool _over;
 
@@ -118,6 +119,7 @@ namespace GameServer
             ServerHost.Log("battle " + _data.battleId + " started: " + _describeMover());
             _client.synchroStartBattleTime(0f, 0f);
             _client.startBattleMode(_delta(), 0f);
+            _watchTurn();
             _playOthers();
         }
 
@@ -168,6 +170,27 @@ namespace GameServer
                 return;
             ServerHost.Log("battle " + _data.battleId + " round " + _arena.bl.roundSystem.number + ": " + _describeMover());
             _client.nextStep(_delta());
+            _steps++;
+            _watchTurn();
+        }
+
+        // The hero's turn ends when its time (the turn's commonTurnTime) runs out with no action: the client hears of
+        // the end (onEndTurnTime), the turn passes on.
+        private void _watchTurn()
+        {
+            if (!_isHeroTurn)
+                return;
+            int step = _steps;
+            player.lobby.after(_arena.bl.getBaseStepTime(), () =>
+            {
+                if (_over || step != _steps || !_isHeroTurn)
+                    return;
+                ServerHost.Log("battle " + _data.battleId + ": the turn's time ran out");
+                _client.onEndTurnTime();
+                _arena.skipTurn();
+                _nextStep();
+                _playOthers();
+            });
         }
 
         // The turns of every stack that no player here moves, until the hero's turn or the battle's end.

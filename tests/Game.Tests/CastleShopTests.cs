@@ -243,12 +243,10 @@ namespace Game.Tests
             Assert.Equal("Halvard", ((RichTextWidget)garrison.FindWidget("txtEmenyName")).Text);
             Assert.Equal("Level 3", ((RichTextWidget)garrison.FindWidget("txtEmenyLevelValue")).Text);
             Assert.Equal("Attack (2 stamina)", ((ButtonWidget)garrison.FindWidget("btnStartBattle")).Text);
-            // Its help, closed with Escape.
+            // Its help, closed with its close button.
             Play.Click(garrison.FindWidget("info_button"));
             Assert.True(Play.IsActive(HelpRaidForm.TypeName));
-            PlayerLoop.KeyDown(KeyCode.Escape);
-            Play.Frames(1);
-            PlayerLoop.KeyUp(KeyCode.Escape);
+            Play.Click(Manager.Singleton.FindForm(HelpRaidForm.TypeName).FindWidget("globalCloseBtn"));
             Assert.True(Play.Until(() => !Play.IsActive(HelpRaidForm.TypeName) && Play.IsActive(GarrisonArmyInfoForm.TypeName)));
 
             Play.Click(garrison.FindWidget("btnStartBattle"));
