@@ -10,6 +10,7 @@ using System.IO;
 using Loot;
 using SharedTypes;
 using Storage;
+using ZENRAVIA.Server.Times;
 
 namespace GameServer
 {
@@ -59,7 +60,7 @@ namespace GameServer
 
         /// <summary>
         /// The mall as the client reads it, each lot's price with its discount (the shared ItemForCredits2 rule); the mall
-        /// has no end of any lot (its count is the largest).
+        /// has no end of any lot (its count is the largest); a special offer ends in its hours from the server's now.
         /// </summary>
         public ItemForCreditList2 list()
         {
@@ -93,6 +94,16 @@ namespace GameServer
                 list.crystalForReal.Add(new CrystalForReal
                 {
                     itemId = f.GetItemAsUInt("item"), centPrice = f.GetItemAsUInt("centPrice"), socCurrencyPrice = f.GetItemAsUInt("socCurrencyPrice"),
+                });
+            }
+            int now = TimeManager.getUnixTime();
+            foreach (CStorageFolder f in Hero.folders(data, "specialOffers"))
+            {
+                list.specialOffers.Add(new SpecialOffer
+                {
+                    primaryLotID = "lot" + f.GetItemAsUInt("item"), count = f.GetItemAsUInt("count"),
+                    endTime = (uint)(now + f.GetItemAsInt("end_hours") * 3600), priority = f.GetItemAsUInt("priority"),
+                    saleAbilities = new List<uint>(), secondaryLotId = new List<string>(),
                 });
             }
             list.staminaMiniShopList.AddRange(_ids("staminaMiniShop"));

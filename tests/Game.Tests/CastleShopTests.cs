@@ -8,7 +8,8 @@ using Xunit;
 namespace Game.Tests
 {
     // The shops as a person plays them, with the server stand-in: the minishops, the premium shop, the real money packs,
-    // the lottery box; the hero's castle; and the map's raid on a rival's castle, its siege fought on the castle's arena.
+    // the lottery box, the special offer; the hero's castle; and the map's raid on a rival's castle, its siege fought on
+    // the castle's arena.
     public class CastleShopTests : IClassFixture<LoggedIn>
     {
         static LogicSession Session
@@ -175,6 +176,29 @@ namespace Game.Tests
             Assert.Equal(0u, Count(2501));
             Assert.Equal(crystals, Session.playerData.description.crystal);
             Play.Click(shop.FindWidget("globalCloseBtn"));
+        }
+
+        // The map's event of the mall's special offer (events.xml): its button opens the offer (shop.xml), whose buy is the
+        // mall's trade: the bag of gold for its 5 crystals, and the game's notice of it (closed with its OK).
+        [Fact]
+        public void TheSpecialOfferEventOpensTheMallsOfferWhoseBuyIsTheMallsTrade()
+        {
+            TextEventActorWidget offer = null;
+            Assert.True(Play.Until(() => (offer = Find<TextEventActorWidget>(Panel, w => w.EventData.textEventInfoSimple.buttonType == SharedTypes.TextEventButtonType.SpecialOffer)) != null, 5));
+            Play.Frames(10);
+            Play.Click(offer.FindWidget("actorButton"));
+            Assert.True(Play.Until(() => Play.IsActive(TextEventForm.TypeName) && Manager.Singleton.FindForm(TextEventForm.TypeName).Visible, 5));
+            Play.Frames(3);
+            Play.Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(SpecialOfferForm.TypeName)));
+            Play.Frames(2);
+            long crystals = Hero.crystal;
+            uint bags = Count(2101);
+            Play.Click(Manager.Singleton.FindForm(SpecialOfferForm.TypeName).FindWidget("buyBtn"));
+            Answer("yesButton");
+            Assert.True(Play.Until(() => Count(2101) == bags + 1 && Play.IsActive(AwardDialog.TypeName) && !Play.IsActive(SpecialOfferForm.TypeName)));
+            Assert.Equal(crystals - 5, Hero.crystal);
+            Play.Click(Manager.Singleton.FindForm(AwardDialog.TypeName).FindWidget("btnOk"));
         }
 
         // The runebook's buy button for the Strength rune (a hidden lot of the mall): two of it, counted on the drum, for
