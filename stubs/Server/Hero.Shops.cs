@@ -1,6 +1,7 @@
 // The castle and shops area's part of the hero's data (hero.xml): his war points (what the castle's works cost) and his
 // castle: its name, its level, the time its upgrade ends (unix seconds, 0: none) and its structures (uid, type of
-// SharedTypes.CastleStructureType, built, level, locked, the production running in a slot and the times the works end).
+// SharedTypes.CastleStructureType, built, level, locked, the production running in a slot and the times the works end);
+// the hours since he looted his last ruby (none: never), whose offer of crystal packs lasts base_coefficients' rubyLifeTime.
 using SharedTypes;
 using Storage;
 
@@ -10,10 +11,14 @@ namespace GameServer
     {
         public long warPoints;
         public readonly CastleData castle = new CastleData();
+        /// <summary>When the hero looted his last ruby (UTC; DateTime.MinValue: never).</summary>
+        public System.DateTime rubyLootTime = System.DateTime.MinValue;
 
         partial void readShops(CStorageFolder root)
         {
             warPoints = root.GetItemAsInt64("war_points");
+            if (root.GetItem("ruby_looted_hours_ago") != null)
+                rubyLootTime = System.DateTime.UtcNow.AddHours(-root.GetItemAsDouble("ruby_looted_hours_ago"));
             CStorageFolder c = root.GetFolder("castle");
             if (c == null)
                 return;

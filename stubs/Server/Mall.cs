@@ -106,6 +106,13 @@ namespace GameServer
                     saleAbilities = new List<uint>(), secondaryLotId = new List<string>(),
                 });
             }
+            foreach (CStorageFolder f in Hero.folders(data, "crystalForRedBrilliant"))
+            {
+                list.crystalForRedBrilliant.Add(new CrystalForReal
+                {
+                    itemId = f.GetItemAsUInt("item"), centPrice = f.GetItemAsUInt("centPrice"), socCurrencyPrice = f.GetItemAsUInt("socCurrencyPrice"),
+                });
+            }
             list.staminaMiniShopList.AddRange(_ids("staminaMiniShop"));
             list.gameMoneyMiniShopList.AddRange(_ids("gameMoneyMiniShop"));
             return list;

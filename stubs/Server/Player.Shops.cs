@@ -1,4 +1,4 @@
-// The castle and shops area's part of a connected client: the hero's war points in his description, at login his castle
+// The castle and shops area's part of a connected client: the hero's war points and his last ruby in his description, at login his castle
 // (OnSetCastleInfo) and the item mall (onSetItemsForCredits), the stored events this area sends (a purchase, the castle's
 // new state, an opened lottery box).
 using System.Collections.Generic;
@@ -21,6 +21,7 @@ namespace GameServer
         partial void describeShops(HeroDescription d)
         {
             d.warPoints = hero.warPoints;
+            d.rubyInfo = new RubyInfo { lootLastTime = hero.rubyLootTime.ToBinary() };
         }
 
         partial void loginShops()

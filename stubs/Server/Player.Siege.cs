@@ -3,7 +3,8 @@
 // data holds (Hero.Siege.cs), described with the garrison that defends it; the attack on him is a siege: an asynchronous
 // battle against that garrison on the arena of his castle (data/asynch_pvp_battle through the game's AsyncPvpArenaList:
 // the scene and the board), the garrison strengthened by the castle's structures (their battle values in data/castle, as
-// ClientAPvpInfo's buffs). It opens at the level and takes the army and the stamina of the game's coefficients.
+// ClientAPvpInfo's buffs). It opens at the level and takes the army and the stamina of the game's coefficients. A re-pick
+// bought in the item mall passes over the opponent offered.
 using System;
 using System.Collections.Generic;
 using BattleClientProtocol;
@@ -16,11 +17,35 @@ namespace GameServer
     public partial class Player
     {
         private static AsyncPvpArenaList s_siegeArenas;
+        /// <summary>The rival the hero passed over by a re-pick of the raid's opponent (null: none).</summary>
+        private Hero.Rival _raidPassed;
 
-        /// <summary>The rival the raid is offered: of those with a castle, the one whose level is nearest the hero's; null when none.</summary>
+        /// <summary>
+        /// The rival the raid is offered: of those with a castle, the one whose level is nearest the hero's, other than the
+        /// one passed over by a re-pick while another is left; null when none.
+        /// </summary>
         public Hero.Rival raidOpponent()
         {
-            return nearestRival(r => hero.castleOf(r) != null);
+            return nearestRival(r => hero.castleOf(r) != null && r != _raidPassed) ?? nearestRival(r => hero.castleOf(r) != null);
+        }
+
+        /// <summary>
+        /// The re-pick of the raid's opponent (RAILocation getRePickApvpOpponentTradeContext): the trade of base_coefficients'
+        /// rePickApvpOpponentItemId at the price of the hero's legion (the lot's feature key); once paid, the item is spent,
+        /// the opponent offered is passed over and the client drops the one it holds (MESSAGE_TYPE_RESET_APVP_OPPONENT).
+        /// </summary>
+        public RePickApvpOpponentContext raidRepickTrade()
+        {
+            uint item = ArmyRules.instance.coefficients.rePickApvpOpponentItemId;
+            int legion = hero.ratings.getLegion(social.elo);
+            Hero.Rival offered = raidOpponent();
+            string context = offered == null ? string.Empty : mall.openTrade(hero, item, 1, () =>
+            {
+                Mall.take(hero, item);
+                _raidPassed = offered;
+                storedEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_RESET_APVP_OPPONENT, new UInt64DataStruct(rivalId(offered).value));
+            }, legion);
+            return new RePickApvpOpponentContext { tradeContextId = context, legion = legion };
         }
 
         /// <summary>

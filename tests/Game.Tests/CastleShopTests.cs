@@ -145,6 +145,34 @@ namespace Game.Tests
             Play.Click(bag.FindWidget("globalCloseBtn"));
         }
 
+        // A ruby looted an hour ago (hero.xml ruby_looted_hours_ago) shows its offer in the actors row while it lasts; its
+        // click opens the offer's crystal packs, whose buy is real money: the store answers unpaid and the crystals stay.
+        [Fact]
+        public void TheRubyOfferInTheActorsRowOpensItsCrystalPacksWhichStayUnpaid()
+        {
+            Hero.rubyLootTime = System.DateTime.UtcNow.AddHours(-1);
+            Play.Server.lobby.players.First().heroChanged();
+            RedBrilliantActorWidget ruby = null;
+            Assert.True(Play.Until(() => (ruby = (RedBrilliantActorWidget)Panel.FindWidget(w => w is RedBrilliantActorWidget)) != null, 5));
+            Play.Frames(10);
+            Play.Click(ruby.FindWidget("actorButton"));
+            Assert.True(Play.Until(() => Play.IsActive(RedBrilliantForm.TypeName)));
+            Play.Frames(2);
+            Form offer = Manager.Singleton.FindForm(RedBrilliantForm.TypeName);
+            ButtonComplexWidget pack = Find<ButtonComplexWidget>(offer.FindWidget("buttonPanel"), w => true);
+            Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("productPrice")).Text);
+            long crystals = Hero.crystal;
+            int asked = Play.Server.web.marketRequests;
+            Play.Click(pack);
+            Assert.True(Play.Until(() => Play.Server.web.marketRequests == asked + 1));
+            Play.Frames(10);
+            Assert.Equal(crystals, Hero.crystal);
+            Play.Click(offer.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(RedBrilliantForm.TypeName)));
+            Hero.rubyLootTime = System.DateTime.MinValue;
+            Play.Server.lobby.players.First().heroChanged();
+        }
+
         [Fact]
         public void TooFewCrystalsForALicenceLeadToTheCrystalPacksWhichStayUnpaid()
         {
@@ -167,8 +195,9 @@ namespace Game.Tests
             Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("Price")).Text);
 
             // Real money: the store is asked and answers unpaid; the purchase ends cancelled, the crystals stay.
+            int asked = Play.Server.web.marketRequests;
             Play.Click(pack.FindWidget("Buy"));
-            Assert.True(Play.Until(() => Play.Server.web.marketRequests == 1));
+            Assert.True(Play.Until(() => Play.Server.web.marketRequests == asked + 1));
             Play.Frames(10);
             Assert.Equal(crystals, Hero.crystal);
             Play.Click(packs.FindWidget("globalCloseBtn"));
@@ -272,6 +301,14 @@ namespace Game.Tests
             Assert.True(Play.IsActive(HelpRaidForm.TypeName));
             Play.Click(Manager.Singleton.FindForm(HelpRaidForm.TypeName).FindWidget("globalCloseBtn"));
             Assert.True(Play.Until(() => !Play.IsActive(HelpRaidForm.TypeName) && Play.IsActive(GarrisonArmyInfoForm.TypeName)));
+            // "Another castle", bought for the gold of the hero's legion (shop.xml: 150 in legion 1), offers the other rival
+            // with a castle (siege.xml); the next one Halvard again.
+            long gold = Hero.money;
+            Play.Click(garrison.FindWidget("repick_button"));
+            Assert.True(Play.Until(() => ((RichTextWidget)garrison.FindWidget("txtEmenyName")).Text == "Osric", 10));
+            Assert.Equal(gold - 150, Hero.money);
+            Play.Click(garrison.FindWidget("repick_button"));
+            Assert.True(Play.Until(() => ((RichTextWidget)garrison.FindWidget("txtEmenyName")).Text == "Halvard", 10));
 
             Play.Click(garrison.FindWidget("btnStartBattle"));
             Assert.Equal("This battle takes an army of at least 2 stacks. Open your army?", Answer("yesButton"));
