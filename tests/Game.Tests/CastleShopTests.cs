@@ -45,7 +45,7 @@ namespace Game.Tests
         }
 
         // The first widget of the type under the widget that the condition picks (depth first).
-        static T Find<T>(Widget root, System.Func<T, bool> pick) where T : Widget
+        internal static T Find<T>(Widget root, System.Func<T, bool> pick) where T : Widget
         {
             T found = root as T;
             if (found != null && pick(found))
@@ -143,34 +143,6 @@ namespace Game.Tests
             Assert.Equal(new uint[] { 1001, 2101, 2401 }.Select(id => Common.TextManager.Singleton.GetText(Session.itemsCollection.getItemDefaults(id).name)).OrderBy(t => t), prizes);
             Play.Click(lottery.FindWidget("globalCloseBtn"));
             Play.Click(bag.FindWidget("globalCloseBtn"));
-        }
-
-        // A ruby looted an hour ago (hero.xml ruby_looted_hours_ago) shows its offer in the actors row while it lasts; its
-        // click opens the offer's crystal packs, whose buy is real money: the store answers unpaid and the crystals stay.
-        [Fact]
-        public void TheRubyOfferInTheActorsRowOpensItsCrystalPacksWhichStayUnpaid()
-        {
-            Hero.rubyLootTime = System.DateTime.UtcNow.AddHours(-1);
-            Play.Server.lobby.players.First().heroChanged();
-            RedBrilliantActorWidget ruby = null;
-            Assert.True(Play.Until(() => (ruby = (RedBrilliantActorWidget)Panel.FindWidget(w => w is RedBrilliantActorWidget)) != null, 5));
-            Play.Frames(10);
-            Play.Click(ruby.FindWidget("actorButton"));
-            Assert.True(Play.Until(() => Play.IsActive(RedBrilliantForm.TypeName)));
-            Play.Frames(2);
-            Form offer = Manager.Singleton.FindForm(RedBrilliantForm.TypeName);
-            ButtonComplexWidget pack = Find<ButtonComplexWidget>(offer.FindWidget("buttonPanel"), w => true);
-            Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("productPrice")).Text);
-            long crystals = Hero.crystal;
-            int asked = Play.Server.web.marketRequests;
-            Play.Click(pack);
-            Assert.True(Play.Until(() => Play.Server.web.marketRequests == asked + 1));
-            Play.Frames(10);
-            Assert.Equal(crystals, Hero.crystal);
-            Play.Click(offer.FindWidget("globalCloseBtn"));
-            Assert.True(Play.Until(() => !Play.IsActive(RedBrilliantForm.TypeName)));
-            Hero.rubyLootTime = System.DateTime.MinValue;
-            Play.Server.lobby.players.First().heroChanged();
         }
 
         [Fact]
@@ -347,6 +319,38 @@ namespace Game.Tests
             Assert.Equal(stamina - 2, Hero.stamina);
             Assert.Equal(money + player.lastBattle.goldReward.getSumm(), Hero.money);
             Assert.Equal(rivalMoney - stolen, Hero.rivals.First(r => r.name == "Halvard").money);
+        }
+    }
+
+    // The ruby offer, for a hero who looted a ruby (a login of its own: the offer stands in the actors row from the start).
+    public class RubyOfferTests : System.IDisposable
+    {
+        public void Dispose() { Play.Stop(); }
+
+        // A ruby looted an hour ago (hero.xml ruby_looted_hours_ago) shows its offer in the actors row while it lasts; its
+        // click opens the offer's crystal packs, whose buy is real money: the store answers unpaid and the crystals stay.
+        [Fact]
+        public void TheRubyOfferInTheActorsRowOpensItsCrystalPacksWhichStayUnpaid()
+        {
+            Map.LogIn(1, 0, 0, "<double name=\"ruby_looted_hours_ago\">1</double>");
+            RedBrilliantActorWidget ruby = null;
+            Form panel = Manager.Singleton.FindForm("AdventurePanel");
+            Assert.True(Play.Until(() => (ruby = (RedBrilliantActorWidget)panel.FindWidget(w => w is RedBrilliantActorWidget)) != null, 5));
+            Play.Frames(10);
+            Play.Click(ruby.FindWidget("actorButton"));
+            Assert.True(Play.Until(() => Play.IsActive(RedBrilliantForm.TypeName)));
+            Play.Frames(2);
+            Form offer = Manager.Singleton.FindForm(RedBrilliantForm.TypeName);
+            ButtonComplexWidget pack = CastleShopTests.Find<ButtonComplexWidget>(offer.FindWidget("buttonPanel"), w => true);
+            Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("productPrice")).Text);
+            long crystals = Play.Server.hero.crystal;
+            int asked = Play.Server.web.marketRequests;
+            Play.Click(pack);
+            Assert.True(Play.Until(() => Play.Server.web.marketRequests == asked + 1));
+            Play.Frames(10);
+            Assert.Equal(crystals, Play.Server.hero.crystal);
+            Play.Click(offer.FindWidget("globalCloseBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(RedBrilliantForm.TypeName)));
         }
     }
 }

@@ -321,8 +321,8 @@ namespace Game.Tests
     static class Map
     {
         // A login with the hero of stubs/Server/hero.xml standing on the node, last in the given days ago, with that many
-        // daily rewards in a row (the server reads the file SERVER_HERO names).
-        public static void LogIn(uint node, int lastLoginDaysAgo, uint dailyRewards)
+        // daily rewards in a row, and the hero's items of heroXml (the server reads the file SERVER_HERO names).
+        public static void LogIn(uint node, int lastLoginDaysAgo, uint dailyRewards, string heroXml = "")
         {
             var hero = new XmlDocument();
             hero.Load(GameServer.Hero.DefaultPath);
@@ -331,6 +331,9 @@ namespace Game.Tests
             map.SetAttribute("name", "map");
             map.InnerXml = "<int name=\"last_login_days_ago\">" + lastLoginDaysAgo + "</int><uint name=\"daily_reward_level\">" + dailyRewards + "</uint>";
             hero.DocumentElement.AppendChild(map);
+            XmlDocumentFragment items = hero.CreateDocumentFragment();
+            items.InnerXml = heroXml;
+            hero.DocumentElement.AppendChild(items);
             string file = Path.Combine(Path.GetTempPath(), "map_tests_hero.xml");
             hero.Save(file);
             Environment.SetEnvironmentVariable("SERVER_HERO", file);
