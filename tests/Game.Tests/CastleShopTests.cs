@@ -177,6 +177,23 @@ namespace Game.Tests
             Assert.Equal(0u, Count(2501));
             Assert.Equal(crystals, Session.playerData.description.crystal);
             Play.Click(shop.FindWidget("globalCloseBtn"));
+
+            // The patrol's "Get a licence": the licence minishop offers the premium licence (the item's value names the
+            // patrol's licence), and its buy is refused the same way.
+            Play.Click(Panel.FindWidget("patrolBtn"));
+            Form patrol = Manager.Singleton.FindForm(PatrolModeStartForm.TypeName);
+            Play.Frames(1);
+            Play.Click(patrol.FindWidget("licenseBtn"));
+            Assert.True(Play.Until(() => Play.IsActive(LicenseMinishopForm.TypeName)));
+            Play.Frames(2);
+            Form minishop = Manager.Singleton.FindForm(LicenseMinishopForm.TypeName);
+            Play.Click(Slot(minishop, 2501).FindWidget("buyItemButton"));
+            Assert.Equal("Buy it for crystals?", Answer("yesButton"));
+            Assert.Equal("You have too few crystals for Premium licence. Buy crystals?", Answer("noButton"));
+            Assert.Equal(0u, Count(2501));
+            Play.Click(minishop.FindWidget("globalCloseBtn"));
+            Play.Click(patrol.FindWidget("cancelBtn"));
+            Assert.True(Play.Until(() => !Play.IsActive(LicenseMinishopForm.TypeName) && !Play.IsActive(PatrolModeStartForm.TypeName)));
         }
 
         // The map's event of the mall's special offer (events.xml): its button opens the offer (shop.xml), whose buy is the
