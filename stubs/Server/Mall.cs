@@ -89,13 +89,7 @@ namespace GameServer
                 lot.actualizePrice();
                 list.items.Add(lot);
             }
-            foreach (CStorageFolder f in Hero.folders(data, "crystalForReal"))
-            {
-                list.crystalForReal.Add(new CrystalForReal
-                {
-                    itemId = f.GetItemAsUInt("item"), centPrice = f.GetItemAsUInt("centPrice"), socCurrencyPrice = f.GetItemAsUInt("socCurrencyPrice"),
-                });
-            }
+            list.crystalForReal.AddRange(_packs("crystalForReal"));
             int now = TimeManager.getUnixTime();
             foreach (CStorageFolder f in Hero.folders(data, "specialOffers"))
             {
@@ -106,13 +100,7 @@ namespace GameServer
                     saleAbilities = new List<uint>(), secondaryLotId = new List<string>(),
                 });
             }
-            foreach (CStorageFolder f in Hero.folders(data, "crystalForRedBrilliant"))
-            {
-                list.crystalForRedBrilliant.Add(new CrystalForReal
-                {
-                    itemId = f.GetItemAsUInt("item"), centPrice = f.GetItemAsUInt("centPrice"), socCurrencyPrice = f.GetItemAsUInt("socCurrencyPrice"),
-                });
-            }
+            list.crystalForRedBrilliant.AddRange(_packs("crystalForRedBrilliant"));
             list.staminaMiniShopList.AddRange(_ids("staminaMiniShop"));
             list.gameMoneyMiniShopList.AddRange(_ids("gameMoneyMiniShop"));
             return list;
@@ -208,6 +196,13 @@ namespace GameServer
         {
             ItemCategory category = list().categories.categories.Find(c => c.category == lot.cat);
             return category != null ? category.minLevel : 0;
+        }
+
+        // The crystal packs of the list (price in cents), sold for real money.
+        private static IEnumerable<CrystalForReal> _packs(string name)
+        {
+            foreach (CStorageFolder f in Hero.folders(data, name))
+                yield return new CrystalForReal { itemId = f.GetItemAsUInt("item"), centPrice = f.GetItemAsUInt("centPrice"), socCurrencyPrice = f.GetItemAsUInt("socCurrencyPrice") };
         }
 
         private static IEnumerable<uint> _ids(string name)

@@ -44,21 +44,6 @@ namespace Game.Tests
             return (uint)Session.playerData.description.inventory.items.Where(i => i.itemId == itemId).Sum(i => (long)i.count);
         }
 
-        // The first widget of the type under the widget that the condition picks (depth first).
-        internal static T Find<T>(Widget root, System.Func<T, bool> pick) where T : Widget
-        {
-            T found = root as T;
-            if (found != null && pick(found))
-                return found;
-            for (var node = root.FirstChild; node != null; node = node.Next)
-            {
-                found = Find(node.Value, pick);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
         // Answers the open message box with the button, once it is laid out; returns the message's text.
         static string Answer(string button)
         {
@@ -117,7 +102,7 @@ namespace Game.Tests
             Play.Click(shop.FindWidget("shop_tab_0"));
             Play.Frames(2);
             long crystals = Hero.crystal;
-            ShopItemPremiumWidget box = Find<ShopItemPremiumWidget>(shop, w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2201);
+            ShopItemPremiumWidget box = shop.FindWidget<ShopItemPremiumWidget>(w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2201);
             Play.Click(box.FindWidget("buyButton"));
             Assert.Equal("Buy it for crystals?", Answer("yesButton"));
             Assert.True(Play.Until(() => Count(2201) == 1));
@@ -132,7 +117,7 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Play.IsActive(InventoryForm.TypeName)));
             Play.Frames(2);
             Form bag = Manager.Singleton.FindForm(InventoryForm.TypeName);
-            Play.Click(Find<InventorySlotWidget>(bag, w => w.baseItemId == 2201 && !w.isOnHero));
+            Play.Click(bag.FindWidget<InventorySlotWidget>(w => w.baseItemId == 2201 && !w.isOnHero));
             Play.Click(bag.FindWidget("useBtn"));
             Answer("yesButton");
             Assert.True(Play.Until(() => Play.IsActive(LotteryBoxForm.TypeName)));
@@ -155,7 +140,7 @@ namespace Game.Tests
             Play.Click(shop.FindWidget("shop_tab_2"));
             Play.Frames(2);
             long crystals = Hero.crystal;
-            ShopItemPremiumWidget licence = Find<ShopItemPremiumWidget>(shop, w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2501);
+            ShopItemPremiumWidget licence = shop.FindWidget<ShopItemPremiumWidget>(w => w.premiumShopItem != null && w.premiumShopItem.itemId == 2501);
             Play.Click(licence.FindWidget("buyButton"));
             Assert.Equal("Buy it for crystals?", Answer("yesButton"));
             // 30 crystals for the licence: the game's own message, and its way to the crystal packs.
@@ -163,7 +148,7 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Play.IsActive(CrystalMinishopForm.TypeName)));
             Play.Frames(2);
             Form packs = Manager.Singleton.FindForm(CrystalMinishopForm.TypeName);
-            CrystalMiniShopRowWidget pack = Find<CrystalMiniShopRowWidget>(packs, w => true);
+            CrystalMiniShopRowWidget pack = packs.FindWidget<CrystalMiniShopRowWidget>(w => true);
             Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("Price")).Text);
 
             // Real money: the store is asked and answers unpaid; the purchase ends cancelled, the crystals stay.
@@ -202,7 +187,7 @@ namespace Game.Tests
         public void TheSpecialOfferEventOpensTheMallsOfferWhoseBuyIsTheMallsTrade()
         {
             TextEventActorWidget offer = null;
-            Assert.True(Play.Until(() => (offer = Find<TextEventActorWidget>(Panel, w => w.EventData.textEventInfoSimple.buttonType == SharedTypes.TextEventButtonType.SpecialOffer)) != null, 5));
+            Assert.True(Play.Until(() => (offer = Panel.FindWidget<TextEventActorWidget>(w => w.EventData.textEventInfoSimple.buttonType == SharedTypes.TextEventButtonType.SpecialOffer)) != null, 5));
             Play.Frames(10);
             Play.Click(offer.FindWidget("actorButton"));
             Assert.True(Play.Until(() => Play.IsActive(TextEventForm.TypeName) && Manager.Singleton.FindForm(TextEventForm.TypeName).Visible, 5));
@@ -352,13 +337,13 @@ namespace Game.Tests
             Map.LogIn(1, 0, 0, "<double name=\"ruby_looted_hours_ago\">1</double>");
             RedBrilliantActorWidget ruby = null;
             Form panel = Manager.Singleton.FindForm("AdventurePanel");
-            Assert.True(Play.Until(() => (ruby = (RedBrilliantActorWidget)panel.FindWidget(w => w is RedBrilliantActorWidget)) != null, 5));
+            Assert.True(Play.Until(() => (ruby = panel.FindWidget<RedBrilliantActorWidget>(w => true)) != null, 5));
             Play.Frames(10);
             Play.Click(ruby.FindWidget("actorButton"));
             Assert.True(Play.Until(() => Play.IsActive(RedBrilliantForm.TypeName)));
             Play.Frames(2);
             Form offer = Manager.Singleton.FindForm(RedBrilliantForm.TypeName);
-            ButtonComplexWidget pack = CastleShopTests.Find<ButtonComplexWidget>(offer.FindWidget("buttonPanel"), w => true);
+            ButtonComplexWidget pack = offer.FindWidget("buttonPanel").FindWidget<ButtonComplexWidget>(w => true);
             Assert.StartsWith("199 ", ((RichTextWidget)pack.FindWidget("productPrice")).Text);
             long crystals = Play.Server.hero.crystal;
             int asked = Play.Server.web.marketRequests;
