@@ -123,7 +123,7 @@ namespace Gui
                         string text = UpgradeUnitHelper.getUnitParamDesc(d, out imageId);
                         // Each stat row and each ability row goes through _addItem, which moves
                         // pos down for the next item.
-                        _addItem(ref pos, ref first, imageId, text, center, UpgradeUnitHelper.getTagParamTooltip(d.prm), null);
+                        _addItem(ref pos, ref first, imageId, text, center, TextManager.Singleton.GetText(UpgradeUnitHelper.getTagParamTooltip(d.prm)), null);
                     });
             }
             

@@ -75,6 +75,15 @@ public static class Levels
         s_loaded.Clear();
     }
 
+    // The startup scene as the player loads it: the ad SDK's object "IronSourceEvents" (IronsourceManager.Init finds it by
+    // name and adds the SDK's event component to it), kept across level loads as GameCore is, then the GameCore object.
+    public static List<string> BuildStartup()
+    {
+        if (GameObject.Find("IronSourceEvents") == null)
+            Object.DontDestroyOnLoad(new GameObject("IronSourceEvents"));
+        return BuildObject("GameCore", StartupScene);
+    }
+
     // Builds the level's root objects, with their editor-assigned objects, as the level's scene holds them.
     public static void Build(string level)
     {

@@ -44,7 +44,7 @@ static class Program
         }
 
         Levels.Install();
-        var built = Levels.BuildObject("GameCore", Levels.StartupScene);
+        var built = Levels.BuildStartup();
         Console.WriteLine("Player: startup scene built (" + string.Join(", ", built) + ")");
 
         if (frames >= 0)

@@ -185,6 +185,9 @@ namespace Game.Tests
             UpgradeCreatureForm form = UpgradeCreatureForm.theForm;
             Assert.NotNull(form);
             long money = Hero.money;
+            // A parameter row's tooltip shows its text (UU_ParamTooltip_Attack), not the key.
+            var row = form.FindWidget<UpgradeCreatureDescriptionItemWidget>(w => true);
+            Assert.Equal("Attack: the more of it, the harder the stack strikes.", ((HintAreaWidget)row.FindWidget("hint")).ToolTip.Text);
 
             // The captain's upgrade: level 1 costs a tactic book (base_coefficients) and 300 gold (army_units).
             Play.Click(form.instructorLeftWidget.button);

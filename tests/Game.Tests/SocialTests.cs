@@ -95,6 +95,7 @@ namespace Game.Tests
             Assert.Equal("Aldric", Text(row, "name"));
             // The clan's room comes with its chat tab.
             Assert.True(Play.Until(() => ((ChatWidget)Panel.FindWidget("ChatLog")).GetTab(ChatChannel.CLAN_CHANNEL) != null));
+            Assert.Equal("‹", Text(Panel.FindWidget("ChatLog"), "left_tab"));
 
             Play.Click(info.FindWidget("btnChangeMessage"));
             Form message = Manager.Singleton.FindForm(ClanMessageForm.TypeName);

@@ -25,7 +25,7 @@ namespace Game.Tests
                 UnityEngine.Object.DestroyImmediate(GameCore.instance.gameObject);
                 GameCore.instance = null;
             }
-            Levels.BuildObject("GameCore", Levels.StartupScene);
+            Levels.BuildStartup();
             return GameCore.instance.gameObject;
         }
     }
