@@ -64,6 +64,8 @@ namespace AI
             if (distance > 1000000)
             {
                 _log.Error("Path broken");
+                isReseted = false;
+                _backIndex = -1;
                 return;
             }
 
