@@ -127,9 +127,19 @@ public class AdventureCameraMove : MovableCamera
         if (isDragging)
         {
             // Ground-plane offset between the current and previous touch points; because it is
-            // measured on the ground, the map follows the finger. A miss on either ray yields
-            // zero, so the difference can jump.
-            _initialImpulse = _raycastFromScreen(Input.mousePosition) - _raycastFromScreen(_lastMousePos);
+            // measured on the ground, the map follows the finger. A miss on either ray gives no
+            // offset for that step.
+            RaycastHit currentHit, lastHit;
+            if (_ground != null
+                && _ground.Raycast(_camera.ScreenPointToRay(Input.mousePosition), out currentHit, System.Single.PositiveInfinity)
+                && _ground.Raycast(_camera.ScreenPointToRay(_lastMousePos), out lastHit, System.Single.PositiveInfinity))
+            {
+                _initialImpulse = currentHit.point - lastHit.point;
+            }
+            else
+            {
+                _initialImpulse = Vector3.zero;
+            }
             if (_initialImpulse.magnitude != 0)
             {
                 _timeAccumulator = 0;
