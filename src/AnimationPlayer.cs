@@ -422,7 +422,7 @@ public class AnimationPlayer : MonoBehaviour
       float rtTime = float.Epsilon;
       try
       {
-        rtTime = float.Parse(tokens[1]);
+        rtTime = float.Parse(tokens[1], System.Globalization.CultureInfo.InvariantCulture);
       }
       catch (Exception e)
       {
@@ -855,7 +855,7 @@ public class AnimationPlayer : MonoBehaviour
   bool _isSetDeathAnim;
   int _skipRareCount;
   bool _playedRare;
-  Dictionary<string, AnimEffectData> _dataList;
+  Dictionary<string, AnimEffectData> _dataList = new Dictionary<string, AnimEffectData>();
   EffectsPlayer _effectsPlayer;
   PlayData _currPlay;
 
