@@ -25,6 +25,7 @@ public class AssetsBundleLoader : MonoBehaviour
     List<BundleLoader.BundleInfo> firstQueue;
     List<BundleLoader.BundleInfo> secondQueue;
     bool inProgress = false;
+    bool secondQueueLoading = false;
 
 	public AssetsBundleLoader()
     {
@@ -68,9 +69,12 @@ public class AssetsBundleLoader : MonoBehaviour
             }
         }
         inProgress = false;
-        // Each call starts another coroutine on the shared secondQueue, so several coroutines can
-        // end up removing from the same list.
-        StartCoroutine(_startQueueLoading(secondQueue));
+        // Only one coroutine works on the shared secondQueue at a time; later calls just add to it.
+        if (!secondQueueLoading)
+        {
+            secondQueueLoading = true;
+            StartCoroutine(_startQueueLoading(secondQueue));
+        }
     }
 
 	public void StartLoading() 
@@ -104,6 +108,10 @@ public class AssetsBundleLoader : MonoBehaviour
                 yield return new WaitForSeconds(0.1f);
             }
             loadQueue.RemoveAt(0);
+        }
+        if (loadQueue == secondQueue)
+        {
+            secondQueueLoading = false;
         }
     }
 
