@@ -62,8 +62,8 @@ public class AnimDataParser
 
             float st, end;
             try {
-                st = float.Parse(parts[0]);
-                end = float.Parse(parts[1]);
+                st = float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture);
+                end = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception e) {
                 _log.Error("Can't parse effect times '{0}:{1}', - {2}.", items[0], s, e.ToString());
@@ -81,13 +81,12 @@ public class AnimDataParser
             st *= animState.length / animState.speed;
 
             GameObject ambientObject = null;
-            // Every bone with a matching name adds an effect, and the last match is added once
-            // more below.
+            // The first bone with a matching name is used, and its effect is added once below.
             foreach (Transform t in bones)
             {
                 if (t.gameObject.name == effectName) {
                     ambientObject = t.gameObject;
-                    res.effects.Add(new EffectData(ambientObject, st, end));
+                    break;
                 }
             }
 
@@ -124,10 +123,10 @@ public class AnimDataParser
 
         float st, x, y, z;
         try {
-            st = float.Parse(t[0]);
-            x = float.Parse(t[1]);
-            y = float.Parse(t[2]);
-            z = float.Parse(t[3]);
+            st = float.Parse(t[0], System.Globalization.CultureInfo.InvariantCulture);
+            x = float.Parse(t[1], System.Globalization.CultureInfo.InvariantCulture);
+            y = float.Parse(t[2], System.Globalization.CultureInfo.InvariantCulture);
+            z = float.Parse(t[3], System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (Exception e) {
             _log.ErrorA(e.Message);
