@@ -327,8 +327,10 @@ public static class AbilityUsingHelper
 
         // Loot is shown as fly text only when the target stack is not owned by the current player.
         if (target.lootedData != null && arena.currPlayer.objectId != res.stack.ownerObjId) {
-            // res.changedParamsData is never assigned in this method, so this branch depends on
-            // that field already holding an object.
+            // res.changedParamsData is created here when it does not hold an object yet.
+            if (res.changedParamsData == null) {
+                res.changedParamsData = new Battle.ChangedParamsData();
+            }
             if (res.changedParamsData.forFlyText == null) {
                 res.changedParamsData.forFlyText = new List<FlyTextParamsData>();
             }
