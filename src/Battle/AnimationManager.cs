@@ -40,7 +40,7 @@ namespace Battle
                     needNotifyCmdMngr = true;
                 }
             }
-            if (playedAnims) stack.stackAnimationListener.Invoke(stack.id, true);
+            if (playedAnims && null != stack.stackAnimationListener) stack.stackAnimationListener.Invoke(stack.id, true);
             return playedAnims;
         }
 
@@ -165,7 +165,7 @@ namespace Battle
                 if (null != stack.stackAnimationListener) stack.stackAnimationListener.Invoke(stack.id, false);
                 _currPlayedClip = null;
                 _playedChain = null;
-                if (needNotifyCmdMngr) player.arena.commandManager.ended();
+                if (needNotifyCmdMngr) { needNotifyCmdMngr = false; player.arena.commandManager.ended(); }
                 resetAbilityUsingData();
             }
         }
