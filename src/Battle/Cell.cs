@@ -717,8 +717,8 @@ public class Cell : MonoBehaviour
     // срабатывает когда кликнули по клетке
     void OnMouseUp()
     {
-        // The click is forwarded only when exactly one touch is reported.
-        if (null != arena.arenaForm && 1 == Input.touchCount)
+        // The click is forwarded only when at most one touch is reported.
+        if (null != arena.arenaForm && Input.touchCount <= 1)
             arena.arenaForm.OnCellClick(this);
     }
 
