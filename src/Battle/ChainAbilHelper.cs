@@ -272,11 +272,11 @@ namespace Battle
             _isJob = false;
             if (_currPlayData != null)
             {
-                if (_playItem.index >= 0)
+                if (_playItem.index >= -1)
                 {
                     int llen = _currPlayData.left != null ? _currPlayData.left.Count : 0;
                     int rlen = _currPlayData.rigth != null ? _currPlayData.rigth.Count : 0;
-                    for (int i = _playItem.index; i < llen || i < rlen; i++)
+                    for (int i = _playItem.index + 1; i < llen || i < rlen; i++)
                     {
                         if (i < llen)
                             _play(_currPlayData.left[i], true);
