@@ -304,7 +304,10 @@ namespace Battle
                     // m~m{Возвращает {HP} здоровья}
                     logText = _generateLogText("BattleLog_HealingDone", modDelta) + " ";
                     logText += _generateLogText("BattleLog_HealingHot", modDelDelta, modDelEffect);
-                    logText += _generateLogText("BattleLog_Ressurected", modDelta);
+                    if (modKills > 0)
+                    {
+                        logText += _generateLogText("BattleLog_Ressurected", modKills);
+                    }
                     if (logText != null)
                     {
                         resultData.forLog.Add(logText);
