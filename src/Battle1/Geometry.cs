@@ -156,7 +156,7 @@ namespace Battle1
 		
 		/// <summary>
 		/// Segment intersection by Cramer's rule. If all three determinants are zero the segments
-		/// are collinear, and overlap is tested only along x.
+		/// are collinear, and overlap is tested along x, or along y when both are vertical.
 		/// </summary>
 		public static bool Cross(Point p11, Point p12, Point p21, Point p22)
 		{
@@ -175,16 +175,22 @@ namespace Battle1
 				&& (d3 == 0.0f)
 				)
 			{
+				if ((p11.x == p12.x) && (p21.x == p22.x))
+				{ return rangesOverlap(p11.y, p12.y, p21.y, p22.y); }
 				if (p11.x <= p12.x) 
 				{
 					if (   ((p11.x <= p21.x) && (p21.x <= p12.x))
-						|| ((p11.x <= p22.x) && (p22.x <= p12.x)))
+						|| ((p11.x <= p22.x) && (p22.x <= p12.x))
+						|| ((p21.x <= p11.x) && (p11.x <= p22.x))
+						|| ((p22.x <= p11.x) && (p11.x <= p21.x)))
 					{ return true; }
 				}
 				else
 				{
 					if (   ((p12.x <= p21.x) && (p21.x <= p11.x))
-						|| ((p12.x <= p22.x) && (p22.x <= p11.x)))
+						|| ((p12.x <= p22.x) && (p22.x <= p11.x))
+						|| ((p21.x <= p11.x) && (p11.x <= p22.x))
+						|| ((p22.x <= p11.x) && (p11.x <= p21.x)))
 					{ return true; }
 				}
 				return false;
@@ -204,6 +210,12 @@ namespace Battle1
 			}
 
 			return false;
+		}
+
+		private static bool rangesOverlap(float a1, float a2, float b1, float b2)
+		{
+			return Math.Max(Math.Min(a1, a2), Math.Min(b1, b2))
+				<= Math.Min(Math.Max(a1, a2), Math.Max(b1, b2));
 		}
 
 		public static void getSectorAngle(float bisector, float sectorAngle
@@ -260,9 +272,9 @@ namespace Battle1
 			if (angleLeft < bisector) { angleLeft = angleLeft + SharedConsts.PI2; }
 			if (angleRight > bisector) { angleRight = angleRight - SharedConsts.PI2; }
 			angleLeft = angleLeft - angleRight;
-			// angle is not unwrapped, so an angle just below 2*PI is not matched against a sector
-			// that straddles zero.
+			// angle is measured from the right edge and brought into [0, 2*PI).
 			angle = angle - angleRight;
+			correctAngle(ref angle);
 			return ((angleLeft >= angle) && (angle >= 0.0f));
 		}
 	}
