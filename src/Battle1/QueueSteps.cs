@@ -207,13 +207,13 @@ namespace Battle1
 				return;
 			}
 
-			// With one entry, only strictly higher initiative goes ahead of it; an equal one goes
-			// behind.
+			// With one entry, only strictly higher initiative goes ahead of it, unless it is the
+			// current mover; an equal one goes behind.
 			if( queue.Count == 1 )
 			{
 				us.setTypeInQueue( typeInQueue );
 				var frist = queue.First.Value;
-				if( frist.unitBase.initiative < us.unitBase.initiative )
+				if( frist != first && frist.unitBase.initiative < us.unitBase.initiative )
 				{
 					queue.AddFirst( us );
 				}
@@ -224,9 +224,16 @@ namespace Battle1
 				return;
 			}
 
-			// Inserts in front of the first later node with lower initiative, so ties go behind
-			// existing equals; with no such node, appends.
+			// Inserts in front of the first node with lower initiative, so ties go behind
+			// existing equals; the current mover at the head keeps its place. With no such node,
+			// appends.
 			var iter = queue.First;
+			if( iter.Value != first && iter.Value.unitBase.initiative < us.unitBase.initiative )
+			{
+				us.setTypeInQueue( typeInQueue );
+				queue.AddFirst( us );
+				return;
+			}
 			while( iter != null )
 			{
 				if( iter.Next == null )
