@@ -93,7 +93,7 @@ namespace Battle1
 
             oldHealth = attacker.currCount;
             // The attacker gains only the amount actually taken from the target.
-            attacker.changeHeal(realVal, attacker, ability, out realVal);
+            attacker.changeHeal(-realVal, attacker, ability, out realVal);
             data = _bl.arena.changedParamsParser.prepareData(ability, isFriendSpell, attacker, attacker,
                 realVal, oldHealth, InteractionCalc.ActionResult.DoneNormal, false);
             AbilityUsingHelper.playInteractionAnimation(attacker, attacker, ability, out showInteraction_disableMove, data);
