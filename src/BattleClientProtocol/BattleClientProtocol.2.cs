@@ -340,6 +340,7 @@ namespace BattleClientProtocol
 			ret.targetCellId	= this.targetCellId;
 			ret.typeAction		= this.typeAction;
 			ret.unitId			= this.unitId;
+			ret.friendSpellHeroId	= this.friendSpellHeroId;
 			return ret;
 		}
 	}
