@@ -608,12 +608,12 @@ namespace BattleClientProtocol
 
             public ICopy getCopy()
             {
-                // info is assigned by reference, so the copy and the source share the same
+                // info is copied, so the copy and the source do not share the same
                 // FriendSpellsInfo.
                 return new Data()
                 {
                     armyOwner = armyOwner,
-                    info = info
+                    info = info == null ? null : (FriendSpellsInfo)info.getCopy()
                 };
             }
         }
