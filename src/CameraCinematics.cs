@@ -243,6 +243,11 @@ public class CameraCinematics : MonoBehaviour
                 return;
             }
 
+            if (walker != null)
+            {
+                walker.enabled = false;
+            }
+
             movableObject.transform.position = path.nodes[path.nodes.Count - 1];
             isCompleted = true;
         }
