@@ -187,8 +187,6 @@ public class CameraEventAnimation : MonoBehaviour
 
 	public bool PlayDeathUnitAnimation(Vector3 lookAtPosition, Vector3 cameraDeltaPosition, out float fTime)
 	{
-		// Set correct animation settings.
-		_bPlaySwitchPlayerAnim = false;
 		fTime = float.Epsilon;
 		if (_playDeathAnimCount++ % UD_PLAY_ANIMATION_NUMBER != 0)
 		{
@@ -200,6 +198,8 @@ public class CameraEventAnimation : MonoBehaviour
 		{
 			return false;
 		}
+		// Set correct animation settings.
+		_bPlaySwitchPlayerAnim = false;
 		_activeSettings = _unitDeathAnimation;
 		// Set animation play time.
 		fTime = _activeSettings.flyTime * 2 + _activeSettings.delayOnEnable + _activeSettings.delayOnPoint;
@@ -312,8 +312,9 @@ public class CameraEventAnimation : MonoBehaviour
 				_cameraFreeMove.enabled = true;
 				if (null != _onComplete)
 				{
-					_onComplete();
+					OnCompleteDelegate onComplete = _onComplete;
 					_onComplete = null;
+					onComplete();
 				}
 				return;
 			}
@@ -326,8 +327,9 @@ public class CameraEventAnimation : MonoBehaviour
 				_cameraFreeMove.enabled = true;
 				if (null != _onComplete)
 				{
-					_onComplete();
+					OnCompleteDelegate onComplete = _onComplete;
 					_onComplete = null;
+					onComplete();
 				}
 				return;
 			}
