@@ -240,9 +240,9 @@ public class CameraFreeMove : MonoBehaviour
 				bMoveCameraToInZoomLimit = true;
 			}
 		}
-		// Equals the absolute difference of the two zoom limits, used to map the move value onto
-		// the target path; zero when the limits are equal.
-		_fInOutDistance = Vector3.Distance(_activeSettings.zoomLimitIn * this.transform.forward, _activeSettings.zoomLimitOut * this.transform.forward);
+		// Equals the width of the zoom clamp range, used to map the move value onto
+		// the target path.
+		_fInOutDistance = Vector3.Distance(_activeSettings.zoomLimitIn * this.transform.forward, -_activeSettings.zoomLimitOut * this.transform.forward);
 		_needUpdate = true;
 	}
 
@@ -508,7 +508,7 @@ public class CameraFreeMove : MonoBehaviour
 			
 				_currentAngle = pNewValue.angleLimitRight - fTemp;
 			}
-			_fInOutDistance = Vector3.Distance(_activeSettings.zoomLimitIn * this.transform.forward, _activeSettings.zoomLimitOut * this.transform.forward);
+			_fInOutDistance = Vector3.Distance(_activeSettings.zoomLimitIn * this.transform.forward, -_activeSettings.zoomLimitOut * this.transform.forward);
 			_wasFullscreen = isFullscreen;
 			_needUpdate = true;
 		}
