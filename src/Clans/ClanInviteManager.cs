@@ -210,12 +210,13 @@ namespace Clans
                 InfoMessageForm form = InfoMessageForm.show();
                 form.setTitle("CIM_InviteTitle");
                 form.setText("CIM_Confidence", heroName);
-                // The request goes to the server only after the player confirms. Nothing is added
-                // to _lastInvates here.
+                // The request goes to the server only after the player confirms. The send time is
+                // added to _lastInvates on confirmation.
                 form.init(InfoMessageForm.DialogMode.YesNo, InfoMessageForm.BackType.Princess, (InfoMessageForm.InfoButton button) =>
                 {
                     if (button == InfoMessageForm.InfoButton.Yes)
                     {
+                        _lastInvates.Add(DateTime.Now);
                         GameCore.getSession().serverLocation.inviteClanRequest(heroId,
                             delegate(int result, int status)
                             {
