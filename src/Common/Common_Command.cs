@@ -102,18 +102,14 @@ namespace Common {
      * @param theDtime in sec what pass after last update.
      */
     public void Update(float theDtime) {
-      // Captures the tail before running handlers. Commands posted by a handler during this pass
-      // are appended after last and first run on the next Update.
-      LinkedListNode<Command> cur = mCommands.First;
-      var last = mCommands.Last;
-      while (cur != null) {
-        // Stops once past the captured tail. last.Next is null, so this also ends at the end of
-        // the list.
-        if (cur == last.Next)  break;
+      // Captures the queued nodes before running handlers. Commands posted by a handler during this
+      // pass are not in the capture and first run on the next Update.
+      var pending = new List<LinkedListNode<Command>>();
+      for (var n = mCommands.First; n != null; n = n.Next) pending.Add(n);
+      foreach (LinkedListNode<Command> cur in pending) {
+        // Skips a command that a handler removed earlier in this pass.
+        if (cur.List != mCommands)  continue;
         Command c = cur.Value;
-        // Advances before the handler runs, so removing the current command does not break the
-        // walk.
-        cur = cur.Next;
         c.Time -= theDtime;
         // A command runs once Time reaches zero or below. A zero delay therefore still waits for
         // the next Update instead of running at Post. For example, a 0.5 s command with dt 0.2
