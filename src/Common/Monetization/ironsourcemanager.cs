@@ -160,11 +160,12 @@ namespace Common.Monetization
         /// </summary>
         private void OnVideoEnd(bool giveReward)
         {
-            if (mVideoEndListener != null)
-            {
-                mVideoEndListener(giveReward);
-            }
+            VideoEndListenerDelegate listener = mVideoEndListener;
             mVideoEndListener = null;
+            if (listener != null)
+            {
+                listener(giveReward);
+            }
         }
 
 
