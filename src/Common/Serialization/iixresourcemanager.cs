@@ -365,7 +365,7 @@ namespace Common.Statistics.Constants
 
         public const String TROPHIES_DROPPED_ID_NUM = "trophies_dropped_id{0}";
 
-        public const String TROPHIES_DROPPED_QT_NUM = "trophies_dropped_qtN";
+        public const String TROPHIES_DROPPED_QT_NUM = "trophies_dropped_qtN{0}";
 
         public const String AUTOBATTLE_TOGGLED = "autobattle_toggled";
 
