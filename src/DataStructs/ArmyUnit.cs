@@ -378,9 +378,13 @@ namespace DataStructs
         }
         private static bool _getAbilities(ArmyUnit au, Storage.CStorageFolder data)
         {
-            // Throws if the abilities folder is missing: the cast gives null and data.Count then
-            // dereferences it.
+            // A missing abilities folder makes the cast give null, and the unit is then skipped.
             data = (Storage.CStorageFolder)data.GetItem(ArmyUnit.ABILITY_FOLDER);
+            if (data == null)
+            {
+                _log.Error("DataStructs.ArmyUnit._getAbilities(): Abilities folder for unit uid={0} not found.", au.uid);
+                return false;
+            }
             for (int i = 0; i < data.Count; ++i)
             {
                 CStorageItem csItem = data.GetItem(i);
