@@ -13,7 +13,7 @@ public class DelayBeforePlay : MonoBehaviour
 		// The true argument also gathers inactive children, so every one of them gets reactivated
 		// later.
 		_childs = GetComponentsInChildren<Transform>(true);
-		// The object is hidden until the delay has passed.
+		// The children are hidden until the delay has passed; the root stays active so the coroutine runs.
 		_setActiveGo(false);
 
 		StartCoroutine(_waitAndPlay());
@@ -29,12 +29,15 @@ public class DelayBeforePlay : MonoBehaviour
 
 	private void _setActiveGo(bool flag)
 	{
-		gameObject.active = flag;
+		gameObject.active = true;
 		if ((_childs != null) || (_childs.Length > 0))
 		{
 			foreach (var tr in _childs)
 			{
-				tr.gameObject.active = flag;
+				if (tr != transform)
+				{
+					tr.gameObject.active = flag;
+				}
 			}
 		}
 	}
