@@ -125,6 +125,11 @@ namespace Experience
         /// becomes 200 and gives 4.
         /// </summary>
         public uint getLevelByMonsterLeadership(ulong monsterLeadership) {
+            if (!_init)
+            {
+                _log.Error("Experience table not init.");
+                return 1;
+            }
             monsterLeadership /= 5;
             _comp.monsterLeadership = monsterLeadership;
             int i = _levelByExp.BinarySearch(_comp, _comparerMonsterLeadership);
