@@ -503,7 +503,7 @@ public class FacebookApi : MonoBehaviour, ISocialNetworkApi
 			
 			for (int i = 0; i < ja.Count; i++)
 			{
-				JsonObject json_data = ja.GetObject(i);
+				object json_data = ja[i];
 				// The prefix is added back so the results match the id format used elsewhere in
 				// the game.
 				snIds.Add("fb" + json_data.ToString());
@@ -589,7 +589,7 @@ public class FacebookApi : MonoBehaviour, ISocialNetworkApi
 			
 			for (int i = 0; i < ja.Count; i++)
 			{
-				JsonObject json_data = ja.GetObject(i);
+				object json_data = ja[i];
 				snIds.Add("fb" + json_data.ToString());
 			}
 		}
