@@ -179,7 +179,7 @@ public class FacebookApi3 : MonoBehaviour, ISocialNetworkApi, IItemsStoreApi
 
     public void OnLoginSuccess(string newToken)
     {
-        Debug.LogFormat("\n[FACEBOOK]:  -> FacebookAPI.OnLoginSuccess: token={0}", newToken);
+        Debug.Log("\n[FACEBOOK]:  -> FacebookAPI.OnLoginSuccess");
 
         // The token is saved to PlayerPrefs before the callback runs, so the callback already sees
         // it stored.
@@ -269,9 +269,9 @@ public class FacebookApi3 : MonoBehaviour, ISocialNetworkApi, IItemsStoreApi
         FB.AppRequest
         (
             text,                                                       // message
-            exclude_ids,                                                // to - Optional list of user ids or usernames.
+            null,                                                       // to - Optional list of user ids or usernames.
             null,                                                       // filters - Optional set of pre-canned filters like recently used or app non-users.
-            null,                                                       // exclude_ids - Optional list of user-IDs or usernames to exclude from the request recipient dialog.
+            exclude_ids,                                                // exclude_ids - Optional list of user-IDs or usernames to exclude from the request recipient dialog.
             null,                                                       // max_recipients - Optional max number of user-IDs or usernames to send requests to.
             string.Empty,                                               // data - Optional arbitrary data to pass along with the request.
             title,                                                     // title - Optional title for the dialog, defaults to canvas name.
@@ -358,7 +358,6 @@ public class FacebookApi3 : MonoBehaviour, ISocialNetworkApi, IItemsStoreApi
                         callback(jsonResult);
                     }
                 });
-                callback(null);
             }
             else
             {
@@ -576,17 +575,17 @@ public class FacebookApi3 : MonoBehaviour, ISocialNetworkApi, IItemsStoreApi
                 }
             }
         }
-        // The unprefixed exclude list goes in the position commented as filters, and the message
-        // and title are the fixed constants, not the title and message parameters.
+        // The unprefixed exclude list goes in the exclude_ids position, and the message and title
+        // come from the parameters, with the fixed constants used when they are empty.
         FB.AppRequest
         (
-            FRIEND_SELECTOR_MSG,              // message
+            string.IsNullOrEmpty(message) ? FRIEND_SELECTOR_MSG : message,              // message
             null,       // to - Optional list of user ids or usernames.
-            snIdExcludesWithoutPrefix.ToArray(),              // filters - Optional set of pre-canned filters like recently used or app non-users.
-            null,              // exclude_ids - Optional list of user-IDs or usernames to exclude from the request recipient dialog.
+            null,              // filters - Optional set of pre-canned filters like recently used or app non-users.
+            snIdExcludesWithoutPrefix.ToArray(),              // exclude_ids - Optional list of user-IDs or usernames to exclude from the request recipient dialog.
             null,              // max_recipients - Optional max number of user-IDs or usernames to send requests to.
             "{}",                                       // data - Optional arbitrary data to pass along with the request.
-            FRIEND_SELECTOR_TITLE,                                     // title - Optional title for the dialog, defaults to canvas name.
+            string.IsNullOrEmpty(title) ? FRIEND_SELECTOR_TITLE : title,                                     // title - Optional title for the dialog, defaults to canvas name.
             delegate (IAppRequestResult result)
             {
                 List<string> selectedIds = new List<string>();
