@@ -452,14 +452,15 @@ public class FriendsBarCache : MonoBehaviour
     }
 
     /// <summary>
-    /// On a non-zero status the chain stops without clearing _callbackUpdate, so later update
-    /// requests keep returning false until Reset or a full refresh.
+    /// On a non-zero status the chain stops and _callbackUpdate is cleared, so a later update
+    /// request is accepted again.
     /// </summary>
     public void nmFriendsUpdateCallback(List<SimpleHeroDescription> result, int status)
     {
         if (status != 0)
         {
             UnityEngine.Debug.LogError(string.Format("Callback {0} called with error status {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, status));
+            _callbackUpdate = null;
             return;
         }
 
@@ -537,6 +538,7 @@ public class FriendsBarCache : MonoBehaviour
         if (status != 0)
         {
             UnityEngine.Debug.LogError(string.Format("Callback {0} called with error status {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, status));
+            _callback = null;
             return;
         }
 
@@ -626,6 +628,7 @@ public class FriendsBarCache : MonoBehaviour
         if (status != 0)
         {
             UnityEngine.Debug.LogError(string.Format("Callback {0} called with error status {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, status));
+            _callback = null;
             return;
         }
 
