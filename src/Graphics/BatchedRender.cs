@@ -273,17 +273,18 @@ namespace Graphics
                 Batch batch = vBatchesList[nCurBatchId];
                 // SetPass binds the material before DrawMeshNow, which takes no material of its
                 // own.
-                batch.material.SetPass(0);
                 // A clipped batch draws its mesh with the camera transform only, and hands the
                 // per-geometry transform to the shader as mLocalTransform. This keeps the LT/RB
                 // clip rect in untransformed coordinates.
                 if (batch.Clamped)
                 {
                     batch.material.SetMatrix("mLocalTransform", batch.GetFinalTransform(Matrix4x4.identity));
+                    batch.material.SetPass(0);
                     UnityEngine.Graphics.DrawMeshNow(batch.mesh, localTransform);
                 }
                 else
                 {
+                    batch.material.SetPass(0);
                     UnityEngine.Graphics.DrawMeshNow(batch.mesh, batch.GetFinalTransform(localTransform));
                 }
                 
@@ -387,6 +388,7 @@ namespace Graphics
             List<Vector3> vVertices = new List<Vector3>();
             List<Vector2> vUV = new List<Vector2>();
             Vertex6[] arrXYCUV = new Vertex6[4];
+            theList = theList.FindAll(r => !r.IsEmpty);
             int nLength = theList.Count;
             ImageRect Initial = (nLength > 0) ? theList[0] : new ImageRect();
             for (int nPos = 0; nPos < nLength; nPos++)
@@ -450,8 +452,8 @@ namespace Graphics
                     curSource.vClipCoefficients[j + 2] = coefficients;
                     curSource.vClipCoefficients[j + 3] = coefficients;
                 }
-                // Glyph metadata is taken from theList by counting quads. This lines up only when
-                // no empty rect was skipped before this source.
+                // Glyph metadata is taken from theList by counting quads. This lines up because
+                // empty rects were filtered out of theList above.
                 if (theList[nParsed].type != ImageRectType.Image)
                 {
                     int[] vChannelIds = new int[nVerticesCount];
@@ -1351,9 +1353,10 @@ namespace Graphics
 
             public void SetClipping(Geom2d.Rect rect)
             {
-                // Two non-empty clip rects share a shader, so a batch that is already built only
-                // needs its LT/RB uniforms moved. Going to or from an empty rect changes the
-                // shader, so the affected batches are marked for a full rebuild.
+                // Two non-empty clip rects share a shader, so a batch that is already built gets
+                // its LT/RB uniforms moved, and is still marked for rebuild since it may hold other
+                // geometries. Going to or from an empty rect changes the shader, so the affected
+                // batches are marked for a full rebuild.
                 if (clipRect != rect)
                 {
                     int nCount = vBatchesLinks.Count;
@@ -1370,6 +1373,7 @@ namespace Graphics
                                 batch.material.SetVector("LT", new Vector4((float)rect.pt00.x, (float)rect.pt00.y, 0.0f, 0.0f));
                                 batch.material.SetVector("RB", new Vector4((float)rect.pt11.x, (float)rect.pt11.y, 0.0f, 0.0f));
                             }
+                            batch.bNeedToUpdate = true;
                         }
                     }
                     else
