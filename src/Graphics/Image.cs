@@ -317,7 +317,7 @@ namespace Graphics
 		public Rect TexRect
 		{
 			get { 
-				return new Rect(pt00.x, pt00.y, pt11.x - pt00.x, pt11.y - pt00.y); }
+				return new Rect((int)pt00.tx, (int)pt00.ty, (int)(pt11.tx - pt00.tx), (int)(pt11.ty - pt00.ty)); }
 			set {
 				pt00.tx = value.pt00.x;
 				pt00.ty = value.pt00.y;
