@@ -32,7 +32,7 @@ namespace Graphics
 		{
 			GL.PushMatrix();
 			// With no render texture active the projection matches the screen; otherwise it
-			// matches the target's size. The viewport is screen-sized in both cases.
+			// matches the target's size. The viewport follows the same size.
 			if (RenderTexture.active == null)
 			{
 				GL.LoadPixelMatrix(0, Screen.width, Screen.height, 0);
@@ -42,7 +42,7 @@ namespace Graphics
 			{
 				RenderTexture target = RenderTexture.active;
 				GL.LoadPixelMatrix(0, target.width, target.height, 0);
-				GL.Viewport(new UnityEngine.Rect(0, 0, Screen.width, Screen.height));
+				GL.Viewport(new UnityEngine.Rect(0, 0, target.width, target.height));
 			}
 		}
 
