@@ -171,7 +171,8 @@ namespace Gui
       {
         mImage.Copy(widget.Image);
         mIcon.Copy(widget.Icon);
-        _shotCountWidget.Copy(widget._shotCountWidget);
+        if (_shotCountWidget != null && widget._shotCountWidget != null)
+          _shotCountWidget.Copy(widget._shotCountWidget);
       }
       return this;
     }
@@ -277,13 +278,16 @@ namespace Gui
         _shotCountWidget = FindWidget("shot_count") as RichTextWidget;
       }
 
-      if (_shotCount == Int32.MaxValue)
+      if (_shotCountWidget != null)
       {
-        _shotCountWidget.Format(string.Empty);
-      }
-      else
-      {
-        _shotCountWidget.Format(_shotCount);
+        if (_shotCount == Int32.MaxValue)
+        {
+          _shotCountWidget.Format(string.Empty);
+        }
+        else
+        {
+          _shotCountWidget.Format(_shotCount);
+        }
       }
     }
 
