@@ -8,6 +8,9 @@ namespace Gui
         public new const string TypeName = "animatedProgressThinned";
 
         public AnimatedProgressThinnedWidget()
-        { }
+        {
+            if (GetType() == typeof(AnimatedProgressThinnedWidget))
+                Reset();
+        }
     }
 }
