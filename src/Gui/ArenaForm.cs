@@ -486,7 +486,10 @@ namespace Gui
 			GameSettings.UnsubscribeOnOptionChange(onOptionChange);
 
 			var nwClient = GameCore.getNetworkClient();
-			nwClient.chatClient.setChatCtrl(null);
+			if (nwClient != null)
+			{
+				nwClient.chatClient.setChatCtrl(null);
+			}
 
 			Manager.Singleton.Listener -= OnManagerEvent;
 
