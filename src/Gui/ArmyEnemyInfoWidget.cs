@@ -89,6 +89,7 @@ namespace Gui
 			_clearData();
 
 		    npcDesc = desc;
+		    _startVisiblePos = Math.Min(_startVisiblePos, Math.Max(0, _getStacksCount() - _maxVisibleStackCount));
 
             _setNpcUid();
 
