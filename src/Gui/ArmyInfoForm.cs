@@ -118,7 +118,6 @@ namespace Gui
         {
             if (_session == null || armyData == null)
                 return;
-            _sessionId = armyData.armyDesc.army.armySessionId;
             _isDungeon = armyData.armyType == ArmyNodeWidget.ArmyData.ArmyType.Dungeon;
 
             _initBack();
@@ -133,6 +132,7 @@ namespace Gui
                 UnityEngine.Debug.LogError("\nNot found EnemyArmyDescriptor!");
                 return;
             }
+            _sessionId = enemyArmyDesc.armySessionId;
             ArmyTemplate armyTemplate = _session.armiesContainer.getArmy(enemyArmyDesc.armyId);
             if(armyTemplate == null)
             {
@@ -202,6 +202,7 @@ namespace Gui
                 enemyInfo = new ArmyEnemyInfoWidget();
                 enemyInfo.setShowStacks(session.playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseArmyInspector) && !TutorialManager.Singleton.Started);
                 enemyInfo.setNpcData(desc);
+                _wgtEnemy.RemoveAllChilds();
                 _wgtEnemy.AddChild(enemyInfo);
             }
         }
