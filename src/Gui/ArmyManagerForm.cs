@@ -661,7 +661,7 @@ namespace Gui
 			_storePanel.UpdateState();
 			_selStoreTab = tabIndex;
 			// _scrollPos must hold a key for every tab id, including the graveyard; it is filled
-			// once in _createScrollsData, and an unknown tab id would throw here.
+			// in _createScrollsData, and an unknown tab id would throw here.
 			_storePanel.Origin = new Vector(0, -_scrollPos[_selStoreTab]);
 			Manager.Singleton.SetFocus(_storePanel);
 			// Showing a store once is taken as having seen the new unit, so the new-unit highlight
@@ -1008,14 +1008,14 @@ namespace Gui
 
 		private void _createScrollsData()
 		{
-			// _scrollPos is static and filled only once, so it keeps the tab ids from the first
-			// opening; tabs added in later sessions get no entry.
-			if (_scrollPos.Count > 0)
-			{
-				return;
-			}
+			// _scrollPos is static, so it keeps positions across openings; only tab ids that have
+			// no entry yet are added.
 			foreach (KeyValuePair<int, ButtonExWidget> store_tab in _store_tabs)
 			{
+				if (_scrollPos.ContainsKey(store_tab.Key))
+				{
+					continue;
+				}
 				_scrollPos.Add(store_tab.Key, 0);
 			}
 		}
