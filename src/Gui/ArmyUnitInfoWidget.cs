@@ -257,6 +257,10 @@ namespace Gui
                 _affectsPanel.Visible = true;
                 _fillAffectedAbilities(data);
             }
+            else
+            {
+                _affectsPanel.Visible = false;
+            }
 
             if (showRuleButtons && !_ruleButtonsShowned)
             {
@@ -342,7 +346,10 @@ namespace Gui
                 _isLocked = ! _session.playerData.description.unitsStore.getCreatureCountWithCheck(_unitDesc.uid, out hasCount);
             }
             _setItemPrice();
-            _fillAbilities();
+            if (_unitDesc != null)
+            {
+                _fillAbilities();
+            }
             _fillUpgrades();
             _setResurrection();
         }
@@ -569,8 +576,9 @@ namespace Gui
                 var xIndex = (maxCount <= countInEachLine) ? 
                     countInEachLine : ((maxCount > countAffectedMaxAbilities) ? countAffectedMaxAbilities : maxCount);
                 // The label is hidden from 5 effects on, where the icon row needs its room.
-                if (maxCount >= maxSmallAmout)
-                    _affectsLabel.Visible = false;
+                _affectsLabel.Visible = maxCount < maxSmallAmout;
+                _affectsPositivePanel.RemoveAllChilds();
+                _affectsNegativePanel.RemoveAllChilds();
                 var delta = 2;
                 for (int i = 0; i < xIndex; i++) 
                 {
