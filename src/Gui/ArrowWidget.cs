@@ -167,7 +167,7 @@ namespace Gui
             {
                 // Wraps time into one period: with period 1 and time 2.3, it subtracts 2 and keeps
                 // 0.3.
-                mTime -= ((int)mTime / _period * _period);
+                mTime -= ((int)(mTime / _period) * _period);
             }
             
             // Displacement runs from 0 to twice the amplitude: with amplitude 5, a quarter period
