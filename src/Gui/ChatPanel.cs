@@ -91,6 +91,7 @@ namespace Gui
         public ChatTab(uint theChannelId, string theNameId)
         { 
             mChannelIds.Add(theChannelId);
+            mActiveChannelId = theChannelId;
             mWidget = null;         
         }
 
