@@ -552,24 +552,24 @@ namespace Gui
 						}
 						
 						// Commands: "/addtab text tooltip id", "/removetab id", "/channel id
-						// color". Convert.ToUInt32 throws on a non-numeric id.
+						// color". A command with a non-numeric id is ignored.
 						if (mEdit.Text.StartsWith("/"))
 						{
 							string[] args = mEdit.Text.Split(new char[] { ' ', '\n', '\t' });
 							string cmd = args[0].Substring(1);
+							uint channelId;
 							
-							if (cmd == "addtab" && args.Length >= 4)
+							if (cmd == "addtab" && args.Length >= 4 && uint.TryParse(args[3], out channelId))
 							{
-								uint channelId = Convert.ToUInt32(args[3]);
 								AddTab(args[1], args[2], channelId);
 							}
-							if (cmd == "removetab" && args.Length >= 2)
+							if (cmd == "removetab" && args.Length >= 2 && uint.TryParse(args[1], out channelId))
 							{
-								RemoveTab(Convert.ToUInt32(args[1]));
+								RemoveTab(channelId);
 							}
-							if (cmd == "channel" && args.Length >= 3)
+							if (cmd == "channel" && args.Length >= 3 && uint.TryParse(args[1], out channelId))
 							{
-								ChatChannel channel = GetChannel(Convert.ToUInt32(args[1]));
+								ChatChannel channel = GetChannel(channelId);
 								if (channel != null)
 								{
 									channel.Color = Common.Convert.ToColor(args[2]);
@@ -866,8 +866,8 @@ namespace Gui
 
             foreach (ChatItem item in mItems)
             {
-                // Assumes there is an active tab; if none is set, this throws.
-                if (!mActiveTab.ContainChannel(item.ChannelId))
+                // With no active tab, no item is shown.
+                if (mActiveTab == null || !mActiveTab.ContainChannel(item.ChannelId))
                 {
                     continue;
                 }
