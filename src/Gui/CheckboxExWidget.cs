@@ -67,6 +67,9 @@ namespace Gui
             CheckboxExWidget aSrc = theWidget as CheckboxExWidget;
             if (aSrc != null) {
                 Text = aSrc.Text;
+                if (!string.IsNullOrEmpty(aSrc.TextId)) {
+                    TextId = aSrc.TextId;
+                }
                 FontId = aSrc.FontId;
                 TextColor = aSrc.TextColor;
                 TextHorzAlign = aSrc.TextHorzAlign;
