@@ -33,6 +33,11 @@ namespace Gui
         {
             long minPoints = _getLevelMinPoints(level);
             long maxPoints = _getLevelMinPoints(level + 1);
+            // The last level has no next entry, so its bar is shown full.
+            if (maxPoints == 1)
+            {
+                return 1.0f;
+            }
             float value = Convert.ToSingle(_currentPointsValue - minPoints) / Convert.ToSingle(maxPoints - minPoints);
             return value;
         }
@@ -59,8 +64,9 @@ namespace Gui
 
         protected void _updateProgressBar()
         {
-            // A full bar means one level was crossed: restart empty at the next level.
-            if (_progress.Value == 1.0f)
+            // A full bar below the last level means one level was crossed: restart empty at the
+            // next level.
+            if (_progress.Value == 1.0f && _getLevelMinPoints(_currentLevel + 1) != 1)
             {
                 _progress.ResetValue(0.0f);
                 ++_currentLevel;
