@@ -32,6 +32,11 @@ namespace Gui
         {
             long minPoints = _getLevelMinPoints(level);
             long maxPoints = _getLevelMinPoints(level + 1);
+            // The last level has no next entry, so its bar is shown full.
+            if (maxPoints == 1)
+            {
+                return 1.0f;
+            }
             // Fraction of the way through a level, e.g. 150 points at level with min 100 and next
             // 300 gives 50/200 = 0.25.
             float value = Convert.ToSingle(_currentPointsValue - minPoints) / Convert.ToSingle(maxPoints - minPoints);
@@ -61,8 +66,9 @@ namespace Gui
 
         private void _updateProgressBar()
         {
-            // A bar filled to 1 means one level was crossed: restart empty at the next level.
-            if (_progress.Value == 1.0f)
+            // A bar filled to 1 below the last level means one level was crossed: restart empty at
+            // the next level.
+            if (_progress.Value == 1.0f && _getLevelMinPoints(_currentLevel + 1) != 1)
             {
                 _progress.ResetValue(0.0f);
                 ++_currentLevel;
