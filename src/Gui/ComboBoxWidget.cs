@@ -203,7 +203,7 @@ namespace Gui
             } else {
                 aIndex--;
                 if (aIndex < 0) {
-                    aIndex = 0;
+                    aIndex = mItems.Count > 0 ? 0 : -1;
                 }
             }
             SelectItem(aIndex);
@@ -405,6 +405,7 @@ namespace Gui
         /// </summary>
         public void RemoveAllItems() {
             mItems.Clear();
+            mSelectedIndex = -1;
         }
 
         /// <summary>
