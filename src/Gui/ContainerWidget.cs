@@ -400,13 +400,13 @@ namespace Gui
 			int xOffset = (Width - hWidth) / 2;
 
 			// 根据偏差调整偏移量
-			mOrigin.y = -(rect.pt00.y - yOffset) + mChildSpacing.Height;
-			mOrigin.x = -(rect.pt00.x - xOffset) + mChildSpacing.Width;
-			// The origin stays between minus the content size and zero, so scrolling never shows
-			// space before the first child or past the bound.
-			mOrigin.y = Math.Max(mOrigin.y, -mBound.Height);
+			mOrigin.y += -(rect.pt00.y - yOffset) + mChildSpacing.Height;
+			mOrigin.x += -(rect.pt00.x - xOffset) + mChildSpacing.Width;
+			// The origin stays between the view size minus the content size and zero, so scrolling
+			// never shows space before the first child or past the bound.
+			mOrigin.y = Math.Max(mOrigin.y, Height - mBound.Height);
 			mOrigin.y = Math.Min(mOrigin.y, 0);
-			mOrigin.x = Math.Max(mOrigin.x, -mBound.Width);
+			mOrigin.x = Math.Max(mOrigin.x, Width - mBound.Width);
 			mOrigin.x = Math.Min(mOrigin.x, 0);
 
 			Invalidate();
