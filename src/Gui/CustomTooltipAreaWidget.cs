@@ -25,6 +25,8 @@ namespace Gui
 
         private CustomTooltip _tooltip = new CustomTooltip();
 
+        private int _showRequest;
+
         #endregion Fields
 
         #region Events
@@ -53,7 +55,7 @@ namespace Gui
         /// </summary>
         public CustomTooltipAreaWidget()
         {
-            if (this.GetType() == typeof(CustomTooltipForm))
+            if (this.GetType() == typeof(CustomTooltipAreaWidget))
             {
                 Reset();
             }
@@ -148,7 +150,8 @@ namespace Gui
 
             // Showing waits _delay seconds through the command queue, while MouseLeave hides at
             // once. With a delay of 0 the show is still posted rather than run inline.
-            CommandManager.Singleton.Post(delegate { tooltip.show(); }, null, null, _delay);
+            var request = ++_showRequest;
+            CommandManager.Singleton.Post(delegate { if (request == _showRequest) tooltip.show(); }, null, null, _delay);
             RaiseMouseEnteredEvent();
         }
 
@@ -158,6 +161,7 @@ namespace Gui
         public override void MouseLeave()
         {
             base.MouseLeave();
+            _showRequest++;
             tooltip.hide();
             RaiseMouseLeavedEvent();
         }
