@@ -114,13 +114,14 @@ namespace Gui
                 }
             }
 
-            if(_data != null && _data.rewardItems != null && _data.rewardItems.items.Count > 0)
+            if(_data != null && _data.rewardItems != null && _data.rewardItems.items != null && _data.rewardItems.items.Count > 0)
             {
                 _item = _session.itemsCollection.getItemDefaults(_data.rewardItems.items[0].itemId);
 
                 // The extension is removed from the icon name, e.g. "gem.png" with "textures/"
                 // gives "textures/gem".
-                _reward_box_widget.ImageId = DailyRewardForm.resItemsFolder + _item.icon.Remove(_item.icon.LastIndexOf('.'));
+                if (_item != null)
+                    _reward_box_widget.ImageId = DailyRewardForm.resItemsFolder + _item.icon.Remove(_item.icon.LastIndexOf('.'));
             }
             else if(_reward_box_widget != null)
                 _reward_box_widget.Visible = false;
