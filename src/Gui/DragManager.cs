@@ -143,6 +143,7 @@ namespace Gui
         public bool Drop(IDragDropElement theTarget)
 		{
 			theTarget.OnDragDrop(mData);
+			Object aData = mData;
 			mSource	= null;
 			mData	= null;
 			mImage	= ImageRect.Empty;
@@ -153,7 +154,7 @@ namespace Gui
 				mGeometryId = -1;
 			}
 			if ( mListener != null )
-				mListener(DragEvent.Drop, mData);
+				mListener(DragEvent.Drop, aData);
 
 			Manager.Singleton.UpdateCursor();
             if (TutorialManager.Singleton.Started && !TutorialToolTipForm.Close())
