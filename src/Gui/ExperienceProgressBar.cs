@@ -87,6 +87,7 @@ namespace Gui
 							// After the level change animation, the bar jumps to 0 on a level up
 							// or to 1 on a level down, then moves toward the new value.
 							_experienceProgress.ResetValue(_level < _nextLevel ? 0 : 1);
+							_needExp = _nextNeedExp;
 							setProgressExp(_nextExp);
 						}
 						_level = _nextLevel;
