@@ -391,6 +391,7 @@ namespace Gui
 				aFlyTextWidget.Copy(mPatternWidget);
 			}
 
+			aFlyTextWidget.FlyTextListener = OnFlyTextEvent;
 			aFlyTextWidget.LifeTime = theTextData.LifeTime;
 			aFlyTextWidget.Velocity = theTextData.Velocity;
 
