@@ -119,7 +119,9 @@ namespace Gui
             _priveText.TextId = "AM_FSF_Price";
             _titleText.TextId = "AM_FSF_TitleText";
             _unitAvatar.ImageId = unitId;
-            // m_unitDesc is used here without a null check, unlike the icon lookup above it.
+            // Without a unit description there is no tier to price, so the rest is skipped.
+            if (m_unitDesc == null)
+                return;
             var needCount = Logic.BaseCoefficients.getFeedCreatureMoralCostByTier(m_unitDesc.tier);
             _buyingCount.Text = needCount.ToString();
             var userCount = ls.playerData.inventoryHelper.countItems(1000115);
