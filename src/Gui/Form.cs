@@ -308,9 +308,9 @@ namespace Gui
 		case FormAttributes.vert_anchor: mVertAnchor = (WidgetVertAnchor)Convert.ToInt32(theValue); return true;
 		case FormAttributes.auto_size: mAutoSize = (WidgetAutoSize)Convert.ToInt32(theValue); return true;
 		case FormAttributes.tooltip_form: mToolTipName = theValue; return true;
-		// Convert.ToSingle uses the current culture, while GetAttribute writes with the invariant
-		// culture; in a comma-decimal locale "0.5" will not parse back the same way.
-		case FormAttributes.tooltip_delay: mToolTipDelay = Convert.ToSingle(theValue); return true;
+		// Convert.ToSingle uses the invariant culture, as GetAttribute does when writing, so
+		// "0.5" parses back the same way in any locale.
+		case FormAttributes.tooltip_delay: mToolTipDelay = Convert.ToSingle(theValue, CultureInfo.InvariantCulture); return true;
 		case FormAttributes.sound_button: mSoundButton = theValue; return true;
 		case FormAttributes.sound_checkbox: mSoundCheckbox = theValue; return true;
 		}
