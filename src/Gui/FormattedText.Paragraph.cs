@@ -155,6 +155,8 @@ namespace Gui
                     }
                 }
                 rRes.mSize = mSize;
+                rRes.mFinalTextFormat = mFinalTextFormat;
+                rRes.mFinalWrapFormat = mFinalWrapFormat;
                 return rRes;
             }
             /// <summary>
@@ -165,6 +167,7 @@ namespace Gui
             {
                 Paragraph rRes = new Paragraph(textFormat, wrapFormat);
                 rRes.mText = mText.Clone(vOpenedTags);
+                rRes.SetStartFormat(textFormat, wrapFormat, true);
                 rRes.vLines = null;
                 return rRes;
             }
