@@ -65,10 +65,11 @@ namespace Gui
                 /// <returns></returns>
                 protected string ParseSingleValueScheme(string sText, ref int nPos, int nLength)
                 {
-                    // The scheme is entered on the character just past the tag name, which is
-                    // skipped. The whitespace skips have no bound check, so text that ends inside
-                    // a tag runs past the end of the string.
-                    nPos++;
+                    // An '=' that separates the value from the tag name is skipped. The whitespace
+                    // skips have no bound check, so text that ends inside a tag runs past the end
+                    // of the string.
+                    if (sText[nPos] == '=')
+                        nPos++;
 
                     //Skip spaces
                     while (Char.IsWhiteSpace(sText[nPos]))
@@ -271,15 +272,15 @@ namespace Gui
                 if (!bIgnoreFormat && sText[nPos] == '<')
                 {
                     nPos++;
-                    while (Char.IsWhiteSpace(sText[nPos]))
+                    while (nPos < nLength && Char.IsWhiteSpace(sText[nPos]))
                         nPos++;
 
                     bool bClosed = false;
-                    if (sText[nPos] == '/')
+                    if (nPos < nLength && sText[nPos] == '/')
                     {
                         bClosed = true;
                         nPos++;
-                        while (Char.IsWhiteSpace(sText[nPos]))
+                        while (nPos < nLength && Char.IsWhiteSpace(sText[nPos]))
                             nPos++;
                     }
 
@@ -581,7 +582,7 @@ namespace Gui
                         line.mSize.mBaseLinePos = Math.Max(line.mSize.mBaseLinePos, vSizesFrom[k].mBaseLinePos);
 
                         //Update line's size info
-                        line.mSizesList.Add(new Geom2d.Size(vSizesFrom[k].mWidth, line.mSize.mHeight));
+                        line.mSizesList.Add(new Geom2d.Size(theSize.Width + vSizesFrom[k].mWidth, line.mSize.mHeight));
                     }
                     // The width grows by the span of the placed characters, from the cumulative
                     // width before nFrom to the cumulative width at nTill - 1.
