@@ -44,11 +44,13 @@ namespace Gui
         public WrapFormat DefaultWrapFormat
         {
             get { return defaultWrapFormat; }
-            // Only width and word wrap are copied. Alignment stays as it was.
+            // Width, word wrap and alignment are copied.
             set
             {
                 Width = value.Width;
                 WordWrap = value.WordWrap;
+                HAlign = value.HAlign;
+                VAlign = value.VAlign;
             }
         }
         public TextFormat DefaultTextFormat
