@@ -171,6 +171,7 @@ namespace Gui
             _mLeft1.Listener += OnButtonEvent;
             _mRight1.Listener += OnButtonEvent;
             _mLeft5.Listener += OnButtonEvent; 
+            _mRight5.Listener += OnButtonEvent;
 			_mOnline.Listener += OnCheckboxEvent;
             // Slots are built before _iDefaultWidth is measured. On this first call _iDefaultWidth
             // is still 0, so the bound items_count is kept instead of being derived from the
