@@ -82,6 +82,8 @@ namespace Gui {
 
         private List<QuickRuneItemWidget> _quickRuneCollection = new List<QuickRuneItemWidget>();
 
+        private ArmyEnemyInfoWidget _armyEnemyInfoWidget = null;
+
         public GarrisonArmyInfoForm() {
             Reset();
         }
@@ -439,7 +441,7 @@ namespace Gui {
             ArmyEnemyInfoWidget armyEnemyInfoWidget = null;
 
             if(_session != null) {
-                armyEnemyInfoWidget = new ArmyEnemyInfoWidget();
+                armyEnemyInfoWidget = _armyEnemyInfoWidget ?? new ArmyEnemyInfoWidget();
 
                 // Enemy stacks are shown only with the army inspector license and outside the
                 // tutorial.
@@ -448,7 +450,10 @@ namespace Gui {
                 armyEnemyInfoWidget.setShowStacks(showStacks);
 
                 armyEnemyInfoWidget.setNpcData(desc, 5);
-                _wgtEnemy.AddChild(armyEnemyInfoWidget);
+                if(_armyEnemyInfoWidget == null) {
+                    _wgtEnemy.AddChild(armyEnemyInfoWidget);
+                    _armyEnemyInfoWidget = armyEnemyInfoWidget;
+                }
             }
         }
 
