@@ -85,7 +85,7 @@ namespace Gui
                         // The icon path loses its extension and gets the textures prefix. A unit
                         // icon is taken from units_avatars instead.
                         imageId = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
-                        if (imageId.StartsWith("units") && !imageId.StartsWith("units_avatars"))
+                        if (itemDesc.icon.StartsWith("units") && !itemDesc.icon.StartsWith("units_avatars"))
                         {
                             imageId = imageId.Replace("units", "units_avatars");
                         }
