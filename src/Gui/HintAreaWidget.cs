@@ -87,8 +87,8 @@ namespace Gui
 
 		public override void MouseButtonUp(KeyCode theKey, Geom2d.Vector thePos)
 		{
-			// The base call here is MouseButtonDown, while the event raised is MouseUp.
-			base.MouseButtonDown(theKey, thePos);
+			// The base call here is MouseButtonUp, matching the MouseUp event raised.
+			base.MouseButtonUp(theKey, thePos);
 			raiseHintAreaEvent(HintAreaEvent.MouseUp, theKey, thePos);
 		}
 
