@@ -93,8 +93,7 @@ namespace Gui
                 if (mAttrNames[i] == theName)
                 {
                     // Own attributes start at index 3 because indices 0 to 2 belong to the base
-                    // class. With one name the only own index is 3, yet GetAttributeName accepts
-                    // up to 4 and the count is 5, so these numbers must be kept in step by hand.
+                    // class. GetAttributeName and the count follow the length of mAttrNames.
                     return i + 3;
                 }
             }
@@ -102,7 +101,7 @@ namespace Gui
         }
         public override string GetAttributeName(int theIndex)
         {
-            if (theIndex >= 3 && theIndex < 5)
+            if (theIndex >= 3 && theIndex < 3 + mAttrNames.Length)
             {
                 return mAttrNames[theIndex - 3];
             }
@@ -110,7 +109,7 @@ namespace Gui
         }
         public override int GetAttrubuteCount()
         {
-            return 5;
+            return 3 + mAttrNames.Length;
         }
         public override bool SetAttribute(int theIndex, string theValue)
         {
@@ -229,8 +228,10 @@ namespace Gui
             // The items are gathered into a separate list first, because removing children while
             // walking mChilds would break that walk.
             LinkedList<ListViewItemWidget> itemList = GetItemsList();
-            // The selection is not cleared here, so mSelectedItem can still point at a removed or
+            // The selection is cleared first, so mSelectedItem never points at a removed or
             // released item.
+            SelectItem(null);
+            mSelectedItem = null;
             foreach (ListViewItemWidget it in itemList)
             {
                 RemoveChild(it);
