@@ -134,6 +134,7 @@ namespace Gui
 		private System.Collections.Generic.Dictionary<string, long>	_boudlesSizes = new System.Collections.Generic.Dictionary<string, long>();
 
 		private bool _bSetLoadInfoVisible = true;
+		private bool _splash_active = false;
 
 		#endregion // Data members
 
@@ -342,6 +343,7 @@ namespace Gui
 			if (!_splash_was_shown && _terga_splash != null && VideoChip.isTegra3)
 			{
 				_splash_was_shown = true;
+				_splash_active = true;
 				_terga_splash.Visible = true;
 				_splash_time_passed = 0f;
 			}
@@ -602,7 +604,8 @@ namespace Gui
 				_progress.Visible	= bVisible;
 				_progressBack.Visible= bVisible;
 				_text.Visible		= bVisible;
-				DeactivateSplash();
+				if (!_splash_active || _splash_time_passed > _splash_time)
+					DeactivateSplash();
 			}
 		}
 
