@@ -227,6 +227,7 @@ namespace Gui
 			// _setChanceType.
 			if (chance > 1.0)
 				_log.Error("Loot item chance {0} is more than 100%", chance * 100f);
+			_item = null;
 			if (isUnit)
 			{
 				_unit = DataStructs.ArmyUnit.getDescByCreatureId(itemId);
