@@ -834,11 +834,12 @@ namespace Gui
 
 		public void MouseButtonUp(KeyCode theKey, Vector thePos)
 		{
+			thePos *= mScaleFactor;
 			// send message to last down widget
 			if (mLastDownWidget != null)
 			{
-				// thePos is not multiplied by mScaleFactor here, unlike the other mouse handlers,
-				// so the widget gets it in unscaled coordinates.
+				// thePos is multiplied by mScaleFactor here, like in the other mouse handlers,
+				// so the widget gets it in scaled coordinates.
 				mLastDownWidget.MouseButtonUp(theKey, thePos - mLastDownWidget.WorldPosition);
 				mLastDownWidget = null;
 			}
@@ -963,6 +964,8 @@ namespace Gui
 		#region descriptions
 		public Resolution FindBestResolution()
 		{
+			if (mForcedResolution != Resolution.RES_ANY)
+				return mForcedResolution;
 			int nWidth = ScaledSize.width;
 			int nHeight = ScaledSize.height;
 			return FindBestResolution(nWidth, nHeight);
