@@ -90,6 +90,7 @@ namespace Gui
             num = (float) this._valorInfo.count / (float) this._valorInfo.limit;
             str = "NSH_InfoMedalOfValorTooltip";
             this._buttonWidget.Enabled = true;
+            this._buttonWidget.Visible = true;
             this._textWidget.TextId = "NSH_MedalOfValorText";
             this._textWidget.Format(new object[2]
             {
