@@ -132,7 +132,7 @@ namespace Gui
         protected void _selectStartItem()
         {
             
-            if(_onScrollItem.HasValue)
+            if(_onScrollItem.HasValue && _shopItems != null)
             {
                 _log.Debug("begin search item({0})", _onScrollItem.Value);
                 foreach (var item in _shopItems)
@@ -350,6 +350,7 @@ namespace Gui
             _itemWidgets.Clear();
             if (_shopItems != null && 
                 _shopCategories != null && 
+                tabIndex >= 0 &&
                 _shopCategories.Count > tabIndex)
             {
                 // An index past the category list leaves the panel empty but still becomes the
@@ -389,7 +390,7 @@ namespace Gui
             _selShopTab = tabIndex;
             // The panel origin is restored from this tab's saved scroll value, taken as a negative
             // offset.
-            _itemsPanel.Origin = new Geom2d.Vector(0, -_currentScrollPos[_selShopTab]);
+            _itemsPanel.Origin = new Geom2d.Vector(0, _selShopTab >= 0 ? -_currentScrollPos[_selShopTab] : 0);
             Manager.Singleton.SetFocus(_itemsPanel);
             _updateGuiState();
         } 
