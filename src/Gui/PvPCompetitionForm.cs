@@ -197,9 +197,10 @@ namespace Gui {
         }
         //------------------------------------------------------------------------------
         private void _fillLoot(SharedTypes.ArmyDescription desc) {
-            // _lootBlackList is never cleared here. An item id shown once on this form instance is
-            // skipped on later refills, including those from OnArmyChanged.
+            // _lootBlackList is cleared together with the loot area, so each refill, including
+            // those from OnArmyChanged, can show every item id again.
             _wgtLoot.RemoveAllChilds();
+            _lootBlackList.Clear();
 
             List<SharedTypes.LootTableSimple> loot = desc.loot;
             if (null == loot || 0 == loot.Count) {
@@ -424,6 +425,8 @@ namespace Gui {
         #region Army changed
 
         public void OnArmyChanged(List<SharedTypes.NodeArmyDescription> normalArmies, List<SharedTypes.NodeArmyDescription> dungeonArmies) {
+            if (nodeArmyDesc == null)
+                return;
             if (normalArmies != null) {
                 // Matches by node id and army id. If nothing matches, the competition is taken as
                 // ended and both contest forms close.
