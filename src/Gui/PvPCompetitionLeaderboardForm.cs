@@ -236,6 +236,10 @@ namespace Gui {
                 _fillRatingTable(_getLadder());
                 return;
             } else if (_friends.Count > 0 && _friendIndex < _friends.Count) {
+                if (null == PvPCompetitionForm.Form) {
+                    _friendIndex = 0;
+                    return;
+                }
                 // The last batch takes only what remains; for example, 70 friends give batches of
                 // 30, 30 and 10.
                 int count = (_friendIndex + FRIEND_LIMIT) < _friends.Count ? FRIEND_LIMIT : (_friends.Count - _friendIndex);
@@ -268,7 +272,7 @@ namespace Gui {
             SharedTypes.HeroDescription myHeroDesc = session.playerData.description;
 
             SharedTypes.PvpCompetitionStat myStat = null;
-            if (PvPCompetitionForm.Form != null)
+            if (PvPCompetitionForm.Form != null && PvPCompetitionForm.Form.GetCompetition() != null)
                 myStat = myHeroDesc.listPvpCompetitionsStat.findData(PvPCompetitionForm.Form.GetCompetition()._id);
             if (null == myStat)
                 myStat = new SharedTypes.PvpCompetitionStat();
