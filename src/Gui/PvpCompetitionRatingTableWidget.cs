@@ -135,8 +135,8 @@ namespace Gui
 
         EntryWidget widget = AddChild(new EntryWidget(entry.heroId));
 
-        // Rows inside the main group get a styled position text here, but the topCount branch
-        // below always overwrites it.
+        // Rows inside the main group get a styled position text here, which the topCount branch
+        // below leaves in place.
         if (i < mainGroupSize)
         {
           widget.ratingPositon.Text = Common.TextManager.Singleton.ParseAndFormat("AS_Rating_Table_Position_" + (int)type, new object[] { (i + 1).ToString() });
@@ -156,12 +156,12 @@ namespace Gui
         // Every second row (odd index) shows the background fill, giving striped rows.
         widget.fill.Visible = i % 2 == 1;
 
-        if (i < topCount)
+        if (i >= mainGroupSize && i < topCount)
         {
           // место в рейтинге 
           widget.ratingPositon.Text = (i + 1).ToString();
         }
-        else
+        else if (i >= mainGroupSize)
         {
           widget.ratingPositon.Text = "-";
         }
