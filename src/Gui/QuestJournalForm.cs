@@ -1080,7 +1080,7 @@ namespace Gui
                     }
 
                     string actorLoc = string.Empty;
-                    questActor.getActorDislocation(Location.instance.locationName, out actorLoc);
+                    node = questActor.getActorDislocation(Location.instance.locationName, out actorLoc);
 
                     RichTextWidget txtActorImageText = _showActor(questActor, sizer);
                     txtActorImageText.TextId = "QJ_QuestVM_Stage_Complete_Actor";
@@ -1202,8 +1202,8 @@ namespace Gui
                 counterValue = delabelizate("QJ_StageCounterValue", counterValueVar, counter.checkValue);
             }
 
-            // Non-global counters include the location label, and node is dereferenced here.
-            if (counter.isGlobal)
+            // Non-global counters include the location label when node is known.
+            if (counter.isGlobal || node == null)
             {
                 textIdString = delabelizate(tmplName, counterName, counterValue, string.Empty, string.Empty);
             }
@@ -1375,8 +1375,8 @@ namespace Gui
             if (stage.state != Logic.eQuestStageState.QSS_ENABLED)
                 return null;
 
-            // Read before the null and count checks below, so a stage with no actors fails here.
-            activeActor = stage.actors[0];
+            // A stage with no actors leaves activeActor at MaxValue.
+            activeActor = (stage.actors != null && stage.actors.Count > 0) ? stage.actors[0] : UInt32.MaxValue;
 
             bool hasCounters = false;
             bool counterKilledArmy = false;
