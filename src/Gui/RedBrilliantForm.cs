@@ -160,7 +160,7 @@ namespace Gui
             Logic.LogicSession session = GameCore.getSession();
 
             _timer = session.playerData.description.rubyInfo.getRemainLifeTime(GameCore.getSession().serverTime);
-            _timeLeft.Format(string.Format("{0:HH:mm:ss}", new System.DateTime(_timer.Ticks)));
+            _timeLeft.Format(string.Format("{0:HH:mm:ss}", new System.DateTime(System.Math.Max(0L, _timer.Ticks))));
             _buttonPanel.RemoveAllChilds();
 
             // The first button sets a gap that is reused for the rest. For example, a 600-wide
