@@ -78,6 +78,11 @@ namespace Gui
 				// stops at the first node back at the alias depth.
 				while(theReader.Read() && (theReader.Depth > currentDepth))
 				{
+					if(theReader.NodeType != XmlNodeType.Element)
+					{
+						continue;
+					}
+
 					Specialization specialized = CreateLocaleReader();
 					Common.XmlAttributes.ReadAttributes(theReader, specialized);
 
