@@ -140,9 +140,9 @@ namespace Gui
 			base.Reset();
 			
 			mFont.Reset();
-			// Tags become null after Reset, so IsDefaultAttribute reports false until a value is
+			// Tags return to empty after Reset, so IsDefaultAttribute reports true until a value is
 			// assigned.
-			mTags							= null;
+			mTags							= Strings.Empty;
 		}
 		
 		public bool Load(XmlTextReader theReader)
