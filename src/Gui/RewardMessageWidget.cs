@@ -94,6 +94,11 @@ namespace Gui
                 _itemsInSlotCount.Visible = true;
                 _itemsInSlotCount.Text = _mailReward.itemCount.ToString();
             }
+            else
+            {
+                _itemsInSlotCount.Visible = false;
+                _itemsInSlotCount.Text = String.Empty;
+            }
             string itemImage = String.Empty;
             // Without a gift item or session, itemImage stays empty and the image widget gets an
             // empty id.
@@ -108,9 +113,9 @@ namespace Gui
                         // The extension is cut off and the path prefixed, e.g. "items/ring.png"
                         // becomes "textures/items/ring".
                         itemImage = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
-                        if ((itemImage.StartsWith("units")) && (false == itemImage.StartsWith("units_avatars")))
+                        if ((itemImage.StartsWith("textures/units")) && (false == itemImage.StartsWith("textures/units_avatars")))
                         {
-                            itemImage = itemImage.Replace("units", "units_avatars");
+                            itemImage = itemImage.Replace("textures/units", "textures/units_avatars");
                         }
                     }
                     _itemTooltip.ToolTip.TextId = "RMF_GiftItem_TooltipText";
