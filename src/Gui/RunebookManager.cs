@@ -374,8 +374,8 @@ namespace Gui
 						{
 							if (this._requestCollection.Count > 0 && this._requestCollection[this._requestCollection.Count - 1].iRequestId == iRequestId)
 							{
-								this.currentRunesPanel		= current;
-								this.currentRunesStore		= currentStore;
+								this.currentRunesPanel		= next;
+								this.currentRunesStore		= nextStore;
 							}
 							else
 							{
