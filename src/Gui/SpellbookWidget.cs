@@ -356,7 +356,7 @@ namespace Gui
 				_btnPreivPage.Visible = true;
 			
 			if ( _btnNextPage != null && _findPage(sp.scrollCategory, sp.pageNumber + 1) != null )
-				_btnNextPage.Visible = false;
+				_btnNextPage.Visible = true;
 			
 			for ( int i = 0; i < _spellbookItems.Count; ++i )
 			{
