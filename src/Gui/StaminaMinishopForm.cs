@@ -45,7 +45,11 @@ namespace Gui
 		public static StaminaMinishopForm show(string extLabel)
 		{
 			_form = Manager.Singleton.ActivateForm(TypeName, true) as StaminaMinishopForm;
-
+            if (_form != null)
+            {
+                _form.setExtraText(extLabel);
+                _form._updateForm();
+            }
             return _form;
 		}
 
@@ -55,6 +59,8 @@ namespace Gui
             if (_form != null)
             {
                 _form.actionOnExit = actionOnExit;
+                _form.setExtraText(extLabel);
+                _form._updateForm();
             }
             return _form;
 		}
