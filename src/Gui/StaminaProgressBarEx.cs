@@ -83,7 +83,7 @@ namespace Gui
 	
 		public float GetTimeLeft()
 		{
-			return _staminaIncTime - UnityEngine.Time.realtimeSinceStartup;
+			return _staminaIncTime - TimeManager.getUnixTime();
 		}
 		
 		public void OnButtonEventAddStamina(ButtonWidget theButton, ButtonEvent theEvent, object theParam)
