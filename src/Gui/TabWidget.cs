@@ -34,6 +34,7 @@ namespace Gui
             TabWidget tabWidget = theWidget as TabWidget;
             if (tabWidget != null)
             {
+                mCloseButtonName = tabWidget.mCloseButtonName;
             }
             return this;
         }
