@@ -67,6 +67,7 @@ namespace Gui
 		public UnitsInTreatmentWidget()
 		{
 			_mode = Mode.Small;
+			_slotsCount = SlotCount.Small;
 			if(GetType() == typeof(UnitsInTreatmentWidget))
 				Reset();
 		}
@@ -327,6 +328,12 @@ namespace Gui
 					}
 				}
 			}
+			foreach(ButtonWidget btn in _buttons)
+			{
+				btn.Visible = false;
+			}
+			_unitsPanel.RemoveAllChilds();
+			_unitWidgets.Clear();
 			showStacks();
 		}
 
@@ -377,8 +384,8 @@ namespace Gui
 		// получить виджет юнита по виджету 
 		public UnitInfoWidget getUnitInfoWidget(int selectedSlot)
 		{
-			if(0 <= _selectedSlot && _selectedSlot < _unitWidgets.Count)
-				return _unitWidgets[_selectedSlot];
+			if(0 <= selectedSlot && selectedSlot < _unitWidgets.Count)
+				return _unitWidgets[selectedSlot];
 			return null;
 		}
 	}
