@@ -25,9 +25,10 @@ namespace Gui
             get { return _state; }
             set
             {
-                // The image is refreshed only when the state actually changes.
-                if ((int)value != (int)_state)
+                // The image is refreshed on the first assignment and whenever the state changes.
+                if (!_stateAssigned || (int)value != (int)_state)
                 {
+                    _stateAssigned = true;
                     _state = value;
                     Invalidate();
                     _onUpdateState();
@@ -94,6 +95,7 @@ namespace Gui
         protected HintAreaWidget  _hintAreaWidget;
 
         State                   _state;
+        bool                    _stateAssigned;
         UpgradeCreatureProgressWidget _parent;
 
         ToolTipData             _toolTipData = new ToolTipData();
