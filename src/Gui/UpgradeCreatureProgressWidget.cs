@@ -29,7 +29,7 @@ namespace Gui
 		}
 
         /// <summary>
-        /// _allUpgr may be null, which OnUpdateState then reads without a check.
+        /// _allUpgr may be null, in which case OnUpdateState shows every crown as locked.
         /// </summary>
         public void setData(DataStructs.ArmyUnit creatureDesc)
         {
@@ -60,7 +60,7 @@ namespace Gui
             if (_rows <= 0 && _cols <= 0)
                 return;
 
-            int maxLvl = _allUpgr.getUpgradesCount();
+            int maxLvl = _allUpgr != null ? _allUpgr.getUpgradesCount() : 0;
 
             SizerWidget sizeRows = new SizerWidget(SizerWidget.Type.Vertical);
             int lvl = 1;
