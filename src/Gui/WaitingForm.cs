@@ -23,6 +23,7 @@ namespace Gui
 		/// </summary>
 		public static WaitingForm instance { get; private set; }
 		public const string TypeName = "waiting_form";
+		private static int _showToken;
 
 		public WaitingForm()
 		{
@@ -43,9 +44,11 @@ namespace Gui
 		/// </summary>
 		private static System.Collections.IEnumerator _ShowAfterCoroutine(float dalay)
 		{
+			int token = ++_showToken;
 			instance.Visible = false;
 			yield return new WaitForSeconds(dalay);
-			instance.Visible = true;
+			if (token == _showToken && instance != null)
+				instance.Visible = true;
 		}
 
 		public static WaitingForm Activate()
@@ -85,6 +88,7 @@ namespace Gui
 			// If deactivation fails, the instance is kept, so a later Activate call reuses it.
 			if (instance != null && Manager.Singleton.DeactivateForm(instance))
 			{
+				_showToken++;
 				instance = null;
 			}
 		}
