@@ -709,10 +709,13 @@ namespace Gui
 			// empty.
 			ForEachChild(recursive, (Widget child) =>
 			{
+				Geom2d.Rect r = child.Rect;
+				for (Widget p = child.Parent; p != null && p != this; p = p.Parent)
+					r.Offset(p.Position + p.Origin);
 				if (result.IsEmpty)
-					result = child.Rect;
+					result = r;
 				else
-					result.Union(child.Rect);
+					result.Union(r);
 			});
 
 			return result;
@@ -1268,28 +1271,16 @@ namespace Gui
 		{
 			theWidgetNode.Value.InRenderQueue = InRenderQueue;
 
-            Widget previous = null;
-			if (theWidgetNode.Previous != null)
+			// The new child takes the graying count of its parent.
+			if (mGrayedTimes != 0)
 			{
-				previous = theWidgetNode.Previous.Value;
-			}
-			else
-			{
-				previous = theWidgetNode.Value.Parent;
-			}
-
-			// The new child takes the graying count of the node just before it, or of the parent
-			// when it is first. This must run after the node is linked and mParent is set, since
-			// both Previous and Parent are read.
-			if (previous.mGrayedTimes != 0)
-			{
-				theWidgetNode.Value.UpdateGrayingCounter(previous.mGrayedTimes);
+				theWidgetNode.Value.UpdateGrayingCounter(mGrayedTimes);
 			}
 
 			theWidgetNode.Value.OnAddedToParent();
 			OnChildAdded(theWidgetNode.Value);
 			
-			if(theWidgetNode.Value.Root as Form != null)
+			if(theWidgetNode.Value.Root as Form != null && theWidgetNode.Value.form == null)
 			{
 				theWidgetNode.Value.OnAddedToForm();
 			}
@@ -1321,8 +1312,12 @@ namespace Gui
 
 		public LinkedListNode<Widget> AddChildInStart(Widget theWidget)
 		{
-			if (theWidget == null)
+			if (theWidget == null || theWidget.Parent != null)
 				return null;
+
+			LinkedListNode<Widget> found = mChilds.Find(theWidget);
+			if (found != null)
+				return found;
 
 			theWidget.mParent = this;
 			LinkedListNode<Widget> node = mChilds.AddFirst(theWidget);
@@ -1530,7 +1525,8 @@ namespace Gui
 			// longer reaches the old form.
 			ret.mParent = null;
 			ret.OnRemovedFromParent();
-			ret.OnRemovedFromForm();
+			if (ret.form != null)
+				ret.OnRemovedFromForm();
 			OnChildRemoved(ret);
 			// The whole count is subtracted, inherited and own, so a detached widget ends ungrayed
 			// and its subtree drops by the same amount.
