@@ -262,7 +262,7 @@ namespace Gui
                     var minNextRequestDateTime = DateTime.MaxValue;
                     foreach (var request in GameCore.getSession().playerData.description.listAskCollectionItems._requestsList)
                     {
-                        var nextDateTime = DateTime.FromBinary(request.timeUnlockNextRequest);
+                        var nextDateTime = request.timeUnlockNextRequest == long.MaxValue ? DateTime.MaxValue : DateTime.FromBinary(request.timeUnlockNextRequest);
                         minNextRequestDateTime = DateTime.Compare(nextDateTime, minNextRequestDateTime) < 0 ? nextDateTime : minNextRequestDateTime;
                     }
                     diffDateTime = minNextRequestDateTime - nowDateTime;
