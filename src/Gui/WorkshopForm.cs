@@ -321,7 +321,8 @@ namespace Gui
         if (_Form != null)
         {
           _Form._IsLocked = value;
-          _Form._LockSwitched.Invoke();
+          if (_Form._LockSwitched != null)
+            _Form._LockSwitched.Invoke();
         }
       }
     }
