@@ -31,6 +31,7 @@ namespace Logic
 			label = stage.label;
 			uid = stage.uid;
 			state = stage.state;
+			actors = stage.actors != null ? new List<uint>(stage.actors) : null;
 		}
 
 		public CQuestStage()
