@@ -96,7 +96,10 @@ namespace Logic
                     // The request state stays Accepting until a later hero description update
                     // turns it into Accepted; this callback only refreshes the friends panel.
                     this._session.serverLocation.acceptFriendRequest((uint) requestInfo.fromPlayer, (result, status) => {
-                        GameCore.getSession().location.form.friendsPanel.RequestUpdateData();
+                        if ((this._session != null) && (this._session.location != null) && (this._session.location.form != null))
+                        {
+                            this._session.location.form.friendsPanel.RequestUpdateData();
+                        }
                         Debug.LogWarning("ACCEPT TRUE!");
                     });
                     if (this._onIncomingFriendshipAccept != null)
@@ -190,11 +193,9 @@ namespace Logic
                     for (int i = 0; i < this.incomingRequests.Count; i++)
                     {
                         IncomingFriendshipRequestInfo info = this.incomingRequests[i];
-                        if (this._session.playerData.description.friendshipRequests.Find(r => r.isEqual(info.info)) != null)
+                        if (this._session.playerData.description.friendshipRequests.Find(r => r.isEqual(info.info)) == null)
                         {
-                            // An Incoming entry that the server still lists is dropped here and
-                            // re-added by the loop below with the server's info object, so the
-                            // local list always holds the latest server instance.
+                            // An Incoming entry that the server no longer lists is dropped here.
                             if (info.requestState == RequestState.Incoming)
                             {
                                 this.incomingRequests.RemoveAt(i);
@@ -204,7 +205,7 @@ namespace Logic
                             else if (info.requestState == RequestState.Accepting)
                             {
                                 // A pending local accept or reject is marked final once the
-                                // server's description lists the request.
+                                // server's description no longer lists the request.
                                 info.requestState = RequestState.Accepted;
                                 flag = true;
                             }
