@@ -622,9 +622,9 @@ namespace Logic
 			{
 				return desc.nodeId == globalNodeId && desc.army.armyId == armyId;
 			};
-			// Active armies are searched first, then dungeon armies. Both lists must be set,
-			// because a null list here throws.
-			return activeArmies.Find( f ) ?? dungeonArmies.Find( f );
+			// Active armies are searched first, then dungeon armies. A list that is not set is
+			// skipped.
+			return ( activeArmies != null ? activeArmies.Find( f ) : null ) ?? ( dungeonArmies != null ? dungeonArmies.Find( f ) : null );
 		}
 
 		public List< SharedTypes.ArmyDescription > getNodeArmies( uint globalNodeId, bool isDungeon )
@@ -821,13 +821,13 @@ namespace Logic
 							actiiveState.operateImportantQuest = newState.operateImportantQuest;
 							// Matched updates are removed from newStates, so only unmatched
 							// entries are appended below. The caller's list is changed by this.
-							// Entries whose state did not change are not removed, so they are
-							// appended again below as duplicates.
+							// Entries whose state did not change are removed as well.
 							newStates.RemoveAt(j);
 						}
 						else
 						{
 							_log.Error( "Actor state [uid: {0}, state: {1}, primaryState: {2}, embrio: {3}] alredy exist", actiiveState.actorUid, actiiveState.state, actiiveState.operateImportantQuest, actiiveState.embrioName );
+							newStates.RemoveAt(j);
 						}
 						break;
 					}
@@ -983,9 +983,9 @@ namespace Logic
 
 		internal void initNodeMedals( List<uint> nodes, List<CountLimitPair> nodesVictories )
 		{
-			// Medal nodes are rebuilt from scratch, but _nodesVictories is not cleared. Calling
-			// this twice with the same node ids makes Dictionary.Add throw.
+			// Medal nodes and victories info are rebuilt from scratch.
 			_valorNodes.Clear();
+			_nodesVictories.Clear();
 			if( nodes != null )
 			{
 				foreach( uint node in nodes )
