@@ -146,6 +146,8 @@ namespace Logic
                 openForm.rewardState = RewardState.Accepting;
 
                 waitForServerOperation = session.acceptMailReward(acceptedReward._id);
+                if (!waitForServerOperation)
+                    openForm.rewardState = RewardState.Incoming;
 
                 if (_onIncomingRewardInfoChanged != null)
                     _onIncomingRewardInfoChanged();
@@ -188,6 +190,8 @@ namespace Logic
             // UInt32.MaxValue is passed as the id in place of one reward's id, for the claim-all
             // request.
             waitForServerOperation = session.acceptMailReward(UInt32.MaxValue);
+            if (!waitForServerOperation)
+                return;
 
             // Only Incoming entries move to Accepting and get a statistic, so entries already
             // being claimed are not reported twice.
