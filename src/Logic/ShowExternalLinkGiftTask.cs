@@ -115,9 +115,9 @@ namespace Logic {
             string res_icon_name = string.Empty;
             if (!String.IsNullOrEmpty(item_desc.icon)) {
                 // Everything from the first "." onward is cut from the icon name, so "gift.png"
-                // becomes "textures/gift". An icon name with no "." would make IndexOf return -1,
-                // and Substring then throws.
-                res_icon_name = item_desc.icon.Substring(0, item_desc.icon.IndexOf("."));
+                // becomes "textures/gift". An icon name with no "." is used whole.
+                int dot_index = item_desc.icon.IndexOf(".");
+                res_icon_name = dot_index >= 0 ? item_desc.icon.Substring(0, dot_index) : item_desc.icon;
                 res_icon_name = resItemsFolder + res_icon_name;
             }
 
