@@ -102,8 +102,9 @@ namespace Logic {
             if (!String.IsNullOrEmpty(item_desc.icon))
             {
                 // Everything from the first "." onward is cut from the icon name. An icon name
-                // without a "." makes Substring throw.
-                res_icon_name = item_desc.icon.Substring(0, item_desc.icon.IndexOf("."));
+                // without a "." is used whole.
+                int dot_index = item_desc.icon.IndexOf(".");
+                res_icon_name = dot_index < 0 ? item_desc.icon : item_desc.icon.Substring(0, dot_index);
                 res_icon_name = resItemsFolder + res_icon_name;
             }
 
