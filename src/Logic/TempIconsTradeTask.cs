@@ -279,13 +279,15 @@ namespace Logic {
         // --------------------------------------
         protected override void _execute( Action<bool> callback ) {
 			// A name caught by the foul filter is reported with the already-exist message. The
-			// task returns without calling the callback.
+			// task then ends as failed.
 			if( ZalsaRio.UnityClient.FoulFilter.Instance.checkString( fullName ) ) {
 				_checkError( ClanActionErrorCode.FullNameAlreadyExist, 0 );
+				callback( false );
 				return;
 			}
 			if( ZalsaRio.UnityClient.FoulFilter.Instance.checkString( smallName ) ) {
 				_checkError( ClanActionErrorCode.ShortNameAlreadyExist, 0 );
+				callback( false );
 				return;
 			}
 
@@ -295,12 +297,13 @@ namespace Logic {
                 session.serverLocation.getRenameClanTradeContext( fullName, smallName, ( context, status ) => {
 					_log.Info("result edit clan = {0}", context.errorCode);
 					// Any error code other than Ok shows an error form instead of the purchase,
-					// and the callback is not called.
+					// and the task ends as failed.
 					if( context.errorCode == ClanActionErrorCode.Ok ) {
 						_sendBuyRequest( context.tradeContext, status, callback );
 					}
 					else {
 						_checkError( context.errorCode, status );
+						callback( false );
 					}
                 } );	
             }
@@ -313,6 +316,7 @@ namespace Logic {
 					}
 					else {
 						_checkError( context.errorCode, status );
+						callback( false );
 					}
                 } );	
 			}
