@@ -333,7 +333,7 @@ namespace Loot
 				{
 					data = (Storage.CStorageFolder)data.GetItem(ECC_CONDITION_VALS);
 					condition.ConditionVals = new List<object>();
-					for (int i = 0; i < data.Count; ++i)
+					for (int i = 0; data != null && i < data.Count; ++i)
 					{
 						Storage.CStorageItem item = data.GetItem(i);
 
