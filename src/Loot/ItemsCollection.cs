@@ -341,10 +341,11 @@ namespace Loot
 			{
 				// A duplicate uid is logged and the first item kept.
 				this._dictAddChecked(this.dictItemDefaults, itemDesc.uid, itemDesc);
+				this.itemTypeDefaults.Add(itemDesc);
 			}
 
-			// itemTypeDefaults is never filled while loading, so this loop runs over an empty list
-			// and the index stays all null.
+			// itemTypeDefaults holds every loaded item, and each is indexed here by tier, type
+			// and subtype.
 			foreach (var item in this.itemTypeDefaults)
 			{
 				// Items with tier above MAX_TIER_NUMBER are left out of the tier index but stay in
