@@ -245,7 +245,7 @@ public class MoiMirApi : MonoBehaviour, ISocialNetworkApi
 	
 	private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", new object[] { "level" });
+		connector.SNCall("PublishLevel", new object[] { level });
       Debug.Log("PublishLevel");
 		yield return null;
 	}
