@@ -188,7 +188,7 @@ public class MovableCamera : MonoBehaviour
 			float fHeight;
 			if( borderCamera.orthographic )
 			{
-				fHeight = 0.5f/(fPlaneDepth*borderCamera.orthographicSize);
+				fHeight = 2.0f*borderCamera.orthographicSize;
 			}
 			else
 			{
