@@ -376,6 +376,7 @@ namespace Network.Client
                 n.destroy();
             }
             this._nodeNames.Clear();
+            this._nodeRequests.Clear();
 
             _log.Info("Client connection closed");
         }
