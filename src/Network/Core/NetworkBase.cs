@@ -450,6 +450,7 @@ namespace Network.Core {
 
 			_responseWaiters.Clear ();
 			_lObjects.Clear ();
+			_heldObjects.Clear ();
 			_lEntities.Clear ();
 			_rEntities.Clear ();
 			_ltypesFactories.Clear ();
@@ -512,9 +513,12 @@ namespace Network.Core {
 				throw new NullReferenceException ("registerObject(object obj, int typeId, string name) obj - is null");
 			}
 
-			// A missing factory makes _holdObject return null. The null entity is still added to
-			// the named list, and the debug log below dereferences it.
+			// A missing factory makes _holdObject return null. Then nothing is added to the named
+			// list and false is returned.
 			LEntityBase lentity = _holdObject (obj, typeId);
+			if (lentity == null) {
+				return false;
+			}
 		
 			_lObjects.Add (new NamedLEntity{ name = name, entity = lentity });
 		
