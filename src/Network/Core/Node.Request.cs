@@ -236,6 +236,12 @@ namespace Network.Core
             _disposeREntities();
 
             _defferedCalls.Clear();
+
+            for (int i = 0; i < _requestToClient.Count; ++i)
+            {
+                _requestToClient[i].onFailGetNode();
+            }
+            _requestToClient.Clear();
         }
 
         private void _disposeREntities()
