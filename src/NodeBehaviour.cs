@@ -30,11 +30,11 @@ public class NodeBehaviour : MonoBehaviour
 {
     #region Types
     /// <summary>
-    /// Normal and Hilighted share the value 1, so both pick texture index 1. Each value is also an
+    /// Normal picks texture index 0 and Hilighted index 1. Each value is also an
     /// index into _textures, which init fills with the base icon first and then "_sel", "_lock" and
     /// "_friends".
     /// </summary>
-    internal enum NodeState { Unknown = -1, Normal = 1, Hilighted = 1, Locked = 2, Locked_by_friends = 3 };
+    internal enum NodeState { Unknown = -1, Normal = 0, Hilighted = 1, Locked = 2, Locked_by_friends = 3 };
     #endregion
 
     #region Properties
@@ -288,10 +288,9 @@ public class NodeBehaviour : MonoBehaviour
         if (!_isCurrentNode() || _session == null)
         {
             Location location = Location.instance;
-            // currentNode is read without a null check here. _internalPassable also counts a
-            // missing currentNode as passable.
-            uint currPoint = location.currentNode.uid;
-            MultiLink pathLink = location.graph.makePath(currPoint, nodeUid, location);
+            // Without a currentNode there is no path, so nothing is selected. _internalPassable
+            // still counts a missing currentNode as passable.
+            MultiLink pathLink = location.currentNode != null ? location.graph.makePath(location.currentNode.uid, nodeUid, location) : null;
             if (pathLink != null)
             {
                 Logic.LogicSession session = GameCore.getSession();
@@ -398,9 +397,8 @@ public class NodeBehaviour : MonoBehaviour
 
         Location.instance.mouseExitFromNode(nodeUid);
 
-        // Resets to Normal only when the node is in that state. Because Hilighted has the same
-        // value, the texture check in setMaterialTexture then skips the update.
-        if (_currNodeState == NodeState.Normal)
+        // Resets to Normal only when the node is highlighted.
+        if (_currNodeState == NodeState.Hilighted)
         {
             setMaterialTexture(NodeState.Normal);
         }
@@ -472,8 +470,8 @@ public class NodeBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Falls back to defState, then to index 1, when the state has no texture. This is null when
-    /// none were loaded. The index-1 fallback still needs at least two textures.
+    /// Falls back to defState, then to index 0, when the state has no texture. This is null when
+    /// none were loaded.
     /// </summary>
     internal Texture getTexture(NodeState state, NodeState defState)
     {
