@@ -177,6 +177,7 @@ public class PathWalker : MonoBehaviour
     public void start()
     {
         isStarted = true;
+        _easer = Easing.GetEaser(_easeType);
         // Until the delay has passed, Update leaves position here, at the path start.
         position = path.getPoint(0);
 
@@ -197,7 +198,7 @@ public class PathWalker : MonoBehaviour
     public void Update()
     {
         // Once completed, Update does nothing and no event fires again.
-        if (isCompleted) return;
+        if (!isStarted || isCompleted) return;
 
         // Running time includes the delay. Example: delay 1, time 4; at 3 s the raw progress is (3
         // - 1) / 4 = 0.5 before easing, and completion fires on the first frame at or past 5 s.
