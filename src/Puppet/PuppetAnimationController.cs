@@ -26,8 +26,8 @@ namespace Puppet
         /// </summary>
         private string CurrentAnimName { get { return animNames[animIndex]; } }
         /// <summary>
-        /// Speed saved by pause, restored on unpause and before each play. It starts at 0, so
-        /// unpausing or playing before any pause or play sets the clip speed to 0.
+        /// Speed saved by pause, restored on unpause and before each play of a paused clip. It
+        /// starts at 0 and is only restored onto a clip whose speed is 0.
         /// </summary>
         private float cachedSpeed;
 
@@ -35,8 +35,8 @@ namespace Puppet
         {
             if (animatedObject == null)
             {
-                // The AnimationPlayer is only looked up here, so assigning animatedObject in the
-                // inspector leaves animationPlayer null and play() will throw.
+                // The AnimationPlayer is looked up here, or below when animatedObject was
+                // assigned in the inspector.
                 animatedObject = FindAnimatedObject();
             }
 
@@ -44,6 +44,11 @@ namespace Puppet
             {
                 Debug.LogError("Animated object not found");
                 return;
+            }
+
+            if (animationPlayer == null)
+            {
+                animationPlayer = animatedObject.GetComponent<AnimationPlayer>();
             }
 
 
@@ -144,7 +149,10 @@ namespace Puppet
         {
             // Clears any pause on the clip being left, so it is not stuck at speed 0 the next time
             // it comes round.
-            animatedObject[CurrentAnimName].speed = cachedSpeed;
+            if (animatedObject[CurrentAnimName].speed == 0f)
+            {
+                animatedObject[CurrentAnimName].speed = cachedSpeed;
+            }
             if (next)
             {
                 animIndex++;
