@@ -2624,9 +2624,8 @@ namespace RPG
                 if (ai.maxRange == 0)
                     ai.maxRange = UInt32.MaxValue;
 
-                // A missing minRange defaults to MaxValue, so the step below moves
-                // maxWithoutPenalty up to maxRange.
-                ai.minRange = entry.GetItemAsUInt(STR_MIN_RANGE, UInt32.MaxValue);
+                // A missing minRange defaults to 0, which means no lower limit.
+                ai.minRange = entry.GetItemAsUInt(STR_MIN_RANGE, 0);
                 ai.maxWithoutPenalty = entry.GetItemAsUInt(STR_MAX_WITHOUT_PENALTY_RANGE, UInt32.MaxValue);
                 if (ai.maxWithoutPenalty == 0)
                     ai.maxWithoutPenalty = ai.maxRange;
@@ -4255,11 +4254,14 @@ namespace RPG
         }
 
         /// <summary>
-        /// The result is never below 1, so an upgrade cannot use up an ability. Adding to the
-        /// unlimited value overflows.
+        /// The result is never below 1, so an upgrade cannot use up an ability. An unlimited
+        /// ability stays unlimited.
         /// </summary>
         private void _addShotCount(Int32 val)
         {
+            if (isUnlimitedShotCount)
+                return;
+
             Int32 newShotCount = this.shotCount;
             newShotCount += val;
 
