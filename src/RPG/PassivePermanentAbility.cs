@@ -47,8 +47,8 @@ namespace RPG
             }
 
 
-            // Returns false even when the folder exists, so this ability never loads successfully.
-            return false;
+            // The folder exists and there are no settings of its own to read.
+            return true;
         }
 #endregion
 
