@@ -22,6 +22,7 @@ public static class ResourceLoader
     private const string CAMERA_ANIM_OF_DEATH_FILENAME = "camera_anim_of_death_data";
 
     private static CStorageFolder _locationData = null;
+    private static CStorageFolder _arenaLocationData = null;
     private static CStorageFolder _abiltyData = null;
     private static CStorageFolder _runesData = null;
     private static CStorageFolder _placeTemplData = null;
@@ -38,6 +39,7 @@ public static class ResourceLoader
     static ResourceLoader()
     {
         _locationData = new CStorageFolder();
+        _arenaLocationData = new CStorageFolder();
         _abiltyData = new CStorageFolder();
         _runesData = new CStorageFolder();
         _placeTemplData = new CStorageFolder();
@@ -52,7 +54,7 @@ public static class ResourceLoader
     {
         // e.g. name "forest" with isArena false gives "data/locations/adventure/forest".
         string path = _locationDataPath + (isArena? _arenaFolderName : _adventureFolderName) + "/" + name;
-        return _loadDataHelper(path, name, _locationData, addRoot: true, rootFilename: false);
+        return _loadDataHelper(path, name, isArena ? _arenaLocationData : _locationData, addRoot: true, rootFilename: false);
     }
 
     /// <summary>
@@ -117,11 +119,12 @@ public static class ResourceLoader
     public static CStorageFolder getLocationData(string name, bool isArena)
     {
         CStorageFolder data = null;
-        // The cache is keyed by name only, so an arena location and an adventure location with the
-        // same name share one entry.
-        if (_locationData != null)
+        // Arena and adventure locations are cached in separate folders, so the same name may be
+        // used by both.
+        CStorageFolder cache = isArena ? _arenaLocationData : _locationData;
+        if (cache != null)
         {
-            data = _locationData.GetFolder(name);
+            data = cache.GetFolder(name);
         }
 
         if (data == null)
@@ -147,9 +150,10 @@ public static class ResourceLoader
         {
             string fileName = textAsset.name;
             // The location name is the asset name up to its first dot, e.g. "forest.xml" gives
-            // "forest". A name with no dot makes Substring throw. A name starting with a dot gives
+            // "forest". A name with no dot is used whole. A name starting with a dot gives
             // an empty name and is skipped.
-            string name = fileName.Substring(0, fileName.IndexOf("."));
+            int dotIndex = fileName.IndexOf(".");
+            string name = dotIndex < 0 ? fileName : fileName.Substring(0, dotIndex);
             if (string.IsNullOrEmpty(name))
             {
                 continue;
