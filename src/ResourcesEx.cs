@@ -137,6 +137,13 @@ public class ResourcesEx
         }
 
         obj = TryToLoad(path, rt, true) as T;
+        if (obj == null && rt == ResourceType.ANY && objType != typeof(UnityEngine.Object))
+        {
+            string sLowerPath = path.ToLower();
+            obj = _loadRes(sLowerPath, objType, false) as T;
+            if (obj == null)
+                obj = _loadRes(sLowerPath, objType, true) as T;
+        }
         return obj;
     }
 
