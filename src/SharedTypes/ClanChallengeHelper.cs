@@ -293,7 +293,7 @@ namespace SharedTypes
                     unitPool.Remove(randomUnitId);
                     continue;
                 }
-                ud = subchallenge.botUnits.FirstOrDefault(u => u.unitId == randomUnitId);
+                ud = subchallenge.botUnits.FirstOrDefault(u => u != null && u.unitId == randomUnitId);
                 armyUnitDescription = unitInstances[randomUnitId];
 	            if (ud == null || armyUnitDescription == null)
 	            {
@@ -345,7 +345,7 @@ namespace SharedTypes
             
             // Spends leftover leadership on the cheapest unlimited unit as one extra stack, only
             // while below the stack maximum.
-            var unlimitedUds = subchallenge.botUnits.Where(u => u.maxStacksInArmy == 0);
+            var unlimitedUds = subchallenge.botUnits.Where(u => u != null && u.maxStacksInArmy == 0);
 	        if (unlimitedUds != null && result.Stacks.Count < MAX_CLAN_PVE_STACKS_COUNT)
 	        {
                 sb.Append(string.Format("unlimited creatuires {0} \n", unlimitedUds.Count()));
