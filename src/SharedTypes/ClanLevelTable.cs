@@ -107,6 +107,11 @@ namespace SharedTypes
 				return _dataList[0].level;
 			}
 
+			if (currPoints < _dataList[0].minPoints)
+			{
+				return _dataList[0].level;
+			}
+
 			Int32 lastValidIndex = 0;
 			for (Int32 i = 1; i < _dataList.Count; i++)
 			{
