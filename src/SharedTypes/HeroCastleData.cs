@@ -120,9 +120,9 @@ namespace SharedTypes
 				}
 				
 				SimpleHeroDescription heroDesc = data[0];
-				// Add throws if the key already exists. Two lookups for the same logId started
+				// Assignment overwrites an existing key. Two lookups for the same logId started
 				// before either returns would both reach this line.
-				this._heroesCache.Add(logId, heroDesc);
+				this._heroesCache[logId] = heroDesc;
 				
 				callback(heroDesc);
 			});
