@@ -115,7 +115,7 @@ namespace SharedTypes
 			// revOtherArmyMonsterLeadership is the reciprocal of the enemy army total, so the
 			// formula is mine * theirs / theirTotal. If that total is 0, the reciprocal is
 			// infinity.
-			double ret = getStackMonsterLeadership() * otherStack.getStackMonsterLeadership() / revOtherArmyMonsterLeadership;
+			double ret = getStackMonsterLeadership() * otherStack.getStackMonsterLeadership() * revOtherArmyMonsterLeadership;
 
 			BaseCoefficients tCoef = null;
 			tCoef = GameCore.getSession().baseCoefficients;
