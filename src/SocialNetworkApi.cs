@@ -446,6 +446,7 @@ public class SocialNetworkApi : MonoBehaviour {
 	private IEnumerator LoadAvatarEnumerator(string url, int sex, loadAvatarDelegate callback, bool usePadding, object param)
 	{
 		Graphics.Image image = new Graphics.Image();
+		string cacheKey = url;
 
 		if (activeSocialNetworkId == SocialNetworkId.SocialNetworkGameCenter)
 		{
@@ -502,7 +503,7 @@ public class SocialNetworkApi : MonoBehaviour {
 			}			
 		}
 
-		vAllocatedTextures[url] = image;
+		vAllocatedTextures[cacheKey] = image;
 
 		// CALLBACK
 		if (callback != null)
