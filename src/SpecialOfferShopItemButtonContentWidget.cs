@@ -61,7 +61,7 @@ public class SpecialOfferShopItemButtonContentWidget : CustomWidget
     {
         // Runs only once both the parent and the data are present; initShopItem and
         // OnAddedToParent can come in either order.
-        if (!bAdded || shopItem == null)
+        if (!bAdded || shopItem == null || itemDesc == null)
         {   //нет в окне или данные еще не установлены
             return;
         }
