@@ -59,8 +59,7 @@ namespace SteamDlc
         {
         }
         /// <summary>
-        /// Writes item folders straight under the DLC folder, while deserialize reads them from a
-        /// nested "items" folder, so output of this method does not read back as the same items.
+        /// Writes item folders under a nested "items" folder, matching what deserialize reads.
         /// </summary>
         public CStorageFolder serialize(string dlcId)
         {
@@ -68,13 +67,17 @@ namespace SteamDlc
 
             if (null != items)
             {
+                CStorageFolder itemsFolder = new CStorageFolder(_itemsFolderName);
+
                 foreach (Item i in items)
                 {
                     if (null != i)
                     {
-                        dataFolder.AddItem(i.serialize());
+                        itemsFolder.AddItem(i.serialize());
                     }
                 }
+
+                dataFolder.AddItem(itemsFolder);
             }
 
             return dataFolder;
