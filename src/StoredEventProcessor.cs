@@ -1016,7 +1016,7 @@ public class StoredEventProcessor
                         {
                             // Only achievements with st2 "Location" and id 1 or 4 send a Goal
                             // event, named after which id matched.
-                            if (achievementInfo.id == 4 || achievementInfo.id == 1)
+                            if (sna != null && (achievementInfo.id == 4 || achievementInfo.id == 1))
                             {
                                 sna.SendStatisticsInfo("Goal", achievementInfo.id == 1 ? "2nd_node" : "Karakol_Visit", null, null);
                             }
@@ -1024,7 +1024,7 @@ public class StoredEventProcessor
 
                         // Custom Level-Up + Achievement statistics event
                         // Sent only once.
-                        if (data.id == 800)
+                        if (data.id == 800 && sna != null)
                         {
                             sna.SendCustomEventStatisticsJS("LevelUp", "Level", "1", null, null, "1");
                         }
@@ -1035,7 +1035,7 @@ public class StoredEventProcessor
             case SharedTypes.EVENT_MESSAGE_TYPES.MESSAGE_TYPE_SUBSCRIPTION_COMPLETED:
                 {
                     SharedTypes.SubscriptionComplete ds = (SharedTypes.SubscriptionComplete)evt.messageData;
-                    if (ds != null)
+                    if (ds != null && GameCore.getSocialNetworkApi() != null)
                     {
                         GameCore.getSocialNetworkApi().SubscriptionCompleted();
                     }
