@@ -85,7 +85,7 @@ public class TouchManager : MonoBehaviour {
                                     SendMessage("OnMouseEnter", SendMessageOptions.DontRequireReceiver);
                                 }
 
-                                if (fClickTime >= LongClickUpDownTime) {
+                                if (bIsDown && fClickTime >= LongClickUpDownTime) {
                                     bLongTap = true;
                                 }
 
@@ -137,6 +137,10 @@ public class TouchManager : MonoBehaviour {
 					case TouchPhase.Canceled: {
 						}break;
 				}
+			} else if (touch.phase == TouchPhase.Ended) {
+				bIsDown = false;
+				bLongTap = false;
+				_bMove = false;
 			}
 		}
 
