@@ -136,6 +136,9 @@ namespace Units
 			_minValueParam[(int)RpgParams.Defence] = 0;
 			_maxValueParam[(int)RpgParams.Defence] = 50;
 
+			_minValueParam[(int)RpgParams.CriticalChance] = -99;
+			_maxValueParam[(int)RpgParams.CriticalChance] = 99;
+
 			_minValueParam[(int)RpgParams.Initiative] = 1;
 			_maxValueParam[(int)RpgParams.Initiative] = int.MaxValue;
 
