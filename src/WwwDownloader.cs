@@ -33,9 +33,11 @@ public class WwwDownloader : MonoBehaviour
             string newUrl = Application.dataPath + url;
             if (File.Exists(newUrl))
             {
-                Stream stream = File.OpenRead(newUrl);
-                data = new byte[stream.Length];
-                stream.Read(data, 0, data.Length);
+                using (Stream stream = File.OpenRead(newUrl))
+                {
+                    data = new byte[stream.Length];
+                    stream.Read(data, 0, data.Length);
+                }
                 if ( callback != null)
                 {
                     callback(data);
