@@ -150,7 +150,7 @@ namespace ZalsaRio.UnityClient
 			winsRPvp = description.pvpHeroInfo.winsRPvp;
 			// Wins are published on the first description of the session, or whenever the ranked
 			// PvP win count has changed since the last one.
-			if(session.playerData.description == null || prevWinsRPvp != winsRPvp)
+			if((session.playerData.description == null || prevWinsRPvp != winsRPvp) && GameCore.getSocialNetworkApi() != null)
 			{
 				GameCore.getSocialNetworkApi().PublishWins((int)winsRPvp, null);
 			}
@@ -305,7 +305,8 @@ namespace ZalsaRio.UnityClient
         {
             LogicSession session = GameCore.getSession();
             session.setPlayerId(playerId);
-            GameCore.getSocialNetworkApi().PublishLevel((int)session.playerData.description.level);
+            if(GameCore.getSocialNetworkApi() != null)
+                GameCore.getSocialNetworkApi().PublishLevel((int)session.playerData.description.level);
 			session.bInited = true;
         }
 
@@ -857,10 +858,12 @@ namespace ZalsaRio.UnityClient
 			if(_currTime > period && elapsed != null)
 			{
 				elapsed();
-				// Only a one-shot timer stops itself here. With autoReset set, the counter is not
-				// cleared.
+				// Only a one-shot timer stops itself here. With autoReset set, the counter is
+				// cleared so the next period starts.
 				if(!autoReset)
 					stop();
+				else if(started)
+					_currTime = 0.0;
 			}
 		}
 	}
