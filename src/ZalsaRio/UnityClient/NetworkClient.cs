@@ -364,7 +364,7 @@ namespace ZalsaRio.UnityClient
       _onCantConnect = () =>
       {
         _onCantConnect = null;
-        _tryConnect(httpRelay, "httpRelay", ConnectionProtocol.Http);
+        _tryConnect(httpRelay, appName, ConnectionProtocol.Http);
       };
       
       // Only the TCP attempt is made here; HTTP is tried through _onCantConnect when TCP fails to
