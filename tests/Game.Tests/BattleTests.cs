@@ -75,6 +75,16 @@ namespace Game.Tests
             return d;
         }
 
+        [Fact]
+        public void TheArmysFormKeepsOneEnemyPanelWhenTheArmiesChange()
+        {
+            OpenArmy(4, false);
+            Session.raiseArmiesChangedEvent();
+            Play.Frames(2);
+            Assert.Single(Manager.Singleton.FindForm("ArmyInfoForm").FindWidget("wgtEnemyArmyInfo").FindWidgets<ArmyEnemyInfoWidget>());
+            ArmyInfoForm.close();
+        }
+
         // From wherever the hero stands on the map: the walk to the army's node (the map's node click and its question), the
         // army's button on its subnode, the army's form and its start (the hero walks to the subnode, then the battle begins).
         static void StartFromMap(uint node, bool dungeon)

@@ -40,5 +40,19 @@ namespace Game.Tests
             mgr.Update(0.1f);
             Assert.Equal(new[] { "first", "second" }, ran);
         }
+
+        [Fact]
+        public void AHandlerThatCancelsALaterCommandKeepsItFromRunningAndTheRestStillRun()
+        {
+            var mgr = CommandManager.Singleton;
+            var ran = new List<string>();
+            CommandHandler h = (sender, data) => ran.Add((string)data);
+            LinkedListNode<Command> cancelled = null;
+            mgr.Post((sender, data) => { ran.Add("first"); mgr.RemoveCommand(cancelled); }, this);
+            cancelled = mgr.Post(h, this, "cancelled");
+            mgr.Post(h, this, "third");
+            mgr.Update(0.1f);
+            Assert.Equal(new[] { "first", "third" }, ran);
+        }
     }
 }

@@ -88,6 +88,17 @@ namespace Game.Tests
             Assert.Equal(new Size(39 * 8, 32), content.GetTextSize());
         }
 
+        // A '<' at the very end opens no tag: the words before it are laid out as usual.
+        [Fact]
+        public void RichTextEndingInALoneAngleBracketStillMeasures()
+        {
+            var form = FBSureAccountForm.showAskNewGame(f => { });
+            var content = (RichTextWidget)form.FindWidget("txtContent");
+
+            content.Text = "ab <";
+            Assert.Equal(new Size(2 * 8, 16), content.GetTextSize());
+        }
+
         [Fact]
         public void ClickThroughGuiSystemReachesTheButtonsListener()
         {

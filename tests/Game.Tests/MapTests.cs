@@ -136,6 +136,42 @@ namespace Game.Tests
             Assert.False(Play.IsActive("FlexToolTipForm"));
         }
 
+        // A route too long to follow ("Path broken") ends the walk, even right after a walk that was still on its way:
+        // the map's update then asks no position of it.
+        [Fact]
+        public void ABrokenRouteAfterAnotherRouteLeavesTheWalkFinished()
+        {
+            var walk = new AI.MoveProcessor();
+            walk.reset(null, new System.Collections.Generic.List<Vec3> { new Vec3(0, 0, 0), new Vec3(10, 0, 0) }, 0, 10);
+            walk.reset(null, new System.Collections.Generic.List<Vec3> { new Vec3(0, 0, 0), new Vec3(2000000, 0, 0) }, 0, 10);
+            Assert.True(walk.isFinished());
+        }
+
+        // A node under the pointer shows its "_sel" icon, and its own icon again once the pointer leaves.
+        [Fact]
+        public void AHoveredNodeShowsItsSelectedIconUntilThePointerLeaves()
+        {
+            Map.GoTo(Castle);
+            NodeBehaviour village = Map.Node(Village);
+            Vector3 p = Camera.main.WorldToScreenPoint(village.GetComponent<MeshCollider>().bounds.center);
+            Hover(p.x, p.y);
+            Assert.Same(village._textures[1], village.GetComponent<MeshRenderer>().material.mainTexture);
+            Hover(5, 5);
+            Assert.Same(village._textures[0], village.GetComponent<MeshRenderer>().material.mainTexture);
+        }
+
+        // While the hero walks the node's army lists are cleared: an army looked up then (a cooldown reset that comes
+        // meanwhile) is none, not a crash.
+        [Fact]
+        public void WhileTheHeroWalksANodesArmyIsLookedUpAsNone()
+        {
+            Map.GoTo(Castle);
+            Map.AnswerWalk(Village, true);
+            Assert.True(Play.Until(() => Location.instance.isMoving, 5));
+            Assert.Null(GameCore.getSession().playerData.getNodeArmy(PlayerPersistentData.getGlobalNodeId(Location.instance.uid, Village), 1));
+            Assert.True(Play.Until(() => !Location.instance.isMoving, 15));
+        }
+
         // The workshop's notice of a made item shows the item's tooltip (CustomTooltipForm) while the pointer is on its icon.
         [Fact]
         public void TheWorkshopsNoticeOfTheMadeShieldShowsItsTooltip()
@@ -170,6 +206,22 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Play.IsActive(GarrisonArmyInfoForm.TypeName), 5));
             Assert.False(Play.IsActive(WaitingForm.TypeName));
             GarrisonArmyInfoForm.Form.close();
+        }
+
+        // The waiting form asked for with a delay, closed and asked for again: the second one stays hidden for its own
+        // delay, not the first one's.
+        [Fact]
+        public void AWaitingFormAskedForAgainKeepsItsOwnDelay()
+        {
+            WaitingForm.Activate("first", 1f);
+            Play.Frames(15);
+            WaitingForm.Deactivate();
+            WaitingForm.Activate("second", 1f);
+            Play.Frames(20);
+            Assert.False(WaitingForm.instance.Visible);
+            Play.Frames(20);
+            Assert.True(WaitingForm.instance.Visible);
+            WaitingForm.Deactivate();
         }
 
         // The pointer to the widget's centre, or to a point of the screen.
@@ -296,6 +348,9 @@ namespace Game.Tests
             Assert.Equal(450u + 220 - 600, hero.exp);
             Assert.Equal("Level 4!", ((RichTextWidget)Manager.Singleton.FindForm("LevelUpForm").FindWidget("levelTitle")).Text);
             Assert.Equal(4u, GameCore.getSession().playerData.description.level);
+            // The panel's bar, full at level 3, starts again at level 4: 70 of the 1000 that level 4 takes.
+            var bar = (AnimatedProgressWidget)panel.FindWidget("experience_bar").FindWidget("showExperienceProgress");
+            Assert.True(Play.Until(() => !bar.isAnimated() && System.Math.Abs(bar.Value - 0.07f) < 0.001f, 10), "the bar shows " + bar.Value);
         }
     }
 

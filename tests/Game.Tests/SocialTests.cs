@@ -69,6 +69,23 @@ namespace Game.Tests
             Assert.Equal(new[] { "Aldric: hello all", "Aldric: who hunts wolves?" }, All<ChatMessageWidget>(chat).Select(m => m.MessageTextWidget.Text));
         }
 
+        // A chat command naming its channel by a word ("/removetab world") is handled, and the line is cleared.
+        [Fact]
+        public void AChatCommandWithAWordForItsChannelIsClearedFromTheLine()
+        {
+            ChatWidget chat = (ChatWidget)Panel.FindWidget("ChatLog");
+            Play.Click(chat.FindWidget("hide"));
+            Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Showed), "the chat opens");
+            // The system tab: it has no room, so the line goes to no one.
+            Play.Click(All<TabWidget>(chat).First(t => t.Visible && Equals(t.Tag, ChatChannel.SYSTEM_CHANNEL)));
+            EditWidget edit = (EditWidget)chat.FindWidget("edit");
+            Type(edit, "/removetab world");
+            Press(KeyCode.Return);
+            Assert.Equal(string.Empty, edit.Text);
+            Play.Click(chat.FindWidget("hide"));
+            Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Hided), "the chat closes");
+        }
+
         // The clan form from the panel, its create button, the clan's names typed and sent; the clan form.
         static Form CreateClan(string name, string chevron)
         {
