@@ -85,7 +85,7 @@ namespace Gui
                     // Drops the file extension. This assumes the icon name contains a dot, because
                     // IndexOf returning -1 would make Substring throw.
                     image = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
-                    if (image.StartsWith("units") && !image.StartsWith("units_avatars"))
+                    if (itemDesc.icon.StartsWith("units") && !itemDesc.icon.StartsWith("units_avatars"))
                     {
                         // Unit icons are swapped for their avatar textures, and paths that already
                         // use the avatar textures are left alone.
