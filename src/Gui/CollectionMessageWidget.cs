@@ -127,9 +127,8 @@ namespace Gui
                 // "units/x.png" becomes "textures/units/x".
                 smallImageUrl = "textures/" + (dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
 
-                // That check sees the "textures/" prefix, so the units-to-avatars swap applies
-                // only when the path begins with "units".
-                if (smallImageUrl.StartsWith("units") && !smallImageUrl.StartsWith("units_avatars"))
+                // A unit icon is taken from units_avatars instead.
+                if (itemDesc.icon.StartsWith("units") && !itemDesc.icon.StartsWith("units_avatars"))
                     smallImageUrl = smallImageUrl.Replace("units", "units_avatars");
             }
             
