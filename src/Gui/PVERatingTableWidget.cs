@@ -108,7 +108,8 @@ namespace Gui
 
                 EntryWidget ewidget = AddChild(new EntryWidget(entry.heroId));
 
-                // This styled position is always replaced by the plain number set below.
+                // Rows inside the main group get a styled position; later rows get the plain number
+                // below.
                 if (i < mainGroupSize)
                 {
                     ewidget.ratingPositon.Text = TextManager.Singleton.ParseAndFormat(
@@ -128,7 +129,8 @@ namespace Gui
 
                 // Every other row is shaded, starting with the second row.
                 ewidget.fill.Visible = (i%2) == 1;
-                ewidget.ratingPositon.Text = (i + 1).ToString();
+                if (i >= mainGroupSize)
+                    ewidget.ratingPositon.Text = (i + 1).ToString();
                 ewidget.playerLevel.Text = entry.heroLevel.ToString();
                 // With no wave ever defeated, the count and last-kill time are shown as zero and
                 // "-".
