@@ -273,7 +273,7 @@ namespace Gui
 
 			String locName = String.Empty;
 			NodeDescription locDesc = actor.getActorDislocation(Location.instance.locationName, out locName);
-			_actorDisloc.Format(locDesc.label);
+			_actorDisloc.Format(locDesc != null ? locDesc.label : String.Empty);
 		}
 
 		private AnswerDescription _getAnswer(int id)
