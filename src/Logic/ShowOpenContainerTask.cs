@@ -74,8 +74,9 @@ namespace Logic {
             string res_icon_name = string.Empty;
             if (!String.IsNullOrEmpty(item_desc.icon)) {
                 // The file extension is stripped from the icon name and the textures folder is
-                // prefixed. This throws if the icon name has no ".".
-                res_icon_name = item_desc.icon.Substring(0, item_desc.icon.IndexOf("."));
+                // prefixed. An icon name with no "." is used whole.
+                int dot_index = item_desc.icon.IndexOf(".");
+                res_icon_name = dot_index >= 0 ? item_desc.icon.Substring(0, dot_index) : item_desc.icon;
                 res_icon_name = resItemsFolder + res_icon_name;
             }
 
