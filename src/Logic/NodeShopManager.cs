@@ -389,17 +389,17 @@ namespace Logic
                                   // Non-creature items alternate between the left and right lists
                                   // in shop order, so the left list gets items 0, 2, 4 and so on,
                                   // and the right list gets 1, 3, 5.
+                                  int dotIndex = itemDesc.icon.IndexOf(".");
                                   if (toLeft)
                                   {
                                       // This cuts at the first dot and keeps any directory part.
-                                      // An icon name without a dot makes IndexOf return -1, and
-                                      // Substring then throws.
-                                      string iconPath = String.Format("textures/{0}", itemDesc.icon.Substring(0, itemDesc.icon.IndexOf(".")));
+                                      // An icon name without a dot is used whole.
+                                      string iconPath = String.Format("textures/{0}", dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
                                       _leftItemsList.addItem(itm.Clone(), iconPath, itm.actualPrice.moneyPrice, itemDesc);
                                   }
                                   else
                                   {
-                                      string iconPath = String.Format("textures/{0}", itemDesc.icon.Substring(0, itemDesc.icon.IndexOf(".")));
+                                      string iconPath = String.Format("textures/{0}", dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
                                       _rigthItemsList.addItem(itm.Clone(), iconPath, itm.actualPrice.moneyPrice, itemDesc);
                                   }
                                   toLeft = !toLeft;
