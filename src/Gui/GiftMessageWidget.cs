@@ -84,7 +84,8 @@ namespace Gui
                     {
                         // The icon path loses its extension and gets the textures prefix. A unit
                         // icon is taken from units_avatars instead.
-                        imageId = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
+                        int dotIndex = itemDesc.icon.IndexOf(".");
+                        imageId = "textures/" + (dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
                         if (itemDesc.icon.StartsWith("units") && !itemDesc.icon.StartsWith("units_avatars"))
                         {
                             imageId = imageId.Replace("units", "units_avatars");
