@@ -424,9 +424,10 @@ namespace Gui
 				if (objType == ObjectType.Item)
 				{
 					string icon = iDef.icon;
-					// The file extension is removed from the icon name. This assumes the name
-					// contains a dot, or Substring throws.
-					icon = icon.Substring(0, icon.IndexOf("."));
+					// The file extension is removed from the icon name. A name without a dot is
+					// used whole.
+					int dotIndex = icon.IndexOf(".");
+					icon = dotIndex >= 0 ? icon.Substring(0, dotIndex) : icon;
 					_iconItem.ImageId = _resItemsFolder + icon;
 					sName = iDef.name;
 				}
