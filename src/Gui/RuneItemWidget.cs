@@ -336,8 +336,9 @@ public class RuneItemWidget : CustomWidget, IDragDropElement, IToolTipOwner, Run
         {
             this._titleText.Format(this.ItemDesc.name);
             string iconName = this.Rune.runeBookImageName;
-            // The icon path loses its file extension; a name with no dot would throw here.
-            this._runeImage.ImageId = "textures/" + iconName.Substring(0, iconName.LastIndexOf("."));
+            // The icon path loses its file extension; a name with no dot is used whole.
+            int dotIndex = iconName.LastIndexOf(".");
+            this._runeImage.ImageId = "textures/" + (dotIndex >= 0 ? iconName.Substring(0, dotIndex) : iconName);
         }
 
         int iItemsCount = 0;
