@@ -154,7 +154,8 @@ namespace Gui
                 ItemDesc desc = session.itemsCollection.getItemDefaults(_baseItemId);
                 if (desc != null && !string.IsNullOrEmpty(desc.icon))
                 {
-                    inventoryItemImageID = "textures/" + desc.icon.Substring(0, desc.icon.IndexOf("."));
+                    int dotIndex = desc.icon.IndexOf(".");
+                    inventoryItemImageID = "textures/" + (dotIndex >= 0 ? desc.icon.Substring(0, dotIndex) : desc.icon);
                 }
                 _inventorySlotItem.ImageId = inventoryItemImageID;
 
