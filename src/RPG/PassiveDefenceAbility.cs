@@ -44,8 +44,8 @@ namespace RPG
                 return false;
             }
 
-            // Returns false even when the folder exists, so this ability never loads successfully.
-            return false;
+            // The folder exists and there are no settings of its own to read.
+            return true;
         }
 #endregion
 
