@@ -358,7 +358,7 @@ public class VKontakteApi : MonoBehaviour, ISocialNetworkApi
 
 	IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", new object[] {"level"});
+		connector.SNCall("PublishLevel", new object[] {level});
 		yield return null;
     }
 
