@@ -126,7 +126,7 @@ namespace Gui
             {
                 // While animating, the text follows the bar's current value rather than the stored
                 // points.
-                _progressText.Format((long)(_progress.Value * (maxPoints - minPoints)), maxValue);
+                _progressText.Format((long)(_progress.Value * maxValue), maxValue);
             }
             else
             {
