@@ -121,7 +121,7 @@ namespace Gui
             long currentValue = 0;
             if (isAnimated())
             {
-                _progressText.Format((long)(_progress.Value * (maxPoints - minPoints)), maxValue);
+                _progressText.Format((long)(_progress.Value * maxValue), maxValue);
             }
             else
             {
