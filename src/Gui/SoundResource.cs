@@ -186,9 +186,7 @@ namespace Gui
 			switch((SoundResourceAttribute)theIndex)
 			{
 				case SoundResourceAttribute.begin:
-					// Parsed with the current culture, so the decimal separator in XML depends on
-					// the machine locale.
-					mVolume = Convert.ToSingle(theValue);
+					mVolume = Convert.ToSingle(theValue, System.Globalization.CultureInfo.InvariantCulture);
 					return true;
 
 				case SoundResourceAttribute.auto_upload:
@@ -205,7 +203,7 @@ namespace Gui
 			switch((SoundResourceAttribute)theIndex)
 			{
 				case SoundResourceAttribute.begin:
-					theValue = mVolume.ToString(); 
+					theValue = mVolume.ToString(System.Globalization.CultureInfo.InvariantCulture); 
 					return true;
 
 				case SoundResourceAttribute.auto_upload:
