@@ -11,6 +11,8 @@ namespace Gui
 
 		public ScrollButtonWidget()
 		{
+			if (GetType() == typeof(ScrollButtonWidget))
+				Reset();
 		}
 
 		public PanelWidget panel
