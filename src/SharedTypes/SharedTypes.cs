@@ -528,7 +528,7 @@ namespace SharedTypes {
             if (0 < itemsCount) {
                 // Unlock times are DateTime.ToBinary values. Every entry whose unlock time has
                 // been reached is dropped at once.
-                isRemoved = (_requestsList.RemoveAll(it=>currTime >= DateTime.FromBinary(it.timeUnlockNextRequest)) > 0);
+                isRemoved = (_requestsList.RemoveAll(it=>it.timeUnlockNextRequest != long.MaxValue && currTime >= DateTime.FromBinary(it.timeUnlockNextRequest)) > 0);
             }
 
             return isRemoved;
