@@ -82,9 +82,9 @@ namespace Gui
                 var itemDesc = _session.itemsCollection.getItemDefaults(rewardItemId);
                 if (null != itemDesc && null != itemDesc && false == string.IsNullOrEmpty(itemDesc.icon))
                 {
-                    // Drops the file extension. This assumes the icon name contains a dot, because
-                    // IndexOf returning -1 would make Substring throw.
-                    image = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
+                    // Drops the file extension. An icon name without a dot is used whole.
+                    int dotIndex = itemDesc.icon.IndexOf(".");
+                    image = "textures/" + (dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
                     if (itemDesc.icon.StartsWith("units") && !itemDesc.icon.StartsWith("units_avatars"))
                     {
                         // Unit icons are swapped for their avatar textures, and paths that already
