@@ -112,7 +112,8 @@ namespace Gui
                     {
                         // The extension is cut off and the path prefixed, e.g. "items/ring.png"
                         // becomes "textures/items/ring".
-                        itemImage = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
+                        int dotIndex = itemDesc.icon.IndexOf(".");
+                        itemImage = "textures/" + (dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
                         if ((itemImage.StartsWith("textures/units")) && (false == itemImage.StartsWith("textures/units_avatars")))
                         {
                             itemImage = itemImage.Replace("textures/units", "textures/units_avatars");
