@@ -47,9 +47,10 @@ namespace Gui
 
     public void SetItem(Loot.ItemDesc item, uint count)
     {
-      // The icon name must contain a dot; the part from the first dot on is cut off and the result
-      // goes under the textures folder. Without a dot, Substring throws.
-      this._icon.ImageId = PackItemWidget._itemImagesFolder + item.icon.Substring(0, item.icon.IndexOf("."));
+      // The part from the first dot on is cut off and the result goes under the textures folder.
+      // An icon name without a dot is used whole.
+      int dotIndex = item.icon.IndexOf(".");
+      this._icon.ImageId = PackItemWidget._itemImagesFolder + (dotIndex >= 0 ? item.icon.Substring(0, dotIndex) : item.icon);
       this._name.Format(new object[2]
       {
         (object) Common.TextManager.Singleton.GetText(item.name),
