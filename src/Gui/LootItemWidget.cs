@@ -273,9 +273,10 @@ namespace Gui
 		{
 			if (_item == null || string.IsNullOrEmpty(_item.icon))
 				return string.Empty;
-			// Drops the extension, e.g. "sword.png" becomes "textures/sword". The icon must
-			// contain a dot, or Substring gets a length of -1 and throws.
-			return _itemImagesFolder + _item.icon.Substring(0, _item.icon.IndexOf("."));
+			// Drops the extension, e.g. "sword.png" becomes "textures/sword". An icon without
+			// a dot is used whole.
+			int dotIndex = _item.icon.IndexOf(".");
+			return _itemImagesFolder + (dotIndex >= 0 ? _item.icon.Substring(0, dotIndex) : _item.icon);
 		}
 
 		private string _getUnitImage()
