@@ -307,9 +307,9 @@ namespace Gui
 	            ItemDesc itemDesc = session.itemsCollection.getItemDefaults(baseItemId);
 	            if (itemDesc != null && string.IsNullOrEmpty(itemDesc.icon) == false)
 	            {
-	                // Strips the extension, assuming the icon name contains a dot; without one,
-	                // Substring throws because IndexOf returns -1.
-	                iconId = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
+	                // Strips the extension; an icon name without a dot is used whole.
+	                int dotIndex = itemDesc.icon.IndexOf(".");
+	                iconId = "textures/" + (dotIndex >= 0 ? itemDesc.icon.Substring(0, dotIndex) : itemDesc.icon);
 	            }
 	            
 	            if(_inventorySlotItem != null)
