@@ -43,9 +43,9 @@ namespace Gui
             {
                 mItem = item;
 
-                // Keeps the folder and drops the extension; an icon name with no dot makes
-                // Substring throw.
-                mIcon.ImageId = _itemImagesFolder + item.icon.Substring(0, item.icon.IndexOf("."));
+                // Keeps the folder and drops the extension; an icon name with no dot is used whole.
+                int dotIndex = item.icon.IndexOf(".");
+                mIcon.ImageId = _itemImagesFolder + (dotIndex >= 0 ? item.icon.Substring(0, dotIndex) : item.icon);
                 mItemName.Text = TextManager.Singleton.ParseAndFormat(item.name, _OnContextParam);
                 mItemDescription.Text = TextManager.Singleton.ParseAndFormat(item.textDescription, _OnContextParam);
             }
