@@ -116,8 +116,9 @@ namespace Gui
 
                 string icn = _itemDescription.icon;
                 // Cuts the file extension from the icon name, e.g. "sword.png" becomes "sword". An
-                // icon without a dot makes IndexOf return -1 and Substring throw.
-                icn = icn.Substring(0, icn.IndexOf("."));
+                // icon without a dot is used whole.
+                int dotIndex = icn.IndexOf(".");
+                icn = dotIndex >= 0 ? icn.Substring(0, dotIndex) : icn;
 
                 _awardIcon.ImageId = resItemsFolder + icn;
                 _award.Visible = true;
