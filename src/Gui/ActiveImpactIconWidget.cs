@@ -116,7 +116,8 @@ namespace Gui
 
             // The icon path is moved into the buffs folder, cut at the first dot and suffixed. For
             // example, "items/a/b.png" becomes "textures/buffs/a/b_pic".
-            path = "textures/" + path.Substring(0, path.IndexOf(".")) + IMPACT_ICON_SUFFIX;
+            int dotIndex = path.IndexOf(".");
+            path = "textures/" + (dotIndex >= 0 ? path.Substring(0, dotIndex) : path) + IMPACT_ICON_SUFFIX;
           }
           else
           {
