@@ -219,7 +219,8 @@ namespace Gui
                 }
                 // The file extension is dropped from the icon name and the "textures/" folder is
                 // prepended.
-                _titleImage.ImageId = "textures/" + imageName.Substring(0, imageName.LastIndexOf("."));
+                int dotIndex = imageName.LastIndexOf(".");
+                _titleImage.ImageId = "textures/" + (dotIndex >= 0 ? imageName.Substring(0, dotIndex) : imageName);
                 _titleText.Format(_itemDesc.name);
                 _titleContent.Format(_itemDesc.textDescription);
                 _titleContent.Context = delegate(
