@@ -78,8 +78,9 @@ namespace Gui
             var riw = item as RuneItemWidget;
             if (riw != null && null != riw.ItemDesc)
             {
-                // The image name must contain a dot; the text from the last dot on is dropped.
-                _titleImage.ImageId = "textures/" + riw.Rune.runeBookImageName.Substring(0, riw.Rune.runeBookImageName.LastIndexOf("."));
+                // The text from the last dot on is dropped; a name without a dot is used whole.
+                int dotIndex = riw.Rune.runeBookImageName.LastIndexOf(".");
+                _titleImage.ImageId = "textures/" + (dotIndex >= 0 ? riw.Rune.runeBookImageName.Substring(0, dotIndex) : riw.Rune.runeBookImageName);
                 _titleText.Format(riw.ItemDesc.name);
                 _titleContent.Format(riw.ItemDesc.textDescription);
                 _titleContent.Context = new ContextKeyResolver((string key, ref string value, ref bool result) => ItemTooltipHelper.OnContextParam(riw.ItemDesc, (AbilityBase)null, (SharedTypes.ItemForCredits2)null, riw.Rune, key, ref value, ref result));
