@@ -335,7 +335,7 @@ public class AvocadoApi : MonoBehaviour, ISocialNetworkApi
 
 	private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", "level");
+		connector.SNCall("PublishLevel", level);
 		yield return null;
 	}
 
