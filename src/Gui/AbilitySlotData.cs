@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Common;
 using Battle;
 
-using DallaraDictionary = System.Collections.Generic.Dictionary<string, int>;
-
 namespace Gui
 {
     public class AbilitySlotData
@@ -145,6 +143,6 @@ namespace Gui
 		protected RPG.AbilityBase mAbility;
 		protected AbilityWidget mWidget;
 		protected AbilityProcessor.CurrData mData;
-        private static DallaraDictionary api;
+        private static Dictionary<string, int> api;
     }
 }
