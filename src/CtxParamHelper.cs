@@ -1,5 +1,4 @@
 using System;
-using Resources = Common;
 using System.Linq;
 
 using UnityEngine;
@@ -128,7 +127,7 @@ public static class CtxParamHelper
         if ( thisAbility.isSpell && maxDamageMin != dmgMin && maxDamageMax != dmgMax )
         {   //check dmg current/max for spell
             string upgradedDmgVal = _formatDmgDotAbilHelp( maxDamageMin, maxDamageMax );
-            string upgradedDmgText = Resources.TextManager.Singleton.ParseAndFormat( "UPS_InfoDmgDotUpgr", upgradedDmgVal );
+            string upgradedDmgText = Common.TextManager.Singleton.ParseAndFormat( "UPS_InfoDmgDotUpgr", upgradedDmgVal );
             resultFormat = resultFormat + upgradedDmgText;
         }
 
@@ -193,7 +192,7 @@ public static class CtxParamHelper
         if ( thisAbility.isSpell )
         {   //check dmg current/max for spell
             string upgradedDmgVal = _formatDmgDotAbilHelp( maxDamageMin, maxDamageMax );
-            string upgradedDmgText = Resources.TextManager.Singleton.ParseAndFormat( "UPS_InfoDmgDotUpgr", upgradedDmgVal );
+            string upgradedDmgText = Common.TextManager.Singleton.ParseAndFormat( "UPS_InfoDmgDotUpgr", upgradedDmgVal );
             resultFormat = resultFormat + upgradedDmgText;
         }
 
