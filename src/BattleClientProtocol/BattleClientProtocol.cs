@@ -10,7 +10,6 @@ using RPG;
 using RPC = Network.Core.BinSaver.IDataStruct;
 using Copy;
 
-using IOS_READER = Network.Core.BinSaver.Reader;
 using BattleLogic = BattleLogic1.BattleLogic;
 using UnitStackBase = Units.UnitStackBase;
 
@@ -376,7 +375,7 @@ namespace BattleClientProtocol
     /// <summary>
     /// Reads fields in the same order serialize writes them; the two must change together.
     /// </summary>
-    public void serializeIOS(IOS_READER reader)
+    public void serializeIOS(Reader reader)
     {
       reader.Add(ref cellId);
       reader.Add(ref aPvpPrefabName);
