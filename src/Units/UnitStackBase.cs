@@ -794,8 +794,8 @@ namespace Units
                         return;
                     }
                     
-                    var isRuby = ItemDecl.ItemCategories.Special != idesc.category;
-                    Battle1.FlyLootManager.startFlyLoot(bl.arena, item, this, isRuby, ref prevLootCell);
+                    var needNotifyWorkshop = ItemDecl.ItemCategories.Special != idesc.category;
+                    Battle1.FlyLootManager.startFlyLoot(bl.arena, item, this, needNotifyWorkshop, ref prevLootCell);
                     if (bl.arena.bl.isTutorial2Battle)
                         TutorialManager.Singleton.Show(TutorialPart.Resourses);
 
