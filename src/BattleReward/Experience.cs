@@ -68,7 +68,7 @@ namespace BattleReward
 			result += result * bonusRelative;
 			result += bonusAbsolute;
 
-			return (uint)Math.Max(1L, Math.Min((long)uint.MaxValue, (long)Math.Round(result)));
+			return (uint)Math.Max(1L, Math.Min(uint.MaxValue, (long)Math.Round(result)));
 		}
 
 		private static uint _calcBonus(uint srcExp, int expBonusAbs, double expBonusRel)
