@@ -26,7 +26,7 @@ namespace Gui
             set
             {
                 // The image is refreshed on the first assignment and whenever the state changes.
-                if (!_stateAssigned || (int)value != (int)_state)
+                if (!_stateAssigned || value != _state)
                 {
                     _stateAssigned = true;
                     _state = value;
