@@ -6,7 +6,7 @@ using Log = log4net;
 namespace Common.Logger
 {
     /// <summary>
-    /// Forwards each call to the log4unity logger and, when the level is enabled, also echoes it to
+    /// Forwards each call to the log4net logger and, when the level is enabled, also echoes it to
     /// the Unity console. Debug and Info echo via Log, Warn via LogWarning, and Error and Fatal via
     /// LogError.
     /// </summary>
@@ -150,7 +150,7 @@ namespace Common.Logger
             }
         }
         /// <summary>
-        /// Overloads that take an IFormatProvider write only to log4unity and never echo to the
+        /// Overloads that take an IFormatProvider write only to log4net and never echo to the
         /// console.
         /// </summary>
         public void Debug(IFormatProvider provider, string format, params object[] args) {
