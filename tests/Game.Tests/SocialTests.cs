@@ -55,11 +55,8 @@ namespace Game.Tests
         [Fact]
         public void ChatLinesComeBackFromTheRoomToThePanelAndAnEmptyOneIsNotSent()
         {
-            ChatWidget chat = (ChatWidget)Panel.FindWidget("ChatLog");
-            Play.Click(chat.FindWidget("hide"));
-            Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Showed), "the chat opens");
             // The world chat's tab (the server's global room; a clan's tab may stand beside it), then two lines and an empty one.
-            Play.Click(All<TabWidget>(chat).First(t => t.Visible && Equals(t.Tag, ChatChannel.GLOBAL_CHANNEL)));
+            ChatWidget chat = OpenChatOn(ChatChannel.GLOBAL_CHANNEL);
             foreach (string line in new[] { "hello all", "who hunts wolves?", "" })
             {
                 Type(chat.FindWidget("edit"), line);
@@ -73,17 +70,24 @@ namespace Game.Tests
         [Fact]
         public void AChatCommandWithAWordForItsChannelIsClearedFromTheLine()
         {
-            ChatWidget chat = (ChatWidget)Panel.FindWidget("ChatLog");
-            Play.Click(chat.FindWidget("hide"));
-            Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Showed), "the chat opens");
             // The system tab: it has no room, so the line goes to no one.
-            Play.Click(All<TabWidget>(chat).First(t => t.Visible && Equals(t.Tag, ChatChannel.SYSTEM_CHANNEL)));
+            ChatWidget chat = OpenChatOn(ChatChannel.SYSTEM_CHANNEL);
             EditWidget edit = (EditWidget)chat.FindWidget("edit");
             Type(edit, "/removetab world");
             Press(KeyCode.Return);
             Assert.Equal(string.Empty, edit.Text);
             Play.Click(chat.FindWidget("hide"));
             Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Hided), "the chat closes");
+        }
+
+        // The panel's chat opened, and its tab of the channel.
+        static ChatWidget OpenChatOn(object channel)
+        {
+            ChatWidget chat = (ChatWidget)Panel.FindWidget("ChatLog");
+            Play.Click(chat.FindWidget("hide"));
+            Assert.True(Play.Until(() => ((TranslocateWidget)chat.FindWidget("hidePanel")).State == TranslocateStates.Showed), "the chat opens");
+            Play.Click(All<TabWidget>(chat).First(t => t.Visible && Equals(t.Tag, channel)));
+            return chat;
         }
 
         // The clan form from the panel, its create button, the clan's names typed and sent; the clan form.
