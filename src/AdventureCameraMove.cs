@@ -129,17 +129,9 @@ public class AdventureCameraMove : MovableCamera
             // Ground-plane offset between the current and previous touch points; because it is
             // measured on the ground, the map follows the finger. A miss on either ray gives no
             // offset for that step.
-            RaycastHit currentHit, lastHit;
-            if (_ground != null
-                && _ground.Raycast(_camera.ScreenPointToRay(Input.mousePosition), out currentHit, System.Single.PositiveInfinity)
-                && _ground.Raycast(_camera.ScreenPointToRay(_lastMousePos), out lastHit, System.Single.PositiveInfinity))
-            {
-                _initialImpulse = currentHit.point - lastHit.point;
-            }
-            else
-            {
-                _initialImpulse = Vector3.zero;
-            }
+            Vector3 currentPoint, lastPoint;
+            _initialImpulse = _raycastFromScreen(Input.mousePosition, out currentPoint) && _raycastFromScreen(_lastMousePos, out lastPoint)
+                ? currentPoint - lastPoint : Vector3.zero;
             if (_initialImpulse.magnitude != 0)
             {
                 _timeAccumulator = 0;
@@ -205,16 +197,18 @@ public class AdventureCameraMove : MovableCamera
         }
     }
 
-    private Vector3 _raycastFromScreen(Vector3 screenCoordinates)
+    private bool _raycastFromScreen(Vector3 screenCoordinates, out Vector3 point)
     {
         RaycastHit hitInfo;
         if (_ground != null && _ground.Raycast(_camera.ScreenPointToRay(screenCoordinates), out hitInfo, System.Single.PositiveInfinity))
         {
-            return hitInfo.point;
+            point = hitInfo.point;
+            return true;
         }
         else
         {
-            return Vector3.zero;
+            point = Vector3.zero;
+            return false;
         }
     }
 }
