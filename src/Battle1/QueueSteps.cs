@@ -207,23 +207,6 @@ namespace Battle1
 				return;
 			}
 
-			// With one entry, only strictly higher initiative goes ahead of it, unless it is the
-			// current mover; an equal one goes behind.
-			if( queue.Count == 1 )
-			{
-				us.setTypeInQueue( typeInQueue );
-				var frist = queue.First.Value;
-				if( frist != first && frist.unitBase.initiative < us.unitBase.initiative )
-				{
-					queue.AddFirst( us );
-				}
-				else
-				{
-					queue.AddLast( us );
-				}
-				return;
-			}
-
 			// Inserts in front of the first node with lower initiative, so ties go behind
 			// existing equals; the current mover at the head keeps its place. With no such node,
 			// appends.
