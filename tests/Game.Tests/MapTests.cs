@@ -153,8 +153,7 @@ namespace Game.Tests
         {
             Map.GoTo(Castle);
             NodeBehaviour village = Map.Node(Village);
-            Vector3 p = Camera.main.WorldToScreenPoint(village.GetComponent<MeshCollider>().bounds.center);
-            Hover(p.x, p.y);
+            Map.PointAt(Village);
             Assert.Same(village._textures[1], village.GetComponent<MeshRenderer>().material.mainTexture);
             Hover(5, 5);
             Assert.Same(village._textures[0], village.GetComponent<MeshRenderer>().material.mainTexture);
@@ -401,12 +400,18 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectsOfType(typeof(NodeBehaviour)).Cast<NodeBehaviour>().First(n => n.nodeUid == node && !n.intermediate);
         }
 
-        // The node's icon clicked as a person does, and the walk's question answered.
-        public static void AnswerWalk(uint node, bool yes)
+        // The pointer on the node's icon.
+        public static void PointAt(uint node)
         {
             Vector3 p = Camera.main.WorldToScreenPoint(Node(node).GetComponent<MeshCollider>().bounds.center);
             PlayerLoop.SetMousePosition(p.x, p.y);
             Play.Frames(3);
+        }
+
+        // The node's icon clicked as a person does, and the walk's question answered.
+        public static void AnswerWalk(uint node, bool yes)
+        {
+            PointAt(node);
             PlayerLoop.MouseButton(0, true);
             Play.Frames(1);
             PlayerLoop.MouseButton(0, false);
