@@ -335,8 +335,14 @@ public class AvocadoApi : MonoBehaviour, ISocialNetworkApi
 
 	private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", level);
-		yield return null;
+		SocialNetworkConnection connection = connector.SNCall("PublishLevel", level);
+
+		// As in Publish: without a callback nothing waits for the answer.
+		while (!connection.complete && callback != null)
+			yield return new WaitForSeconds(0.1f);
+
+		if (callback != null)
+			callback(connection.response);
 	}
 
 	/// <summary>
