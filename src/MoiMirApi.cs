@@ -245,9 +245,11 @@ public class MoiMirApi : MonoBehaviour, ISocialNetworkApi
 	
 	private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", new object[] { level });
+		SocialNetworkConnection connection = connector.SNCall("PublishLevel", new object[] { level });
       Debug.Log("PublishLevel");
-		yield return null;
+      // As in Publish: without a callback nothing waits for the answer.
+      while (!connection.complete && callback != null) { yield return new WaitForSeconds(0.1f); }
+      if (callback != null) callback(connection.response);
 	}
 	
 	public void PublishScore(int score, publishScoreDelegate callback)

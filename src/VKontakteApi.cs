@@ -358,8 +358,18 @@ public class VKontakteApi : MonoBehaviour, ISocialNetworkApi
 
 	IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", new object[] {level});
-		yield return null;
+		SocialNetworkConnection connection = connector.SNCall("PublishLevel", new object[] {level});
+
+		// As in Publish: without a callback nothing waits for the answer.
+		while (!connection.complete && callback != null)
+		{
+			yield return new WaitForSeconds(0.1f);
+		}
+
+		if (callback != null)
+		{
+			callback(connection.response);
+		}
     }
 
     public void PublishScore(int score, publishScoreDelegate callback)
