@@ -126,10 +126,9 @@ namespace Common.Monetization
         void RewardedVideoAdClosedEvent ()
         {
 			_log.Info("RewardedVideoAdClosedEvent");
-            // Close also fires after a rewarded view. If the rewarded event came first, OnVideoEnd
-            // has already cleared the listener, so this false is dropped; if close came first, the
-            // player gets false.
-            OnVideoEnd(false);
+            // Close and the rewarded event come in either order, so close ends nothing: the listener
+            // waits for the reward; after a view closed unrewarded it gets false when the next
+            // listener is set.
         }
 
         /// <summary>
