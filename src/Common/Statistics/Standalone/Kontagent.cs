@@ -160,11 +160,12 @@ namespace Common.Statistics.Standalone
         protected IEnumerator PageRequest(List<PostParamPair> data, float RepeatAfterSeconds)
         {
             // The first send happens one frame after the coroutine starts. It then repeats every
-            // RepeatAfterSeconds until the coroutine is stopped.
+            // RepeatAfterSeconds until the coroutine is stopped. Each send gets a copy of the list,
+            // so the pairs it appends do not pile up in the list from round to round.
             yield return null;
             while (true)
             {
-                PageRequest(data);
+                PageRequest(data == null ? null : new List<PostParamPair>(data));
                 yield return new UnityEngine.WaitForSeconds(RepeatAfterSeconds);
             }
         }
