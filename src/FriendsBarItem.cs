@@ -126,13 +126,12 @@ public class FriendsBarItem
         {
             if( mTexture == null || mTexture.IsValid == false )
             {
-                mLoading = true;
-
                 SocialNetworkApi api = GameCore.getSocialNetworkApi();
-                // Without a social network API, mLoading stays true and the callback is never
-                // stored, so later calls only queue and no load starts.
+                // Without a social network API no load starts and mLoading stays false, so a later
+                // call tries again.
                 if( api != null )
                 {
+                    mLoading = true;
                     _addUpdateTextureCallback( callback );
                     api.LoadAvatar( mPhoto, mSex, new loadAvatarDelegate( UpdateTextureCallback ), true, null );
                 }
