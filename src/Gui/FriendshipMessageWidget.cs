@@ -79,11 +79,11 @@ public sealed class FriendshipMessageWidget : MailMessageWidget
 		}
 
         // Accept and reject act only while the buttons show, and not while an accept is in
-        // progress. The request is removed locally right after it is sent.
+        // progress. An accepted request stays, Accepting until the server's description turns it
+        // Accepted; a rejected one is removed locally right after it is sent.
         if( theWidget == _acceptButton && isAcceptRequestButtonVisible && !isAcceptButtonLocked)
         {
             session.playerData.friendshipManager.acceptIncomingFriendshipRequest(_requestInfo);
-            session.playerData.friendshipManager.removeRequest(_requestInfo);
         }
 
 		if( theWidget == _rejectButton && isAcceptRequestButtonVisible && !isAcceptButtonLocked)
