@@ -86,8 +86,8 @@ namespace Battle1
 
         private bool _isHealhLessOrEqal(UnitStackBase target)
         {
-            // The current value is compared directly with relativeHealth.
-            return target.currHealth <= ability.relativeHealth;
+            // relativeHealth is a percentage of the unit's max health, as the health bars show it.
+            return target.currHealth * 100f / target.unitBase.maxHealth <= ability.relativeHealth;
         }
     }
 }

@@ -1,6 +1,14 @@
 using System.Collections.Generic;
+using System.Xml;
 using Battle;
+using Battle1;
+using BattleClientProtocol;
 using BattleLogic1;
+using GameServer;
+using RPG;
+using SharedTypes;
+using Storage;
+using Units;
 using Xunit;
 
 namespace Game.Tests
@@ -80,6 +88,52 @@ namespace Game.Tests
             mgr.tryExecuteNextCmd();
             Assert.Empty(log);
             Assert.True(mgr.isNotCmd);
+        }
+    }
+
+    // Abilities as the game reads them from their data entries (loadAbilityData) and their effects on the stacks of the
+    // server's copy of a battle (BattleArena), built from Resources/data after the login (one login for the class).
+    public class AbilityRulesTests : IClassFixture<LoggedIn>
+    {
+        static CStorageFolder Entry(string xml)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            var entry = new CStorageFolder();
+            Assert.True(entry.Deserialize(doc.DocumentElement));
+            return entry;
+        }
+
+        // A passive whose condition is the target's health at or below 50%: the wolves (8 health each) at full health
+        // don't wake it, their top wolf at 3 of 8 does.
+        [Fact]
+        public void AHealthThresholdPassiveComparesTheTargetsShareOfItsHealth()
+        {
+            var passive = new PassiveAttackAbility();
+            Assert.True(passive.loadAbilityData(Entry("<folder><folder name=\"passiveAttack\"><int name=\"attackHealth\">50</int>"
+                + "<int name=\"attackDamage\">25</int></folder></folder>")));
+            var hero = new BattleHeroDescription();
+            hero.activeArmyDescription.stacks[0] = new StackDescription(ArmyItemsTests.Footman, 10);
+            var data = new InitBattleData
+            {
+                battleId = 1, arenaSceneName = "city", arenaGridName = "test_arena",
+                players = { new BattleClientProtocol.Player { objectId = GameCore.getSession().playerId, side = SideType.AGGRESSOR, battleHeroDesc = hero } },
+                mobs = { new Mob { objectId = Protocol.ObjectId.getObjectIdByMobUid(8), side = SideType.DEFENDER, army = new List<StackDescription> { new StackDescription(ArmyItemsTests.Wolf, 5) } } },
+            };
+            data.battleMode = BattleMode.Pve;
+            BattleArena arena = BattleArena.create(data);
+            UnitStackBase footmen = null, wolves = null;
+            arena.bl.stackContainer.enumStacks(null, us => { if (us.startSide == SideType.DEFENDER) wolves = us; else footmen = us; }, false);
+
+            AttackPassiveEffect effect = PassiveEffectBase.createAttack(passive);
+            effect.checkActivate(wolves);
+            Assert.False(effect.isActivate);
+            int delta;
+            wolves.changeHeal(-5, footmen, footmen.unitBase.defaultAbility, out delta);
+            Assert.Equal(3u, wolves.currHealth);
+            effect.checkActivate(wolves);
+            Assert.True(effect.isActivate);
+            arena.dispose();
         }
     }
 }
