@@ -91,10 +91,6 @@ namespace RPG
                 attenuateSpellForPvp = subItem.GetItemAsFloat(STR_DAMAGE_ATTENUATE_SPELL_FOR_PVP_COEFF, float.NaN);
                 if (Single.IsNaN(attenuateSpellForPvp) || attenuateSpellForPvp < float.Epsilon || attenuateSpellForPvp > 1.0f)
                     attenuateSpellForPvp = 1.0f;
-
-                // The loaded coefficient is overwritten, so every spell ends up at 0.5. Non-spells
-                // use 1.
-                attenuateSpellForPvp = 0.5f;
             }
             else
             {

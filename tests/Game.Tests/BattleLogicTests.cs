@@ -135,5 +135,16 @@ namespace Game.Tests
             Assert.True(effect.isActivate);
             arena.dispose();
         }
+
+        // A spell's damage entry with a PvP coefficient of 0.8 (the Lightning spell of the game's table) keeps it.
+        [Fact]
+        public void ASpellKeepsThePvpAttenuationItsDataGives()
+        {
+            var lightning = (DamageAbility)AbilityBase.listAllAbilities[2001].getCopy();
+            Assert.True(lightning.isSpell);
+            Assert.True(lightning.loadAbilityData(Entry("<folder><folder name=\"damage\"><float name=\"damageValue\">6</float>"
+                + "<float name=\"damageDelta\">2</float><float name=\"attenuateSpellForPvp\">0.8</float></folder></folder>")));
+            Assert.Equal(0.8f, lightning.attenuateSpellForPvp);
+        }
     }
 }
