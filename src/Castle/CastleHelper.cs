@@ -12,7 +12,8 @@ namespace Castle
 {
     /// <summary>
     /// These are client-side checks placed before castle server requests. Each one logs a failure
-    /// and returns, and server results only reach the log through callbacks.
+    /// and returns, and server results reach the log through callbacks; a refused castle upgrade
+    /// also gets back the completion time set before its request.
     /// </summary>
     public static class CastleHelper
     {
@@ -155,7 +156,7 @@ namespace Castle
 						return;
 					}
                     // The completion time is written to the local castle before the request is
-                    // sent. The callback only logs and never changes it.
+                    // sent. When the server refuses, the callback puts back the server's time.
                     session.playerData.castle.castle.upgradeCompleteTime = TimeManager.getFutureTimeFromMinutes(
                         session.castleDescription.getUpgradeDescription(session.playerData.castle.castle.upgradeLevel + 1).upgradeTime);
     				session.castleManager.onUpgradeCastle(_UpgradeCastleCallback ?? (_UpgradeCastleCallback = 
@@ -165,6 +166,7 @@ namespace Castle
     					if(result.operationState != CastleActionState.Ok)
                         {
                             _Log.Error("Failed to upgrade castle: castle operation result is {0}.", result.operationState);
+                            GameCore.getSession().playerData.castle.castle.upgradeCompleteTime = result.upgradeCompleteTime;
                         }
     				}));
 				}

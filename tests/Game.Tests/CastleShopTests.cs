@@ -254,6 +254,24 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Session.playerData.castle.castle.name == "Aldric's hold", 5), "the castle was not renamed");
         }
 
+        // War points spent where this client did not see it (the server's count is 0): the server refuses the castle's
+        // upgrade, and the castle is left as it was, not upgrading, so that it may be upgraded later.
+        [Fact]
+        public void AWorkTheServerRefusesLeavesTheCastleAsItWas()
+        {
+            long warPoints = Hero.warPoints;
+            Hero.warPoints = 0;
+            SharedTypes.CastleData castle = Session.playerData.castle.castle;
+            int level = castle.upgradeLevel;
+
+            Castle.CastleHelper.upgradeStructure(Castle.CastleDescription.FakeCastleStructureId);
+            Assert.True(castle.isUpgrading);
+            Assert.True(Play.Until(() => !Session.playerData.castle.castle.isUpgrading, 5), "the refused castle upgrade stayed under way");
+            Assert.Equal(level, Session.playerData.castle.castle.upgradeLevel);
+
+            Hero.warPoints = warPoints;
+        }
+
         // ---- the raid on a rival's castle ----
 
         // The raid button offers the rival's castle with its garrison; the attack with an army of one stack gets the game's
