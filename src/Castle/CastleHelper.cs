@@ -12,8 +12,8 @@ namespace Castle
 {
     /// <summary>
     /// These are client-side checks placed before castle server requests. Each one logs a failure
-    /// and returns, and server results reach the log through callbacks; a refused castle upgrade
-    /// also gets back the completion time set before its request.
+    /// and returns, and server results reach the log through callbacks; a refused castle or
+    /// structure upgrade also gets back the completion time set before its request.
     /// </summary>
     public static class CastleHelper
     {
@@ -205,7 +205,8 @@ namespace Castle
 						return;
                     }
                     // This is set locally before either server request, in the same way as the
-                    // castle upgrade time.
+                    // castle upgrade time. The structure was not upgrading, so when the server
+                    // refuses, the callback sets it back to 0.
                     structure.upgradeCompleteTime = TimeManager.getFutureTimeFromMinutes(upgradeDesc.upgradeTime);
 					// A structure that is not built yet goes through the build request, but it
 					// still uses the next-level upgrade description and time set above.
@@ -218,6 +219,11 @@ namespace Castle
 							if(result.operationState != CastleActionState.Ok)
                             {
                                 _Log.Error("Failed to upgrade structure {0}: structure operation result is {1}.", result.uid, result.operationState);
+                                SharedTypes.CastleStructure refused = getStructure(result.uid);
+                                if(refused != null)
+                                {
+                                    refused.upgradeCompleteTime = 0;
+                                }
                             }
 						}));
 					}
@@ -230,6 +236,11 @@ namespace Castle
 							if(result.operationState != CastleActionState.Ok)
                             {
                                 _Log.Error("Failed to upgrade structure {0}: structure operation result is {1}.", result.uid, result.operationState);
+                                SharedTypes.CastleStructure refused = getStructure(result.uid);
+                                if(refused != null)
+                                {
+                                    refused.upgradeCompleteTime = 0;
+                                }
                             }
 						}));
 					}

@@ -255,7 +255,7 @@ namespace Game.Tests
         }
 
         // War points spent where this client did not see it (the server's count is 0): the server refuses the castle's
-        // upgrade, and the castle is left as it was, not upgrading, so that it may be upgraded later.
+        // upgrade and the sanctuary's building, and each is left as it was, not upgrading, so that it may be tried later.
         [Fact]
         public void AWorkTheServerRefusesLeavesTheCastleAsItWas()
         {
@@ -268,6 +268,11 @@ namespace Game.Tests
             Assert.True(castle.isUpgrading);
             Assert.True(Play.Until(() => !Session.playerData.castle.castle.isUpgrading, 5), "the refused castle upgrade stayed under way");
             Assert.Equal(level, Session.playerData.castle.castle.upgradeLevel);
+
+            Castle.CastleHelper.upgradeStructure(2);
+            Assert.True(Castle.CastleHelper.getStructure(2).isUpgrading);
+            Assert.True(Play.Until(() => !Castle.CastleHelper.getStructure(2).isUpgrading, 5), "the refused building stayed under way");
+            Assert.False(Castle.CastleHelper.getStructure(2).isBuild);
 
             Hero.warPoints = warPoints;
         }
