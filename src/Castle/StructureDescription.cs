@@ -379,9 +379,6 @@ namespace Castle
                                     upgradeLevel, structureType);
                         return false;
                     }
-                    // Returns true as soon as one upgrade has battle params, so the production,
-                    // slot and per-upgrade checks below never run for that structure.
-                    return true;
                 }
                 upgradeLevel++;
             }

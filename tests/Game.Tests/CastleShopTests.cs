@@ -277,6 +277,29 @@ namespace Game.Tests
             Hero.warPoints = warPoints;
         }
 
+        // A structure's description as data/castle gives it, checked by the game's own check.
+        static bool Valid(string description)
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<folder>" + description + "</folder>");
+            var data = new Storage.CStorageFolder();
+            data.Deserialize(xml.DocumentElement);
+            var structure = new Castle.StructureDescription();
+            structure.Deserialize(data);
+            return structure.checkData(null);
+        }
+
+        // A wall whose second level deals at least 20 and at most 10 is refused, though its first level is good.
+        [Fact]
+        public void AStructuresBadLaterLevelFailsItsCheck()
+        {
+            const string wall = "<int name='type'>3</int><int name='isBattlePawn'>1</int><int name='countBattlePawns'>1</int>";
+            const string level1 = "<folder><int name='upgradeLevel'>1</int><folder name='battleParams'><int name='structDamage_Min'>5</int><int name='structDamage_Max'>10</int></folder></folder>";
+            Assert.True(Valid(wall + "<folder name='upgrades'>" + level1 + "</folder>"));
+            Assert.False(Valid(wall + "<folder name='upgrades'>" + level1
+                + "<folder><int name='upgradeLevel'>2</int><folder name='battleParams'><int name='structDamage_Min'>20</int><int name='structDamage_Max'>10</int></folder></folder></folder>"));
+        }
+
         // ---- the raid on a rival's castle ----
 
         // The raid button offers the rival's castle with its garrison; the attack with an army of one stack gets the game's
