@@ -359,9 +359,9 @@ namespace Castle
                                     upgradeLevel, structureType);
                         return false;
                     }
-                    if (_upgradeDesc.productionParams.productionTime_Coeff <= 0.0)
+                    if (_upgradeDesc.productionParams.productionValue_Coeff <= 0.0)
                     {
-                        _log.ErrorA("Incorrect upgrade parameter 'productionParams.productionTime_Coeff'. It must be >= 0.0, upgrade level = {0}, structure type {1}",
+                        _log.ErrorA("Incorrect upgrade parameter 'productionParams.productionValue_Coeff'. It must be >= 0.0, upgrade level = {0}, structure type {1}",
                                     upgradeLevel, structureType);
                         return false;
                     }

@@ -300,6 +300,14 @@ namespace Game.Tests
                 + "<folder><int name='upgradeLevel'>2</int><folder name='battleParams'><int name='structDamage_Min'>20</int><int name='structDamage_Max'>10</int></folder></folder></folder>"));
         }
 
+        // A mine whose level multiplies what it makes by 0 is refused.
+        [Fact]
+        public void AMineThatMakesNothingFailsItsCheck()
+        {
+            Assert.False(Valid("<int name='type'>0</int><folder name='upgrades'><folder><int name='upgradeLevel'>1</int><folder name='productionParams'>"
+                + "<double name='productionTime_Coeff'>1</double><double name='startProductionCost_Coeff'>1</double><double name='productionValue_Coeff'>0</double></folder></folder></folder>"));
+        }
+
         // ---- the raid on a rival's castle ----
 
         // The raid button offers the rival's castle with its garrison; the attack with an army of one stack gets the game's
