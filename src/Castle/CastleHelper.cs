@@ -288,12 +288,11 @@ namespace Castle
                     _Log.Error("Failed to start production in {0}: invalid production slot {1}.", structureId, productionSlotId);
                     return;
 				}
-                // The cost comes from the cumulative params at the structure's current upgrade
-                // level. It is compared directly against the player's war points.
-                ProductionParams productionParams = structure.getSructureDescription().getCumulativeProductionParams(structure.upgradeLevel);
-    			if(session.playerData.description.warPoints < productionParams.startProductionCost_Coeff)
+                // The cost is the slot's start cost, which getProductionData has already scaled by
+                // the cumulative params at the structure's current upgrade level.
+    			if(session.playerData.description.warPoints < productionSlotDescriptions[(uint)productionSlotId].startProductionCost_WP)
 				{
-					_Log.Error("Failed to start production in {0}: {1} war points required.", structureId, productionParams.startProductionCost_Coeff);
+					_Log.Error("Failed to start production in {0}: {1} war points required.", structureId, productionSlotDescriptions[(uint)productionSlotId].startProductionCost_WP);
 					return;
                 }
                 // The active slot and completion time are written to the local structure before

@@ -277,6 +277,23 @@ namespace Game.Tests
             Hero.warPoints = warPoints;
         }
 
+        // With 5 war points the mine's first slot (10 war points) is not started, and the mine is not shown producing.
+        [Fact]
+        public void TooFewWarPointsForTheMinesProductionStartNothing()
+        {
+            long warPoints = Hero.warPoints;
+            Hero.warPoints = 5;
+            Play.Server.lobby.players.First().heroChanged();
+            Assert.True(Play.Until(() => Session.playerData.description.warPoints == 5, 5));
+
+            Castle.CastleHelper.startProduction(1, 0);
+            Assert.False(Castle.CastleHelper.getStructure(1).isProducing);
+
+            Hero.warPoints = warPoints;
+            Play.Server.lobby.players.First().heroChanged();
+            Assert.True(Play.Until(() => Session.playerData.description.warPoints == warPoints, 5));
+        }
+
         // A structure's description as data/castle gives it, checked by the game's own check.
         static bool Valid(string description)
         {
