@@ -89,13 +89,12 @@ namespace Gui
 				mRect.Width-=mMargin.X+mMargin.Width;
 				mRect.Height-=mMargin.Y+mMargin.Height;
 			}
-            // Only the first message widget gets the new width.
+            // Every message widget gets the new width.
             foreach (Widget item in mChilds)
             {
                 if(item is ChatMessageWidget)
                 {
                     item.Width = Width;
-                    break;
                 }
             }
 		}

@@ -154,6 +154,26 @@ namespace Game.Tests
             Assert.Equal(Vector.Empty, panel.Origin);
         }
 
+        // A new margin narrows the chat's panel, as the chat's hide and show do: every message line takes the new width.
+        [Fact]
+        public void ChatPanelGivesEveryMessageItsNewWidth()
+        {
+            var form = Gui.Manager.Singleton.ActivateForm(TestChatForm.TypeName);
+            var chat = (ChatWidget)form.FindWidget("Chat");
+            // The form's last tab, the system channel's, is the open one.
+            for (int i = 0; i < 3; i++)
+                chat.AddItem(ChatChannel.SYSTEM_CHANNEL, "line " + i);
+            PlayerLoop.Step(Frame);
+            PlayerLoop.Step(Frame);
+            var panel = (ChatPanelWidget)form.FindWidget("chat_panel");
+
+            panel.Margin = new Geom2d.Rect(0, 0, 40, 0);
+            PlayerLoop.Step(Frame);
+            var widths = new List<int>();
+            panel.ForEachChild(false, w => { if (w is ChatMessageWidget) widths.Add(w.Width); });
+            Assert.Equal(new[] { panel.Width, panel.Width, panel.Width }, widths);
+        }
+
         [Fact]
         public void InfoMessageYesNoReachItsCallback()
         {
