@@ -26,12 +26,12 @@ namespace Gui
 		/// <param name="theAlias">The alias.</param>
 		public CustomWidget(string theAlias)
 		{
+			// The alias is set before Reset, so the template loaded in the constructor is the
+			// alias's one.
+			mAlias = theAlias;
+
 			if (GetType() == typeof(CustomWidget))
 				Reset();
-
-			// The alias is set after Reset, so the template loaded in the constructor uses the
-			// type name, not this alias.
-			mAlias = theAlias;
 		}
 
 		/// <summary>
