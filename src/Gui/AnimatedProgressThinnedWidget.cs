@@ -12,5 +12,15 @@ namespace Gui
             if (GetType() == typeof(AnimatedProgressThinnedWidget))
                 Reset();
         }
+
+        public override string GetTypeName()
+        {
+            return TypeName;
+        }
+
+        public override Widget Clone()
+        {
+            return new AnimatedProgressThinnedWidget().Copy(this);
+        }
     }
 }
