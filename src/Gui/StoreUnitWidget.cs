@@ -363,9 +363,8 @@ namespace Gui
 					}
 				}
 
-			// This dereferences _session.playerData.description even when the checks above skipped
-			// it, so playerData must be non-null here.
-			unitDesc = DataStructs.UpgradeUnit.UpgradeUnitManager.getInstanceDescription(uid, upgradeUnitList, _session.playerData.description.equipment);
+			// Before the hero's description has come there is no equipment to apply.
+			unitDesc = DataStructs.UpgradeUnit.UpgradeUnitManager.getInstanceDescription(uid, upgradeUnitList, _session.playerData != null && _session.playerData.description != null ? _session.playerData.description.equipment : null);
 			if (unitDesc == null)
 				{
 				_log.ErrorA("Army description id {0} not found", uid);

@@ -174,6 +174,33 @@ namespace Game.Tests
             Assert.Equal(new[] { panel.Width, panel.Width, panel.Width }, widths);
         }
 
+        // The session as the guest sign-in starts it, before the server sends the hero (its relay is not served here): a
+        // unit's store tile initialised then takes the unit's description, with no equipment to apply. The startup scene
+        // brings its own GUI.
+        [Fact]
+        public void StoreUnitTileTakesItsUnitBeforeTheHeroArrives()
+        {
+            mScene.SetActive(false);
+            Play.Settings();
+            var server = new GameServer.ServerHost(GameConfig.Load());
+            server.Start();
+            try
+            {
+                Play.Start();
+                Assert.True(Play.Until(() => GameCore.getSession() != null));
+                Assert.Null(GameCore.getSession().playerData.description);
+
+                var tile = new StoreUnitWidget(StoreUnitWidget.SizeType.Big);
+                tile.initStoreItem(null, 101, 6, Units.UnitTir.MAX_VAL, null, null, false);
+                Assert.Equal(101u, tile.unitDesc.uid);
+            }
+            finally
+            {
+                server.Stop();
+                Play.Stop();
+            }
+        }
+
         [Fact]
         public void InfoMessageYesNoReachItsCallback()
         {
