@@ -154,14 +154,11 @@ namespace Gui
 			// scroll lands in.
 			scrollDatas.Sort( delegate (ScrollDataInfo lhs, ScrollDataInfo rhs) { return lhs.ability.spellbookPosition.CompareTo(rhs.ability.spellbookPosition); } );
 			
-			// Only as many scrolls as there are slot widgets are added, at most 16. Any index
-			// whose slot widget failed to bind is logged and its scroll skipped.
+			// Every scroll is added, 16 a page. A scroll whose slot widget on its page failed to
+			// bind is logged and skipped.
 			for ( int i = 0; i < scrollDatas.Count; ++i )
 			{
-				if ( i >= _spellbookItems.Count )
-					break;
-				
-				SpellbookScrollWidget scrollWidget = _spellbookItems[i];
+				SpellbookScrollWidget scrollWidget = _spellbookItems[i % MAX_SLOTS_PER_PAGE_COUNT];
 				
 				if ( scrollWidget != null )
 				{
@@ -702,16 +699,11 @@ namespace Gui
 		}
 
 		/// <summary>
-		/// Only the last "All" page is emptied before the rebuild. Earlier pages keep their
-		/// scrolls, and new ones are appended after them.
+		/// The "All" pages are dropped before the rebuild, so each scroll is paged again once.
 		/// </summary>
 		public void updateItems()
 		{
-			var lastPage = _getLastPage( RPG.SpellbookCategory.All );
-			if (lastPage != null)
-			{
-				lastPage.pageScrolls.Clear();
-			}
+			_pages.RemoveAll( sp => sp.scrollCategory == RPG.SpellbookCategory.All );
 			_populateSpellbook();
 		}
 		

@@ -201,6 +201,39 @@ namespace Game.Tests
             }
         }
 
+        // A hero with 17 scrolls the book shows (the game's data has two; the session's list gets 15 more of the first): the
+        // 17th goes on a second page, and the book's reload after an inventory change keeps it there, once.
+        [Fact]
+        public void SpellbookPagesHoldTheScrollsPastSixteen()
+        {
+            mScene.SetActive(false);
+            try
+            {
+                Play.LogIn();
+                var scrolls = GameCore.getSession().scrollItems;
+                for (int i = 0; i < 15; i++)
+                    scrolls.Add(scrolls[0]);
+                Play.Click(Gui.Manager.Singleton.FindForm("AdventurePanel").FindWidget("spellbookBtn"));
+                Play.Frames(5);
+                SpellbookForm book = SpellbookForm.Form;
+                Assert.True(book.FindWidget("nextPageBtn").Visible);
+
+                Play.Click(book.FindWidget("nextPageBtn"));
+                var slots = book.spellbookWidget.spellbookItems;
+                Assert.True(slots[0].isHasItem);
+                Assert.False(slots[1].isHasItem);
+
+                SpellbookForm.updateItems();
+                Assert.True(slots[0].isHasItem);
+                Assert.False(slots[1].isHasItem);
+                Assert.False(book.FindWidget("nextPageBtn").Visible);
+            }
+            finally
+            {
+                Play.Stop();
+            }
+        }
+
         [Fact]
         public void InfoMessageYesNoReachItsCallback()
         {
