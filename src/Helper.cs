@@ -693,6 +693,7 @@ public static class Helper
                 }
 
                 theValue = counter.checkValue.ToString();
+                theResult = true;
             }
             else
             {
@@ -700,9 +701,6 @@ public static class Helper
                 return;
             }
         }
-
-        // Names that are not counter limits still report success with theValue unchanged.
-        theResult = true;
     }
 
     internal static string GetFormattedMoneyString(uint count)
