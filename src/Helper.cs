@@ -238,13 +238,13 @@ public static class Helper
 		{
 			int len = text.Length;
 			string sub = string.Empty;
-			for(int i = 0; i < len; ++i)
+			for(int i = 0; i <= len - 3; ++i)
 			{
 				// Each pass drops one more trailing character and appends "...", so the result
 				// grows back by three; for a 10-character text and length 8 the first try keeps 7
 				// characters plus "..." (10), the next keeps 6 plus "..." (9), then 5 plus "..."
-				// (8) fits. If length is below 3 the loop reaches a negative Substring length and
-				// throws.
+				// (8) fits. The last try is "..." alone; if length is below 3 nothing fits and the
+				// result is empty.
 				sub = text.Substring(0, len - 3 - i);
 				sub += "...";
 				size = sub.Length;
@@ -334,11 +334,11 @@ public static class Helper
 
         int len = text.Length;
         string sub = string.Empty;
-        for (int i = 0; i < len; ++i)
+        for (int i = 0; i <= len - 3; ++i)
         {
             // Same trimming as the character-count overload, but each candidate is measured in
-            // pixels with the widget font; width smaller than the rendered "..." runs the start
-            // index negative and throws.
+            // pixels with the widget font; when not even the rendered "..." fits, the result is
+            // empty.
             sub = text.Substring(0, len - 3 - i);
             sub += "...";
             size = Graphics.Sequencer.GetTextSize(sub, font, lineSpacing, 100000, wordWrap).Width;
@@ -364,7 +364,7 @@ public static class Helper
 		{
 			int len = text.Length;
 			string sub = string.Empty;
-			for(int i = 0; i < len; ++i)
+			for(int i = 0; i <= len - 3; ++i)
 			{
 				// The widget text is replaced on every try, so when the loop ends without a fit
 				// the widget keeps the last attempted string.
