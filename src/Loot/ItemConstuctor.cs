@@ -75,6 +75,9 @@ namespace Loot {
                 suffixId = uint.MaxValue;
             }
 
+            item.prefix         = prefixId;
+            item.suffix         = suffixId;
+
             return item;
         }
 

@@ -220,6 +220,22 @@ namespace Game.Tests
             ArmyManagerForm.Form.Close();
         }
 
+        // The session's item constructor makes an item of the helmet as a base item, one that may take affixes (no item of
+        // data/items is one): the item carries the prefix and suffix asked for.
+        [Fact]
+        public void AnItemMadeOfABaseItemCarriesItsPrefixAndSuffix()
+        {
+            Loot.ItemConstuctor constructor = GameCore.getSession().itemsConstructor;
+            Loot.ItemDesc helmet = constructor.getBaseItemDesc(Helmet), desc;
+            helmet.isBaseItem = true;
+#pragma warning disable 618
+            Protocol.ItemDef item = constructor.makeItem(Helmet, 5, 7, out desc);
+#pragma warning restore 618
+            helmet.isBaseItem = false;
+            Assert.Equal(5u, item.prefix);
+            Assert.Equal(7u, item.suffix);
+        }
+
         [Fact]
         public void AnItemIsWornByADragAndTakenOff()
         {
