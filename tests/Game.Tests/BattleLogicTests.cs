@@ -95,7 +95,8 @@ namespace Game.Tests
     // server's copy of a battle (BattleArena), built from Resources/data after the login (one login for the class).
     public class AbilityRulesTests : IClassFixture<LoggedIn>
     {
-        static CStorageFolder Entry(string xml)
+        // A data entry as the game's data files write it.
+        internal static CStorageFolder Entry(string xml)
         {
             var doc = new XmlDocument();
             doc.LoadXml(xml);

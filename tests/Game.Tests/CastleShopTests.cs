@@ -297,12 +297,8 @@ namespace Game.Tests
         // A structure's description as data/castle gives it, checked by the game's own check.
         static bool Valid(string description)
         {
-            var xml = new System.Xml.XmlDocument();
-            xml.LoadXml("<folder>" + description + "</folder>");
-            var data = new Storage.CStorageFolder();
-            data.Deserialize(xml.DocumentElement);
             var structure = new Castle.StructureDescription();
-            structure.Deserialize(data);
+            structure.Deserialize(AbilityRulesTests.Entry("<folder>" + description + "</folder>"));
             return structure.checkData(null);
         }
 
